@@ -1,0 +1,13 @@
+using System;
+
+
+namespace CADLibKernel
+{
+	[Serializable]
+	public class CbdSourceFolderInfo
+	{
+		public FolderType? FolderType;
+		public int? FolderId;
+		public int MinicatalogId;
+	}
+}

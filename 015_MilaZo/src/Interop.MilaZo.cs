@@ -1,0 +1,575 @@
+namespace MilaZo {
+    
+    
+    internal sealed partial class _IPropertyEditorEvents_EventProvider : _IPropertyEditorEvents_Event, System.IDisposable {
+        
+        /// <summary>
+        /// Connects managed handlers to the editor's events through the container passed to the
+        /// constructor. It holds at most one connection point at a time, created on demand and
+        /// released when no handler remains.
+        /// </summary>
+        private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
+        
+        /// <summary>
+        /// Holds one entry per successful Advise across all events of this interface. Each entry
+        /// keeps the cookie and the handler needed to remove it.
+        /// </summary>
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        
+        /// <summary>
+        /// Null means not connected. Every add checks this field before advising.
+        /// </summary>
+        private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
+        
+        private void Init() {
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint pICP = null;
+            // This is the interface ID of the outgoing event interface. The container returns the
+            // connection point for exactly this interface, and the sinks advised on it must
+            // implement that same interface.
+            System.Guid tmp = new System.Guid(0xb4188fb2, (ushort)(0x8954), (ushort)(0x4576), ((byte)(174)), ((byte)(159)), ((byte)(145)), ((byte)(2)), ((byte)(107)), ((byte)(104)), ((byte)(60)), ((byte)(195)));
+            // FindConnectionPoint reports failure by throwing. m_ConnectionPoint is assigned only
+            // after it returns, so a failed lookup leaves the provider unconnected and the next
+            // add tries again.
+            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pICP);
+            m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pICP));
+            // A new list is created here. Init runs only while m_ConnectionPoint is null, which is
+            // before the first add or after the last removal has nulled both fields, so no live
+            // helper is dropped.
+            m_aEventSinkHelpers = new System.Collections.ArrayList();
+        }
+        
+        public void add_OnParamModified(_IPropertyEditorEvents_OnParamModifiedEventHandler eventHandler) {
+            // Locking on this serializes every add and remove on this provider, including the lazy
+            // Init and the release on the last removal, so they never interleave.
+            lock (this) {
+                // The connection point is fetched lazily on the first add of any event, and
+                // fetched again after a final removal has released it.
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                // Every handler gets its own sink and its own Advise, so the control calls each
+                // sink separately, even when several handlers share an event. The cookie
+                // identifies this one registration and is the only way to Unadvise it later.
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnParamModifiedDelegate = eventHandler;
+                // The helper is recorded only after Advise has returned a cookie. If Advise
+                // throws, the list gains no entry without a registration.
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnParamModified(_IPropertyEditorEvents_OnParamModifiedEventHandler eventHandler) {
+            lock (this) {
+                // This is null before the first add and after the last removal. Removing a handler
+                // in that state, or removing one that was never added, does nothing.
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        // The loop breaks right after a match, so the index shift caused by
+                        // RemoveAt never affects the scan. Only the first matching helper is
+                        // removed. A handler added twice has two helpers and two cookies, and it
+                        // keeps receiving calls until it has been removed twice.
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            // Each helper carries a delegate for exactly one event. Helpers made
+                            // for other events have this field null and are skipped, so removing a
+                            // handler never detaches a different event's registration.
+                            if (((aEventSinkHelper.m_OnParamModifiedDelegate != null) 
+                                        && aEventSinkHelper.m_OnParamModifiedDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                // The cookie returned by Advise for this helper is passed back
+                                // here. After this call the control stops calling this sink.
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                // cnt is the count taken before RemoveAt, so cnt <= 1 means the
+                                // list is now empty and no handler of any event on this interface
+                                // is left. The connection point is released and both fields are
+                                // set to null, so the next add of any event runs Init again and
+                                // gets a new connection point and a new list.
+                                if ((cnt <= 1)) {
+                                    // ReleaseComObject drops the runtime wrapper's reference. The
+                                    // field is set to null straight away so the released wrapper
+                                    // is never used again.
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        /// <summary>
+        /// Same pattern as OnParamModified: the list and the connection point are shared with every
+        /// other event of this interface.
+        /// </summary>
+        public void add_OnSpecialEdit(_IPropertyEditorEvents_OnSpecialEditEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnSpecialEditDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        /// <summary>
+        /// This removes at most one registration, the first one whose special-edit handler equals
+        /// the one given.
+        /// </summary>
+        public void remove_OnSpecialEdit(_IPropertyEditorEvents_OnSpecialEditEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnSpecialEditDelegate != null) 
+                                        && aEventSinkHelper.m_OnSpecialEditDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnParameterSelchanged(_IPropertyEditorEvents_OnParameterSelchangedEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnParameterSelchangedDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnParameterSelchanged(_IPropertyEditorEvents_OnParameterSelchangedEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnParameterSelchangedDelegate != null) 
+                                        && aEventSinkHelper.m_OnParameterSelchangedDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnParameterIconClick(_IPropertyEditorEvents_OnParameterIconClickEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnParameterIconClickDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnParameterIconClick(_IPropertyEditorEvents_OnParameterIconClickEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnParameterIconClickDelegate != null) 
+                                        && aEventSinkHelper.m_OnParameterIconClickDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnHyperlinkOpen(_IPropertyEditorEvents_OnHyperlinkOpenEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnHyperlinkOpenDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnHyperlinkOpen(_IPropertyEditorEvents_OnHyperlinkOpenEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnHyperlinkOpenDelegate != null) 
+                                        && aEventSinkHelper.m_OnHyperlinkOpenDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnHyperlinkEdit(_IPropertyEditorEvents_OnHyperlinkEditEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnHyperlinkEditDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnHyperlinkEdit(_IPropertyEditorEvents_OnHyperlinkEditEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnHyperlinkEditDelegate != null) 
+                                        && aEventSinkHelper.m_OnHyperlinkEditDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnGetParamVariants(_IPropertyEditorEvents_OnGetParamVariantsEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnGetParamVariantsDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnGetParamVariants(_IPropertyEditorEvents_OnGetParamVariantsEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnGetParamVariantsDelegate != null) 
+                                        && aEventSinkHelper.m_OnGetParamVariantsDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnGetParamDetails(_IPropertyEditorEvents_OnGetParamDetailsEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnGetParamDetailsDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnGetParamDetails(_IPropertyEditorEvents_OnGetParamDetailsEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnGetParamDetailsDelegate != null) 
+                                        && aEventSinkHelper.m_OnGetParamDetailsDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        /// <summary>
+        /// This is the editor's own OnParametersNeeded. Subscribing here does not subscribe the
+        /// calculator's event of the same name, which lives on a separate provider and connection.
+        /// </summary>
+        public void add_OnParametersNeeded(_IPropertyEditorEvents_OnParametersNeededEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnParametersNeededDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnParametersNeeded(_IPropertyEditorEvents_OnParametersNeededEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnParametersNeededDelegate != null) 
+                                        && aEventSinkHelper.m_OnParametersNeededDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        public void add_OnHierarchicalListDataCollect(_IPropertyEditorEvents_OnHierarchicalListDataCollectEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPropertyEditorEvents_SinkHelper aEventSinkHelper = new _IPropertyEditorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnHierarchicalListDataCollect(_IPropertyEditorEvents_OnHierarchicalListDataCollectEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate != null) 
+                                        && aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        /// <summary>
+        /// This only stores the container, so no connection exists until the first add. The cast
+        /// throws InvalidCastException when obj does not expose IConnectionPointContainer.
+        /// </summary>
+        public _IPropertyEditorEvents_EventProvider(object obj) {
+            m_ConnectionPointContainer = ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(obj));
+        }
+        
+        /// <summary>
+        /// This calls Finalize directly for teardown. SuppressFinalize then keeps the runtime from
+        /// finalizing the object again afterwards.
+        /// </summary>
+        public void Dispose() {
+            Finalize();
+            System.GC.SuppressFinalize(this);
+        }
+    }
+    
+    internal sealed partial class _IPECalculatorEvents_EventProvider : _IPECalculatorEvents_Event, System.IDisposable {
+        
+        /// <summary>
+        /// This is the calculator's event provider. It follows the same pattern as the editor
+        /// provider: one connection point, created on demand, with one helper and cookie per
+        /// handler.
+        /// </summary>
+        private System.Runtime.InteropServices.ComTypes.IConnectionPointContainer m_ConnectionPointContainer;
+        
+        private System.Collections.ArrayList m_aEventSinkHelpers;
+        
+        private System.Runtime.InteropServices.ComTypes.IConnectionPoint m_ConnectionPoint;
+        
+        private void Init() {
+            System.Runtime.InteropServices.ComTypes.IConnectionPoint pICP = null;
+            // This is the interface ID of the calculator's outgoing event interface. It is
+            // separate from the editor's, so each provider keeps its own connection point and its
+            // own cookies.
+            System.Guid tmp = new System.Guid(0x468ceb40, (ushort)(0xb774), (ushort)(0x4808), ((byte)(189)), ((byte)(87)), ((byte)(209)), ((byte)(111)), ((byte)(234)), ((byte)(100)), ((byte)(188)), ((byte)(33)));
+            m_ConnectionPointContainer.FindConnectionPoint(ref tmp, out pICP);
+            m_ConnectionPoint = ((System.Runtime.InteropServices.ComTypes.IConnectionPoint)(pICP));
+            m_aEventSinkHelpers = new System.Collections.ArrayList();
+        }
+        
+        /// <summary>
+        /// Each call advises a new sink, even for a handler already subscribed.
+        /// </summary>
+        public void add_OnParametersNeeded(_IPECalculatorEvents_OnParametersNeededEventHandler eventHandler) {
+            lock (this) {
+                if ((m_ConnectionPoint == null)) {
+                    Init();
+                }
+                _IPECalculatorEvents_SinkHelper aEventSinkHelper = new _IPECalculatorEvents_SinkHelper();
+                int cookie = 0;
+                m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
+                aEventSinkHelper.m_dwCookie = cookie;
+                aEventSinkHelper.m_OnParametersNeededDelegate = eventHandler;
+                m_aEventSinkHelpers.Add(aEventSinkHelper);
+            }
+        }
+        
+        public void remove_OnParametersNeeded(_IPECalculatorEvents_OnParametersNeededEventHandler eventHandler) {
+            lock (this) {
+                if ((m_aEventSinkHelpers != null)) {
+                    int cnt = m_aEventSinkHelpers.Count;
+                    int index = 0;
+                    if ((0 < cnt)) {
+                        for (; (index < cnt); index = (index + 1)) {
+                            _IPECalculatorEvents_SinkHelper aEventSinkHelper = ((_IPECalculatorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
+                            if (((aEventSinkHelper.m_OnParametersNeededDelegate != null) 
+                                        && aEventSinkHelper.m_OnParametersNeededDelegate.Equals(eventHandler))) {
+                                m_aEventSinkHelpers.RemoveAt(index);
+                                m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                                // Same teardown as the editor provider. cnt is the count before
+                                // removal, so 1 means the list is now empty; the next add runs
+                                // Init again.
+                                if ((cnt <= 1)) {
+                                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                                    m_ConnectionPoint = null;
+                                    m_aEventSinkHelpers = null;
+                                }
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+        }
+        
+        /// <summary>
+        /// This only stores the container. The cast throws InvalidCastException when obj does not
+        /// expose IConnectionPointContainer, and the connection is made on the first add.
+        /// </summary>
+        public _IPECalculatorEvents_EventProvider(object obj) {
+            m_ConnectionPointContainer = ((System.Runtime.InteropServices.ComTypes.IConnectionPointContainer)(obj));
+        }
+        
+        /// <summary>
+        /// This performs teardown through Finalize and then suppresses finalization, so the runtime
+        /// does not repeat it.
+        /// </summary>
+        public void Dispose() {
+            Finalize();
+            System.GC.SuppressFinalize(this);
+        }
+    }
+}
