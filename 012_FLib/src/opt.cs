@@ -13,7 +13,10 @@ namespace FLib
 		{
 			return new opt<T>( val );
 		}
-		
+
+		public static readonly None none;
+
+		public struct None {}
 	}
 
 	public struct opt<T> : IEnumerable<T>, IEnumerable
@@ -152,16 +155,19 @@ namespace FLib
 			return new opt<T>( val );
 		}
 
+		public static implicit operator opt<T>( opt.None _ )
+		{
+			return none;
+		}
+
 		public static bool operator== ( opt<T> a, opt<T> b )
 		{
-			// Compares only the stored values, not hasValue: none equals a present default(T),
-			// e.g. 0 for int.
-			return a.value.Equals( b.value );
+			return a.hasValue == b.hasValue && a.value.Equals( b.value );
 		}
 
 		public static bool operator!= ( opt<T> a, opt<T> b )
 		{
-			return ! a.value.Equals( b.value );
+			return ! ( a == b );
 		}
 
 		/// <summary>

@@ -45,6 +45,15 @@ namespace Interop.GarraTor
                         [In()]
                         byte view);
         
+        [DispId(9)] uint BackgroundColor { get; set; }
+        [DispId(10)] byte IsOrthoPorjection { get; set; }
+        [DispId(11)] byte DrawLand { get; set; }
+        [DispId(12)] uint LandColor { get; set; }
+        [DispId(13)] double LandOpacity { get; set; }
+        [DispId(14)] double CamRotationScaler { get; set; }
+        [DispId(15)] double CamMoveScaler { get; set; }
+        [DispId(16)] double FocusZoomOutFactor { get; set; }
+        
         /// <summary>
         /// Takes no arguments and returns nothing, so the caller gets no count of what changed.
         /// Success shows only as the absence of an exception.
@@ -78,6 +87,8 @@ namespace Interop.GarraTor
         [DispId(21)]
         void FocusOnSelected();
         
+        [DispId(22)] byte CameraMode { get; set; }
+        
         /// <summary>
         /// The screen coordinates are in-parameters and both ids are out-parameters. A caller must
         /// keep the two ids apart, because one identifies a model object and the other an added
@@ -93,6 +104,8 @@ namespace Interop.GarraTor
                         out int nObjectID, 
                         out int nEntityID);
         
+        [DispId(24)] uint WorldEntitiesCount { get; }
+        
         /// <summary>
         /// Takes no arguments, so it cannot be limited to part of the scene.
         /// </summary>
@@ -100,9 +113,16 @@ namespace Interop.GarraTor
         [DispId(25)]
         void ClearAll();
         
+        [DispId(26)] bool ShowCompass { get; set; }
+        [DispId(27)] bool RenderingPause { get; set; }
+        [DispId(28), SpecialName] uint get_CameraKey(byte nDirection);
+        [DispId(28), SpecialName] void set_CameraKey(byte nDirection, uint pVal);
+        
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(30)]
         void ConnectionClose();
+        
+        [DispId(31)] string ConnectionString { get; }
         
         /// <summary>
         /// The ids travel as a VARIANT array, just as in HighlightItems and HideObjects.
@@ -113,6 +133,8 @@ namespace Interop.GarraTor
                         [In()]
                         [MarshalAs(UnmanagedType.Struct)]
                         object arrObjectIDs);
+        
+        [DispId(33)] bool RenderMaterials { get; set; }
         
         /// <summary>
         /// All four strings marshal as BSTRs, and a null string crosses as a null BSTR. The
@@ -139,6 +161,8 @@ namespace Interop.GarraTor
                         [In()]
                         int nSessionID);
         
+        [DispId(35)] bool IsConnected { get; }
+        
         /// <summary>
         /// The filter is a single BSTR. Its syntax is defined by the control and not checked on the
         /// managed side.
@@ -149,6 +173,8 @@ namespace Interop.GarraTor
                         [In()]
                         [MarshalAs(UnmanagedType.BStr)]
                         string strFilter);
+        
+        [DispId(37)] int DetalisationLevel { get; set; }
         
         /// <summary>
         /// Returns a VARIANT, so the caller must cast the result. Its runtime type depends on what
@@ -171,6 +197,15 @@ namespace Interop.GarraTor
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(40)]
         void StartFrameSelection();
+        
+        [DispId(41)] double LandLevel { get; set; }
+        [DispId(42)] double LowDetailCubeSize { get; set; }
+        [DispId(43)] double HighDetailCubeSize { get; set; }
+        [DispId(44)] bool LoadAllHighDetail { get; set; }
+        [DispId(45)] bool LoadAllLowDetail { get; set; }
+        [DispId(46)] bool UseHighDetailMesh { get; set; }
+        [DispId(47)] bool UseLowDetailMesh { get; set; }
+        [DispId(48)] bool DrawCubesContours { get; set; }
         
         /// <summary>
         /// These parameters carry no [In] attribute, but they are value types and a BSTR, so they
@@ -252,6 +287,9 @@ namespace Interop.GarraTor
                         [In()]
                         [MarshalAs(UnmanagedType.BStr)]
                         string strFileName);
+        
+        [DispId(57)] bool EnableCollisionCheck { get; set; }
+        [DispId(58)] bool EnableGravity { get; set; }
         
         /// <summary>
         /// The bool return marshals as a 4-byte Win32 BOOL, the default for a return value on a COM
@@ -361,6 +399,8 @@ namespace Interop.GarraTor
                         [MarshalAs(UnmanagedType.BStr)]
                         string strCacheFileName);
         
+        [DispId(65)] bool DrawIsolines { get; set; }
+        
         /// <summary>
         /// This is the third connection entry point, after ConnectToDatabase and
         /// ConnectToManagedSource. All three take the same trailing user and session id pair.
@@ -375,6 +415,9 @@ namespace Interop.GarraTor
                         int nUserID, 
                         [In()]
                         int nSessionID);
+        
+        [DispId(67)] string ComponentDir { get; set; }
+        [DispId(68)] float HumanNameTextVisibleDistance { get; set; }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(69)]
@@ -983,6 +1026,8 @@ namespace Interop.GarraTor
                         [In()]
                         double fViewDistanse);
         
+        [DispId(104)] int LoggingLevel { get; set; }
+        
         /// <summary>
         /// The two sets and the distance array are all VARIANTs. The name arrMinDistSqr means
         /// squared distances, so a limit of 2.0 units has to be passed as 4.0.
@@ -999,6 +1044,8 @@ namespace Interop.GarraTor
                         [In()]
                         [MarshalAs(UnmanagedType.Struct)]
                         object arrMinDistSqr);
+        
+        [DispId(106)] bool DrawExtents { get; set; }
         
         /// <summary>
         /// nColor is a uint, like newColor in SetObjectsCorrectionColor, not a signed argb int.
@@ -1113,6 +1160,8 @@ namespace Interop.GarraTor
         [DispId(113)]
         long GetEngineInstance();
         
+        [DispId(114)] int CursorOverride { get; set; }
+        
         /// <summary>
         /// nTimeOut is a plain int. Its unit is set by the control.
         /// </summary>
@@ -1185,6 +1234,9 @@ namespace Interop.GarraTor
                         out string pstrFileExtention, 
                         [In()]
                         long pParentWindow);
+        
+        [DispId(121)] bool Mode2D { get; set; }
+        [DispId(122)] bool ShowLineWeight { get; set; }
         
         /// <summary>
         /// Together with GetObjectIdFromParamValue, this maps an object id to a parameter value and
@@ -1304,6 +1356,8 @@ namespace Interop.GarraTor
                         [MarshalAs(UnmanagedType.BStr)]
                         string strText);
         
+        [DispId(131)] bool ViewerDefaultMenu { get; set; }
+        
         /// <summary>
         /// Same as StartCalcMinDistance, with an extra typeFlag at the end. Changing that
         /// argument's position breaks the vtable signature.
@@ -1322,6 +1376,8 @@ namespace Interop.GarraTor
                         object arrMinDistSqr, 
                         [In()]
                         int typeFlag);
+        
+        [DispId(133)] bool bViewFPS { get; set; }
         
         /// <summary>
         /// Reports its result through an out int, res, and not a return value. Check res after the
@@ -1396,6 +1452,23 @@ namespace Interop.GarraTor
                         int nCat_id, 
                         out int res);
         
+        [DispId(140)] bool bPartName { get; set; }
+        [DispId(141)] bool bPartTag { get; set; }
+        [DispId(142)] bool bPartManufacturer { get; set; }
+        [DispId(143)] bool bPartMaterial { get; set; }
+        [DispId(144)] bool bExplNuber { get; set; }
+        [DispId(145)] bool bBom_Number { get; set; }
+        [DispId(146)] bool bSite_Building_Number { get; set; }
+        [DispId(147)] bool bSite_Building { get; set; }
+        [DispId(148)] bool bProject_Cheking_Date { get; set; }
+        [DispId(149)] bool bProject_Cheking_Filename { get; set; }
+        [DispId(150)] bool bProject_Cheking_Name { get; set; }
+        [DispId(151)] bool bToolEnableFullString { get; set; }
+        [DispId(152)] bool bToolObjName { get; set; }
+        [DispId(153)] bool bToolEnable { get; set; }
+        [DispId(154)] double VisualizationFactor { get; set; }
+        [DispId(155)] bool GenerateCurves { get; set; }
+        
         /// <summary>
         /// The style is a byte, as in SetCameraView and SetProjectionType, so values are limited to
         /// 0–255.
@@ -1415,6 +1488,8 @@ namespace Interop.GarraTor
         void SetProjectionType(
                         [In()]
                         byte style);
+        
+        [DispId(159)] int LightLevel { get; set; }
         
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(160)]
@@ -1446,5 +1521,7 @@ namespace Interop.GarraTor
                         [In()]
                         [MarshalAs(UnmanagedType.Struct)]
                         object arrOptions);
+        
+        [DispId(164)] double SubstitutionMaxSize { get; set; }
     }
 }

@@ -33,6 +33,15 @@ namespace Interop.GarraTor {
         [DispId(8)]
         public virtual extern void SetCameraView([In()] byte view);
 
+        [DispId(9)] public virtual extern uint BackgroundColor { get; set; }
+        [DispId(10)] public virtual extern byte IsOrthoPorjection { get; set; }
+        [DispId(11)] public virtual extern byte DrawLand { get; set; }
+        [DispId(12)] public virtual extern uint LandColor { get; set; }
+        [DispId(13)] public virtual extern double LandOpacity { get; set; }
+        [DispId(14)] public virtual extern double CamRotationScaler { get; set; }
+        [DispId(15)] public virtual extern double CamMoveScaler { get; set; }
+        [DispId(16)] public virtual extern double FocusZoomOutFactor { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(18)]
         public virtual extern void Update3DMesh();
@@ -53,6 +62,8 @@ namespace Interop.GarraTor {
         [DispId(21)]
         public virtual extern void FocusOnSelected();
 
+        [DispId(22)] public virtual extern byte CameraMode { get; set; }
+
         /// <summary>
         /// Both IDs come back as out values. They are always assigned on return, even when nothing
         /// lies under the given pixel.
@@ -61,17 +72,28 @@ namespace Interop.GarraTor {
         [DispId(23)]
         public virtual extern void GetObjectFromPoint([In()] int nX, [In()] int nY, out int nObjectID, out int nEntityID);
 
+        [DispId(24)] public virtual extern uint WorldEntitiesCount { get; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(25)]
         public virtual extern void ClearAll();
+
+        [DispId(26)] public virtual extern bool ShowCompass { get; set; }
+        [DispId(27)] public virtual extern bool RenderingPause { get; set; }
+        [DispId(28), SpecialName] public virtual extern uint get_CameraKey(byte nDirection);
+        [DispId(28), SpecialName] public virtual extern void set_CameraKey(byte nDirection, uint pVal);
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(30)]
         public virtual extern void ConnectionClose();
 
+        [DispId(31)] public virtual extern string ConnectionString { get; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(32)]
         public virtual extern void SetShowFilter([MarshalAs(UnmanagedType.Struct), In()] object arrObjectIDs);
+
+        [DispId(33)] public virtual extern bool RenderMaterials { get; set; }
 
         /// <summary>
         /// All four strings are marshalled as BSTRs and copied into the call. A null string reaches
@@ -81,9 +103,13 @@ namespace Interop.GarraTor {
         [DispId(34)]
         public virtual extern void ConnectToDatabase([MarshalAs(UnmanagedType.BStr), In()] string strServer, [MarshalAs(UnmanagedType.BStr), In()] string strDatabase, [MarshalAs(UnmanagedType.BStr), In()] string strDbUser, [MarshalAs(UnmanagedType.BStr), In()] string strDbPassword, [In()] int nUserID, [In()] int nSessionID);
 
+        [DispId(35)] public virtual extern bool IsConnected { get; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(36)]
         public virtual extern void Load3D([MarshalAs(UnmanagedType.BStr), In()] string strFilter);
+
+        [DispId(37)] public virtual extern int DetalisationLevel { get; set; }
 
         /// <summary>
         /// The result is returned as a VARIANT. Callers must inspect its runtime type before
@@ -102,6 +128,15 @@ namespace Interop.GarraTor {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(40)]
         public virtual extern void StartFrameSelection();
+
+        [DispId(41)] public virtual extern double LandLevel { get; set; }
+        [DispId(42)] public virtual extern double LowDetailCubeSize { get; set; }
+        [DispId(43)] public virtual extern double HighDetailCubeSize { get; set; }
+        [DispId(44)] public virtual extern bool LoadAllHighDetail { get; set; }
+        [DispId(45)] public virtual extern bool LoadAllLowDetail { get; set; }
+        [DispId(46)] public virtual extern bool UseHighDetailMesh { get; set; }
+        [DispId(47)] public virtual extern bool UseLowDetailMesh { get; set; }
+        [DispId(48)] public virtual extern bool DrawCubesContours { get; set; }
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(49)]
@@ -140,6 +175,9 @@ namespace Interop.GarraTor {
         [DispId(56)]
         public virtual extern void LoadMeshFromFile([MarshalAs(UnmanagedType.BStr), In()] string strFileName);
 
+        [DispId(57)] public virtual extern bool EnableCollisionCheck { get; set; }
+        [DispId(58)] public virtual extern bool EnableGravity { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(59)]
         public virtual extern bool PrepareDB();
@@ -175,9 +213,14 @@ namespace Interop.GarraTor {
         [DispId(64)]
         public virtual extern void ReceiveMeshFromFile([In()] int idShape, [In()] int idObject, [In()] double ptMinX, [In()] double ptMinY, [In()] double ptMinZ, [In()] double ptMaxX, [In()] double ptMaxY, [In()] double ptMaxZ, [MarshalAs(UnmanagedType.BStr)] string strCacheFileName);
 
+        [DispId(65)] public virtual extern bool DrawIsolines { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(66)]
         public virtual extern void ConnectToSOAPsource([MarshalAs(UnmanagedType.BStr), In()] string strConnection, [In()] int nUserID, [In()] int nSessionID);
+
+        [DispId(67)] public virtual extern string ComponentDir { get; set; }
+        [DispId(68)] public virtual extern float HumanNameTextVisibleDistance { get; set; }
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(69)]
@@ -338,9 +381,13 @@ namespace Interop.GarraTor {
         [DispId(103)]
         public virtual extern void SetAvatarView([In()] bool bEnabled, [In()] double fViewDistanse);
 
+        [DispId(104)] public virtual extern int LoggingLevel { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(105)]
         public virtual extern void StartCalcMinDistance([MarshalAs(UnmanagedType.Struct), In()] object arrSet1, [MarshalAs(UnmanagedType.Struct), In()] object arrSet2, [MarshalAs(UnmanagedType.Struct), In()] object arrMinDistSqr);
+
+        [DispId(106)] public virtual extern bool DrawExtents { get; set; }
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(107)]
@@ -374,6 +421,8 @@ namespace Interop.GarraTor {
         [DispId(113)]
         public virtual extern long GetEngineInstance();
 
+        [DispId(114)] public virtual extern int CursorOverride { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(115)]
         public virtual extern void TakeReportScreenshot([MarshalAs(UnmanagedType.BStr), In()] string strFileName, [MarshalAs(UnmanagedType.BStr), In()] string strModelFilter, [In()] int nTimeOut);
@@ -406,6 +455,9 @@ namespace Interop.GarraTor {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(120)]
         public virtual extern void ShowVideoCodecOptions([MarshalAs(UnmanagedType.BStr), In(), Out()] ref string pstrCodecOptions, [MarshalAs(UnmanagedType.BStr)] out string pstrFileExtention, [In()] long pParentWindow);
+
+        [DispId(121)] public virtual extern bool Mode2D { get; set; }
+        [DispId(122)] public virtual extern bool ShowLineWeight { get; set; }
 
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(123)]
@@ -448,9 +500,13 @@ namespace Interop.GarraTor {
         [DispId(130)]
         public virtual extern void SetClipBox([In()] bool bEnabled, [In()] bool bShowButton, [In()] double ptCenterX, [In()] double ptCenterY, [In()] double ptCenterZ, [In()] double vtXX, [In()] double vtXY, [In()] double vtXZ, [In()] double vtYX, [In()] double vtYY, [In()] double vtYZ, [In()] double minusX, [In()] double plusX, [In()] double minusY, [In()] double plusY, [In()] double minusZ, [In()] double plusZ, [In()] int nClipMode, [In(), MarshalAs(UnmanagedType.BStr)] string strText);
 
+        [DispId(131)] public virtual extern bool ViewerDefaultMenu { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(132)]
         public virtual extern void StartCalcMinDistancePlane([MarshalAs(UnmanagedType.Struct), In()] object arrSet1, [MarshalAs(UnmanagedType.Struct), In()] object arrSet2, [MarshalAs(UnmanagedType.Struct), In()] object arrMinDistSqr, [In()] int typeFlag);
+
+        [DispId(133)] public virtual extern bool bViewFPS { get; set; }
 
         /// <summary>
         /// The outcome is reported through the out parameter res, not by a return value or an
@@ -483,6 +539,23 @@ namespace Interop.GarraTor {
         [DispId(139)]
         public virtual extern void LoadXPGXMesh([MarshalAs(UnmanagedType.BStr), In()] string sPath, [In()] int nCat_id, out int res);
 
+        [DispId(140)] public virtual extern bool bPartName { get; set; }
+        [DispId(141)] public virtual extern bool bPartTag { get; set; }
+        [DispId(142)] public virtual extern bool bPartManufacturer { get; set; }
+        [DispId(143)] public virtual extern bool bPartMaterial { get; set; }
+        [DispId(144)] public virtual extern bool bExplNuber { get; set; }
+        [DispId(145)] public virtual extern bool bBom_Number { get; set; }
+        [DispId(146)] public virtual extern bool bSite_Building_Number { get; set; }
+        [DispId(147)] public virtual extern bool bSite_Building { get; set; }
+        [DispId(148)] public virtual extern bool bProject_Cheking_Date { get; set; }
+        [DispId(149)] public virtual extern bool bProject_Cheking_Filename { get; set; }
+        [DispId(150)] public virtual extern bool bProject_Cheking_Name { get; set; }
+        [DispId(151)] public virtual extern bool bToolEnableFullString { get; set; }
+        [DispId(152)] public virtual extern bool bToolObjName { get; set; }
+        [DispId(153)] public virtual extern bool bToolEnable { get; set; }
+        [DispId(154)] public virtual extern double VisualizationFactor { get; set; }
+        [DispId(155)] public virtual extern bool GenerateCurves { get; set; }
+
         /// <summary>
         /// Style, projection and view selectors are passed as a single byte. Values above 255
         /// cannot be expressed through this signature.
@@ -499,6 +572,8 @@ namespace Interop.GarraTor {
         [DispId(158)]
         public virtual extern void SetProjectionType([In()] byte style);
 
+        [DispId(159)] public virtual extern int LightLevel { get; set; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(160)]
         public virtual extern void SetClipSpaceMode([In()] byte mode);
@@ -514,5 +589,22 @@ namespace Interop.GarraTor {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(163)]
         public virtual extern void SetRawPublicationOptions([MarshalAs(UnmanagedType.Struct), In()] object arrOptions);
+
+        [DispId(164)] public virtual extern double SubstitutionMaxSize { get; set; }
+
+        public virtual extern event _INWEViewerCtlEvents_OnObjectPickedEventHandler OnObjectPicked;
+        public virtual extern event _INWEViewerCtlEvents_OnChangeStatusEventHandler OnChangeStatus;
+        public virtual extern event _INWEViewerCtlEvents_OnContextMenuUpEventHandler OnContextMenuUp;
+        public virtual extern event _INWEViewerCtlEvents_OnContextMenuDownEventHandler OnContextMenuDown;
+        public virtual extern event _INWEViewerCtlEvents_OnManagedShapeRequestEventHandler OnManagedShapeRequest;
+        public virtual extern event _INWEViewerCtlEvents_DownloadShapesEventHandler DownloadShapes;
+        public virtual extern event _INWEViewerCtlEvents_CountShapesSizeEventHandler CountShapesSize;
+        public virtual extern event _INWEViewerCtlEvents_GetModelHasLowDetailMeshEventHandler GetModelHasLowDetailMesh;
+        public virtual extern event _INWEViewerCtlEvents_GetModelExtentsEventHandler GetModelExtents;
+        public virtual extern event _INWEViewerCtlEvents_OnPointPickedEventHandler OnPointPicked;
+        public virtual extern event _INWEViewerCtlEvents_OnMinDistanceCalculatedEventHandler OnMinDistanceCalculated;
+        public virtual extern event _INWEViewerCtlEvents_OnControlCreatedEventHandler OnControlCreated;
+        public virtual extern event _INWEViewerCtlEvents_OnHelperViewTypeMenuEventHandler OnHelperViewTypeMenu;
+        public virtual extern event _INWEViewerCtlEvents_OnHelperVisualStyleMenuEventHandler OnHelperVisualStyleMenu;
     }
 }

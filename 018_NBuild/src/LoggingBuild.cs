@@ -158,7 +158,7 @@ namespace NBuild
 
         string formatLogMessage(string fmt, params Object[] args)
         {
-            return string.Format("{0}{1}", indent(depth), string.Format(fmt, args));
+            return string.Format("{0}{1}", indent(depth), args.Length == 0 ? fmt : string.Format(fmt, args));
         }
 
         /// <summary>

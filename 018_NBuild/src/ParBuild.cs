@@ -467,7 +467,7 @@ namespace NBuild
             {
                 TaskInfo taskInfo;
                 if (TaskTable.TryGetValue(Task.CurrentId.Value, out taskInfo))
-                    msg = taskInfo.Name + "(" + taskInfo.Params.JoinWithComma(true) + ") " + original_msg;
+                    msg = NormalizeFormatString(taskInfo.Name + "(" + taskInfo.Params.JoinWithComma(true) + ") ") + original_msg;
             }
             return msg;
         }

@@ -1,3 +1,4 @@
+using NLib;
 namespace ModelStudio.Graphics3D
 {
     using System;

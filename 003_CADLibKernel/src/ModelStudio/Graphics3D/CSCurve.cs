@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NExtensions;
+using NLib;
 
 namespace ModelStudio.Graphics3D
 {

@@ -1,3 +1,4 @@
+using NLib;
 namespace ModelStudio.Graphics3D
 {
     using System;
@@ -199,8 +200,8 @@ namespace ModelStudio.Graphics3D
         {
             byte[] arrBytes = new byte[4];
             arrBytes[0] = (byte)(vAmbient.x * 255);
-            arrBytes[1] = (byte)(vAmbient.x * 255);
-            arrBytes[2] = (byte)(vAmbient.x * 255);
+            arrBytes[1] = (byte)(vAmbient.y * 255);
+            arrBytes[2] = (byte)(vAmbient.z * 255);
             arrBytes[3] = (byte)(fAlpha * 255);
             if (BitConverter.IsLittleEndian)
                 Array.Reverse(arrBytes);

@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Globalization;
+using NLib;
 
 
 
@@ -270,7 +271,7 @@ namespace ModelStudio.Graphics3D
 				faceExtents.AddPoint(pt3);
 
 				if (faceExtents.IsIntersects(boxExtents))
-					if (box.IntersectTriangle(pt1, pt2, pt3) || box.IntersectTriangle(pt1, pt2, pt3))
+					if (box.IntersectTriangle(pt1, pt2, pt3))
 						return true;
 			}
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CADLib;
 
 namespace ModelStudio.Graphics3D
 {

@@ -6,77 +6,35 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Runtime.InteropServices;
+using NLib;
 using System.Globalization;
 
-namespace ModelStudio.Graphics3D
+namespace NLib
 {
-    public class SqlProcsMeshRepeating
-    {
-        public class CSShapeInfo
-        {
-            public string CachedFileId = string.Empty;
-
-            public int nGraphicsId;
-            public int nObjectId;
-            public int nMeshId;
-
-            public CSVectorD3 ptPosition;
-            public CSVectorD3 xAxis;
-            public CSVectorD3 yAxis;
-            public CSVectorD3 zAxis;
-
-            public CSExtents extents;
-
-            public int? Color; // Цвет вида ByAci из Solid3DColor
-            public int? ColorBlock; // Цвет вида ByBlock из Solid3DColor
-
-            public int? ColorLayer; // Цвет вида ByLayer
-            public DateTime modifiedDate; //дата время изменения графики
-
-            /// <summary> Создание таблицы для одного объекта </summary>
-            public CSShapeInfo()
-            {
-
-
-                // инициализируем единичную матрицу трансформации
-                xAxis.x = 1; xAxis.y = 0; xAxis.z = 0;
-                yAxis.x = 0; yAxis.y = 1; yAxis.z = 0;
-                zAxis.x = 0; zAxis.y = 0; zAxis.z = 1;
-            }
-
-            /// <summary> Формирует матрицу координат на основе начала и векторов осей </summary>
-            /// <returns> матрица выравнивания графического объекта </returns>
-            public CSMatrixD GetCoordSystem()
-            {
-                return CSMatrixD.CreateCoordSystem(ptPosition, xAxis, yAxis, zAxis);
-            }
-
-            public override string ToString()
-            {
-                return string.Format("{{idGraphics={0}, extents={1}}}", nGraphicsId, extents);
-            }
-        }
-        internal static class CCSRealFloatExtensions
+        public static class CCSRealFloatExtensions
         {
             public static readonly float fPointEps = 0.05f; // Значение точки пространства
 
-            public static bool RealEquals(float a, float b, float e)
+            public static bool RealEquals(this float a, float b, float e)
             {
                 float d = Math.Abs(a - b);
                 // Exact equality is checked too, so infinities with the same sign compare equal
                 // even though their difference is NaN.
                 return a == b || d < e;
             }
-            public static bool RealNotEquals(float a, float b, float e)
+            public static bool RealNotEquals(this float a, float b, float e)
             {
                 float d = Math.Abs(a - b);
                 return a != b && !(d < e);
             }
-            public static bool RealLess(float a, float b, float e)
+            public static bool RealLess(this float a, float b, float e)
             {
                 return (RealNotEquals(a, b, e) && a < b);
             }
         }
+}
+namespace ModelStudio.Graphics3D
+{
         #region CSVector3
         public struct CSVector3
         {
@@ -957,6 +915,8 @@ namespace ModelStudio.Graphics3D
         }
         #endregion
 
+    public class SqlProcsMeshRepeating
+    {
         #region CSMatrixD
         public class CSMatrixD
         {
@@ -2672,7 +2632,7 @@ namespace ModelStudio.Graphics3D
             /// <returns> хэш-код материала </returns>
             public override int GetHashCode()
             {
-                byte[] bytes = new byte[] { (byte)(vAmbient.x * 255), (byte)(vAmbient.x * 255), (byte)(vAmbient.x * 255), (byte)(fAlpha * 255) };
+                byte[] bytes = new byte[] { (byte)(vAmbient.x * 255), (byte)(vAmbient.y * 255), (byte)(vAmbient.z * 255), (byte)(fAlpha * 255) };
                 if (BitConverter.IsLittleEndian)
                     Array.Reverse(bytes);
                 return BitConverter.ToInt32(bytes, 0);
@@ -3086,8 +3046,6 @@ namespace ModelStudio.Graphics3D
 
                     if (extTriangle.IsIntersects(extBox))
                     {
-                        if (box.IntersectTriangle(pt1, pt2, pt3))
-                            return true;
                         if (box.IntersectTriangle(pt1, pt2, pt3))
                             return true;
                     }
