@@ -4,7 +4,7 @@ using System.Data; using System.Linq;
 
 namespace CoSql.Runtime
 {
-    public class Operators
+    public class oper
     {
         public const string LT_NAME = "oper.lessthan";
         public const string GT_NAME = "oper.greaterthan";
@@ -158,8 +158,8 @@ namespace CoSql.Runtime
         { return (IntBool)(left == right.Value.AsInt); }
         public static IntBool equals(OutputVar<IntBool> left, int right) 
         { return (IntBool)(left.Value.AsInt == right); }
-        public static bool IntBool(int left, OutputVar<IntBool> right)
-        { return left == right.Value.AsInt; }
+        public static IntBool equals(int left, OutputVar<IntBool> right)
+        { return (IntBool)(left == right.Value.AsInt); }
 #region type_OBJECT_2_CS_CALLS
         public static IEnumerable<Unit> LOAD__equals<T>(T a, T b) where T : IEquatable<T> { return equals(a,b); }
         public static IEnumerable<Unit> LOAD__equals(string a, string b) { return equals(a,b); }
@@ -173,6 +173,7 @@ namespace CoSql.Runtime
         public static IEnumerable<Unit> LOAD__equals(InputVar<IntBool> a, int b) { return equals(a,b); }
         public static IEnumerable<Unit> LOAD__equals(int a, InputVar<IntBool> b) { return equals(a,b); }
         public static IEnumerable<Unit> LOAD__equals(OutputVar<IntBool> a, int b) { return equals(a,b); }
+        public static IEnumerable<Unit> LOAD__equals(int a, OutputVar<IntBool> b) { return equals(a,b); }
 #endregion
 
 #region type_BOOL_CS_CALLS
@@ -221,9 +222,9 @@ namespace CoSql.Runtime
         /// Null hashes to 0, matching the string overload.
         /// </summary>
         public static int hashcode<T>(T value) { return value == null ? 0 : value.GetHashCode(); }
-        public static int hashcode<T>(Lazy<T> value) { return Operators.hashcode<T>(value.Value); }
-        public static int hashcode<T>(InputVar<T> value) { return Operators.hashcode<T>(value.Value); }
-        public static int hashcode<T>(OutputVar<T> value) { return Operators.hashcode<T>(value.Value); }
+        public static int hashcode<T>(Lazy<T> value) { return oper.hashcode<T>(value.Value); }
+        public static int hashcode<T>(InputVar<T> value) { return oper.hashcode<T>(value.Value); }
+        public static int hashcode<T>(OutputVar<T> value) { return oper.hashcode<T>(value.Value); }
 #region type_OBJECT_1_CS_CALLS
         /// <summary>
         /// DBNull becomes default(T). Otherwise this is an unbox, so the boxed type must match T

@@ -21,8 +21,8 @@ namespace CoSql.Runtime
 		public dbhandle(IConnection conn, string dbms_type, bool set_default)
 		{
 			Connection = conn;
-			// The index chosen here selects the command variant in FromCommand and ExecuteQuery,
-			// so these numbers must match how Variants is keyed.
+			// The number chosen here, less one, selects the command variant in FromCommand and
+			// ExecuteQuery, so these numbers must match the order of SqlCommandInfo.Variants.
 			this.dbms_type = dbms_type.ToLower() switch
 				{"mssql"  => 1,
 				 "pgsql"  => 2,
@@ -89,7 +89,7 @@ namespace CoSql.Runtime
 		{
 			// The variant is picked by the dbms_type index, and its text and parameter lists are
 			// handed to the provider, which picks the flavour it supports.
-			var variant = commandInfo.Variants[dbms_type];
+			var variant = commandInfo.Variants[dbms_type - 1];
 			using var cmd = Connection.CreateCommand(variant.Named.Text, variant.Positional.Text);
 			LOG.Trace(cmd.CommandText);
 			Connection.AddParameters(cmd, variant.Named.Parameters, variant.Positional.Parameters);
@@ -106,7 +106,7 @@ namespace CoSql.Runtime
 
 		public void ExecuteQuery(SqlCommandInfo commandInfo, Action<CoDataTable> processResult)
 		{
-			var variant = commandInfo.Variants[dbms_type];
+			var variant = commandInfo.Variants[dbms_type - 1];
 			using var cmd = Connection.CreateCommand(variant.Named.Text, variant.Positional.Text);
 			Connection.AddParameters(cmd, variant.Named.Parameters, variant.Positional.Parameters);
 			using var adapter = Connection.CreateAdapter(cmd);

@@ -65,16 +65,16 @@ namespace SyleVik
             {
                 switch (dbmsType)
                 {
-                    case EServerType.MsSql: "SET CONTEXT_INFO 0".NonQuery(makeCommand); break;
-                    case EServerType.Pg: "set cadlib.disable_triggers = 0".NonQuery(makeCommand); break;
+                    case EServerType.MSSQL: "SET CONTEXT_INFO 0".NonQuery(makeCommand); break;
+                    case EServerType.PGSQL: "set cadlib.disable_triggers = 0".NonQuery(makeCommand); break;
                 }
             }
             else
             {
                 switch (dbmsType)
                 {
-                    case EServerType.MsSql: "SET CONTEXT_INFO 0xC0DE".NonQuery(makeCommand); break;
-                    case EServerType.Pg: "set cadlib.disable_triggers = 1".NonQuery(makeCommand); break;
+                    case EServerType.MSSQL: "SET CONTEXT_INFO 0xC0DE".NonQuery(makeCommand); break;
+                    case EServerType.PGSQL: "set cadlib.disable_triggers = 1".NonQuery(makeCommand); break;
                 }
             }
         }
@@ -100,14 +100,14 @@ namespace SyleVik
         {
             switch (serverType)
             {
-                case EServerType.MsSql:
+                case EServerType.MSSQL:
                     // The existence check skips tables that are not present instead of failing the
                     // batch.
                     return @"
     IF (EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_SCHEMA = 'dbo' AND TABLE_NAME = '{0}')) 
         {{0}} TRIGGER ALL ON {0}
 ";
-                case EServerType.Pg:
+                case EServerType.PGSQL:
                     return @"
     ALTER TABLE IF EXISTS {0} {{0}} TRIGGER ALL
     ";

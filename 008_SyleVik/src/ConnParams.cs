@@ -160,7 +160,7 @@ namespace SyleVik
             dbcp.CDETemplate = strTemplate;
             // ODBC is used for PostgreSQL always and for SQL Server only on request; the bitness
             // of the process selects the PostgreSQL driver list.
-            if (useOdbcForMSSQL || dbmsType != EServerType.MsSql)
+            if (useOdbcForMSSQL || dbmsType != EServerType.MSSQL)
                 dbcp.DriverOrProviderName = (Str)SelectOdbcDriver(dbmsType, IntPtr.Size == 8);
             else
                 dbcp.DriverOrProviderName = (Str)SelectOleDbProvider();
@@ -175,7 +175,7 @@ namespace SyleVik
             dbcp.Server = new DbServerHost(server);
             dbcp.Database = new DbName(db);
             dbcp.CDETemplate = strTemplate;
-            if (useOdbcForMSSQL || dbmsType != EServerType.MsSql)
+            if (useOdbcForMSSQL || dbmsType != EServerType.MSSQL)
                 dbcp.DriverOrProviderName = (Str)SelectOdbcDriver(dbmsType, IntPtr.Size == 8);
             else
                 dbcp.DriverOrProviderName = (Str)SelectOleDbProvider();
@@ -191,7 +191,7 @@ namespace SyleVik
         {
             var builder = new DbConnectionStringBuilder { ConnectionString = (string)connectionString };
 
-            var res = Create(dbmsType.ToString().TryParseEnumValue<EServerType>().ValueOr(EServerType.MsSql), (Str)builder["server"].ToString(),
+            var res = Create(dbmsType.ToString().TryParseEnumValue<EServerType>().ValueOr(EServerType.MSSQL), (Str)builder["server"].ToString(),
                 (Str)builder["database"].ToString(),
               (Str)builder.SafeValue("user", builder.SafeValue("uid", "")).ToString(), (Str)builder.SafeValue("password", builder.SafeValue("pwd", "")).ToString(), null);
             res.Port = new DbServerPort(int.Parse(builder.SafeValue("port", "5432").ToString()));
@@ -210,7 +210,7 @@ namespace SyleVik
         /// </summary>
         public bool UseOdbc
         {
-            get { return UseOdbcForMSSQL || ServerType != EServerType.MsSql; }
+            get { return UseOdbcForMSSQL || ServerType != EServerType.MSSQL; }
         }
 
         /// <summary>
@@ -225,6 +225,20 @@ namespace SyleVik
                 res = new DbConnectionInfo(new OleDbConnection(), ServerType);
             res.ConnectionString = (string)MakeConnectionString();
             return res;
+        }
+
+        /// <summary>
+        /// Runs the action on an open connection to the server's master database.
+        /// </summary>
+        public void UsingMaster(Action<DbConnectionInfo> action)
+        {
+            var dbcp = Copy(UseOdbcForMSSQL);
+            dbcp.Database = new DbName((Str)DataExtensions.MasterDatabase[ServerType]);
+            using (var master = dbcp.CreateConnection())
+            {
+                master.Open();
+                action(master);
+            }
         }
 
         /// <summary>
@@ -334,15 +348,15 @@ namespace SyleVik
         {
             switch (dbmsType)
             {
-                case EServerType.MsSql:
+                case EServerType.MSSQL:
                     return new[] {
                         "ODBC Driver 13 for SQL Server",
                         "SQL Server Native Client 11.0",
                         "SQL Server Native Client 10.0",
                         "SQL Native Client" };
-                case EServerType.Pg:
+                case EServerType.PGSQL:
                     if (platform64bit)
-                        return new[] { "PostgreSQL Unicode(x64)", "Devart ODBC Driver for PostgreSQL" };
+                        return new[] { "PostgreSQL Unicode(x64)", "PostgreSQL Unicode", "Devart ODBC Driver for PostgreSQL" };
                     else
                         return new[] { "PostgreSQL Unicode", "Devart ODBC Driver for PostgreSQL" };
                 default:
@@ -416,7 +430,7 @@ namespace SyleVik
         {
             // For PostgreSQL, a non-blank user is sent as uid and otherwise Trusted_Connection is
             // used. The timeout is not included.
-            if (ServerType == EServerType.Pg)
+            if (ServerType == EServerType.PGSQL)
                 return (Str)"Driver={{{0}}};Server={1};Database={2};Port={3};{4}".With(
                     DriverOrProviderName,
                     Server,
@@ -445,7 +459,7 @@ namespace SyleVik
             Str res;
             switch (ServerType)
             {
-                case EServerType.MsSql:
+                case EServerType.MSSQL:
                     // TotalSeconds is a double here, so a fractional timeout is formatted with its
                     // fraction.
                     res = (Str)@"Data Source={0};Initial Catalog={1};Connect Timeout={2};Integrated Security=SSPI;Persist Security Info=False"
@@ -454,7 +468,7 @@ namespace SyleVik
                             dbName,
                             ConnectTimeout.TotalSeconds);
                     break;
-                case EServerType.Pg:
+                case EServerType.PGSQL:
                     res = (Str)@"Server={0};Port={1};Database={2};Timeout={3};Integrated Security=True;{4}"
                         .With(
                             Server,
@@ -492,7 +506,7 @@ namespace SyleVik
                 NewDatabaseName = NewDatabaseName,
                 CheckVersion = CheckVersion,
                 ClearChangeLogBeforeUpgrade = ClearChangeLogBeforeUpgrade,
-                DriverOrProviderName = (Str)(useOdbcForMsSql || ServerType != EServerType.MsSql ? SelectOdbcDriver(ServerType, IntPtr.Size == 8) : SelectOleDbProvider()),
+                DriverOrProviderName = (Str)(useOdbcForMsSql || ServerType != EServerType.MSSQL ? SelectOdbcDriver(ServerType, IntPtr.Size == 8) : SelectOleDbProvider()),
                 ConnectTimeout = ConnectTimeout,
                 OnOpen = OnOpen,
                 Port = Port,

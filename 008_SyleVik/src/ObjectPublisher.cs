@@ -18,12 +18,12 @@ public class TableColumnPair
     public Str ColumnName;
 
     /// <summary>
-    /// On MSSQL the filter table is read as a "#" temporary table; on Firebird it is read by its
+    /// On MSSQL the filter table is read as a "#" temporary table; on PostgreSQL it is read by its
     /// plain name. Any other server type throws.
     /// </summary>
     public Str GetTableName(EServerType dbmsType) => dbmsType switch {
         EServerType.MSSQL => "#" + TableName,
-        EServerType.FireBird => TableName,
+        EServerType.PGSQL => TableName,
         _ => throw new InvalidOperationException(),
     };
 

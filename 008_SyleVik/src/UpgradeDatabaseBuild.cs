@@ -267,10 +267,10 @@ namespace SyleVik
                 var encoding = default(Encoding);
                 switch (library.ServerType)
                 {
-                    case EServerType.SqlServer:
+                    case EServerType.MSSQL:
                         encoding = Encoding.GetEncoding(1251);
                         break;
-                    case EServerType.Npgsql:
+                    case EServerType.PGSQL:
                         encoding = Encoding.UTF8;
                         break;
                 }

@@ -87,7 +87,7 @@ namespace SyleVik
     }
     // Dig up tables
     public static Option<XElement> Table(
-      XElement xExchange, string strTableName)
+      this XElement xExchange, string strTableName)
     {
       var xTable =
         xExchange.XPathSelectElement("tables/table[@name='{0}']"
@@ -114,13 +114,13 @@ namespace SyleVik
         "dataUnits/unit[@name='{0}']".With(strUnitName)), Option.IsNotNull);
     }
     // Find columns
-    public static IEnumerable<XElement> ActualColumns(XElement xTable)
+    public static IEnumerable<XElement> ActualColumns(this XElement xTable)
     {
       return xTable.XPathSelectElements(
         "column[not(@disabled) or @disabled != 1]");
     }
     public static IEnumerable<XElement> ActualColumns(
-      XElement xTable, int nImportSourceVersion)
+      this XElement xTable, int nImportSourceVersion)
     {
       // Version 0 disables the version filter. Otherwise columns without @version, or with
       // @version up to the given version, are kept. Disabled columns are always excluded.
@@ -129,13 +129,13 @@ namespace SyleVik
         "(not(@disabled) or @disabled != 1)]").With(nImportSourceVersion));
     }
     public static IEnumerable<XElement> IdentityColumns(
-      XElement xTable)
+      this XElement xTable)
     {
       return ActualColumns(xTable).Where(
         xc => xc.SafeInt("identity").ValueOr(0) == 1);
     }
     public static IEnumerable<XElement> IdentityColumns(
-      XElement xTable, int nCdeVersion)
+      this XElement xTable, int nCdeVersion)
     {
       return ActualColumns(xTable, nCdeVersion).Where(
         xc => xc.Int("identity", 0) == 1);
@@ -167,30 +167,30 @@ namespace SyleVik
         && xTable.Str("name") != "ParamTables";
     }
     public static IEnumerable<XElement> PrimaryKeyColumns(
-      XElement xTable)
+      this XElement xTable)
     {
       return xTable.XPathSelectElements(
         "column[@primary='1' and (not(@disabled) or @disabled != 1)]");
     }
     public static IEnumerable<XElement> PrimaryKeyColumns(
-      IEnumerable<XElement> columns)
+      this IEnumerable<XElement> columns)
     {
       return columns.Where(
         xc => primary(xc) && xc.Int("disabled", 0) != 1);
     }
 
-    public static IEnumerable<XElement> ReferenceColumns(XElement xTable)
+    public static IEnumerable<XElement> ReferenceColumns(this XElement xTable)
     {
       return xTable.XPathSelectElements("column[@references]");
     }
     public static IEnumerable<XElement> ReferenceColumns(
-      IEnumerable<XElement> columns)
+      this IEnumerable<XElement> columns)
     {
       return columns.Where(xc => xc.Str("references", "") != "");
     }
 
     public static bool PrimaryKeyIsAllReferences(
-      IEnumerable<XElement> columns)
+      this IEnumerable<XElement> columns)
     {
       // False for a table without primary key columns. Otherwise true only when every primary key
       // column has a nonempty references attribute.
@@ -223,7 +223,7 @@ namespace SyleVik
     /// Tables referenced by xTable.
     /// </summary>
     public static IEnumerable<XElement> DirectlyReferencedTables(
-      XElement xTable)
+      this XElement xTable)
     {
       // The table itself is excluded, so self-references never appear. A table is yielded once per
       // column referencing it, so duplicates are possible.
@@ -250,7 +250,7 @@ namespace SyleVik
     /// Tables that directly reference xTable.
     /// </summary>
     public static IEnumerable<XElement> DirectlyReferencingTables(
-      XElement xTable)
+      this XElement xTable)
     {
       // Self-references are excluded by comparing @references with the table's own name, so a
       // recursive hierarchy does not list itself. Temporary and disabled tables are skipped too.
@@ -259,7 +259,7 @@ namespace SyleVik
         " and (not(@disabled) or @disabled != 1)]").With(xTable.Str("name")));
     }
     public static IEnumerable<XElement> ExplicitlyReferencingTables(
-      XElement xTable)
+      this XElement xTable)
     {
       // ValueOrError is used because each "referenced" entry is expected to name an existing
       // table, or one of its previous names.
@@ -282,14 +282,14 @@ namespace SyleVik
     /// <summary>
     /// Find a table's recursive column reference.
     /// </summary>
-    public static Option<XElement> RecursiveParentColumn(XElement xTable)
+    public static Option<XElement> RecursiveParentColumn(this XElement xTable)
     {
       return Option.Create(xTable.XPathSelectElement(
         "column[@references=../@name]"),
         Option.IsNotNull);
     }
     public static Option<XElement> RecursiveParentColumn(
-      IEnumerable<XElement> columns)
+      this IEnumerable<XElement> columns)
     {
       return Option.Create(columns.FirstOrDefault(xc =>
         xc.Parent != null &&
@@ -297,7 +297,7 @@ namespace SyleVik
         Option.IsNotNull);
     }
 
-    public static string GetDestinationHasDataSql(XElement xExchange)
+    public static string GetDestinationHasDataSql(this XElement xExchange)
     {
       // Only the first table of each unit whose checkData is absent or nonzero is counted. The
       // result is one COUNT(*) query per such unit, joined with UNION.
@@ -315,23 +315,23 @@ namespace SyleVik
     }
 
     // Predicates
-    public static bool IsParamsData(XElement xElem)
+    public static bool IsParamsData(this XElement xElem)
     {
       return xElem.SafeInt("paramsData").Select(n => n != 0, false);
     }
-    public static bool IsDisabled(XElement xElem)
+    public static bool IsDisabled(this XElement xElem)
     {
       return xElem.SafeInt("disabled").Select(n => n != 0, false);
     }
     /// <summary>
     /// True if xTable is hierarchically self-referencing.
     /// </summary>
-    public static bool IsRecursiveHierarchy(XElement xTable)
+    public static bool IsRecursiveHierarchy(this XElement xTable)
     {
       return xTable.Elements("column").Any(xc =>
         xc.Str("references") == xTable.Str("name"));
     }
-    public static bool IsRecursiveHierarchy(IEnumerable<XElement> columns)
+    public static bool IsRecursiveHierarchy(this IEnumerable<XElement> columns)
     {
       return columns.Any(xc =>
         xc.Parent != null &&
@@ -341,7 +341,7 @@ namespace SyleVik
     /// Gets columns referencing, and referenced by xTable.
     /// </summary>
     public static Option<Tuple<XElement, XElement>> GetRecursiveHierarchy(
-      XElement xTable)
+      this XElement xTable)
     {
       // The pair is the first self-referencing column and the first primary key column. None when
       // no column references the table itself.
@@ -354,7 +354,7 @@ namespace SyleVik
         Option.IsNotEmpty);
     }
     // General helper methods
-    public static IEnumerable<string> ColumnNames(XElement xTable)
+    public static IEnumerable<string> ColumnNames(this XElement xTable)
     {
       return ActualColumns(xTable).Select(xc => name(xc));
     }
@@ -447,7 +447,7 @@ namespace SyleVik
         .ToList(), 0);
     }
 
-    public static HashSet<string> GetExcludedParameters(XElement xExchange)
+    public static HashSet<string> GetExcludedParameters(this XElement xExchange)
     {
       return xExchange.XPathSelectElements("tables/table[@name='ParamDefs']/exclude_value/param")
         .Select(xParam => xParam.Value.ToUpper())

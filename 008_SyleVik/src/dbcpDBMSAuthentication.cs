@@ -57,37 +57,37 @@ public class dbcpDBMSAuthentication : DbConnectParameters
     }
 
     /// <summary>
-    /// Firebird always takes the Driver form with Port and no timeout. MSSQL uses ODBC when UseOdbc
+    /// PostgreSQL always takes the Driver form with Port and no timeout. MSSQL uses ODBC when UseOdbc
     /// holds, otherwise the OLE DB Provider form. Only the MSSQL ODBC form uses NormUserName; the
     /// others pass User as it is.
     /// </summary>
     public override Str MakeConnectionString(DbName dbName) {
-        if (ServerType == EServerType.FireBird)
+        if (ServerType == EServerType.PGSQL)
             return "Driver={{{0}}};Server={1};Database={2};Uid={3};Pwd={4};Port={5}".With(DriverOrProviderName,
                 Server, dbName, User, Password, Port);
         if (UseOdbc)
             return
                 "Driver={{{0}}};MARS_Connection=yes;Server={1};Database={2};Uid={3};Pwd={4};Connect Timeout={5};Persist Security Info=True"
-                    .With(DriverOrProviderName, Server, dbName, NormUserName, Password, ConnectTimeout.Seconds);
+                    .With(DriverOrProviderName, Server, dbName, NormUserName, Password, (int)ConnectTimeout.TotalSeconds);
         return
             "Provider={0};OLE DB Services=-4;Data Source={1};Initial Catalog={2};User ID={3};Password={4};Connect Timeout={5};Persist Security Info=True"
-                .With(DriverOrProviderName, Server, dbName, User, Password, ConnectTimeout.Seconds);
+                .With(DriverOrProviderName, Server, dbName, User, Password, (int)ConnectTimeout.TotalSeconds);
     }
 
     /// <summary>
     /// Builds a string for the native client rather than for ODBC or OLE DB. Only MSSQL and
-    /// Firebird are handled; any other server type throws.
+    /// PostgreSQL are handled; any other server type throws.
     /// </summary>
     public override Str MakeNativeConnectionString(DbName dbName) {
         switch (ServerType) {
             case EServerType.MSSQL:
                 return "Data Source={0};Initial Catalog={1};User ID={2};Password={3};Connect Timeout={4};Persist Security Info=True"
-                    .With(Server, dbName, User, Password, ConnectTimeout.Seconds);
-            case EServerType.FireBird:
-                // Firebird's native form puts Port right after Server and uses Timeout, with
+                    .With(Server, dbName, User, Password, ConnectTimeout.TotalSeconds);
+            case EServerType.PGSQL:
+                // PostgreSQL's native form puts Port right after Server and uses Timeout, with
                 // NormUserName as the user.
                 return "Server={0};Port={1};Database={2};Timeout={3};User Id={4};Password={5}".With(Server, Port,
-                    dbName, ConnectTimeout.Seconds, NormUserName, Password);
+                    dbName, ConnectTimeout.TotalSeconds, NormUserName, Password);
             default:
                 throw new InvalidOperationException();
         }

@@ -10,6 +10,8 @@ namespace Dependency {
 		readonly Precedent core;	// of this Dependency Node
 		T mValue;
 
+		public Independent() : this( default( T ) ) { }
+
 		public Independent( T rhs, object tag = null ) {
 			core = new Precedent( tag );
 			mValue = rhs;

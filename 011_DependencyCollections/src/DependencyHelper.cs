@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NAlgorithms;
+using NExtensions;
 using Dependency;
 
 namespace DependencyCollections

@@ -263,7 +263,7 @@ namespace Gantt
                 if(mView.Value != null)
                     return mView.Value.DateRange;
 
-                return TupleExtensions.Tuple(now, now);
+                return NExtensions.TupleExtensions.Tuple(now, now);
             }
         }
 

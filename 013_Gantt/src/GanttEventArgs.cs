@@ -4,6 +4,10 @@ using System.Windows.Forms;
 using FLib;
 namespace Gantt
 {
+  public delegate void ContextMenuEventHandler(object sender, GanttEventArgs e);
+  public delegate void DeletePeriodEventHandler(object sender, GanttEventArgs e);
+  public delegate void DropEventHandler(object sender, DropEventArgs e);
+
   /// <summary>
   /// Represents event information to be sent along with GanttGrid events.
   /// </summary>

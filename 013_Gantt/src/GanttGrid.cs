@@ -539,7 +539,7 @@ namespace Gantt
 
             // The first line holds the captions of every column that has any selected cell. The
             // data lines that follow list only the cells actually selected in each row.
-            StringBuilder res = new StringBuilder(columns.Select(c => header[c].Caption).JoinWith(columnSeparator.Inf()));
+            StringBuilder res = new StringBuilder(columns.Select(c => header[c].Caption).JoinWith(columnSeparator.ToString().Inf()));
             res.AppendLine();
             // SortedList keys make the rows and cells come out in grid order, whatever order
             // SelectedCells returns them in.

@@ -6,7 +6,6 @@ namespace Gantt
     using FLib;
     using NExtensions;
     using System.Windows.Forms;
-    using Functions = FLib.Functions;
 
     /// <summary>
     /// A date marked in the chart with one of the listed appearances.

@@ -123,7 +123,7 @@ namespace Gantt {
 		/// </summary>
 		private List<Bar> createBars() {
 			List<Bar> bars = new List<Bar>();
-			IList<TimePeriod> timePeriods = mOwner.View.GetTimePeriods(Identity);
+			IEnumerable<TimePeriod> timePeriods = mOwner.View.GetTimePeriods(Identity);
 			foreach(TimePeriod timePeriod in timePeriods) {
 				Bar bar = new Bar();
 				bar.rcBounds.X = mOwner.Owner.TimeScaleArea.AbscissFromDate(timePeriod.Start, true);

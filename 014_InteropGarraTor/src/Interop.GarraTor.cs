@@ -21,7 +21,7 @@ namespace Interop.GarraTor
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
-        public void add_OnObjectPicked(_INWEViewerCtlEvents_OnObjectPickedEventHandler handler)
+        public event _INWEViewerCtlEvents_OnObjectPickedEventHandler OnObjectPicked { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -38,7 +38,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnObjectPickedDelegate = handler;
+                tmp_EventSinkHelper.m_OnObjectPickedDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -47,7 +47,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnObjectPicked(_INWEViewerCtlEvents_OnObjectPickedEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -67,7 +67,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnObjectPickedDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnObjectPickedDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnObjectPickedDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -88,9 +88,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnChangeStatus(_INWEViewerCtlEvents_OnChangeStatusEventHandler handler)
+        public event _INWEViewerCtlEvents_OnChangeStatusEventHandler OnChangeStatus { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -107,7 +107,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnChangeStatusDelegate = handler;
+                tmp_EventSinkHelper.m_OnChangeStatusDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -116,7 +116,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnChangeStatus(_INWEViewerCtlEvents_OnChangeStatusEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -136,7 +136,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnChangeStatusDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnChangeStatusDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnChangeStatusDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -157,9 +157,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnContextMenuUp(_INWEViewerCtlEvents_OnContextMenuUpEventHandler handler)
+        public event _INWEViewerCtlEvents_OnContextMenuUpEventHandler OnContextMenuUp { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -176,7 +176,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnContextMenuUpDelegate = handler;
+                tmp_EventSinkHelper.m_OnContextMenuUpDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -185,7 +185,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnContextMenuUp(_INWEViewerCtlEvents_OnContextMenuUpEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -205,7 +205,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnContextMenuUpDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnContextMenuUpDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnContextMenuUpDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -226,9 +226,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnContextMenuDown(_INWEViewerCtlEvents_OnContextMenuDownEventHandler handler)
+        public event _INWEViewerCtlEvents_OnContextMenuDownEventHandler OnContextMenuDown { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -245,7 +245,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnContextMenuDownDelegate = handler;
+                tmp_EventSinkHelper.m_OnContextMenuDownDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -254,7 +254,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnContextMenuDown(_INWEViewerCtlEvents_OnContextMenuDownEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -274,7 +274,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnContextMenuDownDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnContextMenuDownDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnContextMenuDownDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -295,9 +295,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnManagedShapeRequest(_INWEViewerCtlEvents_OnManagedShapeRequestEventHandler handler)
+        public event _INWEViewerCtlEvents_OnManagedShapeRequestEventHandler OnManagedShapeRequest { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -314,7 +314,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnManagedShapeRequestDelegate = handler;
+                tmp_EventSinkHelper.m_OnManagedShapeRequestDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -323,7 +323,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnManagedShapeRequest(_INWEViewerCtlEvents_OnManagedShapeRequestEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -343,7 +343,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnManagedShapeRequestDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnManagedShapeRequestDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnManagedShapeRequestDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -364,9 +364,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_DownloadShapes(_INWEViewerCtlEvents_DownloadShapesEventHandler handler)
+        public event _INWEViewerCtlEvents_DownloadShapesEventHandler DownloadShapes { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -383,7 +383,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_DownloadShapesDelegate = handler;
+                tmp_EventSinkHelper.m_DownloadShapesDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -392,7 +392,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_DownloadShapes(_INWEViewerCtlEvents_DownloadShapesEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -412,7 +412,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_DownloadShapesDelegate != null) 
-                                        && tmp_EventSinkHelper.m_DownloadShapesDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_DownloadShapesDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -433,9 +433,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_CountShapesSize(_INWEViewerCtlEvents_CountShapesSizeEventHandler handler)
+        public event _INWEViewerCtlEvents_CountShapesSizeEventHandler CountShapesSize { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -452,7 +452,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_CountShapesSizeDelegate = handler;
+                tmp_EventSinkHelper.m_CountShapesSizeDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -461,7 +461,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_CountShapesSize(_INWEViewerCtlEvents_CountShapesSizeEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -481,7 +481,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_CountShapesSizeDelegate != null) 
-                                        && tmp_EventSinkHelper.m_CountShapesSizeDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_CountShapesSizeDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -502,9 +502,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_GetModelHasLowDetailMesh(_INWEViewerCtlEvents_GetModelHasLowDetailMeshEventHandler handler)
+        public event _INWEViewerCtlEvents_GetModelHasLowDetailMeshEventHandler GetModelHasLowDetailMesh { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -521,7 +521,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_GetModelHasLowDetailMeshDelegate = handler;
+                tmp_EventSinkHelper.m_GetModelHasLowDetailMeshDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -530,7 +530,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_GetModelHasLowDetailMesh(_INWEViewerCtlEvents_GetModelHasLowDetailMeshEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -550,7 +550,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_GetModelHasLowDetailMeshDelegate != null) 
-                                        && tmp_EventSinkHelper.m_GetModelHasLowDetailMeshDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_GetModelHasLowDetailMeshDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -571,9 +571,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_GetModelExtents(_INWEViewerCtlEvents_GetModelExtentsEventHandler handler)
+        public event _INWEViewerCtlEvents_GetModelExtentsEventHandler GetModelExtents { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -590,7 +590,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_GetModelExtentsDelegate = handler;
+                tmp_EventSinkHelper.m_GetModelExtentsDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -599,7 +599,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_GetModelExtents(_INWEViewerCtlEvents_GetModelExtentsEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -619,7 +619,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_GetModelExtentsDelegate != null) 
-                                        && tmp_EventSinkHelper.m_GetModelExtentsDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_GetModelExtentsDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -640,9 +640,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnPointPicked(_INWEViewerCtlEvents_OnPointPickedEventHandler handler)
+        public event _INWEViewerCtlEvents_OnPointPickedEventHandler OnPointPicked { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -659,7 +659,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnPointPickedDelegate = handler;
+                tmp_EventSinkHelper.m_OnPointPickedDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -668,7 +668,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnPointPicked(_INWEViewerCtlEvents_OnPointPickedEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -688,7 +688,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnPointPickedDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnPointPickedDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnPointPickedDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -709,9 +709,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnMinDistanceCalculated(_INWEViewerCtlEvents_OnMinDistanceCalculatedEventHandler handler)
+        public event _INWEViewerCtlEvents_OnMinDistanceCalculatedEventHandler OnMinDistanceCalculated { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -728,7 +728,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnMinDistanceCalculatedDelegate = handler;
+                tmp_EventSinkHelper.m_OnMinDistanceCalculatedDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -737,7 +737,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnMinDistanceCalculated(_INWEViewerCtlEvents_OnMinDistanceCalculatedEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -757,7 +757,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnMinDistanceCalculatedDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnMinDistanceCalculatedDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnMinDistanceCalculatedDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -778,9 +778,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnControlCreated(_INWEViewerCtlEvents_OnControlCreatedEventHandler handler)
+        public event _INWEViewerCtlEvents_OnControlCreatedEventHandler OnControlCreated { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -797,7 +797,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnControlCreatedDelegate = handler;
+                tmp_EventSinkHelper.m_OnControlCreatedDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -806,7 +806,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnControlCreated(_INWEViewerCtlEvents_OnControlCreatedEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -826,7 +826,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnControlCreatedDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnControlCreatedDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnControlCreatedDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -847,9 +847,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnHelperViewTypeMenu(_INWEViewerCtlEvents_OnHelperViewTypeMenuEventHandler handler)
+        public event _INWEViewerCtlEvents_OnHelperViewTypeMenuEventHandler OnHelperViewTypeMenu { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -866,7 +866,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnHelperViewTypeMenuDelegate = handler;
+                tmp_EventSinkHelper.m_OnHelperViewTypeMenuDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -875,7 +875,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnHelperViewTypeMenu(_INWEViewerCtlEvents_OnHelperViewTypeMenuEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -895,7 +895,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnHelperViewTypeMenuDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnHelperViewTypeMenuDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnHelperViewTypeMenuDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -916,9 +916,9 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
-        public void add_OnHelperVisualStyleMenu(_INWEViewerCtlEvents_OnHelperVisualStyleMenuEventHandler handler)
+        public event _INWEViewerCtlEvents_OnHelperVisualStyleMenuEventHandler OnHelperVisualStyleMenu { add
         {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmp_ConnectionPoint;
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
@@ -935,7 +935,7 @@ namespace Interop.GarraTor
                 tmpdwCookie = 0;
                 tmp_ConnectionPoint.Advise(tmp_EventSinkHelper, out tmpdwCookie);
                 tmp_EventSinkHelper.m_dwCookie = tmpdwCookie;
-                tmp_EventSinkHelper.m_OnHelperVisualStyleMenuDelegate = handler;
+                tmp_EventSinkHelper.m_OnHelperVisualStyleMenuDelegate = value;
                 m_aEventSinkHelpers.Add(tmp_EventSinkHelper);
             }
             finally
@@ -944,7 +944,7 @@ namespace Interop.GarraTor
             }
         }
         
-        public void remove_OnHelperVisualStyleMenu(_INWEViewerCtlEvents_OnHelperVisualStyleMenuEventHandler handler)
+        remove
         {
             _INWEViewerCtlEvents_SinkHelper tmp_EventSinkHelper;
             int tmp_Count;
@@ -964,7 +964,7 @@ namespace Interop.GarraTor
                         {
                             tmp_EventSinkHelper = ((_INWEViewerCtlEvents_SinkHelper)(m_aEventSinkHelpers[tmp_Index]));
                             if (((tmp_EventSinkHelper.m_OnHelperVisualStyleMenuDelegate != null) 
-                                        && tmp_EventSinkHelper.m_OnHelperVisualStyleMenuDelegate.Equals(handler)))
+                                        && tmp_EventSinkHelper.m_OnHelperVisualStyleMenuDelegate.Equals(value)))
                             {
                                 m_aEventSinkHelpers.RemoveAt(tmp_Index);
                                 this.m_ConnectionPoint.Unadvise(tmp_EventSinkHelper.m_dwCookie);
@@ -985,7 +985,7 @@ namespace Interop.GarraTor
             {
                 System.Threading.Monitor.Exit(this);
             }
-        }
+        } }
         
         public _INWEViewerCtlEvents_EventProvider(object container)
         {

@@ -85,12 +85,12 @@ namespace Interop.GarraTor
         }
 
         /// <summary>
-        /// The COM ref parameters are passed to the handler as out, so the handler must assign k
-        /// and l. With no handler, the caller's values come back unchanged. If several handlers are
-        /// combined, the last one's values win.
+        /// k and l are out, so the handler must assign them. With no handler both come back as 0.
+        /// If several handlers are combined, the last one's values win.
         /// </summary>
-        public void CountShapesSize(int a, int b, string c, int d, double e, double f, double g, double h, double i, double j, ref int k, ref int l)
+        public void CountShapesSize(int a, int b, string c, int d, double e, double f, double g, double h, double i, double j, out int k, out int l)
         {
+            k = l = 0;
             if (this.m_CountShapesSizeDelegate != null)
             {
                 this.m_CountShapesSizeDelegate(a, b, c, d, e, f, g, h, i, j, out k, out l);
@@ -98,11 +98,11 @@ namespace Interop.GarraTor
         }
 
         /// <summary>
-        /// With no handler, a keeps whatever the viewer passed in. Otherwise the handler's
-        /// assignment replaces it.
+        /// With no handler, a comes back false. Otherwise the handler's assignment replaces it.
         /// </summary>
-        public void GetModelHasLowDetailMesh(ref bool a)
+        public void GetModelHasLowDetailMesh(out bool a)
         {
+            a = false;
             if (this.m_GetModelHasLowDetailMeshDelegate != null)
             {
                 this.m_GetModelHasLowDetailMeshDelegate(out a);
@@ -110,11 +110,12 @@ namespace Interop.GarraTor
         }
 
         /// <summary>
-        /// Only a is input. The six doubles are written by the handler through out, or left as the
-        /// caller supplied them when no handler is set.
+        /// Only a is input. The six doubles are written by the handler through out, or come back as
+        /// 0 when no handler is set.
         /// </summary>
-        public void GetModelExtents(string a, ref double b, ref double c, ref double d, ref double e, ref double f, ref double g)
+        public void GetModelExtents(string a, out double b, out double c, out double d, out double e, out double f, out double g)
         {
+            b = c = d = e = f = g = 0;
             if (this.m_GetModelExtentsDelegate != null)
             {
                 this.m_GetModelExtentsDelegate(a, out b, out c, out d, out e, out f, out g);
@@ -133,8 +134,9 @@ namespace Interop.GarraTor
         /// d is the only value returned to the viewer. With combined handlers, the last handler's d
         /// is the one returned.
         /// </summary>
-        public void OnMinDistanceCalculated(object a, object b, int c, ref bool d)
+        public void OnMinDistanceCalculated(object a, object b, int c, out bool d)
         {
+            d = false;
             if (this.m_OnMinDistanceCalculatedDelegate != null)
             {
                 this.m_OnMinDistanceCalculatedDelegate(a, b, c, out d);
@@ -143,10 +145,11 @@ namespace Interop.GarraTor
 
         /// <summary>
         /// a is returned to the viewer and comes from the handler's out assignment. With no
-        /// handler, the incoming value goes back unchanged.
+        /// handler, false goes back.
         /// </summary>
-        public void OnControlCreated(ref bool a)
+        public void OnControlCreated(out bool a)
         {
+            a = false;
             if (this.m_OnControlCreatedDelegate != null)
             {
                 this.m_OnControlCreatedDelegate(out a);

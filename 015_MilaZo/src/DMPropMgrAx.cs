@@ -1,4 +1,4 @@
-namespace MilaZo
+namespace Interop.MilaZo
 {
     using System;
     using System.Runtime.InteropServices;
@@ -192,19 +192,18 @@ namespace MilaZo
         }
         
         /// <summary>
-        /// When no handler is attached, b, c and d go back to the editor unchanged and the result
+        /// When no handler is attached, b, c and d go back to the editor as null and the result
         /// is 0.
         /// </summary>
         public int OnGetParamVariants(MilaZo.PEParameter a,
-                    ref object b,
-                    ref object c,
-                    ref object d)
+                    out object b,
+                    out object c,
+                    out object d)
         {
+            b = c = d = null;
             if ((this.m_OnGetParamVariantsDelegate != null))
             {
-                // The COM interface passes these three values by ref, but the delegate takes them
-                // as out, so any handler must assign all three; whatever the editor supplied on
-                // entry is replaced by the handler's values.
+                // Any handler must assign all three.
                 return this.m_OnGetParamVariantsDelegate(a,
                         out b,
                         out c,
@@ -218,15 +217,15 @@ namespace MilaZo
         }
         
         /// <summary>
-        /// Without a handler, b is returned untouched and the result is 0.
+        /// Without a handler, b is returned as null and the result is 0.
         /// </summary>
         public int OnGetParamDetails(MilaZo.PEParameter a,
-                    ref object b)
+                    out object b)
         {
+            b = null;
             if ((this.m_OnGetParamDetailsDelegate != null))
             {
-                // Same ref-to-out rule as above: a handler must assign b, and the editor's
-                // incoming value is replaced.
+                // A handler must assign b.
                 return this.m_OnGetParamDetailsDelegate(a,out b);
             }
             else

@@ -1,4 +1,4 @@
-namespace MilaZo
+namespace Interop.MilaZo
 {
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
@@ -85,7 +85,7 @@ namespace MilaZo
             [In, MarshalAs(UnmanagedType.BStr)]  string Name, 
             [In, MarshalAs(UnmanagedType.BStr)]  string Caption, 
             [In, MarshalAs(UnmanagedType.BStr)]  string Value, 
-            [In, ComAliasName("MilaZo.PEParamType")]  MilaZo.PEParamType ParamType, 
+            [In, ComAliasName("Interop.MilaZo.PEParamType")]  MilaZo.PEParamType ParamType, 
             [In, Optional, MarshalAs(UnmanagedType.Struct)]  object DefaultCategory, 
             [In, Optional, MarshalAs(UnmanagedType.Struct)]  object DefCatParamOrder, 
             [In, Optional, MarshalAs(UnmanagedType.Struct)]  object DefCatOrder);
@@ -177,6 +177,9 @@ namespace MilaZo
     [TypeLibTypeAttribute(((short)(4288)))]
     public interface IPropertyEditor
     {
+        [DispId(-510)] uint FillColor { get; set; }
+        [DispId(-511)] int FillStyle { get; set; }
+
         /// <summary>
         /// DISPID_FONT (-512) is the standard font property. TypeLibFunc 12 marks it bindable and
         /// request-edit.
@@ -185,6 +188,16 @@ namespace MilaZo
         [TypeLibFuncAttribute(((short)(12)))]
         [SpecialName()]
         void let_Font([In, MarshalAs(UnmanagedType.Interface)]  [ComAliasName("stdole.IFontDisp")]  stdole.IFontDisp ppFont);
+
+        [DispId(-512)] stdole.IFontDisp Font { get; set; }
+        [DispId(-513)] uint ForeColor { get; set; }
+        [DispId(-514)] bool Enabled { get; set; }
+        [DispId(-515)] long HWND { get; }
+        [DispId(-516)] bool TabStop { get; set; }
+        [DispId(-520)] short Appearance { get; set; }
+        [DispId(-524)] bool Valid { get; set; }
+        [DispId(1)] EPropViewType ViewType { get; set; }
+        [DispId(2)] PEParameters Parameters { get; }
         
         [DispId(3)]
         [return: MarshalAs(UnmanagedType.Interface)]
@@ -192,10 +205,13 @@ namespace MilaZo
             [In, MarshalAs(UnmanagedType.BStr)]  string Name, 
             [In, MarshalAs(UnmanagedType.BStr)]  string Caption, 
             [In, MarshalAs(UnmanagedType.BStr)]  string Value, 
-            [In, ComAliasName("MilaZo.PEParamType")]  MilaZo.PEParamType ParamType, 
+            [In, ComAliasName("Interop.MilaZo.PEParamType")]  MilaZo.PEParamType ParamType, 
             [In, Optional, MarshalAs(UnmanagedType.Struct)]  object DefaultCategory, 
             [In, Optional, MarshalAs(UnmanagedType.Struct)]  object DefCatParamOrder, 
             [In, Optional, MarshalAs(UnmanagedType.Struct)]  object DefCatOrder);
+
+        [DispId(4)] PEParameter SelectedParameter { get; set; }
+        [DispId(5)] bool ShowCaptions { get; set; }
 
         [DispId(6)]
         [return: MarshalAs(UnmanagedType.BStr)]
@@ -221,10 +237,13 @@ namespace MilaZo
         /// </summary>
         [DispId(12)]
         void SetCategoriesOrder([In, MarshalAs(UnmanagedType.Struct)]  object ArrayOfString);
+
+        [DispId(13)] string CurrentCategory { get; }
+        [DispId(14)] bool ReadOnly { get; set; }
         
         [DispId(15)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        PEParameter AddParameter([In, MarshalAs(UnmanagedType.BStr)]  string Name, [In, MarshalAs(UnmanagedType.BStr)]  string Caption, [In, MarshalAs(UnmanagedType.Struct)]  object Value, [In, MarshalAs(UnmanagedType.BStr)]  string Comment, [In, ComAliasName("MilaZo.PEParamType")]  MilaZo.PEParamType ParamType, [In]  bool ReadOnly, [In, MarshalAs(UnmanagedType.Struct)]  object Categories, [In, MarshalAs(UnmanagedType.Struct)]  object Variants);
+        PEParameter AddParameter([In, MarshalAs(UnmanagedType.BStr)]  string Name, [In, MarshalAs(UnmanagedType.BStr)]  string Caption, [In, MarshalAs(UnmanagedType.Struct)]  object Value, [In, MarshalAs(UnmanagedType.BStr)]  string Comment, [In, ComAliasName("Interop.MilaZo.PEParamType")]  MilaZo.PEParamType ParamType, [In]  bool ReadOnly, [In, MarshalAs(UnmanagedType.Struct)]  object Categories, [In, MarshalAs(UnmanagedType.Struct)]  object Variants);
                 
         [DispId(16)]
         [return: MarshalAs(UnmanagedType.Interface)]

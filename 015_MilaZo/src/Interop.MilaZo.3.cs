@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace MilaZo
+namespace Interop.MilaZo
 {
     using System;
     using System.Runtime.InteropServices;
@@ -358,7 +358,7 @@ namespace MilaZo
         /// </summary>
         [DispId(7)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        public extern virtual PEParameter CreateParameter([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption, [In()] [MarshalAs(UnmanagedType.BStr)] string Value, [In()] [ComAliasName("MilaZo.PEParamType")] PEParamType ParamType, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefaultCategory, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatParamOrder, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatOrder);
+        public extern virtual PEParameter CreateParameter([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption, [In()] [MarshalAs(UnmanagedType.BStr)] string Value, [In()] [ComAliasName("Interop.MilaZo.PEParamType")] PEParamType ParamType, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefaultCategory, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatParamOrder, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatOrder);
         
         /// <summary>
         /// The parameter crosses as a COM interface pointer. It therefore needs to be an object the
@@ -413,7 +413,7 @@ namespace MilaZo
     [TypeLibType((System.Int16)(2))]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("3D41BFA2-06B5-478D-825C-4902CA39412C")]
-    [ComSourceInterfaces("MilaZo._IPECalculatorEvents\0\0")]
+    [ComSourceInterfaces("Interop.MilaZo._IPECalculatorEvents\0\0")]
     [ComImport()]
     public class PECalculatorClass : PECalculator, IPECalculator, _IPECalculatorEvents_Event
     {
@@ -448,6 +448,8 @@ namespace MilaZo
         [DispId(5)]
         [return: MarshalAs(UnmanagedType.Struct)]
         public extern virtual object CountWithParams([In()] [MarshalAs(UnmanagedType.Struct)] object arrParamsValues);
+
+        public virtual extern event _IPECalculatorEvents_OnParametersNeededEventHandler OnParametersNeeded;
     }
     
     /// <summary>
@@ -456,10 +458,13 @@ namespace MilaZo
     [TypeLibType((System.Int16)(34))]
     [ClassInterface(ClassInterfaceType.None)]
     [Guid("AD8B4F89-0314-4C3A-853E-E49B739F1027")]
-    [ComSourceInterfaces("MilaZo._IPropertyEditorEvents\0\0")]
+    [ComSourceInterfaces("Interop.MilaZo._IPropertyEditorEvents\0\0")]
     [ComImport()]
     public class PropertyEditorClass : PropertyEditor, IPropertyEditor, _IPropertyEditorEvents_Event
     {
+        [DispId(-510)] public extern virtual uint FillColor { get; set; }
+        [DispId(-511)] public extern virtual int FillStyle { get; set; }
+
         /// <summary>
         /// DispId -512 is the standard COM Font property slot. The let_ prefix with SpecialName
         /// makes this a by-value property put taking an IFontDisp. TypeLibFunc 12 marks the
@@ -469,6 +474,16 @@ namespace MilaZo
         [DispId(-512)]
         [TypeLibFunc((System.Int16)(12))]
         public extern virtual void let_Font([In()] [MarshalAs(UnmanagedType.Interface)] [ComAliasName("stdole.IFontDisp")] stdole.IFontDisp ppFont);
+
+        [DispId(-512)] public extern virtual stdole.IFontDisp Font { get; set; }
+        [DispId(-513)] public extern virtual uint ForeColor { get; set; }
+        [DispId(-514)] public extern virtual bool Enabled { get; set; }
+        [DispId(-515)] public extern virtual long HWND { get; }
+        [DispId(-516)] public extern virtual bool TabStop { get; set; }
+        [DispId(-520)] public extern virtual short Appearance { get; set; }
+        [DispId(-524)] public extern virtual bool Valid { get; set; }
+        [DispId(1)] public extern virtual EPropViewType ViewType { get; set; }
+        [DispId(2)] public extern virtual PEParameters Parameters { get; }
         
         /// <summary>
         /// Same signature as the context's CreateParameter, but this one is called on the editor
@@ -476,8 +491,11 @@ namespace MilaZo
         /// </summary>
         [DispId(3)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        public extern virtual PEParameter CreateParameter([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption, [In()] [MarshalAs(UnmanagedType.BStr)] string Value, [In()] [ComAliasName("MilaZo.PEParamType")] PEParamType ParamType, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefaultCategory, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatParamOrder, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatOrder);
+        public extern virtual PEParameter CreateParameter([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption, [In()] [MarshalAs(UnmanagedType.BStr)] string Value, [In()] [ComAliasName("Interop.MilaZo.PEParamType")] PEParamType ParamType, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefaultCategory, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatParamOrder, [In()] [Optional()] [MarshalAs(UnmanagedType.Struct)] object DefCatOrder);
         
+        [DispId(4)] public extern virtual PEParameter SelectedParameter { get; set; }
+        [DispId(5)] public extern virtual bool ShowCaptions { get; set; }
+
         /// <summary>
         /// Both the formula and the result cross as BSTRs, so any number in the result comes back
         /// as text. Parsing it is left to the caller.
@@ -514,6 +532,9 @@ namespace MilaZo
         /// </summary>
         [DispId(12)]
         public extern virtual void SetCategoriesOrder([In()] [MarshalAs(UnmanagedType.Struct)] object ArrayOfString);
+
+        [DispId(13)] public extern virtual string CurrentCategory { get; }
+        [DispId(14)] public extern virtual bool ReadOnly { get; set; }
         
         /// <summary>
         /// Unlike CreateParameter, every argument here is required. Value, Categories and Variants
@@ -521,7 +542,7 @@ namespace MilaZo
         /// </summary>
         [DispId(15)]
         [return: MarshalAs(UnmanagedType.Interface)]
-        public extern virtual PEParameter AddParameter([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption, [In()] [MarshalAs(UnmanagedType.Struct)] object Value, [In()] [MarshalAs(UnmanagedType.BStr)] string Comment, [In()] [ComAliasName("MilaZo.PEParamType")] PEParamType ParamType, [In()] bool ReadOnly, [In()] [MarshalAs(UnmanagedType.Struct)] object Categories, [In()] [MarshalAs(UnmanagedType.Struct)] object Variants);
+        public extern virtual PEParameter AddParameter([In()] [MarshalAs(UnmanagedType.BStr)] string Name, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption, [In()] [MarshalAs(UnmanagedType.Struct)] object Value, [In()] [MarshalAs(UnmanagedType.BStr)] string Comment, [In()] [ComAliasName("Interop.MilaZo.PEParamType")] PEParamType ParamType, [In()] bool ReadOnly, [In()] [MarshalAs(UnmanagedType.Struct)] object Categories, [In()] [MarshalAs(UnmanagedType.Struct)] object Variants);
         
         /// <summary>
         /// Returns the measurement as a COM interface, which can then take units through
@@ -530,6 +551,17 @@ namespace MilaZo
         [DispId(16)]
         [return: MarshalAs(UnmanagedType.Interface)]
         public extern virtual PEMeasurement AddMeasurement([In()] [MarshalAs(UnmanagedType.BStr)] string SysName, [In()] [MarshalAs(UnmanagedType.BStr)] string Caption);
+
+        public virtual extern event _IPropertyEditorEvents_OnParamModifiedEventHandler OnParamModified;
+        public virtual extern event _IPropertyEditorEvents_OnSpecialEditEventHandler OnSpecialEdit;
+        public virtual extern event _IPropertyEditorEvents_OnParameterSelchangedEventHandler OnParameterSelchanged;
+        public virtual extern event _IPropertyEditorEvents_OnParameterIconClickEventHandler OnParameterIconClick;
+        public virtual extern event _IPropertyEditorEvents_OnHyperlinkOpenEventHandler OnHyperlinkOpen;
+        public virtual extern event _IPropertyEditorEvents_OnHyperlinkEditEventHandler OnHyperlinkEdit;
+        public virtual extern event _IPropertyEditorEvents_OnGetParamVariantsEventHandler OnGetParamVariants;
+        public virtual extern event _IPropertyEditorEvents_OnGetParamDetailsEventHandler OnGetParamDetails;
+        public virtual extern event _IPropertyEditorEvents_OnParametersNeededEventHandler OnParametersNeeded;
+        public virtual extern event _IPropertyEditorEvents_OnHierarchicalListDataCollectEventHandler OnHierarchicalListDataCollect;
     }
 }
 #pragma warning restore 1591

@@ -1,4 +1,4 @@
-namespace MilaZo {
+namespace Interop.MilaZo {
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     

@@ -1,4 +1,4 @@
-namespace MilaZo {
+namespace Interop.MilaZo {
     
     
     internal sealed partial class _IPropertyEditorEvents_EventProvider : _IPropertyEditorEvents_Event, System.IDisposable {
@@ -38,7 +38,7 @@ namespace MilaZo {
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
-        public void add_OnParamModified(_IPropertyEditorEvents_OnParamModifiedEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnParamModifiedEventHandler OnParamModified { add {
             // Locking on this serializes every add and remove on this provider, including the lazy
             // Init and the release on the last removal, so they never interleave.
             lock (this) {
@@ -54,14 +54,14 @@ namespace MilaZo {
                 // identifies this one registration and is the only way to Unadvise it later.
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnParamModifiedDelegate = eventHandler;
+                aEventSinkHelper.m_OnParamModifiedDelegate = value;
                 // The helper is recorded only after Advise has returned a cookie. If Advise
                 // throws, the list gains no entry without a registration.
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnParamModified(_IPropertyEditorEvents_OnParamModifiedEventHandler eventHandler) {
+        remove {
             lock (this) {
                 // This is null before the first add and after the last removal. Removing a handler
                 // in that state, or removing one that was never added, does nothing.
@@ -79,7 +79,7 @@ namespace MilaZo {
                             // for other events have this field null and are skipped, so removing a
                             // handler never detaches a different event's registration.
                             if (((aEventSinkHelper.m_OnParamModifiedDelegate != null) 
-                                        && aEventSinkHelper.m_OnParamModifiedDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnParamModifiedDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 // The cookie returned by Advise for this helper is passed back
                                 // here. After this call the control stops calling this sink.
@@ -103,13 +103,13 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
         /// <summary>
         /// Same pattern as OnParamModified: the list and the connection point are shared with every
         /// other event of this interface.
         /// </summary>
-        public void add_OnSpecialEdit(_IPropertyEditorEvents_OnSpecialEditEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnSpecialEditEventHandler OnSpecialEdit { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -118,7 +118,7 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnSpecialEditDelegate = eventHandler;
+                aEventSinkHelper.m_OnSpecialEditDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
@@ -127,7 +127,7 @@ namespace MilaZo {
         /// This removes at most one registration, the first one whose special-edit handler equals
         /// the one given.
         /// </summary>
-        public void remove_OnSpecialEdit(_IPropertyEditorEvents_OnSpecialEditEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -136,7 +136,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnSpecialEditDelegate != null) 
-                                        && aEventSinkHelper.m_OnSpecialEditDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnSpecialEditDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -150,9 +150,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnParameterSelchanged(_IPropertyEditorEvents_OnParameterSelchangedEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnParameterSelchangedEventHandler OnParameterSelchanged { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -161,12 +161,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnParameterSelchangedDelegate = eventHandler;
+                aEventSinkHelper.m_OnParameterSelchangedDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnParameterSelchanged(_IPropertyEditorEvents_OnParameterSelchangedEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -175,7 +175,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnParameterSelchangedDelegate != null) 
-                                        && aEventSinkHelper.m_OnParameterSelchangedDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnParameterSelchangedDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -189,9 +189,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnParameterIconClick(_IPropertyEditorEvents_OnParameterIconClickEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnParameterIconClickEventHandler OnParameterIconClick { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -200,12 +200,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnParameterIconClickDelegate = eventHandler;
+                aEventSinkHelper.m_OnParameterIconClickDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnParameterIconClick(_IPropertyEditorEvents_OnParameterIconClickEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -214,7 +214,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnParameterIconClickDelegate != null) 
-                                        && aEventSinkHelper.m_OnParameterIconClickDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnParameterIconClickDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -228,9 +228,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnHyperlinkOpen(_IPropertyEditorEvents_OnHyperlinkOpenEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnHyperlinkOpenEventHandler OnHyperlinkOpen { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -239,12 +239,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnHyperlinkOpenDelegate = eventHandler;
+                aEventSinkHelper.m_OnHyperlinkOpenDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnHyperlinkOpen(_IPropertyEditorEvents_OnHyperlinkOpenEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -253,7 +253,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnHyperlinkOpenDelegate != null) 
-                                        && aEventSinkHelper.m_OnHyperlinkOpenDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnHyperlinkOpenDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -267,9 +267,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnHyperlinkEdit(_IPropertyEditorEvents_OnHyperlinkEditEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnHyperlinkEditEventHandler OnHyperlinkEdit { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -278,12 +278,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnHyperlinkEditDelegate = eventHandler;
+                aEventSinkHelper.m_OnHyperlinkEditDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnHyperlinkEdit(_IPropertyEditorEvents_OnHyperlinkEditEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -292,7 +292,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnHyperlinkEditDelegate != null) 
-                                        && aEventSinkHelper.m_OnHyperlinkEditDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnHyperlinkEditDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -306,9 +306,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnGetParamVariants(_IPropertyEditorEvents_OnGetParamVariantsEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnGetParamVariantsEventHandler OnGetParamVariants { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -317,12 +317,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnGetParamVariantsDelegate = eventHandler;
+                aEventSinkHelper.m_OnGetParamVariantsDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnGetParamVariants(_IPropertyEditorEvents_OnGetParamVariantsEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -331,7 +331,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnGetParamVariantsDelegate != null) 
-                                        && aEventSinkHelper.m_OnGetParamVariantsDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnGetParamVariantsDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -345,9 +345,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnGetParamDetails(_IPropertyEditorEvents_OnGetParamDetailsEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnGetParamDetailsEventHandler OnGetParamDetails { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -356,12 +356,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnGetParamDetailsDelegate = eventHandler;
+                aEventSinkHelper.m_OnGetParamDetailsDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnGetParamDetails(_IPropertyEditorEvents_OnGetParamDetailsEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -370,7 +370,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnGetParamDetailsDelegate != null) 
-                                        && aEventSinkHelper.m_OnGetParamDetailsDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnGetParamDetailsDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -384,13 +384,13 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
         /// <summary>
         /// This is the editor's own OnParametersNeeded. Subscribing here does not subscribe the
         /// calculator's event of the same name, which lives on a separate provider and connection.
         /// </summary>
-        public void add_OnParametersNeeded(_IPropertyEditorEvents_OnParametersNeededEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnParametersNeededEventHandler OnParametersNeeded { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -399,12 +399,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnParametersNeededDelegate = eventHandler;
+                aEventSinkHelper.m_OnParametersNeededDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnParametersNeeded(_IPropertyEditorEvents_OnParametersNeededEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -413,7 +413,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnParametersNeededDelegate != null) 
-                                        && aEventSinkHelper.m_OnParametersNeededDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnParametersNeededDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -427,9 +427,9 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
-        public void add_OnHierarchicalListDataCollect(_IPropertyEditorEvents_OnHierarchicalListDataCollectEventHandler eventHandler) {
+        public event _IPropertyEditorEvents_OnHierarchicalListDataCollectEventHandler OnHierarchicalListDataCollect { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -438,12 +438,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate = eventHandler;
+                aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnHierarchicalListDataCollect(_IPropertyEditorEvents_OnHierarchicalListDataCollectEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -452,7 +452,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPropertyEditorEvents_SinkHelper aEventSinkHelper = ((_IPropertyEditorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate != null) 
-                                        && aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnHierarchicalListDataCollectDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 if ((cnt <= 1)) {
@@ -466,7 +466,7 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
         /// <summary>
         /// This only stores the container, so no connection exists until the first add. The cast
@@ -477,11 +477,17 @@ namespace MilaZo {
         }
         
         /// <summary>
-        /// This calls Finalize directly for teardown. SuppressFinalize then keeps the runtime from
-        /// finalizing the object again afterwards.
+        /// This unadvises every sink still registered and releases the connection point.
         /// </summary>
         public void Dispose() {
-            Finalize();
+            lock (this) {
+                if ((m_ConnectionPoint != null)) {
+                    foreach (_IPropertyEditorEvents_SinkHelper aEventSinkHelper in m_aEventSinkHelpers) m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
             System.GC.SuppressFinalize(this);
         }
     }
@@ -513,7 +519,7 @@ namespace MilaZo {
         /// <summary>
         /// Each call advises a new sink, even for a handler already subscribed.
         /// </summary>
-        public void add_OnParametersNeeded(_IPECalculatorEvents_OnParametersNeededEventHandler eventHandler) {
+        public event _IPECalculatorEvents_OnParametersNeededEventHandler OnParametersNeeded { add {
             lock (this) {
                 if ((m_ConnectionPoint == null)) {
                     Init();
@@ -522,12 +528,12 @@ namespace MilaZo {
                 int cookie = 0;
                 m_ConnectionPoint.Advise(aEventSinkHelper, out cookie);
                 aEventSinkHelper.m_dwCookie = cookie;
-                aEventSinkHelper.m_OnParametersNeededDelegate = eventHandler;
+                aEventSinkHelper.m_OnParametersNeededDelegate = value;
                 m_aEventSinkHelpers.Add(aEventSinkHelper);
             }
         }
         
-        public void remove_OnParametersNeeded(_IPECalculatorEvents_OnParametersNeededEventHandler eventHandler) {
+        remove {
             lock (this) {
                 if ((m_aEventSinkHelpers != null)) {
                     int cnt = m_aEventSinkHelpers.Count;
@@ -536,7 +542,7 @@ namespace MilaZo {
                         for (; (index < cnt); index = (index + 1)) {
                             _IPECalculatorEvents_SinkHelper aEventSinkHelper = ((_IPECalculatorEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                             if (((aEventSinkHelper.m_OnParametersNeededDelegate != null) 
-                                        && aEventSinkHelper.m_OnParametersNeededDelegate.Equals(eventHandler))) {
+                                        && aEventSinkHelper.m_OnParametersNeededDelegate.Equals(value))) {
                                 m_aEventSinkHelpers.RemoveAt(index);
                                 m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                                 // Same teardown as the editor provider. cnt is the count before
@@ -553,7 +559,7 @@ namespace MilaZo {
                     }
                 }
             }
-        }
+        } }
         
         /// <summary>
         /// This only stores the container. The cast throws InvalidCastException when obj does not
@@ -564,11 +570,17 @@ namespace MilaZo {
         }
         
         /// <summary>
-        /// This performs teardown through Finalize and then suppresses finalization, so the runtime
-        /// does not repeat it.
+        /// This unadvises every sink still registered and releases the connection point.
         /// </summary>
         public void Dispose() {
-            Finalize();
+            lock (this) {
+                if ((m_ConnectionPoint != null)) {
+                    foreach (_IPECalculatorEvents_SinkHelper aEventSinkHelper in m_aEventSinkHelpers) m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
             System.GC.SuppressFinalize(this);
         }
     }

@@ -17,13 +17,11 @@ namespace NAlgorithms
 				if(!visited.Contains(v))
 				{
 					visited.Add(v);
-					// Each vertex is reported once, paired with the vertex it was first reached
-					// from, but recursion continues even through already visited vertices, so
-					// cyclic input never terminates.
+					// Each vertex is reported once, paired with the vertex it was first reached from.
 					yield return Tuple.Create(v,vertex);
+					foreach(var w in descendants(v,incomingEdges,visited))
+						yield return w;
 				}
-				foreach(var w in descendants(v,incomingEdges,visited))
-					yield return w;
 			}
 		}
 		/// <summary>
@@ -48,15 +46,12 @@ namespace NAlgorithms
 			foreach(var v in vertices)
 			{
 				// Successors are emitted before the vertex itself, so every vertex follows
-				// everything reachable from it; revisiting is only skipped at emission, so a cycle
-				// recurses without end.
+				// everything reachable from it; a visited vertex is not entered again.
+				if(!visited.Add(v))
+					continue;
 				foreach(var w in orderedVertices(outgoingEdges(v),outgoingEdges,visited))
 					yield return w;
-				if(!visited.Contains(v))
-				{
-					visited.Add(v);
-					yield return v;
-				}
+				yield return v;
 			}
 		}
 
@@ -295,20 +290,19 @@ namespace NAlgorithms
 		{
 			var retval = new List<T>();
 			foreach(var kvp in graph)
-				removeCycles(kvp.Key,kvp.Value,graph,new HashSet<T>(),retval);
+				removeCycles(kvp.Key,kvp.Value,graph,new HashSet<T>(),new HashSet<T>(),retval);
 			return retval;
 		}
 		// Visited is necessary to catch backward loops, which would not be deleted from Node to Node's adjacency list ("adjacencies").
-		static private void removeCycles<T>(T anchor, IList<T> edges, Dictionary<T,IList<T>> graph, HashSet<T> visited, List<T> removedEdges)
+		// path holds the vertices on the current walk: an edge back into it closes a cycle.
+		static private void removeCycles<T>(T anchor, IList<T> edges, Dictionary<T,IList<T>> graph, HashSet<T> visited, HashSet<T> path, List<T> removedEdges)
 		{
 			var i=0;
 			while(i!=edges.Count)
 			{
 				var to = edges[i];
-				// visited is shared across the whole walk from one anchor, so a second edge into
-				// any vertex is removed too, not only edges closing a cycle.
 				var firstTime = visited.Add(to);
-				if(to.Equals(anchor) || !firstTime)
+				if(to.Equals(anchor) || path.Contains(to))
 				{
 					// The removed edge is recorded only by its target vertex, not its source.
 					removedEdges.Add(edges[i]);
@@ -316,8 +310,12 @@ namespace NAlgorithms
 				}
 				else
 				{
-					if(graph.ContainsKey(to))
-						removeCycles(anchor,graph[to],graph,visited,removedEdges);
+					if(firstTime && graph.ContainsKey(to))
+					{
+						path.Add(to);
+						removeCycles(anchor,graph[to],graph,visited,path,removedEdges);
+						path.Remove(to);
+					}
 					++i;
 				}
 			}

@@ -202,7 +202,7 @@ namespace CymeVia
                     return true;
             }
 
-            foreach(var vmType in discoveredViewModelTypes)
+            foreach(var vmType in discoveredViewModelTypes.ToArray())
             {
                 if(!createdViewModels.ContainsKey(vmType))
                 {

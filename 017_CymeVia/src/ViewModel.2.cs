@@ -250,7 +250,7 @@ namespace CymeVia
         /// </summary>
         protected void   LIST<TRow, TColumn, T>(Func<TRow, TColumn, optref<ReferenceInfo<T>>> getList) { conf.List(wrap((object r, object c) => getList((TRow)r, (TColumn)c).FromValue(ri => optref.to_optref(new ReferenceInfo { List = ri.List != null ? ((IEnumerable)ri.List).Cast<object>() : null, DisplayProperty = ri.DisplayProperty, ValueProperty = ri.ValueProperty }), optref<ReferenceInfo>.none))); }
 
-        protected void   LOCATE<T>(Action<T> locate) { conf.Locate(wrap((object pos) => locate((T)pos))); }
+        protected void   LOCATE<T>(Action<T> locate) { conf.Locate(wrap((object pos) => locate(pos == null ? default(T) : (T)pos))); }
         protected void   LOCATE_CONTEXT<T>(Action<T> locate) { conf.LocateContext(wrap((object pos) => locate((T)pos))); }
 
         protected void   LOCATE<T1, T2>(Action<T1, T2> locate) { conf.Locate(wrap((object pos1, object pos2) => locate((T1)pos1, (T2)pos2))); }

@@ -5,6 +5,7 @@ namespace CymeVia
     /// </summary>
     public enum eViewMode
     {
+        Undefined,
         /// <summary>
         /// Items appear as full-sized icons with labels below.
         /// </summary>

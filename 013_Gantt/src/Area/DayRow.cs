@@ -3,7 +3,6 @@ namespace Gantt.Area
     using System;
     using System.Collections.Generic;
     using FLib;
-    using Functions = FLib.Functions;
     using NExtensions;
     using Dependency;
 

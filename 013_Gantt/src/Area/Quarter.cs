@@ -4,7 +4,6 @@ namespace Gantt.Area
     using System.Drawing;
     using System.Linq;
     using FLib;
-    using Functions = FLib.Functions;
     using NExtensions;
 
     class Quarter : Cell

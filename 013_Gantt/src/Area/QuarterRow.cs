@@ -2,7 +2,6 @@ namespace Gantt.Area
 {
     using System.Collections.Generic;
     using FLib;
-    using Functions = FLib.Functions;
     using NExtensions;
     using Dependency;
 

@@ -3,7 +3,6 @@ namespace Gantt.Area
     using System.Collections.Generic;
     using System.Linq;
     using FLib;
-    using Functions = FLib.Functions;
     using Dependency;
     using System.Collections;
 

@@ -3,7 +3,6 @@ namespace Gantt.Area
     using System;
     using System.Collections.Generic;
     using FLib;
-    using Functions = FLib.Functions;
 
     /// <summary>
     /// Base for one header row. Only rows that override the mapping convert between dates and x

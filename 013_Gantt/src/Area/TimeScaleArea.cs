@@ -8,7 +8,6 @@ namespace Gantt.Area
     using FLib;
     using NExtensions;
     using Dependency;
-    using Functions = FLib.Functions;
 
     /// <summary>
     /// Lays out the header rows, converts between dates and x positions, and handles painting and

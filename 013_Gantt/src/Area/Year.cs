@@ -3,7 +3,6 @@ namespace Gantt.Area
     using System;
     using System.Drawing;
     using FLib;
-    using Functions = FLib.Functions;
     using Dependency;
 
     class Year : Cell

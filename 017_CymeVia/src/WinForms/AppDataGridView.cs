@@ -12,7 +12,6 @@ using FLib;
 using System.Linq;
 using NLog;
 using NAlgorithms;
-using Dependency.Internal;
 using System.Drawing;
 using System.Drawing.Design;
 using System.Reflection;
@@ -503,7 +502,7 @@ namespace CymeVia.WinForms
                 Control.Core.Columns.Cast<DataGridViewColumn>().Select(column => new DesignTimeItem { Name = column.Name, Text = column.HeaderText, ReadOnly = column.ReadOnly }).Iter(addColumn);
                 // Grid columns and data columns are paired by position. Zip stops at the shorter
                 // list, so any extra grid columns are left without a holder.
-                Control.Core.Columns.Cast<DataGridViewColumn>().Zip(getColumns(), (col1, col2) => TupleExtensions.Tuple(col1, col2)).Iter(col => col.Item1.Tag = new ColumnHolder(Control, col.Item2, col.Item1));
+                Control.Core.Columns.Cast<DataGridViewColumn>().Zip(getColumns(), (col1, col2) => NExtensions.TupleExtensions.Tuple(col1, col2)).Iter(col => col.Item1.Tag = new ColumnHolder(Control, col.Item2, col.Item1));
             }
 
             public override void Hidden(Func<object, bool> hidden)
@@ -584,7 +583,7 @@ namespace CymeVia.WinForms
                 Control.locate2 = locate;
             }
 
-            public override void SortOrder(Func<DependencyCollections.SortOrder<object>> getSortOrder)
+            public override void SortOrder(Func<CymeVia.SortOrder<object>> getSortOrder)
             {
                 // The extra argument only names this binding.
                 Control.sortOrder = new Visible(new Update(() =>

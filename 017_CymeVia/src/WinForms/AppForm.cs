@@ -1,6 +1,4 @@
-using CoSql.Library;
 using Dependency;
-using Dependency.Collections;
 using FLib;
 using NAlgorithms;
 using System;
@@ -350,17 +348,15 @@ namespace CymeVia.WinForms {
       }
     }
 
-    protected override void OnClosed(EventArgs e1) {
-      base.OnClosed(e1);
-      var e = (FormClosedEventArgs)e1;
+    protected override void OnFormClosed(FormClosedEventArgs e) {
+      base.OnFormClosed(e);
       if(mFormClosed != null) {
         mFormClosed();
       }
     }
 
-    protected override void OnClosing(CancelEventArgs e1) {
-      base.OnClosing(e1);
-      var e = (FormClosingEventArgs)e1;
+    protected override void OnFormClosing(FormClosingEventArgs e) {
+      base.OnFormClosing(e);
       // Only user closes are intercepted, and every other close reason proceeds. None cancels and
       // leaves the form shown, Hide cancels and hides, and Close lets it close.
       if(e.CloseReason == CloseReason.UserClosing) {

@@ -261,7 +261,7 @@ namespace CymeVia.WinForms
 				// Design-time headers are paired with model columns by position, only as far as
 				// the shorter list goes; extra columns on either side are left as they are.
 				int iterationsCount = Math.Min(iterator1.Count(), iterator2.Count());
-				iterator1.Take(iterationsCount).Zip(iterator2.Take(iterationsCount), (col1, col2) => TupleExtensions.Tuple(col1, col2)).Iter(col =>
+				iterator1.Take(iterationsCount).Zip(iterator2.Take(iterationsCount), (col1, col2) => NExtensions.TupleExtensions.Tuple(col1, col2)).Iter(col =>
 					{
 						// Each paired header takes the model column's string form as its Name, the
 						// key updateColumns matches on, so it is kept rather than replaced.

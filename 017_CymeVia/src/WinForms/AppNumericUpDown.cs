@@ -50,15 +50,16 @@ namespace CymeVia.WinForms {
 		private void updateValue(Func<decimal> getValue) {
 			// Clamps into [Minimum, Maximum] because assigning an out-of-range Value to
 			// NumericUpDown throws; with range 0..100, 150 becomes 100 and -5 becomes 0.
-			Core.Value = Math.Max( Core.Minimum, Math.Min( getValue(), Core.Maximum ) );
+			var value = getValue();
+			update(() => Core.Value = Math.Max( Core.Minimum, Math.Min( value, Core.Maximum ) ));
 		}
 
 		/// <summary>
-		/// Fires on every change to Core.Value, including ones made by updateValue, so a bound
-		/// setter also sees values pushed in from the model.
+		/// Fires on user changes only; values pushed in from the model go through update, which
+		/// turns events off, so they are not echoed back.
 		/// </summary>
 		private void valueChanged(object sender, EventArgs e) {
-			if ( mSetValue != null ) {
+			if ( mSetValue != null && events_enabled ) {
 				mSetValue( Core.Value );
 			}
 		}

@@ -1,5 +1,4 @@
 using Dependency;
-using Dependency.Internal;
 using FLib;
 using System;
 using System.Collections.Generic;
@@ -168,7 +167,7 @@ namespace CymeVia.WinForms
         {
             // Reading the categories Visible here makes this rebuild run again whenever the
             // category list changes.
-            categories.OnGetDependency();
+            categories.OnGet();
             // A property returned for several categories is kept once, with every category it
             // belongs to, in first-seen order.
             var holders = new Dictionary<object, List<CategoryHolder>>();

@@ -8,7 +8,6 @@ using System.ComponentModel;
 
 namespace CymeVia.WinForms
 {
-    using v = CoSql.Runtime.Variant;
 
     /// <summary>
     /// Text box bound to model text, password char, colour and read-only state; user edits go back

@@ -9,7 +9,6 @@ using System.Reflection;
 
 namespace CymeVia.WinForms
 {
-    using v = CoSql.Runtime.Variant;
 
 	/// <summary>
 	/// Toolbar toggle bound to a model value; clicks run the configured action instead of toggling

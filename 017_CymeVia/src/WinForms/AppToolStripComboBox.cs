@@ -9,7 +9,6 @@ using FLib;
 
 namespace CymeVia.WinForms
 {
-    using v = CoSql.Runtime.Variant;
 
 	/// <summary>
 	/// Toolbar drop-down whose list and selection logic sit in ComboBoxCore; this class adds

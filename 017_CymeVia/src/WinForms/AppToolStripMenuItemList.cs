@@ -1,5 +1,4 @@
 using DependencyCollections;
-using CymeVia.Extensions;
 using NExtensions;
 using System;
 using System.Collections.Generic;

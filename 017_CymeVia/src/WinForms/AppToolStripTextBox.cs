@@ -1,4 +1,3 @@
-using CymeVia.Extensions;
 using NExtensions;
 using System;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Dependency;
-using Dependency.Internal;
 using DependencyCollections;
 using FLib;
 using NExtensions;
