@@ -1,9 +1,6 @@
 using SyleVik;
 using FLib;
 using LightweightDataAccess;
-using NData.Filters;
-using NData.Filters.Values;
-using NDataFilters;
 using NExtensions;
 using System;
 using System.Collections.Generic;

@@ -4,10 +4,7 @@ using System.Text;
 using System.Data;
 using System.Resources;
 using FLib;
-using NUtil;
 
-using CADLibrary;
-using Nomenclature;
 using LightweightDataAccess;
 
 
@@ -86,7 +83,7 @@ namespace CADLibKernel
 				string name = mFileName;
 
 				if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-					name = new StringBuilder(name).Apply(sb => Path.GetInvalidFileNameChars().ForEach(c => sb.Replace(c, '_'))).ToString();
+					Array.ForEach(Path.GetInvalidFileNameChars(), c => name = name.Replace(c, '_'));
 
 				return name;
 			}

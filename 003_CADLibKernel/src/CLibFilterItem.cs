@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using NUtil;
 using NExtensions;
 using LightweightDataAccess;
 using FLib;

@@ -73,6 +73,8 @@ namespace CADLibKernel
 			modifiedDate	= sour.modifiedDate;
 		}
 
+		public CLibObjectInfo(System.Data.IDataRecord reader) : this(reader, 0) { }
+
 		/// <summary>
 		/// Expects column 0 to be the object id, then the columns read by ReloadData in order.
 		/// </summary>

@@ -115,7 +115,7 @@ namespace CADLibKernel
 
             double dVersion;
             return double.TryParse(strV, System.Globalization.NumberStyles.Float, cultureInfo, out dVersion)
-                        ? (int)(dVersion * 100)
+                        ? (int)Math.Round(dVersion * 100)
                         : 0;
         }
 

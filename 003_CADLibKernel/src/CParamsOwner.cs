@@ -5,8 +5,6 @@ using System.Xml.Serialization;
 using System.Xml.Linq;
 using System.Globalization;
 using ModelStudio.Graphics3D;
-using ModelStudio.Graphics3D.Meshes;
-using ModelStudio.Graphics3D.Graphs;
 
 namespace CADLibKernel
 {

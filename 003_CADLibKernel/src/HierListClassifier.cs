@@ -58,7 +58,7 @@ namespace CADLibKernel
 		public override void UpdateFilter(CADLibraryBase lib)
 		{
 			const string tableAlias = "hlc000";
-			var paramTable = lib.GetParamValuesTable(bIsFileData: false, paramDefId: idParamDef);
+			var paramTable = lib.GetParamValuesTable(false, idParamDef);
 			var paramColumn = paramTable.MakeTableDataColumnName(paramTable.ColumnName);
 			var maskValue = lib.GetObjectParameterValue(idObjectHList, maskParamName);
 

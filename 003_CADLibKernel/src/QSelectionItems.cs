@@ -3,12 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data;
 using System.Data.Common;
-using System.Windows;
-using System.Windows.Controls;
 using System.Data.SqlClient;
-using Npgsql;
-using System.Windows.Controls.Primitives;
-using NAlgorithms.Algorithms;
 
 namespace CADLibKernel
 {

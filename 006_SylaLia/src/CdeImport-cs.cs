@@ -3,20 +3,13 @@ namespace SylaLia
     using System;
     using System.Collections.Generic;
     using System.Transactions;
-    using CoSql.StandardLibrary;
     using CoSql.Runtime;
-    using CoSql.Runtime.StandardLibrary;
-    using CoSql.Runtime.Npgsql;
-    using CoSql.Common.Runtime;
-    using CoSql.Common.StandardLibrary;
     using FLib;
     using NData;
     using NExtensions;
     using NLog;
     using NBuild;
     using NAlgorithms;
-    using XmlWrap;
-    using SQLVariable = CoSql.StandardLibrary.Variable;
     public partial class CdeImport
     {
         public partial class SCHEMA__cdeimport

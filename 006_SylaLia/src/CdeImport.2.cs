@@ -5,7 +5,6 @@ using SyleVik;
 using NBuild;
 using NLog;
 using NLog.Targets;
-using SylaLia.ObjectModel;
 using System.Collections.Generic;
 using SylaLia.IO;
 namespace SylaLia
@@ -216,13 +215,13 @@ MemoryTable.FormatDumpTableCell(StringConvertor.to_string(table_ref)) ;
                 public  ROW__cde_column_info(CdeImport  __topLevel__)
                 { 
                     oper.Assign(ref  ordinal  ,  (long)  oper.access<int>( 0 ))  ; 
-                    oper.Assign(ref  table_name  ,  oper.access<string>( null ))  ; 
-                    oper.Assign(ref  column_name  ,  oper.access<string>( null ))  ; 
+                    oper.Assign(ref  table_name  ,  oper.access<string>( (string)null ))  ; 
+                    oper.Assign(ref  column_name  ,  oper.access<string>( (string)null ))  ; 
                     oper.Assign(ref  type_code  ,  (long)  oper.access<int>( 0 ))  ; 
                     // The lambda captures this row, so setting type_code after construction still
                     // changes which type is found.
                     type_ref = VarInit.CreateLazy<CdeImport.SCHEMA__cdeimport.ROW__cde_column_type>((() => __topLevel__.cdeimport.find_cde_column_type(oper.access<int>(type_code))));;
-                    oper.Assign<ROW__cde_table_info>(ref  table_ref  ,  oper.access<ROW__cde_table_info>( null )); 
+                    oper.Assign<ROW__cde_table_info>(ref  table_ref  ,  oper.access<ROW__cde_table_info>( (ROW__cde_table_info)null )); 
                 }
 
                 }
@@ -348,9 +347,9 @@ MemoryTable.FormatDumpTableCell(StringConvertor.to_string(cde_table_ref)) ;
                 /// </summary>
                 public  ROW__read_column_info(CdeImport  __topLevel__)
                 { 
-                    oper.Assign(ref  table_name  ,  oper.access<string>( null ))  ; 
-                    oper.Assign(ref  column_name  ,  oper.access<string>( null ))  ; 
-                    oper.Assign<ROW__cde_table_info>(ref  cde_table_ref  ,  oper.access<ROW__cde_table_info>( null )); 
+                    oper.Assign(ref  table_name  ,  oper.access<string>( (string)null ))  ; 
+                    oper.Assign(ref  column_name  ,  oper.access<string>( (string)null ))  ; 
+                    oper.Assign<ROW__cde_table_info>(ref  cde_table_ref  ,  oper.access<ROW__cde_table_info>( (ROW__cde_table_info)null )); 
                 }
 
                 }

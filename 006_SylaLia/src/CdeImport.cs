@@ -6,8 +6,6 @@ using NData;
 using NAlgorithms;
 using NBuild;
 using CoSql.Runtime;
-using CoSql.Schema;
-using CoSql.Runtime.Schema;
 using System.Collections.Generic;
 
 

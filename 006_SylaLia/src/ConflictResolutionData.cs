@@ -24,6 +24,12 @@ namespace SylaLia
                 Caption = strName.Equals(strCaption1) && !string.IsNullOrWhiteSpace(strCaption2) ? strCaption2 : strCaption1;
             }
 
+            /// <summary> The second caption is the one the other side gives the same parameter. </summary>
+            public Parameter(string strName, string strCaption1, ConflictParameterList other)
+                : this(strName, strCaption1, other.Parameter(strName).Select(p => p.Caption, null))
+            {
+            }
+
             public override string ToString()
             {
                 return "{0} :: {1} -> {2}".With(Name, SourceValue, DestinationValue);

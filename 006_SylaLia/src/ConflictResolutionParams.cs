@@ -26,7 +26,10 @@ namespace SylaLia
 		/// </summary>
 		AddReplace,          // keep unique entries from incoming, overwrite duplicate entries
 		Copy,                // generate a unique name and copy the object to that name
-		Discard              // do not import the object
+		Discard,             // do not import the object
+		Delete,              // delete the target object's subobjects
+		Replace = Overwrite,
+		Update = Overwrite
 	}
 
 	/// <summary> Parameter conflict resolution options. </summary>
@@ -41,7 +44,9 @@ namespace SylaLia
 		/// <summary>
 		/// Skips the whole template, not just the conflicting parameters.
 		/// </summary>
-		Discard              // skip import of this template
+		Discard,             // skip import of this template
+		ReplaceRequired = ReplaceAll,
+		ImportizeParameters = AddReplace
 	}
 
 	/// <summary> Merge actions. </summary>

@@ -17,6 +17,9 @@ using CoSql;
 
 namespace SylaLia
 {
+    /// <summary> Kind of owner of a logged import change. </summary>
+    public enum DID { Object, File }
+
     /// <summary>
     /// Этот класс инкапсулирует название таблиц и их взаимосвязей для сведения их в CDE-архив.
     /// </summary>
@@ -25,12 +28,24 @@ namespace SylaLia
         private readonly List<string> exchangeInfo;
         private readonly XElement mxExchange;
         private readonly Str scriptsDir;
+        private readonly DbConnectParameters dbcp;
+        public readonly ImportLogChange LogChange;
+
+        public delegate void ImportLogChange(ImportLogChange change, DID idStuffOwner, int idStuff);
 
         public DataExchange(Str scriptsDir, List<string> exchangeInfo)
         {
             this.scriptsDir = scriptsDir;
             this.exchangeInfo = exchangeInfo;
             mxExchange = MakeMergedExchange(scriptsDir, exchangeInfo);
+        }
+
+        /// <summary> Uses the Exchange.xml of the application's Scripts directory; dbcp is the source of ExportObjects. </summary>
+        public DataExchange(ImportLogChange logChange, DbConnectParameters dbcp)
+            : this((Str)Common.Lang.getScriptsDir(), new List<string> { "Exchange.xml" })
+        {
+            LogChange = logChange;
+            this.dbcp = dbcp;
         }
 
         public static XElement MakeMergedExchange(Str scriptsDir, List<string> exchangeInfo)
@@ -356,6 +371,20 @@ namespace SylaLia
             // Only the first archive path is used as the location label, so path must not be
             // empty.
             return import.ImportDatabaseFromLocation(path, path.First(), mxExchange, idUser, makeParameterStorageBuild, iparams);
+        }
+
+        public bool ImportExchangeFromStream(DbConnectionInfo connDestination, string[] path, bool bMerge, ImportParameters iparams,
+                                             DResolveConflicts resolveConflicts, DReportExchangeProgress reportProgress)
+        {
+            return ImportDatabaseFromCDE(path, bMerge, 0, iparams, connDestination, resolveConflicts, reportProgress, null, null);
+        }
+
+        /// <summary> Copies the selected objects (having an idObject) of the dbcp database into connDestination. </summary>
+        public bool ExportObjects(DbConnectionInfo connDestination, IEnumerable<object> objects,
+                                  DResolveConflicts resolveConflicts, DReportExchangeProgress reportProgress)
+        {
+            return ImportObjectsFromDatabase(0, new ImportParameters(), dbcp, objects.Select(o => (int)((dynamic)o).idObject).ToList(), connDestination,
+                resolveConflicts, reportProgress, null, null);
         }
 
         public bool IsEmptyDatabase(DbTransactionInfo transaction)

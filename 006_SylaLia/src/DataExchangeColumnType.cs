@@ -21,7 +21,7 @@ namespace SylaLia
         SqlDbType mSqlDbType;
         string mXmlType;
         Type mSystemType;
-        Action<ImportTableStream, IDataExchangeColumnVisitor> mReadStream;
+        internal Action<ImportTableStream, IDataExchangeColumnVisitor> mReadStream;
         Action<IDataRecord, int, IDataExchangeColumnVisitor> mGetValue;
         int[] mParamDefTypeCodes;
 
@@ -65,7 +65,7 @@ namespace SylaLia
             // Ticks in older stream versions are treated as local time and converted to UTC, so
             // the visitor always gets a UTC value.
             def(DataExchangeColumn.EColumnDataType.dtDateTime, new[] { "DATETIME", "TIMESTAMP WITH TIME ZONE" }, SqlDbType.DateTime, "datetime", typeof(DateTime),
-                (s, v) => { var dt = new DateTime(s.ReadLong()); if (StreamVersion.ObjectAndFileModifiedDateIsUTC(s.Version)) v.Visit(dt); else v.Visit(dt.ToUniversalTime()); }, (r, n, v) => v.Visit(r.GetDateTime(n)), Empty);
+                (s, v) => { var dt = DateTime.FromBinary(s.ReadLong()); if (StreamVersion.ObjectAndFileModifiedDateIsUTC(s.Version)) v.Visit(dt); else v.Visit(dt.ToUniversalTime()); }, (r, n, v) => v.Visit(r.GetDateTime(n)), Empty);
             def(DataExchangeColumn.EColumnDataType.dtBit, new[] { "BIT", "BOOL" }, System.Data.SqlDbType.Bit, "bit", typeof(bool),
                 (s, v) => v.Visit(s.ReadBool()), (r, n, v) => v.Visit(!r.IsDBNull(n) && (r.GetValue(n).ToString() == "1" || r.GetValue(n).ToString().ToLower() == "true")), Empty);
             def(DataExchangeColumn.EColumnDataType.dtGUID, new[] { "UNIQUEIDENTIFIER", "UUID" }, System.Data.SqlDbType.UniqueIdentifier, "guid", typeof(Guid),

@@ -37,5 +37,7 @@ namespace SylaLia
 		/// </summary>
 		Started,              // ImportOptions/ExportOptions object
 		Canceled,             // boolean: true/false
+		Stage,                // int: stage number
+		Msg,                  // string: message
 	}
 }

@@ -58,7 +58,7 @@ namespace SylaLia {
 				// other tables are left to be filtered through their relation to it.
 				exportBuild=new ExportBuild(mConn, mConn.BeginTransaction, ()=>mConn.SP(36000), true, new ExportParameters(), pk) {
 					makeExchange=()=>mxExchange,
-					makeCommand=Command,
+					makeCommand=mConn.Command,
 					conn=mConn,
 					reportProgress=(d, v)=>{},
 					shouldExportTable=DataExchange.GetShouldExportObjectRelatedTable(mxExchange),
@@ -114,8 +114,8 @@ namespace SylaLia {
 					baseQuery=bPivot ? new Lazy<Option<string>>(makePivotBaseQuery) : new Lazy<Option<string>>(makeBaseQuery);
 					this.all=all;
 					this.evalStack=evalStack;
-					ancestors=makeLinks(XTable.DirectlyReferencedTables);
-					descendants=makeLinks(XTable.DirectlyReferencingTables);
+					ancestors=makeLinks(XExchange.DirectlyReferencedTables);
+					descendants=makeLinks(XExchange.DirectlyReferencingTables);
 				}
 
 				public override string ToString() {
@@ -212,9 +212,9 @@ namespace SylaLia {
 				// parameter name, while the mapping below still uses the plain column names.
 				var select=mExportedTableInfo.XTable.ActualColumns().Select(xc=>
 					(mExportedTableInfo.IsExtended && mContainer.mConn.ServerType==EServerType.Postgres && xc.name()!="idObject")
-						? HParam.MakeParamName(xc.name())
+						? (string)HParam.MakeParamName(xc.name())
 						: xc.name()
-				).JoinWithComma(encloseWithBrackets: true);
+				).JoinWithComma(true);
 				var query=string.Format("SELECT {0} FROM {1} WHERE {2}", select, mExportedTableInfo.XTable.name(), mExportedTableInfo.Where);
 				var cmd=mContainer.mConn.CreateCommand();
 				cmd.CommandText=query;

@@ -13,7 +13,7 @@ namespace SylaLia {
     using LightweightDataAccess;
     using System.Xml.XPath;
     using System.IO;
-    using LightweightDataAccess.DataExtensions;
+    using static LightweightDataAccess.DataExtensions;
     using System.Data;
     using DbCommand = System.Data.IDbCommand;
     using DbConnection = System.Data.IDbConnection;
@@ -25,7 +25,6 @@ namespace SylaLia {
     using ReaderCommand = System.Data.Common.DbCommand;
     using DbReader = System.Data.Common.DbDataReader;
     using DbConnectionString = System.String;
-    using SylaLia.Client;
 
     public partial class ExportBuild : Build {
 
@@ -62,7 +61,7 @@ namespace SylaLia {
         public bool bExportLinkedObjects;
         
         private XElement xExchange;
-        bool useTransaction;
+        bool useTransaction => conn == null;
 
         DbConnectionInfo library;
 
@@ -201,9 +200,9 @@ CREATE TABLE {0} (idParamDef INT NOT NULL, idObject INT NOT NULL,
 
                         var reader = readerStatement.ToEnumerable(makeCommand, row => row);
 
-                        // The upload target is named tt_ here regardless of TEMP.
-                        new TableParam("tt_" + HParametersMappingTableName, new List<string> { "idParamDef INT NOT NULL", "idObject INT NOT NULL" },
-                            new IntTupleSeqDataReader(2, reader.SelectMany(mapping).ToList()), true).UploadData(conn, null);
+                        // TableParam adds the "#" of TEMP itself unless it is a debug (permanent) table.
+                        new TableParam("tt_" + HParametersMappingTableName, new List<string> { "idParamDef INT NOT NULL", "idObject INT NOT NULL" }, null,
+                            new IntTupleSeqDataReader(reader.SelectMany(mapping).ToList(), 2), true, false, Debug).UploadData(conn, null);
                     }                        
                 }
             }
@@ -504,9 +503,9 @@ SELECT COUNT(*) FROM {0}
                                 (idExport) 
                                 SELECT idExport FROM 
                                     --/*ms
-                                    #{0} --*/
+                                    #tt_{0} --*/
                                     /*pg
-                                    {0} --*/
+                                    tt_{0} --*/
                         
                                     T INNER JOIN Objects O ON T.idExport = O.idObject WHERE O.idParentObject IS NULL".
                             With(FilterName.TableName).NonQuery(makeCommand);

@@ -41,16 +41,6 @@ public class ParameterMappingInfo
     }            
 }
 
-public enum EObjectConflictResolution
-{
-    Skip, ImportAsNew, Replace
-}
-
-public enum EParameterConflictResolution
-{
-    AppendFile, AppendSimulator, PrependFile, PrependSimulator, OverwriteByFile, OverwriteBySimulator
-}
-
 public class ImportedObjectConflictResolution
 {
     public EObjectConflictResolution ObjectConflictResolution;

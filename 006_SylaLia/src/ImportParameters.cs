@@ -122,8 +122,8 @@ namespace SylaLia {
 				return "{0} {1} null, {2}, {3}".With(
 					HParam.MakeParamName(ParamName),
 					DataExchangeColumnType.FromParamDefType(idParamType.Value).SqlType[(int)conn.ServerType],
-					conn.DeclBool(HParam.MakeDefined(ParamName)),
-					conn.DeclVarcharMax(HParam.MakeComment(ParamName))
+					conn.DeclBool(HParam.MakeDefined(ParamName), true),
+					conn.DeclVarcharMax(HParam.MakeComment(ParamName), true)
 				);
 			}
 		};

@@ -4,15 +4,12 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using NBuild;
-using NBuild.Helpers;
 using FLib;
 using NExtensions;
 using System.Data;
 using SyleVik;
 using LightweightDataAccess;
 using NLog;
-using NData.Helpers;
-using Importer; 
 
 namespace SylaLia
 {

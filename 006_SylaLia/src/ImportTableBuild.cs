@@ -9,14 +9,11 @@ namespace SylaLia
 	using System.Data;
 	using SyleVik;
 	using NData;
-	using NData.IdNames;
 	using NBuild;
 	using FLib;
 	using NAlgorithms;
 	using NExtensions;
 	using LightweightDataAccess;
-	using CoSql.XExchange;
-	using CoSql.Serialization;
 	using SyleVik.XmlWrappers;
 	using xwt = SyleVik.XmlWrappers.X_exchange.X_tables;
 

@@ -139,7 +139,7 @@ uuid_generate_v4()
 update {0}{1} set idNew = " + idNewExpr(null)) 
                         .With(Parent.iparams.Stage(Parent.Parent.connDestination.ServerType), 
                         DestinationTableName));
-                if (this.CONDITION(() => SyleVik.XExchange.RecursiveParentColumn(XMappedColumns) != null))
+                if (this.CONDITION(() => SyleVik.XExchange.RecursiveParentColumn(XMappedColumns).HasValue))
                 {
                     // Rebuilds parent links in new keys. The anchor takes roots, meaning rows with
                     // no parent or whose parent is not in this staging table; those get a null
@@ -516,7 +516,7 @@ DELETE FROM {1}
                  "SELECT idParamTable, TableName FROM {0}".With(this.StagingTableName)
                     .ToEnumerable<ParamTableInfo>(
                     Parent.Command,
-                 (IDataRecord row) => new ParamTableInfo
+                 row => new ParamTableInfo
                   {
                       Id = row.GetInt32(0),
                       Name = row.GetString(1)
@@ -539,7 +539,7 @@ DELETE FROM {1}
                      "SELECT Name, idType FROM {1}ParamDefs where idParamTable = {0}".With(spt.Id, Parent.iparams.Stage(Parent.Parent.connDestination.ServerType))
                         .ToEnumerable<ParamTableColumn>(
                         Parent.Command,
-                     (IDataRecord row) => new ParamTableColumn
+                     row => new ParamTableColumn
                       {
                           Name = row.GetString(0),
                           idType = row.GetInt32(1),

@@ -5,7 +5,6 @@ using SyleVik;
 using NBuild;
 using NLog;
 using NLog.Targets;
-using SylaLia.ObjectModel;
 using System.Collections.Generic;
 using SylaLia.IO;
 namespace SylaLia

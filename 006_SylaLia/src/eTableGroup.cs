@@ -14,6 +14,9 @@ namespace SylaLia
 		main,
 		user_groups,
 		folders,
-		users
+		users,
+		SecuritySpaces,
+		SystemTables,
+		UserCatalogs
 	}
 }

@@ -14,6 +14,8 @@ namespace CoSql.Runtime
 	public static class MemoryTable
 	{
 		public static string FormatDumpTableCell(object value) => value == null ? "NULL" : value.ToString();
+
+		public static string FormatDumpTableCell<T>(Lazy<T> value) => FormatDumpTableCell(value.Value);
 	}
 
 	/// <summary>

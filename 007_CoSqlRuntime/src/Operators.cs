@@ -44,7 +44,7 @@ namespace CoSql.Runtime
             return ((IntBool)(null_ordering_rule<object>(ac,b,(dum1,dum2)=>ac.CompareTo(b)) < 0));
           var bc = b as IComparable;
           if (bc != null)
-            return ((IntBool)(null_ordering_rule<object>(ac,b,(dum1,dum2)=>bc.CompareTo(a)) > 0));
+            return ((IntBool)(null_ordering_rule<object>(a,b,(dum1,dum2)=>-bc.CompareTo(a)) < 0));
           throw new ArgumentException("lessthan(a, b): neither argument is comparable");
         }
 
@@ -61,7 +61,7 @@ namespace CoSql.Runtime
             return ((IntBool)(null_ordering_rule<object>(ac,b,(dum1,dum2)=>ac.CompareTo(b)) > 0));
           var bc = b as IComparable;
           if (bc != null)
-            return ((IntBool)(null_ordering_rule<object>(ac,b,(dum1,dum2)=>bc.CompareTo(a)) < 0));
+            return ((IntBool)(null_ordering_rule<object>(a,b,(dum1,dum2)=>-bc.CompareTo(a)) > 0));
           throw new ArgumentException("greaterthan(a, b): neither argument is comparable");
         }
 

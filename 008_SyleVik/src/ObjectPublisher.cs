@@ -256,7 +256,7 @@ public class ObjectPublisher
             return GetObjectParamsSelQuery(dbmsType,
                 idObjectCategory, paramsToSelect, objectsFilterName, addObjectCondition);
         
-        var objectsFilter = objectsFilterName.FromValue(f => $@"O.idObject in (select OO.{f.ColumnName} from {f.GetTableName(dbmsType)} OO)", 
+        var objectsFilter = objectsFilterName.FromValue<Str>(f => $@"O.idObject in (select OO.{f.ColumnName} from {f.GetTableName(dbmsType)} OO)", 
             (Str)"1 = 1");
         
         return $@"select distinct O.idObject, O.Name, O.Name from Objects O where O.idObjectCategory = {idObjectCategory} AND ({objectsFilter})";
@@ -343,7 +343,7 @@ public class ObjectPublisher
         if (addObjectCondition)
             sqlQuery3.Append("(O.idObject = ?)");
         else
-            sqlQuery3.Append(objectsFilterName.FromValue(f => $"(O.idObjectCategory = {idObjectCategory} AND O.idObject in (select OO.{f.ColumnName} from {f.GetTableName(dbmsType)} OO))",
+            sqlQuery3.Append(objectsFilterName.FromValue<Str>(f => $"(O.idObjectCategory = {idObjectCategory} AND O.idObject in (select OO.{f.ColumnName} from {f.GetTableName(dbmsType)} OO))",
                 (Str)$"(O.idObjectCategory = {idObjectCategory})"));
 
         // O.Name has to stay last, because WriteObjectRows drops the final column.

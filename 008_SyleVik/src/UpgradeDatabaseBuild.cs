@@ -295,8 +295,12 @@ namespace SyleVik
                 var ctx = new PrincipalContext(ContextType.Machine);
                 var up = new UserPrincipal(ctx);
                 var search = new PrincipalSearcher(up);
-                var users = search.FindAll();
-                return users.Select(p => p.Name).ToList();
+                var users = new List<string>();
+                // A loop, not a lambda: a lambda's cached delegate would make every lambda of this
+                // class load System.DirectoryServices.AccountManagement, which Mono lacks.
+                foreach (var p in search.FindAll())
+                    users.Add(p.Name);
+                return users;
             }
             catch
             {

@@ -68,7 +68,6 @@ namespace Gantt
 
             mTableHeight = new Visible(() => updateGridHeight(tableGrid, splitContainerMain.Panel1, ganttGrid));
             mGanttHeight = new Visible(() => updateGridHeight(ganttGrid, splitContainerMain.Panel2, tableGrid));
-            mUpdateCurrentDateDisplay = new Visible(updateCurrentDateDisplay);
             // The starting orientation follows the designer's split: a horizontal splitter means
             // the halves are stacked.
             orientation = IndependentHelpers.ToIndependent(splitContainerMain.Orientation == System.Windows.Forms.Orientation.Horizontal ? eOrientation.Stack : default(eOrientation));
@@ -173,6 +172,7 @@ namespace Gantt
                 Func<int> getCurrentColumn = () => GanttGrid.GetCurrentColumn(tableGrid.CurrentCell);
 
                 ganttGrid.SetGanttView(value, tableGrid, getCurrentColumn);
+                mUpdateCurrentDateDisplay = new Visible(updateCurrentDateDisplay);
             }
         }
 

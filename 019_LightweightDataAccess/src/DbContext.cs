@@ -29,7 +29,7 @@ namespace LightweightDataAccess
 
         internal abstract Func<string, string> makeParamMaker();
 
-        public abstract object TempTable(int nTimeout = 0);
+        public abstract dynamic TempTable(int nTimeout = 36000);
 
         internal static object GetParamValue(DbCommand cmd, string strParam)
         {
@@ -180,7 +180,7 @@ namespace LightweightDataAccess
         /// The prefix is prepended as given, with no '#' logic. The caller supplies whatever prefix
         /// the server needs.
         /// </summary>
-        public object TempTable(string tempPrefix, int nTimeout = 36000)
+        public dynamic TempTable(string tempPrefix, int nTimeout = 36000)
 		{
             return new TableNameDispatcher(strTable => Table(tempPrefix + strTable, nTimeout));
 		}
@@ -394,7 +394,7 @@ namespace LightweightDataAccess
 
 		#endregion
 
-		public object SP(
+		public dynamic SP(
             int nTimeout = 36000)
 		{
             return new StoredProcedureDispatcher(
@@ -405,7 +405,7 @@ namespace LightweightDataAccess
                 new QueryOptions() { Timeout = nTimeout });
 		}
 
-        public object SPOut(
+        public dynamic SPOut(
             int nTimeout = 36000)
         {
             return new StoredProcedureOutputParametersDispatcher(
@@ -417,7 +417,7 @@ namespace LightweightDataAccess
                 new QueryOptions() { Timeout = nTimeout });
         }
         
-        public object SPOut(
+        public dynamic SPOut(
             bool reverseParameterOrder,
             int nTimeout = 36000)
         {
@@ -430,7 +430,7 @@ namespace LightweightDataAccess
                 new QueryOptions() { Timeout = nTimeout });
         }
         
-        public object SPOut(
+        public dynamic SPOut(
             Str spName,
             int nTimeout = 36000)
         {
@@ -444,7 +444,7 @@ namespace LightweightDataAccess
                 spName);
         }
         
-        public object SPOut(
+        public dynamic SPOut(
             Str spName, 
             bool reverseParameterOrder,
             int nTimeout = 36000)
@@ -463,7 +463,7 @@ namespace LightweightDataAccess
         /// The row converter receives only the first element of the row set that the dispatcher
         /// passes in.
         /// </summary>
-        public object SP<TResultRow>(
+        public dynamic SP<TResultRow>(
             Func<dynamic, TResultRow> convertRow,
             int nTimeout = 36000)
         {
@@ -703,7 +703,7 @@ namespace LightweightDataAccess
         {
             Func<string,string> makeParam = conn.makeParamMaker();
             string sqlInsert = "INSERT INTO {0}{1} ({2}) VALUES ({3})".With(
-                TableParam.Prefix(conn.ServerType, false),
+                TableParam.Prefix(conn.ServerType, tp.PermanentTable),
                 tp.TableName,
                 tp.ColumnsDef.Select(c => c.Trim().Split(' ')[0]).JoinWithComma(),
                 Enumerable.Repeat("P", tp.ColumnsDef.Count()).Select((parm, pos) => makeParam.Invoke(parm + (pos + 1))).JoinWithComma());

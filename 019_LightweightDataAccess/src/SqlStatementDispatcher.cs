@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Dynamic;
 using System.Linq;
+using FLib;
 using NExtensions;
 using NLog;
 
@@ -114,11 +115,6 @@ namespace LightweightDataAccess
                 mMakeCommand, 
                 mAddParameter,
                 options);
-        }
-
-        private SelectDispatcher select(string strTableName)
-        {
-            return new SelectDispatcher(strTableName);
         }
 
         private dispScalar count(InvokeMemberBinder binder)

@@ -84,8 +84,10 @@ namespace LightweightDataAccess
           // "id".
           var cols = ColumnsDef.Select( c => c.Split( ' ' ).First() ).JoinWithComma();
           var copyStmt = $"COPY {TableName} ({cols}) FROM STDIN (FORMAT BINARY)";
-          using( var copy = ((Npgsql.NpgsqlConnection) conn.Connection).BeginBinaryImport( copyStmt ) )
+          using( var copy = ((Npgsql.NpgsqlConnection) conn.Connection).BeginBinaryImport( copyStmt ) ) {
             DbContext.uploadTableParamData( this, copy );
+            copy.Complete();
+          }
         }
         else {
           DbContext.uploadTableParamData( this, conn, txn ); // fallback to INSERT (for SQLite, PGSQL)

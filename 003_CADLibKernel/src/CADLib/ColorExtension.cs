@@ -80,7 +80,7 @@ namespace CADLib
        /// <param name="strColor"></param>
        /// <param name="color"></param>
        /// <returns></returns>
-       public static bool TryParseColor(string strColor,out Color color)
+       public static bool TryParseColor(this string strColor,out Color color)
        {
            color = Color.White;
            // A null string throws here. One "#" and then one "$" are stripped.

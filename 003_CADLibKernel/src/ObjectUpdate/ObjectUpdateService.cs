@@ -417,40 +417,6 @@ namespace CADLibKernel.ObjectUpdate {
             }
         }
         
-        public event IncreaseObjectVersionCompletedEventHandler IncreaseObjectVersionCompleted;
-        
-        public event LoadChildrenCompletedEventHandler LoadChildrenCompleted;
-        
-        public event GetFileCategoryCompletedEventHandler GetFileCategoryCompleted;
-        
-        public event CreateFileCategoryCompletedEventHandler CreateFileCategoryCompleted;
-        
-        public event GetObjectRootParentCompletedEventHandler GetObjectRootParentCompleted;
-        
-        public event GetObjectParentCompletedEventHandler GetObjectParentCompleted;
-        
-        public event IsHaveEnouthEditingObjectPermissionsCompletedEventHandler IsHaveEnouthEditingObjectPermissionsCompleted;
-        
-        public event GetTagByIdCompletedEventHandler GetTagByIdCompleted;
-        
-        public event GetTagsByKindCompletedEventHandler GetTagsByKindCompleted;
-        
-        public event GetTagObjectsByIdCompletedEventHandler GetTagObjectsByIdCompleted;
-        
-        public event GetTagObjectsByKindCompletedEventHandler GetTagObjectsByKindCompleted;
-        
-        public event CreateObjectDocumentCompletedEventHandler CreateObjectDocumentCompleted;
-        
-        public event GetParamsByCategoriesCompletedEventHandler GetParamsByCategoriesCompleted;
-        
-        public event GetModelRepresentationsCompletedEventHandler GetModelRepresentationsCompleted;
-        
-        public event AddExpertiseItemCompletedEventHandler AddExpertiseItemCompleted;
-        
-        public event UpdateExpertiseItemCompletedEventHandler UpdateExpertiseItemCompleted;
-        
-        public event GetExpertiseItemsCompletedEventHandler GetExpertiseItemsCompleted;
-        
         public event LoadChildIdsHierarchyCompletedEventHandler LoadChildIdsHierarchyCompleted;
         
         public event LoadRecursiveChildGuidsCompletedEventHandler LoadRecursiveChildGuidsCompleted;
@@ -485,138 +451,6 @@ namespace CADLibKernel.ObjectUpdate {
         
         public event GetObject3DShapesInfoByPageCompletedEventHandler GetObject3DShapesInfoByPageCompleted;
         
-        public event GetObjects3DCompletedEventHandler GetObjects3DCompleted;
-        
-        public event GetGraphicsCountCompletedEventHandler GetGraphicsCountCompleted;
-        
-        public event GetMeshesIdsByParentIdCompletedEventHandler GetMeshesIdsByParentIdCompleted;
-        
-        public event Get3DGraphicsCompletedEventHandler Get3DGraphicsCompleted;
-        
-        public event Get3DGraphicsWithPtCompletedEventHandler Get3DGraphicsWithPtCompleted;
-        
-        public event Get3DGraphicsArrayCompletedEventHandler Get3DGraphicsArrayCompleted;
-        
-        public event GetPersonsListCompletedEventHandler GetPersonsListCompleted;
-        
-        public event GetChatMessagesCompletedEventHandler GetChatMessagesCompleted;
-        
-        public event AppendChatMessageCompletedEventHandler AppendChatMessageCompleted;
-        
-        public event GetCurrentUserIdCompletedEventHandler GetCurrentUserIdCompleted;
-        
-        public event GetPersonsInfoCompletedEventHandler GetPersonsInfoCompleted;
-        
-        public event UpdatePersonInfoCompletedEventHandler UpdatePersonInfoCompleted;
-        
-        public event CreateDatabaseSnapshotCompletedEventHandler CreateDatabaseSnapshotCompleted;
-        
-        public event GetFileServerAddressCompletedEventHandler GetFileServerAddressCompleted;
-        
-        public event GetDocumentCachedFileIdsCompletedEventHandler GetDocumentCachedFileIdsCompleted;
-        
-        public event GetLibraryDbmsTypeCompletedEventHandler GetLibraryDbmsTypeCompleted;
-        
-        public event GetObjectHierarchyChildrenCompletedEventHandler GetObjectHierarchyChildrenCompleted;
-        
-        public event GetFolderHierarchyCompletedEventHandler GetFolderHierarchyCompleted;
-        
-        public event GetObjectHierarchyFilterCompletedEventHandler GetObjectHierarchyFilterCompleted;
-        
-        public event GetObjectHierarchyFilterAllCompletedEventHandler GetObjectHierarchyFilterAllCompleted;
-        
-        public event AddObjectRelationTypeCompletedEventHandler AddObjectRelationTypeCompleted;
-        
-        public event LinkObjectsCompletedEventHandler LinkObjectsCompleted;
-        
-        public event LinkObjectsByUidCompletedEventHandler LinkObjectsByUidCompleted;
-        
-        public event RemoveObjectLinksCompletedEventHandler RemoveObjectLinksCompleted;
-        
-        public event RemoveObjectLinksByUidCompletedEventHandler RemoveObjectLinksByUidCompleted;
-        
-        public event GetLinkedObjectsCompletedEventHandler GetLinkedObjectsCompleted;
-        
-        public event GetLinkedObjectsByUidCompletedEventHandler GetLinkedObjectsByUidCompleted;
-        
-        public event GetLandsByParentObjectByPageCompletedEventHandler GetLandsByParentObjectByPageCompleted;
-        
-        public event GetLandsIdsByGroupCompletedEventHandler GetLandsIdsByGroupCompleted;
-        
-        public event GetLandDataCompletedEventHandler GetLandDataCompleted;
-        
-        public event GetLandArrayDataCompletedEventHandler GetLandArrayDataCompleted;
-        
-        public event GetObjectsListCountCompletedEventHandler GetObjectsListCountCompleted;
-        
-        public event GetObjectsCountCompletedEventHandler GetObjectsCountCompleted;
-        
-        public event GetFilesCountCompletedEventHandler GetFilesCountCompleted;
-        
-        public event GetFilesInfoByTypeAndCategoryCompletedEventHandler GetFilesInfoByTypeAndCategoryCompleted;
-        
-        public event GetTagsByObjectsIdsCompletedEventHandler GetTagsByObjectsIdsCompleted;
-        
-        public event GetDataByTagIdCompletedEventHandler GetDataByTagIdCompleted;
-        
-        public event GetObjectStatusCompletedEventHandler GetObjectStatusCompleted;
-        
-        public event DeleteObjectCompletedEventHandler DeleteObjectCompleted;
-        
-        public event GetObjectFilesMSCompletedEventHandler GetObjectFilesMSCompleted;
-        
-        public event GetObjectFilesDataCompletedEventHandler GetObjectFilesDataCompleted;
-        
-        public event DownloadDefaultParametersCompletedEventHandler DownloadDefaultParametersCompleted;
-        
-        public event GetIconByObjectCategoryCompletedEventHandler GetIconByObjectCategoryCompleted;
-        
-        public event GetObjectsInfoByIdCompletedEventHandler GetObjectsInfoByIdCompleted;
-        
-        public event UploadObjectFilesCompletedEventHandler UploadObjectFilesCompleted;
-        
-        public event UploadFileCompletedEventHandler UploadFileCompleted;
-        
-        public event DeleteFileCompletedEventHandler DeleteFileCompleted;
-        
-        public event RenameFileCompletedEventHandler RenameFileCompleted;
-        
-        public event GetParamDefsXmlCompletedEventHandler GetParamDefsXmlCompleted;
-        
-        public event GetParamDefsCompletedEventHandler GetParamDefsCompleted;
-        
-        public event CreateObjectCategoryCompletedEventHandler CreateObjectCategoryCompleted;
-        
-        public event GetObjectCategoriesCompletedEventHandler GetObjectCategoriesCompleted;
-        
-        public event GetObjectCategoriesIdsCompletedEventHandler GetObjectCategoriesIdsCompleted;
-        
-        public event GetObjectCategoryNameByIdCompletedEventHandler GetObjectCategoryNameByIdCompleted;
-        
-        public event GetObjectCategoryCaptionByIdCompletedEventHandler GetObjectCategoryCaptionByIdCompleted;
-        
-        public event GetLibraryObjectInfoCompletedEventHandler GetLibraryObjectInfoCompleted;
-        
-        public event GetLibraryObjectInfosCompletedEventHandler GetLibraryObjectInfosCompleted;
-        
-        public event GetLibUIDsCompletedEventHandler GetLibUIDsCompleted;
-        
-        public event GetLibraryObjectsInfoByCategoryCompletedEventHandler GetLibraryObjectsInfoByCategoryCompleted;
-        
-        public event GetObjectsParametersCompletedEventHandler GetObjectsParametersCompleted;
-        
-        public event GetParamValueVariantsCompletedEventHandler GetParamValueVariantsCompleted;
-        
-        public event GetCategoriesListCompletedEventHandler GetCategoriesListCompleted;
-        
-        public event GetParamDefNameCompletedEventHandler GetParamDefNameCompleted;
-        
-        public event GetIconsCompletedEventHandler GetIconsCompleted;
-        
-        public event GetFileCategoriesCompletedEventHandler GetFileCategoriesCompleted;
-        
-        public event GetFileCategoriesIdsCompletedEventHandler GetFileCategoriesIdsCompleted;
-        
         public event UploadParamDefsCompletedEventHandler UploadParamDefsCompleted;
         
         public event UploadObjectCategoriesCompletedEventHandler UploadObjectCategoriesCompleted;
@@ -627,114 +461,18 @@ namespace CADLibKernel.ObjectUpdate {
         
         public event UploadObjectExCompletedEventHandler UploadObjectExCompleted;
         
-        public event GetFileCompletedEventHandler GetFileCompleted;
-        
-        public event GetFileUnpackedCompletedEventHandler GetFileUnpackedCompleted;
-        
-        public event GetFileByIdCompletedEventHandler GetFileByIdCompleted;
-        
-        public event GetObjectFilesCompletedEventHandler GetObjectFilesCompleted;
-        
-        public event GetObjectFilesJSONCompletedEventHandler GetObjectFilesJSONCompleted;
-        
-        public event GetObjectFilesExJSONCompletedEventHandler GetObjectFilesExJSONCompleted;
-        
-        public event GetFileDataCompletedEventHandler GetFileDataCompleted;
-        
         public event GetFileData2CompletedEventHandler GetFileData2Completed;
-        
-        public event GetObjectRelationTypeByNameCompletedEventHandler GetObjectRelationTypeByNameCompleted;
-        
-        public event GetDocumentObjectsCompletedEventHandler GetDocumentObjectsCompleted;
-        
-        public event GetObjectSystemPropertiesCompletedEventHandler GetObjectSystemPropertiesCompleted;
-        
-        public event GetPreviewFileNameCompletedEventHandler GetPreviewFileNameCompleted;
         
         public event GetFolderFilesCompletedEventHandler GetFolderFilesCompleted;
         
         public event GetFileFoldersCompletedEventHandler GetFileFoldersCompleted;
         
-        public event GetObjectXPGCompletedEventHandler GetObjectXPGCompleted;
-        
-        public event SetObjectStructureCompletedEventHandler SetObjectStructureCompleted;
-        
-        public event CreateElementFromXmlCompletedEventHandler CreateElementFromXmlCompleted;
-        
-        public event CreateGraphicObjectFromXPGCompletedEventHandler CreateGraphicObjectFromXPGCompleted;
-        
-        public event CreateObjectFromXPGCompletedEventHandler CreateObjectFromXPGCompleted;
-        
-        public event DeleteObjectsCompletedEventHandler DeleteObjectsCompleted;
-        
-        public event SetParentObjectCompletedEventHandler SetParentObjectCompleted;
-        
-        public event SetObjectCategoryCompletedEventHandler SetObjectCategoryCompleted;
-        
-        public event CopyFilesCompletedEventHandler CopyFilesCompleted;
-        
-        public event GetServiceVersionCompletedEventHandler GetServiceVersionCompleted;
-        
         public event GetFoldersCompletedEventHandler GetFoldersCompleted;
         
-        public event GetClassifierParametersCompletedEventHandler GetClassifierParametersCompleted;
-        
         public event GetObjectsCompletedEventHandler GetObjectsCompleted;
-        
-        public event GetObjectsByIdCompletedEventHandler GetObjectsByIdCompleted;
-        
-        public event GetObjectsByParametersValueCompletedEventHandler GetObjectsByParametersValueCompleted;
-        
-        public event GetObjectsForExpertiseCompletedEventHandler GetObjectsForExpertiseCompleted;
-        
-        public event GetObjectsByParametersAndCategoryCompletedEventHandler GetObjectsByParametersAndCategoryCompleted;
-        
-        public event GetObjectsByParametersAndCategoryByParentIdCompletedEventHandler GetObjectsByParametersAndCategoryByParentIdCompleted;
-        
-        public event GetObjectsByPageCompletedEventHandler GetObjectsByPageCompleted;
-        
-        public event GetObjectsTableCompletedEventHandler GetObjectsTableCompleted;
-        
-        public event GetObjectHierarchyCompletedEventHandler GetObjectHierarchyCompleted;
-        
-        public event SetObjectParentJSONCompletedEventHandler SetObjectParentJSONCompleted;
-        
-        public event GetObjectUsersCompletedEventHandler GetObjectUsersCompleted;
-        
-        public event GetObjectIdByUidCompletedEventHandler GetObjectIdByUidCompleted;
-        
-        public event GetObjectUidByIdCompletedEventHandler GetObjectUidByIdCompleted;
-        
-        public event GetFileIdByUidCompletedEventHandler GetFileIdByUidCompleted;
-        
-        public event GetObjectStringByIDCompletedEventHandler GetObjectStringByIDCompleted;
         
         public event QueryObjectsCompletedEventHandler QueryObjectsCompleted;
         
         public event FindObjectsCompletedEventHandler FindObjectsCompleted;
-        
-        public event FindObjectsSimpleCompletedEventHandler FindObjectsSimpleCompleted;
-        
-        public event FindObjectsSimpleWithCountCompletedEventHandler FindObjectsSimpleWithCountCompleted;
-        
-        public event FindObjectsPageCompletedEventHandler FindObjectsPageCompleted;
-        
-        public event GetConnectionInfoCompletedEventHandler GetConnectionInfoCompleted;
-        
-        public event GetObjectParametersCompletedEventHandler GetObjectParametersCompleted;
-        
-        public event GetObjectParametersAnyUserCompletedEventHandler GetObjectParametersAnyUserCompleted;
-        
-        public event GetObjectParameterValueCompletedEventHandler GetObjectParameterValueCompleted;
-        
-        public event GetParameterValuesCompletedEventHandler GetParameterValuesCompleted;
-        
-        public event GetObjectParameterValueByIdCompletedEventHandler GetObjectParameterValueByIdCompleted;
-        
-        public event GetObjectParameterValueAnyUserCompletedEventHandler GetObjectParameterValueAnyUserCompleted;
-        
-        public event GetParamCategoriesCompletedEventHandler GetParamCategoriesCompleted;
-        
-        public event SetObjectParameterCompletedEventHandler SetObjectParameterCompleted;
     }
 }

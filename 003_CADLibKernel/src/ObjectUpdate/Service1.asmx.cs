@@ -3,7 +3,7 @@ using System.Web.Services.Description;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 using CADLibKernel;
-using CADLibKernel.UI.Drawing.Graphic3D;
+using ModelStudio.Graphics3D;
 
 namespace CADLibKernel.ObjectUpdate
 {
@@ -578,5 +578,8 @@ namespace CADLibKernel.ObjectUpdate
 		{
 			GetObject3DShapesInfoByPageAsync(strPath, nPageSize, nGraphicsSize, nPgIdGraphics, nLastGraphicsSize, null);
 		}
+
+		public void GetObject3DShapesInfoByPageAsync(string strPath, int nPageSize, int nGraphicsSize, int nPgIdGraphics, int nLastGraphicsSize, object userState) => InvokeAsync("GetObject3DShapesInfoByPage", new object[] { strPath, nPageSize, nGraphicsSize, nPgIdGraphics, nLastGraphicsSize },
+			GetObject3DShapesInfoByPageOperationCompleted ??= arg => { var a = (InvokeCompletedEventArgs)arg; GetObject3DShapesInfoByPageCompleted?.Invoke(this, new GetObject3DShapesInfoByPageCompletedEventArgs(a.Results, a.Error, a.Cancelled, a.UserState)); }, userState);
 	}
 }

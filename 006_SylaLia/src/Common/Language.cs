@@ -191,7 +191,7 @@ namespace Common // используется в других библиотек�
 		/// Отдаёт путь в каталог со скриптами
 		/// </summary>
 		/// <returns></returns>
-		static string getScriptsDir()
+		internal static string getScriptsDir()
 		{
 			if (typeof(Lang).Assembly != null)
 			{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Xml.Serialization;
-using CdeImport;
+using static SylaLia.CdeImport;
 
 namespace SylaLia.IO
 {
@@ -40,7 +40,7 @@ namespace SylaLia.IO
             {
                 if (stream.ReadByte() == 0)
                 {
-                    VisitNull();
+                    visitor.VisitNull();
                 }
                 else
                 {

@@ -21,7 +21,7 @@ namespace NordeNia
 		/// assigning the backing field directly would bypass that.
 		/// </summary>
 		public static DbServerHost DbHostName { get { return mDbHostName.Value; } set { mDbHostName.Value = value; } }
-		static readonly Independent<DbServerPort> mDbPort = new Independent<DbServerPort>(default(DbServerPort), null);
+		static readonly Independent<DbServerPort> mDbPort = new Independent<DbServerPort>(new DbServerPort(5432), null);
 		public static DbServerPort DbPort { get { return mDbPort.Value; } set { mDbPort.Value = value; } }
 		static readonly Independent<DbName> mDbName = new Independent<DbName>(default(DbName), null);
 		public static DbName DbName { get { return mDbName.Value; } set { mDbName.Value = value; } }

@@ -27,12 +27,8 @@ namespace NordeNia
         private bool setRenameDatabase;
         private readonly Independent<bool> createMode = IndependentHelpers.ToIndependent(false, null);
         private readonly I<Exception> lastError = new I<Exception>(null, null);
-        private readonly Independent<EServerType> serverType = IndependentHelpers.ToIndependent(EServerType.MsSql, null);
+        private readonly Independent<EServerType> serverType = IndependentHelpers.ToIndependent(EServerType.MSSQL, null);
         private readonly Independent<bool> useOdbc = IndependentHelpers.ToIndependent(true, null);
-        /// <summary>
-        /// The default port is 5432. Only the PostgreSQL port field shows and edits it.
-        /// </summary>
-        private readonly Independent<DbServerPort> serverPort = IndependentHelpers.ToIndependent(new DbServerPort(5432), null);
         private readonly Independent<bool> dbmsAuth = IndependentHelpers.ToIndependent(false, null);
         /// <summary>
         /// Starts as the current Windows account name. Saved settings or typed text can replace it.
@@ -42,9 +38,9 @@ namespace NordeNia
         private readonly Independent<DbPassword> password = IndependentHelpers.ToIndependent(default(DbPassword), null);
         private readonly I<bool> connectRouterWithSameCredentials = IndependentHelpers.ToI(true, null);
         private readonly Str SearchInProgress = (Str)"(идёт поиск...)";
-        private readonly IndependentList<Str> servers = new IndependentList<Str>(null);
+        private readonly IndependentList<Str> servers = new IndependentList<Str>();
         private Str[] previouslyFoundServers = Empty<Str>.Array;
-        private readonly IndependentList<Str> databases = new IndependentList<Str>(null);
+        private readonly IndependentList<Str> databases = new IndependentList<Str>();
         private Mailbox<eServerSearchMsg, ServerSearchInputMsg> ServerSearch = new Mailbox<eServerSearchMsg, ServerSearchInputMsg>();
         private Progress<ServerSearchOutputMsg> ServerSearchReply = new Progress<ServerSearchOutputMsg>();
         private Mailbox<eDatabaseSearchMsg, DatabaseSearchInputMsg> DatabaseSearch = new Mailbox<eDatabaseSearchMsg, DatabaseSearchInputMsg>();
@@ -89,7 +85,6 @@ namespace NordeNia
                 {
                     dbcp.WithParameters((DbServerHost s, DbServerPort pt, DbName d, DbUser u, DbPassword p) =>
                     {
-                        serverPort.Value = pt;
                         dbmsUser.Value = u;
                         password.Value = p;
                     });
@@ -136,7 +131,7 @@ namespace NordeNia
                 dbcp = DbConnectParameters.CreateWithOSAuth2(UseOdbc, serverType.Value, Module.DbHostName.Value, dbName.Value, user, null);
             }
             dbcp.NewDatabaseName = new DbName(NewDatabaseName.Value);
-            dbcp.Port = serverPort.Value;
+            dbcp.Port = Module.DbPort;
             return dbcp;
         }
 
@@ -177,7 +172,7 @@ namespace NordeNia
         {
             // PostgreSQL always goes through ODBC, whatever the useOdbc checkbox says. The
             // checkbox only has an effect for MS SQL.
-            get { return useOdbc.Value || serverType.Value == EServerType.PostgreSql; }
+            get { return useOdbc.Value || serverType.Value == EServerType.PGSQL; }
         }
 
         private bool DbmsAuth
@@ -189,7 +184,7 @@ namespace NordeNia
         {
             // The OS user name is passed only for PostgreSQL with OS authentication. MS SQL OS
             // authentication uses the process identity and gets no user name.
-            get { return !DbmsAuth && serverType.Value == EServerType.PostgreSql; }
+            get { return !DbmsAuth && serverType.Value == EServerType.PGSQL; }
         }
 
         public void DbConnectServer()
@@ -242,7 +237,7 @@ namespace NordeNia
         {
             // The user box is shown for DBMS logins and also for PostgreSQL with OS
             // authentication, where it holds the OS user name.
-            base.HIDDEN(() => !DbmsAuth && serverType.Value != EServerType.PostgreSql);
+            base.HIDDEN(() => !DbmsAuth && serverType.Value != EServerType.PGSQL);
         }
 
         private void DbConnectUser()
@@ -280,14 +275,14 @@ namespace NordeNia
 
         public void DbConnectServerType(string type)
         {
-            base.VALUE(() => type == "MS" && serverType.Value == EServerType.MsSql
-                          || type == "PG" && serverType.Value == EServerType.PostgreSql);
-            base.ACTION(() => { serverType.Value = type == "MS" ? EServerType.MsSql : EServerType.PostgreSql; });
+            base.VALUE(() => type == "MS" && serverType.Value == EServerType.MSSQL
+                          || type == "PG" && serverType.Value == EServerType.PGSQL);
+            base.ACTION(() => { serverType.Value = type == "MS" ? EServerType.MSSQL : EServerType.PGSQL; });
         }
 
         private void DbConnectOdbcLabel()
         {
-            base.HIDDEN(() => serverType.Value != EServerType.MsSql);
+            base.HIDDEN(() => serverType.Value != EServerType.MSSQL);
         }
 
         private void DbConnectOdbc()
@@ -299,16 +294,16 @@ namespace NordeNia
 
         private void DbConnectPortLabel()
         {
-            base.HIDDEN(() => serverType.Value != EServerType.PostgreSql);
+            base.HIDDEN(() => serverType.Value != EServerType.PGSQL);
         }
 
         public void DbConnectPort()
         {
-            base.HIDDEN(() => serverType.Value != EServerType.PostgreSql);
-            base.VALUE(() => (decimal)serverPort.Value.Value);
+            base.HIDDEN(() => serverType.Value != EServerType.PGSQL);
+            base.VALUE(() => (decimal)Module.DbPort.Value);
             // The spin value arrives as a decimal and is cut to an int. Its range is not checked
             // here.
-            base.SET_VALUE((decimal port) => { serverPort.Value = new DbServerPort((int)port); });
+            base.SET_VALUE((decimal port) => { Module.DbPort = new DbServerPort((int)port); });
         }
 
         private void DbConnectGraphicMessage()
@@ -416,7 +411,6 @@ namespace NordeNia
                 dbcp.WithParameters((DbServerHost s, DbServerPort pt, DbName d, DbUser u, DbPassword p) =>
                 {
                     serverType.Value = dbcp.ServerType;
-                    serverPort.Value = dbcp.Port;
                     Module.DbHostName = s;
                     Module.DbPort = pt;
                     Module.DbName = d;
@@ -531,7 +525,7 @@ namespace NordeNia
                                 {
                                     Str hostName = (Str)Dns.GetHostName();
                                     List<Str> hosts = new List<Str>(msg.InputData.Localhost);
-                                    if (msg.InputData.DbmsType == EServerType.MsSql)
+                                    if (msg.InputData.DbmsType == EServerType.MSSQL)
                                     {
                                         using (DataTable table = SqlDataSourceEnumerator.Instance.GetDataSources())
                                         {
@@ -603,13 +597,13 @@ namespace NordeNia
                                             .JoinWithComma(true);
                                         switch (msg.InputData.Dbcp.ServerType)
                                         {
-                                            case EServerType.MsSql:
+                                            case EServerType.MSSQL:
                                                 names = DataExtensions.ToEnumerable(
                                                     "SELECT name FROM sys.databases WHERE name NOT IN ({0}) ORDER BY name".With(systemDatabases),
                                                     connection.Command,
                                                     (IDataRecord row) => row.GetString(0)).ToArray();
                                                 break;
-                                            case EServerType.PostgreSql:
+                                            case EServerType.PGSQL:
                                                 names = DataExtensions.ToEnumerable(
                                                     "SELECT datname FROM pg_database WHERE datname NOT IN ({0}) ORDER BY datname".With(systemDatabases),
                                                     connection.Command,

@@ -77,7 +77,7 @@ namespace Gantt.Area {
 				// Grid rows hold the time scale header rows first, so data row nRow sits at
 				// TimeScaleCount + nRow.
 				mOwner.CurrentCell= mOwner.Rows[mOwner.TimeScaleCount + nRow].Cells[nColumn];
-				mOwner.Owner.OnContextMenu(mOwner, Option.Create(nRow, true), Option.Create(DateTime.Now, true), None<TimeScale>.Value, globalLocation);
+				mOwner.Owner.OnContextMenu(mOwner, Option.Create(nRow, true), Option.Create(dateFromColumn(nColumn, localLocation), true), None<TimeScale>.Value, globalLocation);
 				}
 			}   // ShowContextMenu
 

@@ -135,8 +135,6 @@ namespace CymeVia.WinForms
     public void PerformClick()
     {
       Core.PerformClick();
-      if (action != null)
-        action();
     }
 
     /// <summary>

@@ -196,14 +196,15 @@ namespace CymeVia.WinForms {
     public Control CollapseAt { get; set; }
 
     /// <summary>
-    /// The owner is the active form, or else the most recently opened form. Show runs on the
-    /// owner's thread, because a form and its owner must share a UI thread.
+    /// The owner is the active form, or else the most recently opened form, never this form
+    /// itself. Show runs on the owner's thread, because a form and its owner must share a UI thread.
     /// </summary>
     public void ShowOnActiveWindow() {
       var af = Form.ActiveForm;
       if(af == null && Application.OpenForms.Count != 0) {
         af = Application.OpenForms[Application.OpenForms.Count - 1];
       }
+      if (af == this) af = null;
       if (af == null) {
         Show();
       } else if (af.InvokeRequired) {
@@ -222,6 +223,7 @@ namespace CymeVia.WinForms {
       if(af== null && Application.OpenForms.Count != 0) {
         af = Application.OpenForms[Application.OpenForms.Count - 1];
       }
+      if(af== this) af= null;
       if(af== null) {
         dr = ShowDialog();
       } else if(af.InvokeRequired) {
@@ -357,9 +359,10 @@ namespace CymeVia.WinForms {
 
     protected override void OnFormClosing(FormClosingEventArgs e) {
       base.OnFormClosing(e);
-      // Only user closes are intercepted, and every other close reason proceeds. None cancels and
+      // Only user closes are intercepted, and every other close reason proceeds, as does a modal
+      // dialog ending with a DialogResult (Mono reports that as a user close). None cancels and
       // leaves the form shown, Hide cancels and hides, and Close lets it close.
-      if(e.CloseReason == CloseReason.UserClosing) {
+      if(e.CloseReason == CloseReason.UserClosing && !(Modal && DialogResult != DialogResult.None)) {
         if(UserClosingAction != EUserClosingAction.Close) {
           e.Cancel = true;
           if(UserClosingAction == EUserClosingAction.Hide) {

@@ -66,14 +66,15 @@ namespace NData {
             }
             break;
           case ';': // - Separator
-            // Semicolons inside quotes are dropped rather than kept, since only the unquoted
-            // branch does anything.
+            // Semicolons inside quotes belong to the value.
             if(quote==0) {
               if(retval == null) {
                 retval = new List<string>();
               }
               retval.Add(fieldContent);
               fieldContent = "";
+            } else {
+              fieldContent += currentchar[0].ToString();
             }
             break;
           // A bare LF never ends a record; it is stored as CRLF inside the field, so Unix-style
