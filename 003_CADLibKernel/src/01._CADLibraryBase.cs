@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using CADLIB.helper;
-using CADLibKernel.Migration;
-using CSELib;
 using FLib;
 using NData;
 using LightweightDataAccess;
-using WpfControlLib;
 
 namespace CADLibKernel
 {

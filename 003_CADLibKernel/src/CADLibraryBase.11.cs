@@ -1,4 +1,3 @@
-using CADLib.Data;
 using LightweightDataAccess;
 using System;
 using System.Collections.Generic;
@@ -69,7 +68,7 @@ namespace CADLibKernel
 
         public void CopyFiles(int nObjectID, int nMaxObject)
         {
-            SP.spCopyFiles(idObjectFrom: nObjectID, idObjectTo: nMaxObject);            
+            SP(0).spCopyFiles(idObjectFrom: nObjectID, idObjectTo: nMaxObject);            
         }
 
 
@@ -81,13 +80,13 @@ namespace CADLibKernel
 
         public bool RemoveFromDirectory(CLibFileInfo obj, int nDir)
         {
-            return commitOrRollback(() => SP.spFileDirectoryDetach(directory: nDir, @object: obj.midFile));
+            return commitOrRollback(() => SP(0).spFileDirectoryDetach(directory: nDir, @object: obj.midFile));
         }
         public virtual bool RemoveFromDirectory(IList<CLibObjectInfo> objs, int nDir)
         {
             // Each object is detached in its own transaction. All stops at the first failure, and
             // earlier detachments stay committed.
-            return objs.All(obj => commitOrRollback(() => SP.spDirectoryDetach(directory: nDir, @object: obj.idObject)));
+            return objs.All(obj => commitOrRollback(() => SP(0).spDirectoryDetach(directory: nDir, @object: obj.idObject)));
         }
 
         public bool AddToDirectory(int objectId, int nDir)
@@ -116,11 +115,11 @@ namespace CADLibKernel
 
         protected void AttachObjectToDirectory(int nObject, int nDir)
         {
-            SP.spDirectoryAttach(directory: nDir, @object: nObject);
+            SP(0).spDirectoryAttach(directory: nDir, @object: nObject);
         }
         protected void AttachFileToDirectory(int nObject, int nDir)
         {
-            SP.spFileDirectoryAttach(directory: nDir, @object: nObject);
+            SP(0).spFileDirectoryAttach(directory: nDir, @object: nObject);
         }
 
         #endregion directories operations
@@ -138,7 +137,7 @@ namespace CADLibKernel
                 var objectsParam = makeCopyObjectsTableParam(objects);
                 // The same localized suffix as single-object copies, so names match.
                 var nameSuffix = Common.Lang.Get("COPY_OF", " - Копия");
-                WithTableParams(() => SP.spCopyObjectsToSubobjects(name_suffix: nameSuffix.ToString()), objectsParam);
+                WithTableParams(() => SP(0).spCopyObjectsToSubobjects(name_suffix: nameSuffix.ToString()), objectsParam);
             });
         }
         /// <summary>Создать копии объектов в одной папке, в которой лежит соответствующий объект</summary>
@@ -149,7 +148,7 @@ namespace CADLibKernel
             {
                 var objectsParam = makeCopyObjectsTableParam(objects);
                 var nameSuffix = Common.Lang.Get("COPY_OF", " - Копия");
-                WithTableParams(() => SP.spCopyObjectsToSameFolder(id_dir: idDirectory, name_suffix: nameSuffix.ToString()), objectsParam);
+                WithTableParams(() => SP(0).spCopyObjectsToSameFolder(id_dir: idDirectory, name_suffix: nameSuffix.ToString()), objectsParam);
             });
         }
         #endregion custom operations

@@ -63,7 +63,7 @@ namespace CADLibKernel
                 // Root and sub-object maps are merged into one map from original id to copy id;
                 // with no input at all both stay the shared empty dictionaries.
                 return rootCopyMap.Merge(subCopyMap);
-            });
+            }, null);
         }
 
         public CLibObjectInfo CopyObject(CLibObjectInfo mActiveObject, int nDirectory, bool bMarkCopied) {
@@ -71,9 +71,8 @@ namespace CADLibKernel
             try {
                 BeginTransaction();
                 obj = CopyObject(mActiveObject.Name, mActiveObject.idObject, true, mActiveObject.idParentObject, bMarkCopied);
-                // Returning here leaves the transaction begun and neither committed nor rolled
-                // back.
                 if (obj == null) {
+                    RollbackTransaction();
                     return null;
                 }
                 // Zero means no folder, so the copy stays unattached.

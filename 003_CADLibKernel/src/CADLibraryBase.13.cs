@@ -8,10 +8,6 @@ using NData;
 using FLib;
 using NExtensions;
 using LightweightDataAccess;
-using CADLibDB;
-using Cd;
-using Cd.SqlAPI;
-using Cd.Data;
 
 namespace CADLibKernel
 {
@@ -607,7 +603,7 @@ namespace CADLibKernel
                         pageData,
                         eOrder,
                         eSort,
-                         new IncludeSubobjects(catId.IsAllObjectsFolder || catId.ResultSetType != ResultSetType.ObjectTree),
+                         new IncludeSubobjects(catId.IsAllObjectsFolder || catId.ResultSetType != EResultSetType.rsMain),
                         strAddFrom,
                         strAddWhere,
                         lo,
@@ -733,7 +729,7 @@ namespace CADLibKernel
 
             for (int i = 0; i < columnDefs.Count; i++)
             {
-                Parameter pFrom = GetParamValuesTable(false, columnDefs[i].mIdParamDef, false);
+                Models.Parameter pFrom = GetParamValuesTable(false, columnDefs[i].mIdParamDef, false);
 
                 // System parameters are skipped here because they have no values table to join.
                 if (pFrom is SystemParameter) continue;
@@ -809,7 +805,7 @@ namespace CADLibKernel
 
             for (int i = 0; i < tableDef.Count; i++)
             {
-                Parameter pFrom = GetParamValuesTable(true, tableDef[i].mIdParamDef, false);
+                Models.Parameter pFrom = GetParamValuesTable(true, tableDef[i].mIdParamDef, false);
                 if (pFrom is SystemParameter) continue;
 
                 string TA = "TVT" + i;

@@ -124,7 +124,7 @@ namespace CADLibKernel
 
         private string GetParamValuesQuery(idParamDef nParamDefId, bool bFileMode)
         {
-            return GetParamValuesTable(bFileMode, (int)nParamDefId, bForCADTable: false).MakeParamDefValuesQuery();
+            return GetParamValuesTable(bFileMode, (int)nParamDefId, bCommentMode: false).MakeParamDefValuesQuery();
         }
 
 

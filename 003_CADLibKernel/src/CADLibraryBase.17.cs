@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Data.OleDb;
 using System.Linq;
 using CADLibKernel.Models;
-using CADLibrary;
 using SylaLia;
 using SyleVik;
 using LightweightDataAccess;
@@ -130,7 +129,7 @@ namespace CADLibKernel
 			}
 			return InheritCatalogConditions(strFoldersTable, strFoldersKey, strDirectoryColumn, strFilterSourceTable, newParentCatalog, conditions);
 		}
-		protected void BuildFilter(MainTableInfo main, int nParentCatalog, int nDirectory, List<CLibFilterItem> conditions, Dictionary<string, string> tableAliases, ref string strFrom, ref string strWhere, Func<int, List<CLibFilterItem>, int> inheritCatalogConditions, Func<CLibFilterItem, Parameter, int, bool, bool, bool, bool, Dictionary<string, string>, ConditionInfo> generateCondition)
+		protected void BuildFilter(MainTableInfo main, int nParentCatalog, int nDirectory, List<CLibFilterItem> conditions, Dictionary<string, string> tableAliases, ref string strFrom, ref string strWhere, Func<int, List<CLibFilterItem>, int> inheritCatalogConditions, Func<CLibFilterItem, Models.Parameter, int, bool, bool, bool, bool, Dictionary<string, string>, ConditionInfo> generateCondition)
 		{
 			if (nDirectory == 0)
 			{
@@ -152,7 +151,7 @@ namespace CADLibKernel
 			}
 			foreach (CLibFilterItem item in conditions)
 			{
-				Parameter paramInfo = GetParamValuesTable (main is FileTableInfo, item.nParamID);
+				Models.Parameter paramInfo = GetParamValuesTable (main is FileTableInfo, item.nParamID);
 				ConditionInfo cInfo = generateCondition (item, paramInfo, nTableID, bTypeIncluded, bCategoryIncluded, bStatusIncluded, bUserIncluded, tableAliases);
 				strFrom = strFrom + cInfo.strFrom;
 				if (cInfo.strWhere.Count > 0)
@@ -192,11 +191,11 @@ namespace CADLibKernel
 			}
 			return strFrom + "where " + strWhere + " (0 = 0)";
 		}
-		protected ConditionInfo GenerateCondition(CLibFilterItem lfi, Parameter paramInfo, int nTableID, bool bTypeIncluded, bool bCategoryIncluded, bool bStatusIncluded, bool bUserIncluded, Dictionary<string, string> tableAliases)
+		protected ConditionInfo GenerateCondition(CLibFilterItem lfi, Models.Parameter paramInfo, int nTableID, bool bTypeIncluded, bool bCategoryIncluded, bool bStatusIncluded, bool bUserIncluded, Dictionary<string, string> tableAliases)
 		{
 			return GenerateCondition (lfi, paramInfo, nTableID, bTypeIncluded, bCategoryIncluded, bStatusIncluded, bUserIncluded, tableAliases, strTablesPrefix: string.Empty);
 		}
-		protected ConditionInfo GenerateCondition(CLibFilterItem lfi, Parameter paramInfo, int nTableID, bool bTypeIncluded, bool bCategoryIncluded, bool bStatusIncluded, bool bUserIncluded, Dictionary<string, string> tableAliases, string strTablesPrefix)
+		protected ConditionInfo GenerateCondition(CLibFilterItem lfi, Models.Parameter paramInfo, int nTableID, bool bTypeIncluded, bool bCategoryIncluded, bool bStatusIncluded, bool bUserIncluded, Dictionary<string, string> tableAliases, string strTablesPrefix)
 		{
 			if (lfi.nParamID > 0)
 			{
@@ -207,7 +206,7 @@ namespace CADLibKernel
 			// System condition
 			return GenerateSysCondition(lfi, bCategoryIncluded, bStatusIncluded, bUserIncluded, nTableID, strTablesPrefix);
 		}
-		protected ConditionInfo GenerateFileCondition(CLibFilterItem lfi, Parameter paramInfo, int nTableID, bool bTypeIncluded, bool bCategoryIncluded, bool bStatusIncluded, bool bUserIncluded, Dictionary<string, string> tableAliases)
+		protected ConditionInfo GenerateFileCondition(CLibFilterItem lfi, Models.Parameter paramInfo, int nTableID, bool bTypeIncluded, bool bCategoryIncluded, bool bStatusIncluded, bool bUserIncluded, Dictionary<string, string> tableAliases)
 		{
 			if (lfi.nParamID > 0)
 			{
@@ -215,7 +214,7 @@ namespace CADLibKernel
 			}
 			return GenerateFileSysCondition (lfi, bTypeIncluded, bCategoryIncluded, bUserIncluded, nTableID);
 		}
-		protected ConditionInfo GenerateParamCondition(MainTableInfo main, CLibFilterItem lfi, Parameter paramInfo, int nTableID, Dictionary<string, string> tableAliases, string strTablesPrefix = "")
+		protected ConditionInfo GenerateParamCondition(MainTableInfo main, CLibFilterItem lfi, Models.Parameter paramInfo, int nTableID, Dictionary<string, string> tableAliases, string strTablesPrefix = "")
 		{
 			ConditionInfo result = new ConditionInfo();
 			string strTable = strTablesPrefix + "PT" + nTableID;
@@ -286,11 +285,11 @@ namespace CADLibKernel
 			string sRelationType = string.Format("OR{0}.idRelType = {1}", (object)nTableID, (object)relType);
 			return new List<string> { sParentRelation, sChildRelation, sRelationType };
 		}
-		protected Parameter GetFileParamsTable(int nParamId, bool bCommentMode)
+		protected Models.Parameter GetFileParamsTable(int nParamId, bool bCommentMode)
 		{
 			return new ExtendedParameter("FileParameters_STR", 1, nParamId, null, bCommentMode);
 		}
-		public Parameter GetParamValuesTable(bool bFileMode, int nParamId, bool bCommentMode=false)
+		public Models.Parameter GetParamValuesTable(bool bFileMode, int nParamId, bool bCommentMode=false)
 		{
 			MainTableInfo main = MainTableInfo[bFileMode];
 			if (bFileMode)
@@ -307,7 +306,7 @@ namespace CADLibKernel
 			}
 			return DoGetParamValuesTable(paramDefs => paramDefs.Where(idParamDef: nParamId), bCommentMode);
 		}
-		public Parameter GetParamValuesTable(bool bFileMode, string strParamId, bool bComment=false)
+		public Models.Parameter GetParamValuesTable(bool bFileMode, string strParamId, bool bComment=false)
 		{
 			if (bFileMode)
 			{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using LightweightDataAccess;
-using NHelpers;
 using FLib;
 using NExtensions;
 

@@ -1,8 +1,6 @@
 using SylaLia;
 using LightweightDataAccess;
-using CoSql.RuntimeServices;
 using NBuild;
-using NBuild.Parameters;
 using Npgsql;
 using NExtensions;
 using System;
@@ -15,9 +13,7 @@ using System.Runtime.InteropServices;
 using System.Linq.Expressions;
 using System.Windows.Forms;
 using FLib;
-using DataBaseKernel;
 using CADLib;
-using CADLibKernel.DKernel;
 using System.Runtime.CompilerServices;
 using Microsoft.CSharp.RuntimeBinder;
 using Ionic.Zip;

@@ -1,13 +1,11 @@
 namespace CADLibKernel
 {
-  using NDepend.Helpers;
   using System;
   using System.Collections.Generic;
   using System.Data.Common;
   using System.Data;
   using System.IO;
   using System.Linq;
-  using Authorization;
   using Dependency;
   using NData;
   using FLib;

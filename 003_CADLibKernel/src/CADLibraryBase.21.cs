@@ -142,7 +142,7 @@ namespace CADLibKernel
 											nMaxSource + c.i, nFolderID, c.c.nParamID, c.c.mStrCondition, c.c.mStrValue
 										}
 					.Concat(bFileMode ? Empty<object>.Array :
-					new object[]{((DbContext)Connection).MakeDbBool(c.c.idObjectRelationType.HasValue), c.c.idObjectRelationType.HasValue ? (object)c.c.idObjectRelationType.FromValue(ort => ort) : null, c.c.idObjectRelationType.HasValue ? (object)((DbContext)Connection).MakeDbBool(true) : null}).ToArray()), true)
+					new object[]{((DbContext)Connection).MakeDbBool(c.c.idObjectRelationType.HasValue), c.c.idObjectRelationType.HasValue ? (object)c.c.idObjectRelationType.FromValue(ort => ort, 0) : null, c.c.idObjectRelationType.HasValue ? (object)((DbContext)Connection).MakeDbBool(true) : null}).ToArray()), true)
 			);
 		}
 
@@ -229,18 +229,18 @@ namespace CADLibKernel
 		/// </summary>
 		public bool CanDeleteFolder(CLibCatalogFilterItem folder, bool isFileFolder)
 		{
-			return isFileFolder ? !ToEnumerable(
+			return isFileFolder ? !DataExtensions.ToEnumerable(
 			@"
 select idParentFolder from FileFolders where idParentFolder = ?
 union all
 select idParentFolder from FileClassifiers where idParentFolder = ?",
-			        "@idFolder1", folder.nCatID, "@idFolder2", folder.nCatID).Any()
-			: !ToEnumerable(
+			        new DMakeDbParamCommandInfo(Command), row => row[0], "@idFolder1", folder.nCatID, "@idFolder2", folder.nCatID).Any()
+			: !DataExtensions.ToEnumerable(
 @"
 select idParentFolder from Folders where idParentFolder = ?
 union all
 select idParentFolder from Classifiers where idParentFolder = ?",
-					"@idFolder1", folder.nCatID, "@idFolder2", folder.nCatID).Any();
+					new DMakeDbParamCommandInfo(Command), row => row[0], "@idFolder1", folder.nCatID, "@idFolder2", folder.nCatID).Any();
 		}
 
 		/// <summary> Удаление параметров классификатора </summary>

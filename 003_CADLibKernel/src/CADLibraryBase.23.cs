@@ -7,8 +7,6 @@ using NExtensions;
 using NBuild;
 using System.Drawing.Design;
 using CADLib;
-using CSDBStruct;
-using NAccessQuery;
 using LightweightDataAccess;
 using SyleVik;
 

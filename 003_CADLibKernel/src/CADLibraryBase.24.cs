@@ -5,8 +5,6 @@ using NLog;
 using Dependency;
 using SylaLia;
 using SyleVik;
-using Cde = CoSql.Cde;
-using Cei = CoSql.Cei;
 using System.Windows.Forms;
 using CoSql;
 using LightweightDataAccess;

@@ -4,7 +4,6 @@ using System.Text;
 using System.Security.Cryptography;
 using Common;
 using CADLib;
-using CdeSql;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Collections;
@@ -12,17 +11,14 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Data;
 using CADLibKernel;
-using ADInt;
 using System.IO;
 using Dependency;
 using System.Security;
 using Ionic.Zip;
 using System.Drawing;
-using FileManagement;
 using System.ComponentModel.Design;
 using LightweightDataAccess;
 using NExtensions;
-using LightweightDataAccess.IPC;
 using FLib;
 
 namespace CADLibKernel

@@ -7,11 +7,8 @@ using System.Xml.Linq;
 using LightweightDataAccess;
 using NLog;
 using CADLibKernel.DataModels;
-using CADLibKernel.DataModels.Models;
 using SyleVik;
 using CADLibKernel.Models;
-using NUtils;
-using CSBase;
 using CADLibKernel.XmlWrappers;
 using CADLibKernel.DataExchangeUnit;
 

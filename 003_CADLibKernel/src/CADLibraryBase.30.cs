@@ -2,23 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using LightweightApp;
 using SyleVik;
 using Dependency;
-using NLogging;
-using CoSql.Services;
 using FLib;
 using NBuild;
 using NData;
 using NExtensions;
 using LightweightDataAccess;
-using CADLib.Arrangement;
-using CAMLib;
 using SylaLia;
-using PDMNew;
 
-using NLib.Services.Data;
-using DependencyLoader;
 
 namespace CADLibKernel
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Common;
-using Depends;
 using LightweightDataAccess;
 using NExtensions;
 using FLib;

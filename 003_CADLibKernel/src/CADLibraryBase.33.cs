@@ -14,7 +14,6 @@ using SyleVik;
 
 using LightweightDataAccess;
 using SylaLia;
-using SylaLia.TreeData;
 using NData;
 
 using CADLibKernel.DataModels;

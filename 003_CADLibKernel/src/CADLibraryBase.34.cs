@@ -8,7 +8,6 @@ using SylaLia;
 using NLog;
 using Ionic.Zip;
 using NAlgorithms;
-using NLSLib.Reflection;
 
 using NExtensions;
 

@@ -9,14 +9,11 @@ using System.Windows.Forms;
 
 using LightweightDataAccess;
 using SyleVik;
-using ExeCmd;
 
 using FLib;
 using NData;
 using System.Data.SqlTypes;
-using xmlwrapgen;
 using NExtensions;
-using SyleVik.Auth;
 
 namespace CADLibKernel
 {
@@ -34,12 +31,12 @@ namespace CADLibKernel
                 // matches the "?" placeholders in the SET list followed by the WHERE clause.
                 object[] parameters = props.SelectMany(p => new object[] { "@" + p.Key, p.Value }).Concat(new object[] {"@idSysUser", userID }).ToArray();
 
-                NonQuery($@"UPDATE 
+                DataExtensions.NonQuery($@"UPDATE 
                         --/*ms
                         dbo --*/
                         /*pg
                         public --*/
-                        .SysUsers SET {props.Select(p => p.Key + " = ?").JoinWithComma()} WHERE idSysUser = ?", Command, parameters: parameters);
+                        .SysUsers SET {props.Select(p => p.Key + " = ?").JoinWithComma()} WHERE idSysUser = ?", Command, varList: parameters);
 
                 return userID;
             });
@@ -63,7 +60,7 @@ namespace CADLibKernel
                 // Closing brackets and single quotes are doubled so the database name and file
                 // path stay inside their delimiters. WITH FORMAT overwrites any existing backup
                 // media at that path.
-                NonQuery("BACKUP DATABASE [" + Dbcp.Database.ToString().Replace("]", "]]") + "] TO DISK='" + strFile?.Replace("'", "''") + "' WITH FORMAT", Command);
+                DataExtensions.NonQuery("BACKUP DATABASE [" + Dbcp.Database.ToString().Replace("]", "]]") + "] TO DISK='" + strFile?.Replace("'", "''") + "' WITH FORMAT", Command);
                 ReportBackupComplete();
             }
             catch (Exception e)
@@ -213,7 +210,7 @@ namespace CADLibKernel
             {
                 // FullFilter is concatenated before " AND", so it must supply the FROM
                 // continuation and a WHERE clause.
-                object oRes = Scalar2("select O.idObject from Objects O " + catRoot.FullFilter +
+                object oRes = DataExtensions.Scalar2("select O.idObject from Objects O " + catRoot.FullFilter +
                                " AND (O.idObject = ?)", Command,
                                "@idObject", cLibObjectInfo.idObject);
 
@@ -232,7 +229,7 @@ namespace CADLibKernel
         {
             try
             {
-                object oRes = Scalar2("select F.idFile from Files F " + catRoot.FullFilter +
+                object oRes = DataExtensions.Scalar2("select F.idFile from Files F " + catRoot.FullFilter +
                                " AND (F.idFile = ?)", Command,
                                "@idFile", fileInfo.midFile);
 
@@ -249,7 +246,7 @@ namespace CADLibKernel
         public CLibObjectInfo GetLibraryObject(int nId)
         {
             // Ids of zero or less return null without querying.
-            return nId > 0 ? ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idObject = ?",
+            return nId > 0 ? DataExtensions.ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idObject = ?",
                 command: Command,
                 function: row => new CLibObjectInfo(row), parameters: new object[] { "@idObject", nId }).FirstOrDefault() : null;
         }
@@ -269,7 +266,7 @@ namespace CADLibKernel
             if (!IsCurrentUserAdministrator)
                 strFilt += "and ((idSysStatus=1) or (idSysStatus = 3 and idSysUser = ?))";
 
-            CLibObjectInfo[] res = ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idObjectCategory = ? " + strFilt, Command,
+            CLibObjectInfo[] res = DataExtensions.ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idObjectCategory = ? " + strFilt, Command,
                 row => new CLibObjectInfo(row),
                 "@idObjectCategory", idObjectSysCat, "@idUser", CurrentUser
                 ).ToArray();
@@ -279,7 +276,7 @@ namespace CADLibKernel
 
         public CLibObjectInfo GetLibraryObject(Guid guid)
         {
-            return ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.UID = ?", Command,
+            return DataExtensions.ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.UID = ?", Command,
                 row => new CLibObjectInfo(row),
                 "@uid", guid
                 ).FirstOrDefault();
@@ -308,7 +305,7 @@ namespace CADLibKernel
                         "INNER JOIN ObjectUIDs ou ON ou.ObjectUID = o.UID",
                                                  rows: row => new CLibObjectInfo(row),
                                                  Fill: records => result.AddRange(records));
-                }, new TableParam("ObjectUIDs", new[] { "ObjectUID UNIQUEIDENTIFIER NOT NULL" }, new GuidSeqDataReader(objectUIDs), removeTableFile: true));
+                }, new TableParam("ObjectUIDs", new[] { "ObjectUID UNIQUEIDENTIFIER NOT NULL" }, null, new GuidSeqDataReader(objectUIDs), deleteTable: true));
                 
                 return result;
             });
@@ -322,9 +319,9 @@ namespace CADLibKernel
 
                     string strQry;
 
-                    // Native MSSql reads the table parameter by its plain name. Other server types
-                    // read it as the temporary table #ObjectsIDs.
-                    if (Dbcp.ServerType == EServerType.NativeMSSql)
+                    // PostgreSQL reads the table parameter by its plain name, SQL Server as the
+                    // temporary table #ObjectsIDs.
+                    if (Dbcp.ServerType == EServerType.PGSQL)
                         strQry = @"SELECT idObject, idParentObject, idObjectCategory, Name, 
                             idSysStatus, idSysUser, ModifiedDate, idElementLocal, UID 
                             FROM Objects WHERE idObject IN (SELECT idObject FROM ObjectsIDs)";
@@ -338,7 +335,7 @@ namespace CADLibKernel
                         conn.Fill2<CLibObjectInfo>(strQry,
                             rows: row => new CLibObjectInfo(row),
                             Fill: records => result.AddRange(records));
-                    }, new TableParam("ObjectsIDs", new[] { "idObject int NOT NULL" }, new IntSeqDataReader(objectsIDs), removeTableFile: true));
+                    }, new TableParam("ObjectsIDs", new[] { "idObject int NOT NULL" }, null, new IntSeqDataReader(objectsIDs), deleteTable: true));
                     
                     return result;
                 }
@@ -351,7 +348,7 @@ namespace CADLibKernel
             // root row together with all of its descendants. ToArray runs the query immediately.
             return nParentId <= 0
                 ? Empty<CLibObjectInfo>.Seq
-                : ToEnumerable(@"
+                : DataExtensions.ToEnumerable(@"
 with CT(idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser, ModifiedDate, idElementLocal, UID) as 
 (
     select RO.idObject, RO.idParentObject, RO.idObjectCategory, RO.Name, RO.idSysStatus, RO.idSysUser, RO.ModifiedDate, RO.idElementLocal, RO.UID 
@@ -373,13 +370,13 @@ with CT(idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser
         {
             // num is the zero-based row index, so children receive 1-based positions. idObject
             // breaks ties between equal nElementOrder values, which keeps the order stable.
-            return ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idParentObject = ? order by nElementOrder, idObject", Command,
+            return DataExtensions.ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idParentObject = ? order by nElementOrder, idObject", Command,
                 (row,num) => new CLibObjectInfo(row,num + 1), "@idParentObject", parent.idObject).ToArray();
         }
 
         public IEnumerable<int> GetChildObjects(int parentObjectId)
         {
-            return ToEnumerable("select idObject from Objects O where O.idParentObject = ? order by nElementOrder, idObject",
+            return DataExtensions.ToEnumerable("select idObject from Objects O where O.idParentObject = ? order by nElementOrder, idObject",
                 Command,
                 row => row.GetInt32(0),
                 "@idParentObject", parentObjectId).ToArray();
@@ -387,7 +384,7 @@ with CT(idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser
 
         public void DoExpandObjectHierarchy(CLibObjectInfo root, List<CLibObjectInfo> objects)
         {
-            ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idParentObject = ? order by nElementOrder, idObject",
+            DataExtensions.ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idParentObject = ? order by nElementOrder, idObject",
                 Command, (row,num) => new CLibObjectInfo(row,num + 1), "@idParentObject", root.idObject).Iter(objects.Add);
         }
 
@@ -395,7 +392,7 @@ with CT(idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser
         {
             // Child paths extend the parent path with a 1-based position. Example: parent path "P"
             // gives children "P_1", "P_2" in nElementOrder, idObject order.
-            ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idParentObject = ? order by nElementOrder, idObject",
+            DataExtensions.ToEnumerable("select O.idObject, O.idParentObject, O.idObjectCategory, O.Name, O.idSysStatus, O.idSysUser, O.ModifiedDate, O.idElementLocal, O.UID, O.nElementOrder from Objects O where O.idParentObject = ? order by nElementOrder, idObject",
                 Command, (row,num) => new CLibCSVExportObject(root.mStrPath + "_" + (num + 1), new CLibObjectInfo(row)), "@idParentObject", root.idObject).Iter(objects.Add);
         }
 

@@ -9,9 +9,6 @@ using SylaLia;
 using FLib;
 using NData;
 using NBuild;
-using NData.Errors;
-using NData.Events;
-using NData.Utility;
 using NExtensions;
 using SyleVik;
 using Npgsql;
@@ -24,7 +21,6 @@ using Ionic.Zlib;
 
 using System.Data.Common;
 using static CADLibKernel.CLibCatalogFilterItem;
-using static CADLibKernel.CADLibraryBase.ESortField;
 
 using static LightweightDataAccess.EServerType;
 using CADLibKernel.CustomFolders.BuildingsHierarchy;
@@ -733,7 +729,7 @@ SELECT F.Data
 
             string query = GetFilesQuery(filter, filter.PreferredFilterExpression, mUserId, pageData, true, strGetFilesWhere, strExcludeCategoriesWhere);
 
-            var result = QueryObjects(query, 5, 0, 2, 3);
+            var result = QueryObjects(query, 5, 0, 2, 3, filter);
 
             return result;
         }

@@ -9,12 +9,9 @@ using FLib;
 using SyleVik;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
-using AppServices;
-using DalmeTro;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Data;
-using Perspective;
 
 namespace CADLibKernel
 {

@@ -7,7 +7,6 @@ using SyleVik;
 using System.DirectoryServices;
 using FLib;
 using LightweightDataAccess;
-using LightweightDataAccess.Postgre;
 using NExtensions;
 
 namespace CADLibKernel
@@ -139,7 +138,7 @@ namespace CADLibKernel
                                             "O.UID, O.idObject, O.idObjectCategory, O.Name", pageData,
                                             EGetObjectsQueryOrder.True, EObjectsQuerySort.Allow,
                                             IncludeSubobjects.False, "", "", IsLinkedObjectParam.False, false, true);
-            return QueryObjects(strQry, 0, 1, 2, 3);
+            return QueryObjects(strQry, 0, 1, 2, 3, catId);
         }
 
         public List<string> GetExpertiseObjects(CLibCatalogFilterItem catId, PageData pageData, bool isAllObjects)
@@ -152,7 +151,7 @@ namespace CADLibKernel
                                             EGetObjectsQueryOrder.True, EObjectsQuerySort.Allow,
                                             IncludeSubobjects.False, "", "",
                                             IsLinkedObjectParam.False, true, true);
-            return QueryObjects(strQry, 0, 1, 2, 3);
+            return QueryObjects(strQry, 0, 1, 2, 3, catId);
         }
         public List<string> GetObjects(CLibCatalogFilterItem catId, PageData pageData, IncludeSubobjects includeSubobjects,
                                        string strFields = "O.UID, O.idObject, O.idObjectCategory, O.Name")
@@ -161,7 +160,7 @@ namespace CADLibKernel
             string strQry = GetObjectsQuery("Objects", fi, FilterInfo.E.Auto, mUserId, strFields, pageData,
                                             EGetObjectsQueryOrder.True, EObjectsQuerySort.Allow,
                                             includeSubobjects, "", "", IsLinkedObjectParam.False, false, true);
-            return QueryObjects(strQry, 0, 1, 2, 3);
+            return QueryObjects(strQry, 0, 1, 2, 3, catId);
         }
         public List<string> GetObjectsTable(CLibCatalogFilterItem catId, PageData pageValue, int nCurrentUser,
                                             ref List<List<string>> resultTable)

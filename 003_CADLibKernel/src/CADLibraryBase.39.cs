@@ -9,7 +9,6 @@ using System.IO;
 using System.Data.Odbc;
 using FLib;
 using NExtensions;
-using xmlwrapgen;
 using System.Data.Common;
 
 namespace CADLibKernel

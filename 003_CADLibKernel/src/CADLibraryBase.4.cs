@@ -5,16 +5,11 @@ using System.Collections.Generic;
 using System.Linq;
 using LightweightDataAccess;
 using CoSql.Runtime;
-using com.norrorex.appservices.authorizationservice;
-using com.norrorex.appservices.kernel.engineering;
-using com.norrorex.appservices.results;
 using NAlgorithms;
 using NExtensions;
 using Ionic;
 using Ionic.Zip;
 using NLog;
-using com.norrorex.appservices.objects;
-using CryptoService;
 
 namespace CADLibKernel
 {
@@ -43,7 +38,7 @@ namespace CADLibKernel
         // read overwrites the earlier value and comment. A null comment is stored as an empty
         // string.
         this.CurrentDbContext.QuerySet(db => db.ParametersDefault().Where(idObjectCategory: nCategoryId).idParamDef.idParamDef.ParamDefs()
-        , (deflt, paramdef) => new Tuple<string, string, string>(deflt.Name, paramdef.Value, paramdef.Comment ?? "")
+        , (deflt, paramdef) => new Tuple<string, string, string>(paramdef.Name, deflt.Value, deflt.Comment ?? "")
         , rows => rows.Iter(row => resultCat.DefaultParameters[row.Item1] = new KeyValuePair<string, string>(row.Item2, row.Item3))
         , new QueryOptions() { Distinct = true });
       }

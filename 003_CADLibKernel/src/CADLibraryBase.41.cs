@@ -11,8 +11,6 @@ using System.Runtime.InteropServices;
 
 using SylaLia;
 using SyleVik;
-using CADLibKernel.Exceptions;
-using CADLibKernel.Constants;
 using FLib;
 using NLog;
 using NExtensions;
@@ -23,8 +21,6 @@ using ExternalFunctionCallContext = System.Tuple<string, string>;
 
 namespace CADLibKernel
 {
-    using static FLib.ResourceAccess;
-    using static FLib.DbAccess;
 
     public partial class CADLibraryBase : IObjectTreeQuery
     {
@@ -143,7 +139,7 @@ namespace CADLibKernel
                 System.Collections.Generic.List<string> conjConditions = matrixConditions.GroupBy(
                     lfi =>
                     {
-                        Parameter param = DoGetParamValuesTable(paramDefs => paramDefs.Where(idParamDef: lfi.nParamID), false);
+                        Models.Parameter param = DoGetParamValuesTable(paramDefs => paramDefs.Where(idParamDef: lfi.nParamID), false);
                         return param.MakeTableDataColumnName(param.ColumnName);
                     },
                     lfi => lfi.mStrValue,
@@ -327,7 +323,7 @@ ObjectsRelationTypes {aliasPrefix}LinkTypes, ObjectsRelations {aliasPrefix}Links
             strResFrom = "";
             strResWhere = " where ";
             BuildFilter(MainTableInfo[false], 0, 0, conditions, null, ref strResFrom, ref strResWhere,
-                InheritCatalogConditions, (CLibFilterItem _1, Parameter _2, int _3, bool _4, bool _5, bool _6, bool _7, Dictionary<string, string> _8) => GenerateCondition(_1, _2, _3, _4, _5, _6, _7, _8, strTablesPrefix));
+                InheritCatalogConditions, (CLibFilterItem _1, Models.Parameter _2, int _3, bool _4, bool _5, bool _6, bool _7, Dictionary<string, string> _8) => GenerateCondition(_1, _2, _3, _4, _5, _6, _7, _8, strTablesPrefix));
 
             if (bIncludeChildren)
             {

@@ -4,7 +4,6 @@ using LightweightDataAccess;
 using NExtensions;
 using System.IO;
 using System.Data;
-using MappedDataAccess;
 using System.IO.Compression;
 using System.Xml.Serialization;
 using FLib;

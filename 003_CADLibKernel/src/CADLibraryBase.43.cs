@@ -5,8 +5,6 @@ using System.Text;
 using SyleVik;
 using FLib;
 using LightweightDataAccess;
-using LightweightDataAccessExtensions;
-using WM_SQLAccess;
 
 namespace CADLibKernel
 {

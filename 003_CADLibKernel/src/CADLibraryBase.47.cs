@@ -9,7 +9,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using SyleVik.Service;
 using LightweightDataAccess;
 using Microsoft.CSharp.RuntimeBinder;
 using NExtensions;
@@ -20,11 +19,6 @@ namespace CADLibKernel
 {
     public partial class CADLibraryBase
     {
-        public DbContext CurrentDbContext
-        {
-            get { return GetDefDbContext(true); }
-        }
-
         public bool GetFileSysParams(int nFileId, out string strFileName, out string strFileType, out string strFileCat,
             out DateTime modifiedDate)
         {

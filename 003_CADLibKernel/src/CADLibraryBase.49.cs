@@ -12,9 +12,7 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Xml.XPath;
-using IO;
 using LightweightDataAccess;
-using ObjectTreeModel;
 using DependencyCollections;
 
 namespace CADLibKernel

@@ -6,15 +6,9 @@ using NLog;
 using FLib;
 using NData;
 using NBuild;
-using NBuild.Misc;
-using CADLib.SpellCheck;
 using LightweightDataAccess;
-using LightweightDataAccess.Dynamic.Processing;
 using SyleVik;
-using Decoding;
 using NExtensions;
-using SyleVik.Project;
-using SyleVik.BusinessServices;
 // ReSharper disable CheckNamespace
 namespace CADLibKernel
 {

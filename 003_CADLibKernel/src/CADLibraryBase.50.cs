@@ -11,7 +11,7 @@ using LightweightDataAccess;
 
 namespace CADLibKernel
 {
-        public partial class CADLibraryBase: SyleVik.masc_methods_base, IObjectTreeQuery
+        public partial class CADLibraryBase: IObjectTreeQuery
         {
           #region Objects
           private bool DoAttachFileToObjects(int nFile,IEnumerable<CLibObjectInfo> activeObjects,string strFileTitle,Func<dynamic,dynamic>fileCategories,GetFileReplaceAction fra,ref EFileReplaceAction actionNameCurrent,ProgressAction pa,object data)

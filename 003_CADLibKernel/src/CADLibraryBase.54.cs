@@ -6,18 +6,14 @@ using System.Data.Common;
 using FLib;
 using System.Data;
 using System.Runtime.Serialization.Json;
-using UIDGenerators;
 using IColl = System.Collections.IDictionary;
-using PredefinedFunction = System.Func<CADLibKernel.Models.Parameter, LightweightDataAccess.ExtendedDataRow, object>;
 using LightweightDataAccess;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Collections;
-using WCFDSInterfaces;
 using CADLibKernel.Models;
 
 using IKernelContext = LightweightDataAccess.DbContext;
-using IKernelQueryContext = LightweightDataAccess.QueryContext;
 namespace CADLibKernel
 {
     public partial class CADLibraryBase : IObjectTreeQuery
@@ -30,7 +26,7 @@ namespace CADLibKernel
         /// false with an empty query when the group has no other members or when an error is
         /// reported; dependentParameters is appended to, not cleared.
         /// </summary>
-        public bool GetDependenciesQuery(int mParamDefId, List <Tuple<CLibParamDefInfo, Parameter>> dependentParameters, out string strQry)
+        public bool GetDependenciesQuery(int mParamDefId, List <Tuple<CLibParamDefInfo, Models.Parameter>> dependentParameters, out string strQry)
         {
             strQry = "";
 
@@ -55,7 +51,7 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
                 {
                     while (reader.Read())
                     {
-                        Parameter paramInfo;
+                        Models.Parameter paramInfo;
                         // A non-null idParamTable means the values live in a dedicated parameter
                         // table, whose name is column 14; otherwise the source table is chosen by
                         // the type in column 1.
@@ -77,7 +73,7 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
                 StringBuilder sb_orderBy = new StringBuilder(" ORDER BY ");
                 Dictionary<int, string> ptableAliases = new Dictionary<int, string>();
 
-                Parameter paramInfo0 = GetParamValuesTable(false, mParamDefId, false);
+                Models.Parameter paramInfo0 = GetParamValuesTable(false, mParamDefId, false);
 
                 string strCol0;
                 string strTableAlias0;
@@ -86,7 +82,7 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
                 // The flag starts false so the first dependent column gets no leading comma; it is
                 // set after the first item and commas are added for every later one.
                 bool first = false;
-                foreach (Tuple<CLibParamDefInfo, Parameter> info in dependentParameters)
+                foreach (Tuple<CLibParamDefInfo, Models.Parameter> info in dependentParameters)
                 {
                     string strCol;
                     string strTableAlias;
@@ -123,7 +119,7 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
             }
         }
 
-        void AppendParamTable(Parameter paramInfo, bool bMaster, StringBuilder selFrom, Dictionary<int, string> paramTableAliases, out string strCol, out string strTableAlias)
+        void AppendParamTable(Models.Parameter paramInfo, bool bMaster, StringBuilder selFrom, Dictionary<int, string> paramTableAliases, out string strCol, out string strTableAlias)
         {
             strTableAlias = paramInfo.DependentParamTableAlias;
             // ShouldAddTable may hand back a different alias, for example one already registered

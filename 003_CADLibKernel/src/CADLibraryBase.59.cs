@@ -9,13 +9,10 @@ using System.Xml.Linq;
 using NExtensions;
 using LightweightDataAccess;
 using FLib;
-using NUtils;
 using Common;
 using ModelStudio;
 using ModelStudio.Graphics3D;
 
-using CORE.Server;
-using CORE.Server.Database;
 
 
 namespace CADLibKernel

@@ -6,14 +6,12 @@ using System.Data.Common;
 using System.IO;
 using System.Text;
 using FLib;
-using ISM.Shared;
 using LightweightDataAccess;
 using NData;
 using NExtensions;
 using NLog;
 using Npgsql;
 using NpgsqlTypes;
-using ServerInteract;
 
 namespace CADLibKernel
 {

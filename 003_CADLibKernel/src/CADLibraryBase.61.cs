@@ -1,21 +1,10 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Security.Principal;
-using CADLibraryServices;
-using CdeExtensions;
-using CdeHttp;
-using CdeMsg;
-using CdeNT;
-using CdeSql;
-using CdeXml;
 using Microsoft.CSharp.RuntimeBinder;
 using ModelStudio.Graphics3D;
-using ModelStudio.Services;
-using ModelStudio.Utilities;
-using ModelStudio.Web;
 using NData;
 using NLog;
-using xmlwrapgen;
 namespace CADLibKernel
 {
 	public partial class CADLibraryBase : IObjectTreeQuery

@@ -1,13 +1,11 @@
 using FLib;
 using LightweightDataAccess;
 using ModelStudio.Graphics3D;
-using ModelStudio.Interop.DataStructures;
 using NExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Varkis;
 
 namespace CADLibKernel
 {

@@ -6,9 +6,6 @@ using NLog;
 using CoSql;
 using FLib;
 using Ionic.Zip;
-using SyleVik.SecObjects;
-using SecObj = SyleVik.SecObjects;
-using LightweightDataAccess = CoSql.LightweightDataAccess;
 
 namespace CADLibKernel
 {

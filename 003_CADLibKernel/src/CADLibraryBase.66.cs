@@ -9,16 +9,12 @@ using System.Text;
 using System.Xml.Linq;
 using SylaLia;
 using Common;
-using CommonClientServer;
 using SyleVik;
 using FLib;
 using LightweightDataAccess;
 using NData;
 using NExtensions;
 using NLog;
-using CommonServerWrapper;
-using CADLibEx;
-using CommonExtensions;
 
 namespace CADLibKernel
 {

@@ -1,6 +1,5 @@
 using System.Data.SqlClient;
 using LightweightDataAccess;
-using CADFileStorage;
 using SyleVik;
 using SylaLia;
 using Ionic.Zip;

@@ -11,11 +11,8 @@ using CoSql;
 using ModelStudio.Graphics3D;
 using NBuild;
 using NExtensions;
-using CADLibKernel.Scheme.Utils;
-using DynamicData = CSAppKernel.DynamicData;
 using LightweightDataAccess;
 
-using s = CSAppKernel.s;
 using SyleVik;
 
 using NAlgorithms;
@@ -23,7 +20,6 @@ using NAlgorithms;
 using Path = System.IO.Path;
 using static LightweightDataAccess.DataExtensions;
 
-using static FLib.Static<CADLibKernel.CADLibraryBase>;
 
 using FIELD_ID = System.Int32;
 

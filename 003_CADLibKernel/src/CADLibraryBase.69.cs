@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
-using CADLib_AppServices;
 using CADLibKernel.ObjectUpdate;
 using CoSql;
-using Engine;
 using FLib;
 using NLog;
 using NLib;
-using static FLib.F;
 
 
 namespace CADLibKernel {

@@ -14,17 +14,14 @@ using System.Windows.Forms;
 
 using CADLibKernel;
 using SylaLia;
-using CoSql.md;
 
 using CoSql.Runtime;
 
 using SyleVik;
-using SyleVik.NotificationServer;
 
 using Dependency;
 
 using FLib;
-using FLib.Forms;
 
 using LightweightDataAccess;
 

@@ -8,12 +8,9 @@ using System.Linq.Expressions;
 using System.Xml;
 
 using ModelStudio.Graphics3D;
-using FileStorage;
 
 using SyleVik;
 using SylaLia;
-using Model;
-using PMPCourse;
 using NBuild;
 using Dependency;
 
@@ -81,21 +78,6 @@ namespace CADLibKernel
             return bResult;
         }
 
-        public void RestoreDatabase(string strDatabase, string strFile)
-        {
-            DbConnectionInfo.Current(master =>
-            {
-                // Doubling quotes keeps each value inside its delimiters: a double quote in the
-                // database name becomes "" in the quoted identifier, and a single quote in the
-                // file path becomes '' in the string literal. A null name or path is sent as an
-                // empty string.
-                var database = (strDatabase ?? string.Empty).Replace("\"", "\"\"");
-                var file = (strFile ?? string.Empty).Replace("'", "''");
-                $"RESTORE DATABASE \"{database}\" FROM DISK='{file}' WITH REPLACE".NonQuery(new DMakeDbCommandInfo(master.Command));
-                // This is reached only if the RESTORE statement returned without throwing.
-                ReportRestoreComplete(strDatabase);
-            }, (s, pt, d, u, p) => Connect(Dbcp));
-        }
         #endregion
 
         public List<CLibObjectInfo> QueryObjectTree(IEnumerable<int> objectIds)

@@ -1,22 +1,12 @@
 using System;
 using System.Windows.Forms;
-using CSDbProvider;
 using NBuild;
 using NExtensions;
 using NLog;
-using NPg;
-using NSql;
-using CDEResource.Res;
 using NData;
-using CADLibKernel.TreeQuery;
-using AppServices;
-using CSLibrary;
-using CoSql.Runtime.Basedb;
 using System.Security.Principal;
 using System.Security.AccessControl;
 using CoSql.Runtime;
-using CoSql.Runtime.Extensions;
-using CSLog;
 
 namespace CADLibKernel
 {
@@ -36,7 +26,7 @@ namespace CADLibKernel
         /// Callback for indexing the folders of one catalog; the sender is passed untyped as
         /// object, so handlers must cast it themselves.
         /// </summary>
-        public delegate void DIndexFolders(object sp, int idCatalog);
+        public delegate void DIndexFolders(dynamic sp, int idCatalog);
         /// <summary>
         /// Numeric values are fixed explicitly, so they must stay stable if they are persisted or
         /// passed to another layer; add new levels with new numbers rather than renumbering.

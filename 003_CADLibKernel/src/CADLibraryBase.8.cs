@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using CBuild;
-using CDocumentTreeInterop;
 using Common;
 using LightweightDataAccess;
-using LightweightDataAccess.Transactions;
 using System.Linq;
-using CdeDocumentLib;
 using FLib;
 using NLog;
 using NData;
 using NExtensions;
 using System.Windows.Forms;
-using NData.Libraries;
 
 namespace CADLibKernel
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using CoSql;
-using CoSql.Adapters;
 using NData;
 using NExtensions;
 using System.Collections.Concurrent;

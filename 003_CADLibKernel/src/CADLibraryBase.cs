@@ -17,7 +17,6 @@ using FLib;
 using NData;
 using NExtensions;
 using System.Runtime.CompilerServices;
-using IDefBase;
 
 namespace CADLibKernel
 {
@@ -383,9 +382,9 @@ namespace CADLibKernel
         /// Stored-procedure callers come from the current database context; a timeout of 0 is
         /// passed through unchanged.
         /// </summary>
-        public object SP(int nTimeout = 0) { return CurrentDbContext.SP(nTimeout); }
-        public object SPOut(int nTimeout = 0) { return CurrentDbContext.SPOut(nTimeout); }
-        public dynamic SP<T>(Func<object, T> convertRow, int nTimeout = 0) { return CurrentDbContext.SP(convertRow, nTimeout); }
+        public dynamic SP(int nTimeout = 0) { return CurrentDbContext.SP(nTimeout); }
+        public dynamic SPOut(int nTimeout = 0) { return CurrentDbContext.SPOut(nTimeout); }
+        public dynamic SP<T>(Func<dynamic, T> convertRow, int nTimeout = 0) { return CurrentDbContext.SP(convertRow, nTimeout); }
 
         #region Table variables
 

@@ -15,7 +15,7 @@ namespace CADLibKernel
 
     #region Parametric Drawings
 
-    private void GetObjectExtParameters(int nIdObject, Func<object, object> getExtParamTable, List<CLibObjectParamValue> res)
+    private void GetObjectExtParameters(int nIdObject, Func<dynamic, dynamic> getExtParamTable, List<CLibObjectParamValue> res)
     {
       CurrentDbContext.QuerySet<CLibObjectParamValue>(
         db => getExtParamTable(db)

@@ -3,17 +3,21 @@ using System.Collections.Generic;
 
 namespace CADLibKernel
 {
-	/// <summary>Column Folders.ResultSetType: root objects only, roots with their subobjects, or all objects.</summary>
+	// Column Folders.ResultSetType: root objects only, roots with their subobjects, or all objects.
 	public enum EResultSetType { rsMain, rsMainWithSubs, rsAll }
 
-	/// <summary>Column Folders.FolderFlags.</summary>
+	// Column Folders.FolderFlags.
 	[Flags]
 	public enum eFolderFlags { None = 0 }
 
 	public enum FolderType { ftFolder, ftDirectory, ftFileFolder, ftFileDirectory, ftClassifier, ftFileClassifier, ftHierListClassifier, ftSearchFolder, ftUsers, ftUser, ftMRU, ftFavorites }
 
-	/// <summary>Start asks for the first page, which has no boundary, the same as Unset.</summary>
+	// Start asks for the first page, which has no boundary, the same as Unset.
 	public enum EPageDir { Unset, Start = Unset, Next, Prev }
+
+	public enum EGetObjectsQueryOrder { True, False, Manual }
+
+	public enum EObjectsQuerySort { Allow, Disallow }
 
 	public enum EFileReplaceAction { Replace, ReplaceAll, Leave, LeaveAll, Cancel }
 
@@ -21,14 +25,14 @@ namespace CADLibKernel
 
 	public enum EObjectOperationResult { opSuccess = 0, opFail, opNeedsData, opExists }
 
-	/// <summary>Order of the elements CLibUpgradeInfoFile reads.</summary>
+	// Order of the elements CLibUpgradeInfoFile reads.
 	public enum EUpgradeInfo { Version, Revision, SessionAPIRevision, MinimumVersion, MinimumRevision }
 
 	public enum EConnectionType { native }
 
 	public enum eAddFileMode { Embedded }
 
-	/// <summary>Index into CADLibraryBase.UserPermissions: right 1 is index 0.</summary>
+	// Index into CADLibraryBase.UserPermissions: right 1 is index 0.
 	public enum FPermissionCodes { Administrate }
 
 	public enum DBTable { dtUserProperty }
@@ -40,10 +44,10 @@ namespace CADLibKernel
 
 	public enum HierarchyLevelType { UnknownLevel }
 
-	/// <summary>Parameter data types (ParamTypes.idType).</summary>
+	// Parameter data types (ParamTypes.idType).
 	public enum CLTypeConstants { String = 1, Integer = 2, Real = 3 }
 
-	/// <summary>Whether a parameter belongs to an object linked to the main one.</summary>
+	// Whether a parameter belongs to an object linked to the main one.
 	public struct IsLinkedObjectParam
 	{
 		public enum eValue { True, False, Auto }
@@ -65,7 +69,7 @@ namespace CADLibKernel
 
 	public delegate void ProgressAction(CLibObjectInfo obj, int nPercent, object data);
 
-	/// <summary>Marks a source objects are downloaded from.</summary>
+	// Marks a source objects are downloaded from.
 	public interface ICadDataSource { }
 
 	public interface ICADLibItem

@@ -9,7 +9,7 @@ using FLib;
 using NAlgorithms;
 using NExtensions;
 using NLog;
-using RoundhouseSchema;
+using RoundhouseSchema = CADLibKernel;
 using xmlwrapgen;
 
 using Str=FLib.Str;

@@ -17,10 +17,10 @@ namespace CADLibWorkMgmt {
 			MoveLag = nNoMoveLag - nOffset;
 		}
 		/// <summary>
-		/// How far the link's current lag is from the lag that needs no move. For example, a
-		/// NoMoveLag of 5 and a lag of 2 give 3.
+		/// How far the link's requested lag is from the lag that needs no move. For example, a
+		/// NoMoveLag of 5 and a requested lag of 2 give 3.
 		/// </summary>
-		public int Offset { get { return NoMoveLag - Link.Lag; } }
+		public int Offset { get { return NoMoveLag - Link.RequestedLag; } }
 		public override string ToString() {
 			return "{0} autolag={1}".With(Link, NoMoveLag);
 		}

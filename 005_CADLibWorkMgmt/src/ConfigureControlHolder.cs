@@ -64,17 +64,17 @@ namespace CADLibWorkMgmt {
                 case @"workmgmtcustomattributecaption": {
 
                         cc.text(__topLevel__.__ui__workmgmtcustomattributecaption.text.invoke);
-                        // Assigning text sets the write-back handler, separate from the getter
+                        // set_text registers the write-back handler, separate from the getter
                         // registered by the call above, so the caption and system name can be
                         // edited.
-                        cc.text = __topLevel__.__ui__workmgmtcustomattributecaption.set_text.invoke;
+                        cc.set_text(__topLevel__.__ui__workmgmtcustomattributecaption.set_text.invoke);
 
                         break;
                     }
                 case @"workmgmtcustomattributesysname": {
 
                         cc.text(__topLevel__.__ui__workmgmtcustomattributesysname.text.invoke);
-                        cc.text = __topLevel__.__ui__workmgmtcustomattributesysname.set_text.invoke;
+                        cc.set_text(__topLevel__.__ui__workmgmtcustomattributesysname.set_text.invoke);
 
                         break;
                     }

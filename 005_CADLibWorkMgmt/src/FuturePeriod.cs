@@ -97,7 +97,7 @@ public class FuturePeriod : IPeriod {
       result.Add (new FutureIndependentEndpointDate (this, endpoint, Rules.Date2[endpoint] (d.NewStart, d.NewEnd), calendar.WorkingDaysDiff (d.NewEnd, d.NewStart, modification.IsHoliday) + 1));
     }
     else { 
-      var parentPath = Owner.GetReversedPath2 (w => w.Parent).Skip (1).ToArray ();
+      var parentPath = Owner.GetReversedPath2 (w => w.Parent.FirstOrDefault()).Skip (1).ToArray ();
 
       // A new link from this task keeps its current dates as a candidate, but only shifted
       // candidates survive the later filtering.

@@ -8,7 +8,6 @@ using CADLib.AccessControl;
 using CADLibControls;
 using CADLibKernel;
 using CADLibWorkMgmt.Facts;
-using CoSql.Attributes;
 using CoSql.StdLib;
 using DependencyCollections;
 using FLib;
@@ -27,6 +26,12 @@ namespace CADLibWorkMgmt {
 		/// periods both set to today.
 		/// </summary>
 		public Work( WorkMgmtModel ownerModel, Project proj) : this( ownerModel, proj.ToFirst<Project,IWorkItem>(), null, null, 0, null, null, null, null) 
+		{
+		}
+		/// <summary>
+		/// The model's hidden root, under which the top-level items hang.
+		/// </summary>
+		public Work( WorkMgmtModel ownerModel) : this( ownerModel, (Project)null)
 		{
 		}
 		private readonly List<object>	customAttributeValues = new List<object>();

@@ -3,14 +3,11 @@ using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Linq;
 using CADLibControls;
-using CADLibDialogControls;
 using CADLibKernel;
 using FLib;
-using FLib.Database;
 using LightweightDataAccess;
 using NData;
 using NExtensions;
-using NError;
 using Dependency;
 
 namespace CADLibWorkMgmt {

@@ -535,8 +535,7 @@ namespace CADLibWorkMgmt
 
 		public void DeletePeriod(Period period)
 		{
-			// ValueOrError throws if the period has no parent in the parents map.
-			var parent = (Work)GetParent(period).ValueOrError();
+			var parent = (Work)period.Owner;
 
 			var periods = GetContainerOf(parent, period);
 
@@ -834,9 +833,9 @@ namespace CADLibWorkMgmt
 			{
 				FLib.Option<IWorkItem> workBeforeMoved = parentWork.GetItemBefore(work);
 
-				var parentPathBeforeMoved = workBeforeMoved.SelectOrEmpty(fp => fp.GetReversedPath2(w => w.Parent)).ToArray();
+				var parentPathBeforeMoved = workBeforeMoved.SelectOrEmpty(fp => fp.GetReversedPath2(w => w.Parent.FirstOrDefault())).ToArray();
 
-				var descendantsAndSelfPreds = work.DescendantsAndSelf(w => w.Subitems).SelectMany(w => w.Predecessors).Select(l => l.Predecessor).ToArray();
+				var descendantsAndSelfPreds = work.DescendantsAndSelf<IWorkItem>(w => w.Subitems).SelectMany(w => w.Predecessors).Select(l => l.Predecessor).ToArray();
 
 				// The move is refused if the new parent or any of its ancestors is a predecessor
 				// or successor of the work or its descendants. A link between an item and its own
@@ -846,7 +845,7 @@ namespace CADLibWorkMgmt
 					return false;
 				}
 
-				var descendantsAndSelfSuccs = work.DescendantsAndSelf(w => w.Subitems).SelectMany(w => w.Successors).Select(l => l.Successor).ToArray();
+				var descendantsAndSelfSuccs = work.DescendantsAndSelf<IWorkItem>(w => w.Subitems).SelectMany(w => w.Successors).Select(l => l.Successor).ToArray();
 
 				if (parentPathBeforeMoved.Intersect(descendantsAndSelfSuccs).Any())
 				{
@@ -1068,8 +1067,7 @@ namespace CADLibWorkMgmt
 
 		private PeriodChanged createPeriodCorrectedByRestday(Period period, int nDur, Func<DateTime, bool> match, bool bSet, Func<DateTime, bool, bool> isHoliday)
 		{
-			// Throws when the period is not in the parents map.
-			var parentItem = GetParent(period).ValueOrError();
+			var parentItem = period.Owner;
 
 			// On cancel the start is kept and only the end is recalculated. On set, a period that
 			// starts on the new rest day is moved to the next working day after it.
@@ -1107,9 +1105,10 @@ namespace CADLibWorkMgmt
 
 		IEnumerable<Period> intersect(DateTime start, DateTime end, Func<DateTime, bool> match, Func<IWorkItem, IPeriodsCollection> getPeriods)
 		{
-			// Only Period nodes that overlap [start, end] and contain at least one matching day
-			// are selected. Both bounds are inclusive.
-			return mRoots.Subitems.SelectMany(root => NAlgorithms.TreeGraph.DepthFirst(root, item => item.Subitems, (item, _) => item)).OfType<Period>().Where(p => p.Start <= end && start <= p.End && p.Start.Days(p.End).Any(match));
+			// Only periods of leaf items that overlap [start, end] and contain at least one
+			// matching day are selected; a branch's period follows its subitems. Both bounds are
+			// inclusive.
+			return mRoots.Subitems.SelectMany(root => NAlgorithms.TreeGraph.DepthFirst(root, item => item.Subitems, (item, _) => item)).Where(item => !item.Subitems.Any()).SelectMany(getPeriods).Where(p => p.Start <= end && start <= p.End && p.Start.Days(p.End).Any(match));
 		}
 
 		private static Endpoint pointFromBoolean(bool bFinish)
@@ -1233,7 +1232,7 @@ namespace CADLibWorkMgmt
 			UpdateItem(new ItemCode
 			{
 				Item = workItem,
-				Code = string.Join(".", levels.ToArray().Reverse())
+				Code = string.Join(".", levels.Reverse())
 			});
 			int c = 1;
 			foreach (var subItem in workItem.Subitems)

@@ -76,7 +76,7 @@ namespace CADLibWorkMgmt
 			// Removes links whose predecessor or successor is a child of a deleted work (matched
 			// on idParentWork). This runs before the work rows are deleted so the subselects can
 			// still find those children.
-			LightweightDataAccess.DataExtensions.NonQuery("DELETE FROM WrkDepend WHERE\r\nidPredecessor IN (SELECT idWork FROM WrkWork WHERE idParentWork IN ({0})) OR\r\nidSuccessor IN (SELECT idWork FROM WrkWork WHERE idParentWork IN ({0}))".With(ids.JoinWithComma(true)), new DMakeDbCommandInfo(txn.Command), default(FLib.Str));
+			LightweightDataAccess.DataExtensions.NonQuery("DELETE FROM WrkDepend WHERE\r\nidPredecessor IN (SELECT idWork FROM WrkWork WHERE idParentWork IN ({0})) OR\r\nidSuccessor IN (SELECT idWork FROM WrkWork WHERE idParentWork IN ({0}))".With(ids.JoinWithComma(true)), new DMakeDbCommandInfo(txn.Command), debugInfo: default(FLib.Str));
             
             // Tables and id columns pair up by position. WrkObjectWork is listed before WrkWork so
             // that object links go before the works they reference.
@@ -122,7 +122,7 @@ namespace CADLibWorkMgmt
 			// leaving 4 free.
 			sTables.Values.Iter(Table => {
 			                    	var sql = "UPDATE {0} SET SeqNum = SeqNum + 1 WHERE SeqNum >= {1} AND ".With(Table, nNewSeqNum) + parent.Select(
-			                    		proj => "idProject = {0}".With(storageId(proj)),
+			                    		proj => "idProject = {0}".With(proj.idProject.Value),
 			                    		x    => "idParentWork = {0}".With(storageId(x))
 			                    	);
                                     LightweightDataAccess.DataExtensions.NonQuery(sql, new DMakeDbCommandInfo(txn.Command));

@@ -9,7 +9,6 @@ namespace CADLibWorkMgmt
 
     using CADLibWorkMgmt.Facts;
 
-    using BuildLib = CADLibWorkMgmt.Build;
 	
     public partial class WorkMgmtStorage : IStorage, IDisposable   
     {
@@ -93,26 +92,20 @@ namespace CADLibWorkMgmt
 
         #endregion
 
+        /// <summary>
+        /// Every work of the project takes its planned dates as its actual ones.
+        /// </summary>
         public Boolean ReplaceActualWithPlanned(Project prj)
         {
-            return doTransacted((txn) => 
-            {
-                foreach (var wrk in iterareWorkGraph(txn.Table(TABLE_ID.Work_WrkWork).Table("WrkBaseline").Cols(), prj.ProjectId, sqlExtra: "Planned:=If(IsNull([WrkBaseline].BaselineStart),[Row].Planned,[WrkBaseline].BaselineStart),PlannedEnd:=If(IsNull([WrkBaseline].BaselineEnd),[Row].PlannedEnd,[WrkBaseline].BaselineEnd)", joinClause: "INNER JOIN WrkBaseline ON WrkWork.idWork = WrkBaseline.idWork"))
-                {
-                }
-            });
+            return doTransacted((txn) => nonQuery(txn, "UPDATE WrkWork SET ActualStart = PlannedStart, ActualEnd = PlannedEnd WHERE idProject = ?", prj.idProject.Value));
         }
 
+        /// <summary>
+        /// Every work of the project takes its actual dates as its planned ones.
+        /// </summary>
         public Boolean ReplacePlannedWithActual(Project prj)
         {
-            return doTransacted((txn) =>
-            {
-                txn.Table(TABLE_ID.Work_WrkWork).Where(idParentProject: prj.ProjectId, ActualStart: false, ActualEnd: false, PlannedStart: true).Update(PlannedStart: null, PlannedEnd: null, ActualStart: null, ActualEnd: null);
-
-                foreach (var wrk in iterareWorkGraph(txn.Table(TABLE_ID.Work_WrkWork).Cols("ActualStart", "ActualEnd"), prj.ProjectId))
-                {
-                }
-            });
+            return doTransacted((txn) => nonQuery(txn, "UPDATE WrkWork SET PlannedStart = ActualStart, PlannedEnd = ActualEnd WHERE idProject = ?", prj.idProject.Value));
         }
     }
 }

@@ -11,7 +11,6 @@ using System.IO;
 using CADLibKernel;
 using CADLib.AccessControl;
 using CADLibWorkMgmt.Facts;
-using CADLibWorkMgmt.UI;
 using LightweightDataAccess;
 using NExtensions;
 

@@ -4,9 +4,7 @@ using System.Linq;
 using FLib;
 using LightweightDataAccess;
 using CymeVia;
-using NData.DML;
 using NExtensions;
-using NData.DDL;
 using CADLibWorkMgmt.Facts;
 
 namespace CADLibWorkMgmt
@@ -307,6 +305,18 @@ SELECT idPredecessor, predDate, idSuccessor, succDate
       // Reached only after a reported failure, where workId is reset to 0 and false is returned.
       workId = 0;
       return succeeded;
+    }
+
+    /// <summary>
+    /// The new work takes the number of the item it goes before, or follows the last item of its level.
+    /// </summary>
+    int insertSeqNumBefore(DbTransactionInfo txn, Either<Project, IWorkItem> parent, Option<IWorkItem> insertBefore)
+    {
+      if (insertBefore.HasValue)
+        return insertSeqNum(txn, parent, (getSeqNum(txn, insertBefore.ValueOrError()) - 1).ToOption());
+      return Convert.ToInt32(parent.Select(
+        proj => "SELECT COALESCE(MAX(SeqNum), 0) + 1 FROM WrkWork WHERE idProject = ? AND idParentWork IS NULL".Scalar2(new DMakeDbParamCommandInfo(txn.Command), "@P1", proj.idProject.Value),
+        item => "SELECT COALESCE(MAX(SeqNum), 0) + 1 FROM WrkWork WHERE idParentWork = ?".Scalar2(new DMakeDbParamCommandInfo(txn.Command), "@P1", storageId(item))));
     }
 
     public bool CreateWork(ItemCreated<Work> workCreated, Option<IWorkItem> insertBefore, DateTime planned, DateTime actual)

@@ -151,7 +151,7 @@ namespace SylaLia
 				throw new ImportCanceledException();
 			foreach (var r in new[] { Tuple.Create(ImportTableBuild.OBJECTS_TABLE_NAME, ImportConflictResolution.Objects), Tuple.Create(ImportTableBuild.FILES_TABLE_NAME, ImportConflictResolution.Files) })
 				foreach (var o in r.Item2.OrEmpty())
-					"INSERT INTO {0}{1}ConflictResolution (Id, Resolution, ParameterResolution) VALUES (@id, @resolution, @parameterResolution)".With(stage, r.Item1)
+					"INSERT INTO {0}{1}ConflictResolution (Id, Resolution, ParameterResolution) VALUES (?, ?, ?)".With(stage, r.Item1)
 						.NonQuery(ParamCommand, SqlTimeout, new object[] { "@id", o.Key, "@resolution", (int)o.Value.ObjectConflictResolution, "@parameterResolution", (int)o.Value.ParameterConflictResolution });
 		}
 
@@ -175,7 +175,7 @@ namespace SylaLia
 				{
 					var psb = makeParameterStorageBuild(Command, pt.Item2, pt.Item1);
 					psb.library = psb.library ?? Transaction;
-					psb.paramDefIds = "SELECT idParamDef FROM ParamDefs WHERE idParamTable = @id".ToEnumerable(ParamCommand, row => row.GetInt32(0), new object[] { "@id", pt.Item1 }).ToArray();
+					psb.paramDefIds = "SELECT idParamDef FROM ParamDefs WHERE idParamTable = ?".ToEnumerable(ParamCommand, row => row.GetInt32(0), new object[] { "@id", pt.Item1 }).ToArray();
 					psb.Execute(psb.Start);
 				}
 		}

@@ -242,9 +242,9 @@ SELECT {{0}} FROM (
         public void MakeJoinForeignTablesClause()
         {
             DEPENDS(MakeForeignKeyList);
-            JoinForeignTablesClause = NExtensions.CollectionExtensions.Inf<string>("\r\n\t")
-                .JoinWith(ForeignKeys.Select(fk =>
-                    isForeignKeyPseudoIdentity(fk) ? makeInnerJoin(fk) : makeLeftJoin(fk)));
+            JoinForeignTablesClause = ForeignKeys.Select(fk =>
+                    isForeignKeyPseudoIdentity(fk) ? makeInnerJoin(fk) : makeLeftJoin(fk))
+                .JoinWith(NExtensions.CollectionExtensions.Inf<string>("\r\n\t"));
         }
 
         /// <summary>

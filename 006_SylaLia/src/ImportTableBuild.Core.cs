@@ -100,17 +100,17 @@ namespace SylaLia
 			{
 				staged = true;
 				DestinationTableExists =
-					"SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE UPPER(TABLE_NAME) = UPPER(@name)"
+					"SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE UPPER(TABLE_NAME) = UPPER(?)"
 					.ToEnumerable(Parent.ParamCommand, row => Convert.ToInt32(row.GetValue(0)), new object[] { "@name", XTable.StorageTableName() }).First() > 0;
 				@"CREATE {0}TABLE {1} ({2}, idNew INT NULL, idNewIdentity INT NULL, idNewKey INT NULL,
     is_identity_conflict INT NOT NULL DEFAULT 0, is_key_conflict INT NOT NULL DEFAULT 0, idParentNew INT NULL)".With(
 					st == EServerType.PGSQL && !Parent.iparams.KeepStagingTables ? "TEMP " : "", StagingTableName,
-					columns.Select(cm => "{0} {1} NULL".With(cm.AdaptedSourceName(st), cm.SqlType[(int)st])).JoinWithComma(true))
+					columns.Select(cm => "{0} {1} NULL".With(stagingColumnName(cm), cm.SqlType[(int)st])).JoinWithComma(true))
 					.NonQuery(Parent.Command, SqlTimeout);
 				Parent.AddWorkTable(StagingTableName);
 			}
 			var data = reader.GetDataReader();
-			new TableParam(StagingTableName.TrimStart('#'), columns.Select(cm => "{0} {1}".With(cm.AdaptedSourceName(st), cm.SqlType[(int)st])).ToList(), null,
+			new TableParam(StagingTableName.TrimStart('#'), columns.Select(cm => "{0} {1}".With(stagingColumnName(cm), cm.SqlType[(int)st])).ToList(), null,
 				new TupleSeqDataReader(columns.Count, readRows(data, columns)), true, false, Parent.iparams.KeepStagingTables)
 				.UploadData(Parent.Parent.connDestination, Parent.Transaction);
 			if (XPrimaryKeyColumns.Count == 1 && XPrimaryKeyColumn.Str("type") == "int")
@@ -216,8 +216,8 @@ namespace SylaLia
 IF OBJECTPROPERTY(OBJECT_ID('{0}'), 'TableHasIdentity') = 1 SET IDENTITY_INSERT {0} OFF;
 --*/
 /*pg
-SELECT setval(pg_get_serial_sequence('{0}', '{1}'), (SELECT MAX({1}) FROM {0})) WHERE pg_get_serial_sequence('{0}', '{1}') IS NOT NULL;
---*/".With(DestinationTableName, XPrimaryKeyColumn.name()).NonQuery(Parent.Command, SqlTimeout);
+SELECT setval(pg_get_serial_sequence('{0}', '{2}'), (SELECT MAX({1}) FROM {0})) WHERE pg_get_serial_sequence('{0}', '{2}') IS NOT NULL;
+--*/".With(DestinationTableName, XPrimaryKeyColumn.name(), XPrimaryKeyColumn.name().ToLower()).NonQuery(Parent.Command, SqlTimeout);
 				Parent.Parent.ReportProgress(EDataExchangeProgress.Subprogress, 3);
 			}
 		}
@@ -281,7 +281,13 @@ otree (idNew) AS (
 				return StagingTableName + ".idParentNew";
 			if (cm.ForeignKey.SelectOrFalse(fk => Parent.ImportedTableInfo.Any(t => t.DestinationTableName == fk.XForeignTable.name())))
 				return cm.ForeignKey.ValueOrError().ForeignTableAlias + ".idNew";
-			return StagingTableName + "." + cm.AdaptedSourceName(Parent.Parent.connDestination.ServerType);
+			return StagingTableName + "." + stagingColumnName(cm);
+		}
+
+		/// <summary> Parameter columns of a horizontal table keep their case and characters by quoting. </summary>
+		string stagingColumnName(ColumnMappingInfo cm)
+		{
+			return IsHorizontalParametersTable() && cm.SourceName != "idObject" ? (string)HParam.MakeParamName(cm.SourceName) : cm.SourceName;
 		}
 
 		static string convertTypeIfConvertible(XElement xColumn, string convertibleType, string columnName)

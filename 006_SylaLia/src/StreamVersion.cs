@@ -1,3 +1,5 @@
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace SylaLia
 {
 	/// <summary> CDE stream versions: 2 adds the database version, 3 the extended-table flag, 4 UTC dates. </summary>

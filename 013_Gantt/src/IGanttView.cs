@@ -13,7 +13,10 @@ namespace Gantt
     public struct SpecialDate
     {
         public DateTime Date;
-        public enum EAppearance { Current, Added, Removed };
+        /// <summary>
+        /// Normal is another name for Current: a rest day as the calendar has it now.
+        /// </summary>
+        public enum EAppearance { Current, Added, Removed, Normal = Current };
         public EAppearance Appearance;
     }
 

@@ -146,6 +146,19 @@ namespace Gantt {
 					case BarAppearance.Future:
 						initBar(ref bar, 5, timePeriod.BarHeight, Color.DarkGray, Color.Black, null);
 						break;
+					// A changed future bar is see-through, so the planned bar under it stays visible.
+					case BarAppearance.Future_Changed:
+						initBar(ref bar, 5, timePeriod.BarHeight, Color.FromArgb(64, Color.Orange), Color.FromArgb(160, Color.OrangeRed), Pens.OrangeRed);
+						break;
+					case BarAppearance.Branch:
+						initBar(ref bar, 5, timePeriod.BarHeight, Color.Gray, Color.Black, null);
+						break;
+					case BarAppearance.Inprogress:
+						initBar(ref bar, 5, timePeriod.BarHeight, Color.AliceBlue, Color.Green, null);
+						break;
+					case BarAppearance.Regular:
+						initBar(ref bar, 5, timePeriod.BarHeight, Color.AliceBlue, Color.RoyalBlue, null);
+						break;
 					// An unknown appearance leaves the bar with default colors, no border and zero
 					// height, yet it is still added to the list.
 					default:
@@ -169,6 +182,7 @@ namespace Gantt {
 			int halfHeight = height / 2;
 			switch(barHeight) {
 				case BarHeight.Full:
+				case BarHeight.None:
 					bar.rcBounds.Y = padding;
 					bar.rcBounds.Height = height - padding * 2;
 					break;
@@ -180,6 +194,7 @@ namespace Gantt {
 					bar.rcBounds.Height = halfHeight - padding;
 					break;
 				case BarHeight.LowerHalf:
+				case BarHeight.Half:
 					padding = 2;
 					bar.rcBounds.Y = halfHeight;
 					bar.rcBounds.Height = halfHeight - padding;

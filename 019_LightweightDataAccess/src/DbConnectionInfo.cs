@@ -14,7 +14,7 @@ namespace LightweightDataAccess
 	/// text adapted to that server (AdaptSyntax). The last connection opened and not yet closed is
 	/// the Current one.
 	/// </summary>
-	public class DbConnectionInfo : DbContext, IDisposable
+	public partial class DbConnectionInfo : DbContext, IDisposable
 	{
 		public readonly DbConnection Connection ;
 		private readonly EServerType mServerType ;

@@ -22,6 +22,7 @@ namespace App
         {
             Application.EnableVisualStyles();
             Start();
+            CymeVia.Main.OnException += ex => MessageBox.Show(ex.Message, "CADLib", MessageBoxButtons.OK, MessageBoxIcon.Error);
             using (var connection = Connect())
             {
                 // The main window comes later.
@@ -31,7 +32,6 @@ namespace App
         public static void Start()
         {
             CymeVia.Main.Initialize(CymeVia.WinForms.FormManager.Initialize(), new MainOptions { SkipLoaderExceptions = true });
-            CymeVia.Main.OnException += ex => MessageBox.Show(ex.Message, "CADLib", MessageBoxButtons.OK, MessageBoxIcon.Error);
             NordeNia.Module.ErrorIcon = SystemIcons.Error.ToBitmap();
             NordeNia.Module.WarningIcon = SystemIcons.Warning.ToBitmap();
             NordeNia.Module.LoadConnectionParameters = LoadConnectionParameters;

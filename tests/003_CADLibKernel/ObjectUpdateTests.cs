@@ -70,5 +70,25 @@ namespace Tests
 			Assert.Equal(new[] { "LEN", "MASS" }, done.Result.ParamDefs);
 			Assert.Equal("m", done.Result.message);
 		}
+
+		[Fact]
+		public void GetObject3DShapesInfoByPageAsync_ShortFormSendsPageAndRaisesCompleted()
+		{
+			var server = serveOnce(out var url, "<GetObject3DShapesInfoByPageResponse xmlns=\"http://zenvalia.com/\"><GetObject3DShapesInfoByPageResult>" +
+				"<CSShapeInfo><nGraphicsId>7</nGraphicsId></CSShapeInfo></GetObject3DShapesInfoByPageResult><nLastGraphicsSize>42</nLastGraphicsSize></GetObject3DShapesInfoByPageResponse>");
+			var svc = new ObjectUpdateService { Url = url, AuthenticationValue = new Authentication() };
+			GetObject3DShapesInfoByPageCompletedEventArgs done = null;
+			var completed = new ManualResetEventSlim();
+			svc.GetObject3DShapesInfoByPageCompleted += (s, e) => { done = e; completed.Set(); };
+			svc.GetObject3DShapesInfoByPageAsync("F:Root", 100, 2000, 5, 17);
+
+			Assert.True(completed.Wait(20000));
+			var (action, request) = server.Result;
+			Assert.Equal("\"http://zenvalia.com/GetObject3DShapesInfoByPage\"", action);
+			var body = request.Root.Element(soap + "Body").Element(ns + "GetObject3DShapesInfoByPage");
+			Assert.Equal(new[] { "F:Root", "100", "2000", "5", "17" }, body.Elements().Select(e => e.Value));
+			Assert.Null(done.Error);
+			Assert.Equal(new[] { 7 }, done.Result.Select(i => i.nGraphicsId));
+		}
 	}
 }

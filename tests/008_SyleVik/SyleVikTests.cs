@@ -11,13 +11,10 @@ namespace Tests
 {
 	public class SyleVikTests
 	{
-		static string Env( string name, string def ) { return Environment.GetEnvironmentVariable( name ) ?? def; }
-		static readonly string Host = Env( "PGHOST", "localhost" ), Db = Env( "PGDATABASE", "cadlib_test" ), User = Env( "PGUSER", "cadlib" ), Pwd = Env( "PGPASSWORD", "cadlib" );
-
 		static DbConnectParameters Pg( string password )
 		{
-			var dbcp = DbConnectParameters.CreateWithDbmsAuth( false, EServerType.PGSQL, Host, Db, User, password );
-			dbcp.Port = new DbServerPort( int.Parse( Env( "PGPORT", "5432" ) ) );
+			var dbcp = DbConnectParameters.CreateWithDbmsAuth( false, EServerType.PGSQL, TestDb.Host, TestDb.Database, TestDb.User, password );
+			dbcp.Port = new DbServerPort( int.Parse( TestDb.Port ) );
 			return dbcp;
 		}
 
@@ -26,7 +23,7 @@ namespace Tests
 		/// <summary>Runs the test on a connection whose tables go to a fresh schema, dropped afterwards.</summary>
 		static void InSchema( string schema, Action<DbConnectionInfo> test )
 		{
-			using( var c = Pg( Pwd ).CreateConnection() ) {
+			using( var c = Pg( TestDb.Password ).CreateConnection() ) {
 				c.Open();
 				( "DROP SCHEMA IF EXISTS " + schema + " CASCADE; CREATE SCHEMA " + schema + "; SET search_path TO " + schema ).NonQuery( c.Command );
 				try { test( c ); } finally { ( "DROP SCHEMA " + schema + " CASCADE" ).NonQuery( c.Command ); }
@@ -36,11 +33,11 @@ namespace Tests
 		[Fact]
 		public void DbmsAuthOpensTheTestDatabaseOverOdbcAndMasterWhileAWrongPasswordFails()
 		{
-			var dbcp = Pg( Pwd );
+			var dbcp = Pg( TestDb.Password );
 			Assert.Contains( "Port=" + dbcp.Port, (string)dbcp.MakeConnectionString() );
 			using( var c = dbcp.CreateConnection() ) {
 				c.Open();
-				Assert.Equal( Db, Scalar( c, "select current_database()" ) );
+				Assert.Equal( TestDb.Database, Scalar( c, "select current_database()" ) );
 			}
 			object master = null;
 			dbcp.UsingMaster( m => master = Scalar( m, "select current_database()" ) );

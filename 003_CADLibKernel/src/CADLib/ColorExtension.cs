@@ -48,6 +48,7 @@ namespace CADLib
          if (arrColorProps.Length == 0)
          {
              arrVariantsColorsNames = new string[] { "Error" };
+             arrVariantsColors = new Color[0];
              return;
          }
            arrVariantsColorsNames=arrColorProps.Select(c=>c.Name).ToArray();
@@ -66,10 +67,11 @@ namespace CADLib
           if(value.IsKnownColor)
               return value.Name;
           InitArrVariantsColors();
-          // Alpha is not compared, and the first match in reflection order wins.
+          // Alpha is compared too, so white is not named Transparent; the first match in
+          // reflection order wins.
           foreach (var c in arrVariantsColors)
           {
-              if (c.R == value.R && c.B == value.B && c.G == value.G)
+              if (c.A == value.A && c.R == value.R && c.B == value.B && c.G == value.G)
                   return arrVariantsColorsNames[Array.IndexOf<Color>(arrVariantsColors, c)];
           }
           return value.ColorToHtmlString();

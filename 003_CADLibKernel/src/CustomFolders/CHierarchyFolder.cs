@@ -74,10 +74,10 @@ namespace CADLibKernel.CustomFolders
 		{
 			FolderParams = ParamsConvert(lib, oFolderParams);
 			var node = this;
-			// Keys hold comma-separated lists of system names, so Contains does a substring match.
+			// Keys hold comma-separated lists of system names, and the name must equal one of them.
 			// The first key that matches wins, and its handler's result is returned. If no key
 			// matches, this folder comes back with its filter unchanged.
-			foreach (var item in ParamsFilter.Keys.Where(item => item.Contains(FolderParams.SysName)))
+			foreach (var item in ParamsFilter.Keys.Where(item => item.Split(',').Select(n => n.Trim()).Contains(FolderParams.SysName)))
 				return ParamsFilter[item].Invoke(lib, node, FolderParams);
 			return node;
 		}
@@ -367,9 +367,9 @@ namespace CADLibKernel.CustomFolders
 
 		public CLibCatalogFilterItem GetFilterHierarchyObjects(CADLibraryBase lib, CLibCatalogFilterItem flt, TFolderParams tFolder)
 		{
-			// If SysName has no row in the table, FirstOrDefault returns null and indexing it
-			// throws. Only the three hierarchy names are routed here through ParamsFilter.
-			string paramDefValue = GetFolderParamDef.FirstOrDefault(x => x[0] == FolderParams.SysName)[1];
+			// If SysName has no row in the table, the folder's filter is left unchanged. Only the
+			// three hierarchy names are routed here through ParamsFilter.
+			string paramDefValue = GetFolderParamDef.FirstOrDefault(x => x[0] == FolderParams.SysName)?[1];
 			if (!string.IsNullOrEmpty(paramDefValue))
 			{
 				var link = new[] {string.Empty, string.Empty, paramDefValue, };

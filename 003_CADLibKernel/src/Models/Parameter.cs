@@ -4,10 +4,8 @@ using SyleVik;
 
 namespace CADLibKernel.Models
 {
-	/// <summary>
-	/// Where the values of one parameter are kept, and the SQL fragments that reach them. Columns
-	/// of a null or empty alias are written unqualified.
-	/// </summary>
+	// Where the values of one parameter are kept, and the SQL fragments that reach them; columns
+	// of a null or empty alias are written unqualified.
 	public abstract class Parameter
 	{
 		static readonly string[] sNotExistsPredicates = { Common.Lang.Get("NE_ZADAN", "не задан"), "undefined" };
@@ -19,7 +17,7 @@ namespace CADLibKernel.Models
 		protected readonly string mParamName;
 		protected readonly int mParamTableId;
 		protected readonly bool mCommentMode;
-		/// <summary>Table whose rows own the values: objects or files.</summary>
+		// Table whose rows own the values: objects or files.
 		protected readonly MainTableInfo mMain;
 
 		protected Parameter(string strTableName, string strColumnName, int nDataType, int nParamDefId, string strParamName, int nParamTableId, bool bCommentMode, MainTableInfo main)
@@ -34,7 +32,7 @@ namespace CADLibKernel.Models
 			mMain = main;
 		}
 
-		/// <summary>Keys of the joined table in alias maps; a table whose row holds many parameters is joined once.</summary>
+		// Keys of the joined table in alias maps; a table whose row holds many parameters is joined once.
 		protected virtual string TableKey => TableName + "#" + ParamDefId;
 		protected virtual int TableId => -ParamDefId;
 		public string DependentParamTableAlias => "DPT" + System.Math.Abs(ParamDefId);
@@ -42,7 +40,7 @@ namespace CADLibKernel.Models
 		public bool ShouldAddTable(string strCondition, Dictionary<string, string> aliases, string strAlias, out string strTableAlias) => shouldAddTable(strCondition, aliases, TableKey, strAlias, out strTableAlias);
 		public bool ShouldAddTable(string strCondition, Dictionary<int, string> aliases, string strAlias, out string strTableAlias) => shouldAddTable(strCondition, aliases, TableId, strAlias, out strTableAlias);
 
-		/// <summary>A table already in the map is reused; a "not defined" condition reads the table in its own subquery.</summary>
+		// A table already in the map is reused; a "not defined" condition reads the table in its own subquery.
 		static bool shouldAddTable<T>(string strCondition, Dictionary<T, string> aliases, T key, string strAlias, out string strTableAlias)
 		{
 			if (aliases.TryGetValue(key, out strTableAlias))
@@ -55,12 +53,12 @@ namespace CADLibKernel.Models
 		}
 
 		protected static string Prefix(string alias) => string.IsNullOrEmpty(alias) ? "" : alias + ".";
-		/// <summary>Condition that holds where the parameter has a value.</summary>
+		// Condition that holds where the parameter has a value.
 		public abstract string GetLevelWhere(string alias);
 		public virtual string MakeTableDataColumnName(string strColumnName) => strColumnName;
 		protected abstract string CommentColumn { get; }
 
-		/// <summary>Join of the value table to the main table, or to the linked object ORO.</summary>
+		// Join of the value table to the main table, or to the linked object ORO.
 		public virtual string MakeParamTableJoin(MainTableInfo main, string alias, IsLinkedObjectParam lop) =>
 			$"{(lop ? "ORO" : main.TableAlias)}.{main.IdColumnName} = {alias}.{main.IdColumnName}";
 		public List<string> MakeParamConditionWhere(MainTableInfo main, string alias) => new List<string> { MakeParamTableJoin(main, alias, IsLinkedObjectParam.False) };
@@ -73,13 +71,13 @@ namespace CADLibKernel.Models
 		public string MakeFilesTableFrom(string alias) => MakeAppendDataColumnFrom(alias);
 
 		string valueColumn(string alias) => Prefix(alias) + MakeTableDataColumnName(ColumnName);
-		/// <summary>No row comes back when the object has no value.</summary>
+		// No row comes back when the object has no value.
 		public string MakeGetParamValue(int idObject) => makeValueQuery(idObject.ToString());
 		public string MakeObjectParameterValueQuery() => makeValueQuery("@idObject");
 		string makeValueQuery(string id) =>
 			$"SELECT {valueColumn("P")} FROM {mMain.TableName} {mMain.TableAlias}, {TableName} P WHERE {mMain.TableAlias}.{mMain.IdColumnName} = {id} AND {MakeParamTableJoin(mMain, "P", IsLinkedObjectParam.False)} AND {GetLevelWhere("P")}";
 		public string MakeGetAllParamValues() => $"SELECT DISTINCT {valueColumn(null)} FROM {TableName} WHERE {GetLevelWhere(null)}";
-		/// <summary>Values with their comments.</summary>
+		// Values with their comments.
 		public string MakeParamDefValuesQuery() => $"SELECT DISTINCT {valueColumn(null)}, {CommentColumn} FROM {TableName} WHERE {GetLevelWhere(null)} ORDER BY {valueColumn(null)}";
 
 		public CLibObjectParamsMap.CLibParamsMapItem MakeParameterMapItem() => new CLibObjectParamsMap.CLibParamsMapItem
@@ -88,7 +86,7 @@ namespace CADLibKernel.Models
 		};
 	}
 
-	/// <summary>Parameter kept in a column of a parameter table, one row per object, with #COMMENT and #DEFINED columns beside it.</summary>
+	// Parameter kept in a column of a parameter table, one row per object, with #COMMENT and #DEFINED columns beside it.
 	public class FastParameter : Parameter
 	{
 		public FastParameter(string strTableName, string strColumnName, int nDataType, int nParamDefId, int nParamTableId, bool bCommentMode)
@@ -100,7 +98,7 @@ namespace CADLibKernel.Models
 		public override string GetLevelWhere(string alias) => $"CAST({Prefix(alias)}{HParam.MakeDefined(ColumnName)} AS INT) = 1";
 	}
 
-	/// <summary>Parameter kept as rows (id, idParamDef, Value, Comment) of Parameters_STR/_INT/_DBL or FileParameters_STR.</summary>
+	// Parameter kept as rows (id, idParamDef, Value, Comment) of Parameters_STR/_INT/_DBL or FileParameters_STR.
 	public class ExtendedParameter : Parameter
 	{
 		public ExtendedParameter(string strTableName, int nDataType, int nParamDefId, string strParamName, bool bCommentMode)
@@ -112,7 +110,7 @@ namespace CADLibKernel.Models
 		public override string GetLevelWhere(string alias) => $"{Prefix(alias)}idParamDef = {ParamDefId}";
 	}
 
-	/// <summary>Built-in parameter read from a column of the main table or of a table joined to it.</summary>
+	// Built-in parameter read from a column of the main table or of a table joined to it.
 	public class SystemParameter : Parameter
 	{
 		readonly SysParamDef mDef;

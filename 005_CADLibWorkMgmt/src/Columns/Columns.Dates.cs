@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using CADLibWorkMgmt.Facts;
 using CoSql.StdLib;

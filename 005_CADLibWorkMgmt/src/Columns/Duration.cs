@@ -53,7 +53,7 @@ namespace CADLibWorkMgmt.Columns
 					                          mView.Model.WorkCalendar.End(start, durationInDays));
 				else if(durationInDays < 0) // меняем начало
 					mView.RequestPeriodUpdate(item, periods, period,
-					                          mView.Model.WorkCalendar.Start(end, durationInDays),
+					                          mView.Model.WorkCalendar.Start(end, -durationInDays),
 					                          end);
 			}
 			else if(item is IPeriod)

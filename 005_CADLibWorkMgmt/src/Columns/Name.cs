@@ -1,6 +1,5 @@
 using System;
 
-using CADLib.UI.Controls.Grid;
 using CADLibWorkMgmt.Facts;
 using Dependency;
 using FLib;

@@ -287,7 +287,7 @@ namespace CADLibWorkMgmt.Columns
 						return Common.Lang.Get("CONTRADICTORY_LAGS", "Противоречивые запаздывания").ToOption();
 					}
 					// Rejects any predecessor found on the work's parent chain.
-					if (work.GetReversedPath2(w => w.Parent).ToArray().Intersect(predecessors).Any()) {
+					if (work.GetReversedPath2(w => w.Parent.FirstOrDefault()).ToArray().Intersect(predecessors).Any()) {
 						return Common.Lang.Get("RABOTAPREDOK", "Работа-предок не может быть предшественником").ToOption();
 					}
 					// Rejects any predecessor found among the work's nested items.

@@ -19,7 +19,8 @@ namespace NordeNia
             FormBorderStyle = FormBorderStyle.FixedDialog;
             row(new AppRadioButton { ModelingName = "DbConnectServerType", ModelingParam = "MS", Text = "MS SQL Server" },
                 new AppRadioButton { ModelingName = "DbConnectServerType", ModelingParam = "PG", Text = "PostgreSQL" });
-            row(new Label { Text = "Сервер" }, new AppComboBox { Name = "DbConnectServer" });
+            var server = new AppComboBox { Name = "DbConnectServer" };
+            row(new Label { Text = "Сервер" }, server);
             row(new AppLabel { Name = "DbConnectPortLabel", Text = "Порт" }, new AppNumericUpDown { Name = "DbConnectPort", Maximum = 65535 });
             row(new Label { Text = "База данных" }, new AppComboBox { Name = "DbConnectDatabase" });
             row(new AppRadioButton { Name = "DbConnectOSAuth", Text = "Вход ОС" }, new AppRadioButton { Name = "DbConnectDbmsAuth", Text = "Вход СУБД" });
@@ -34,6 +35,8 @@ namespace NordeNia
             place(cancel, 325, 85);
             CancelButton = cancel;
             ClientSize = new Size(420, y + 38);
+            // A radio button that takes the first focus checks itself, which would reset the server type.
+            ActiveControl = server;
         }
 
         /// <summary>

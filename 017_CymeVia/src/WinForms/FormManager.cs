@@ -19,7 +19,9 @@ namespace CymeVia.WinForms
         /// <returns>An IFormManager object.</returns>
         public static IFormManager Initialize()
         {
-            // Each call creates a new instance; no state is shared between managers.
+            // Each call creates a new instance; no state is shared between managers. AppForm is
+            // loaded here, before any assembly scan: Mono fails on it when a scan re-enters its load.
+            typeof(AppForm).TypeHandle.GetHashCode();
             return new FormManager();
         }
         /// <summary>

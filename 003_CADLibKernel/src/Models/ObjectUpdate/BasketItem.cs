@@ -1,6 +1,6 @@
 namespace CADLibKernel.Models.ObjectUpdate
 {
-	/// <summary>An object of a catalog chosen for download.</summary>
+	// An object of a catalog chosen for download.
 	public class BasketItem
 	{
 		public LibObject Object;

@@ -373,7 +373,7 @@ namespace CADLibKernel.Models.ObjectUpdate
           // The object row was created in getObjectCompleted, and idObjectNew is the id from
           // there.
           mLibrary.UploadInternetFile(state.idObjectNew,
-              new Common.DataFile {category = file.category, Data = file.Data, name = file.name}, state.Objects.Current.Object.Id,
+              new DataFile {category = file.category, Data = file.Data, name = file.name}, state.Objects.Current.Object.Id,
               mLibrary.GetFileCacheDir(), this, file.UID);
         }
         mLibrary.CommitTransaction();
@@ -595,7 +595,7 @@ namespace CADLibKernel.Models.ObjectUpdate
       };
     }
 
-    public static CADLibKernel.ObjectUpdate.DataFile Convert(this CADLibKernel.Common.DataFile val)
+    public static CADLibKernel.ObjectUpdate.DataFile Convert(this CADLibKernel.DataFile val)
     {
       return new CADLibKernel.ObjectUpdate.DataFile()
       {
@@ -605,7 +605,7 @@ namespace CADLibKernel.Models.ObjectUpdate
       };
     }
 
-    public static CADLibKernel.ObjectUpdate.ParamDef Convert(this CADLibKernel.Common.ParamDef val)
+    public static CADLibKernel.ObjectUpdate.ParamDef Convert(this CADLibKernel.ParamDef val)
     {
       return new CADLibKernel.ObjectUpdate.ParamDef()
       {
@@ -621,7 +621,7 @@ namespace CADLibKernel.Models.ObjectUpdate
       };
     }
 
-    public static CADLibKernel.ObjectUpdate.ParamDefCategory Convert(this CADLibKernel.Common.ParamDefCategory val)
+    public static CADLibKernel.ObjectUpdate.ParamDefCategory Convert(this CADLibKernel.ParamDefCategory val)
     {
       return new CADLibKernel.ObjectUpdate.ParamDefCategory()
       {
@@ -640,7 +640,7 @@ namespace CADLibKernel.Models.ObjectUpdate
       };
     }
 
-    public static CADLibKernel.ObjectUpdate.IconData Convert(this CADLibKernel.Common.IconData val)
+    public static CADLibKernel.ObjectUpdate.IconData Convert(this CADLibKernel.IconData val)
     {
       return new CADLibKernel.ObjectUpdate.IconData()
       {
@@ -649,7 +649,7 @@ namespace CADLibKernel.Models.ObjectUpdate
         ImageLarge = val.ImageLarge
       };
     }
-    public static CADLibKernel.ObjectUpdate.FileCategory Convert(this CADLibKernel.Common.FileCategory val)
+    public static CADLibKernel.ObjectUpdate.FileCategory Convert(this CADLibKernel.FileCategory val)
     {
       return new CADLibKernel.ObjectUpdate.FileCategory()
       {
@@ -659,7 +659,7 @@ namespace CADLibKernel.Models.ObjectUpdate
         icon = val.icon
       };
     }
-    public static CADLibKernel.ObjectUpdate.ObjectCategory Convert(this CADLibKernel.Common.ObjectCategory val)
+    public static CADLibKernel.ObjectUpdate.ObjectCategory Convert(this CADLibKernel.ObjectCategory val)
     {
       return new CADLibKernel.ObjectUpdate.ObjectCategory()
       {
@@ -672,7 +672,7 @@ namespace CADLibKernel.Models.ObjectUpdate
         TableRepresentation = val.TableRepresentation != null ? val.TableRepresentation.ToArray() : null
       };
     }
-    public static CADLibKernel.ObjectUpdate.ParameterDefault Convert(this CADLibKernel.Common.ParameterDefault val)
+    public static CADLibKernel.ObjectUpdate.ParameterDefault Convert(this CADLibKernel.ParameterDefault val)
     {
       return new CADLibKernel.ObjectUpdate.ParameterDefault()
       {
