@@ -27,7 +27,7 @@ namespace CADLibKernel
 		}
 		public int GetNewID(string strTable, int nReserveCount = 1)
 		{
-			if (Dbcp.ServerType == EServerType.PostgreSQL)
+			if (Dbcp.ServerType == EServerType.PGSQL)
 			{
 				using (DbCommandInfo postgresInfo = CreateDbCommand("select spGetNext" + strTable + "Id"))
 				{

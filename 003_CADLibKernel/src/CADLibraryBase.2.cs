@@ -37,7 +37,7 @@ namespace CADLibKernel
             switch (Dbcp.ServerType)
             {
                 case EServerType.MSSQL: conn = new DbConnectionInfo(new SqlConnection(), Dbcp.ServerType); break;
-                case EServerType.PostgreSQL: conn = new DbConnectionInfo(new NpgsqlConnection(), Dbcp.ServerType); break;
+                case EServerType.PGSQL: conn = new DbConnectionInfo(new NpgsqlConnection(), Dbcp.ServerType); break;
             }
 
             conn.ConnectionString = Dbcp.MakeNativeConnectionString();
@@ -173,7 +173,7 @@ namespace CADLibKernel
                     // PostgreSQL requires the RECURSIVE keyword for a self-referencing CTE, and
                     // SQL Server rejects it. Apart from that keyword the two texts are identical
                     // and must be kept in sync.
-                    if (Dbcp.ServerType == EServerType.PostgreSQL)
+                    if (Dbcp.ServerType == EServerType.PGSQL)
                         strSQL = @"
 WITH RECURSIVE CT(idObject, idParentObject) as ( 
     select O.idObject, O.idParentObject 

@@ -126,19 +126,19 @@ namespace CADLibKernel
           if (bFileMode)
             DataExtensions.NonQuery(@"
 INSERT INTO " + strClassifierParams + @" (" + strIdClassifier + @", idParamDef, ParamOrder)
-    SELECT " + strIdClassifier + ", idParamDef, ParamOrder FROM " + (Dbcp.ServerType == EServerType.SQLServer ? "#tt_" : "tt_") + strClassifierParams, Command);
+    SELECT " + strIdClassifier + ", idParamDef, ParamOrder FROM " + (Dbcp.ServerType == EServerType.MSSQL ? "#tt_" : "tt_") + strClassifierParams, Command);
           else
             DataExtensions.NonQuery(@"
 INSERT INTO " + strClassifierParams + @" (" + strIdClassifier + @", idParamDef, ParamOrder, IsLinkedObjectParam, idObjectRelationType, ObjectLinkDirection)
-    SELECT " + strIdClassifier + ", idParamDef, ParamOrder, IsLinkedObjectParam, idObjectRelationType, ObjectLinkDirection FROM " + (Dbcp.ServerType == EServerType.SQLServer ? "#tt_" : "tt_") + strClassifierParams, Command);
+    SELECT " + strIdClassifier + ", idParamDef, ParamOrder, IsLinkedObjectParam, idObjectRelationType, ObjectLinkDirection FROM " + (Dbcp.ServerType == EServerType.MSSQL ? "#tt_" : "tt_") + strClassifierParams, Command);
         },
       new TableParam("tt_" + strClassifierParams, new string[] { 
         strIdClassifier + @" INT NOT NULL",
         "idParamDef INT NOT NULL",
         "ParamOrder INT NOT NULL",
-        "IsLinkedObjectParam {0} NOT NULL".With(Dbcp.ServerType == EServerType.SQLServer ? "bit" : "bool"),
+        "IsLinkedObjectParam {0} NOT NULL".With(Dbcp.ServerType == EServerType.MSSQL ? "bit" : "bool"),
         "idObjectRelationType INT NULL",
-        "ObjectLinkDirection {0} null".With(Dbcp.ServerType == EServerType.SQLServer ? "bit" : "bool") },
+        "ObjectLinkDirection {0} null".With(Dbcp.ServerType == EServerType.MSSQL ? "bit" : "bool") },
       new TupleSeqDataReader(6, fields.Select(f => new object[] { nID, f.Item.idParamDef, f.Number,
           Connection.MakeDbBool(f.Item.idObjectRelationType.HasValue), 
           f.Item.idObjectRelationType.HasValue ? f.Item.idObjectRelationType.FromValue(ort => ort, 0) : (int?)null, 

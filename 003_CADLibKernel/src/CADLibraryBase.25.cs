@@ -28,9 +28,15 @@ namespace CADLibKernel
             return LoadClassifierFields<CLibClassifier.CLibParamDef>(
                 nClsId,
                 bFileMode,
-                (parent, item) => new CLibClassifier.CLibParamDef(item.ToSysParamDef(parent)),
-                item => new CLibClassifier.CLibParamDef((ParamDef)item));
+                (cp, pd) => new CLibClassifier.CLibParamDef(cp.idParamDef, pd.idType, pd.Name, pd.Caption, classifierLink(bFileMode, cp), classifierRelation(bFileMode, cp)),
+                cp => new CLibClassifier.CLibParamDef(cp.idParamDef, SystemParameters.Instance[cp.idParamDef].DataType, SystemParameters.Instance[cp.idParamDef].Name,
+                    SystemParameters.Instance[cp.idParamDef].Caption, classifierLink(bFileMode, cp), classifierRelation(bFileMode, cp)));
         }
+
+        // In file mode a field is never a linked object's and has no relation type.
+        IsLinkedObjectParam classifierLink(bool bFileMode, dynamic cp) => new IsLinkedObjectParam(!bFileMode && (bool)Connection.DbBool(cp.IsLinkedObjectParam));
+        opt<idObjectRelationType> classifierRelation(bool bFileMode, dynamic cp) =>
+            !bFileMode && cp.idObjectRelationType != null ? new opt<idObjectRelationType>(new idObjectRelationType((int)cp.idObjectRelationType)) : opt<idObjectRelationType>.none;
 
         public Dictionary<string, string> LoadClassifierTables(int nClsId, bool bFileMode)
         {

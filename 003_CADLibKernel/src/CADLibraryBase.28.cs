@@ -233,7 +233,7 @@ namespace CADLibKernel
                 string qstr = "";
                 // Only SQL Server and PostgreSQL get a statement; for any other server type qstr
                 // stays empty and that empty string is still passed to NonQuery.
-                if (Dbcp.ServerType == EServerType.SqlServer)
+                if (Dbcp.ServerType == EServerType.MSSQL)
                 {
                     // The existence check reads ObjectsRelations but the insert goes to
                     // ObjectsRelationsShadow, so the pair (object1, object2, type) is inserted
@@ -244,7 +244,7 @@ namespace CADLibKernel
                         , nObject1Id, nObject2Id, nRelationTypeId, nObject1Id, nObject2Id, nRelationTypeId);
                 }
                 else
-                if (Dbcp.ServerType == EServerType.PostreSQL)
+                if (Dbcp.ServerType == EServerType.PGSQL)
                 {
                     // ON CONFLICT DO NOTHING with no target skips the insert on any
                     // unique-constraint clash, so relinking an existing pair returns true without

@@ -141,7 +141,7 @@ LIMIT 1
         using (var txn = conn.BeginTransaction()) {
           try {
             var resultDeletedRoots = new List<int>();
-            txn.WithTableParams(tables => {
+            txn.WithTableParams(() => {
               using (var cmd = txn.Command("spDeleteObjects")) {
                 // Timeout 0 means no limit, since deleting a large tree can take a long time.
                 cmd.Command.CommandTimeout = 0;
@@ -153,9 +153,9 @@ LIMIT 1
               }
             }, new TableParam(
                 "tt_DeletedRootObjects",
-                table: new[] { "idObject int not null" },
-                reader: new IntSeqDataReader(objects.Select(obj => obj.idObject)),
-                bindingFlags: true));
+                columnsDef: new[] { "idObject int not null" },
+                rows: new IntSeqDataReader(objects.Select(obj => obj.idObject)),
+                useBulkCopy: true));
             txn.Commit();
             return resultDeletedRoots;
           } catch (Exception e) {
@@ -181,9 +181,9 @@ LIMIT 1
             },
             new TableParam(
                 "tt_DeletedFiles",
-                table: new[] { "idFile INT NOT NULL" },
-                reader: new IntSeqDataReader(files),
-                bindingFlags: true));
+                columnsDef: new[] { "idFile INT NOT NULL" },
+                rows: new IntSeqDataReader(files),
+                useBulkCopy: true));
       });
     }
 

@@ -39,7 +39,7 @@ namespace CADLibKernel
                         .SysUsers SET {props.Select(p => p.Key + " = ?").JoinWithComma()} WHERE idSysUser = ?", Command, varList: parameters);
 
                 return userID;
-            });
+            }, 0);
         }
 
         public bool DropUser(int nIdUser, string strLogin)

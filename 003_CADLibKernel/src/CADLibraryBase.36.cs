@@ -789,7 +789,7 @@ SELECT F.Data
         private void withDisabledPgSort(bool disable, System.Action action)
         {
             string enable_sort = null;
-            if (disable && ((DbContext)Connection).ServerType == EServerType.Postgres)
+            if (disable && ((DbContext)Connection).ServerType == EServerType.PGSQL)
             {
                 enable_sort = @"select current_setting('enable_sort')"
                     .ToEnumerable(Command, row => row.GetString(0))
@@ -803,7 +803,7 @@ SELECT F.Data
             }
             finally
             {
-                if (disable && ((DbContext)Connection).ServerType == EServerType.Postgres && enable_sort != null && enable_sort.ToLower() == "on")
+                if (disable && ((DbContext)Connection).ServerType == EServerType.PGSQL && enable_sort != null && enable_sort.ToLower() == "on")
                 {
                     @"select set_config('enable_sort', 'on', false)".NonQuery(Command);
                 }

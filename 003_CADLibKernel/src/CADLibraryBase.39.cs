@@ -148,10 +148,12 @@ namespace CADLibKernel
             {
                 var idObject = (int)GetObjectIdByUID(objectUID.ToString(), idUser);
 
-                // Returns false when the UID resolves to no object. The transaction begun above is
-                // left open on this path.
+                // Returns false when the UID resolves to no object.
                 if (idObject <= 0)
+                {
+                    RollbackTransaction();
                     return false;
+                }
 
                 foreach (var file in files)
                 {
@@ -188,7 +190,7 @@ namespace CADLibKernel
 
             string sql = "";
 
-            if (Dbcp.ServerType == EServerType.Mssql)
+            if (Dbcp.ServerType == EServerType.MSSQL)
             {
                 // Only rows whose category is marked unique and whose system name matches the
                 // uploaded file's category, compared case-insensitively, are detached, so a unique
@@ -201,7 +203,7 @@ namespace CADLibKernel
                                                 inner join FileCategories FC on FC.idFileCategory = F.idFileCategory
                                          where FC.IsUnique = 1 and FO.idObject = ? and UPPER(FC.SysName) = UPPER(?)";
             }
-            else if (Dbcp.ServerType == EServerType.Pgsql)
+            else if (Dbcp.ServerType == EServerType.PGSQL)
             {
                 // PostgreSQL has no DELETE with joins in a FROM clause, so USING joins a second
                 // alias of ObjectFiles and matches it back to FO1 on idObject and idFile.

@@ -51,7 +51,7 @@ namespace CADLibKernel
 				// returns -1 and Substring starts at 0.
 				string strExt = strName.Substring (strName.LastIndexOf ('.') + 1);
 				SPOut (0).spFileCreate (name: strName, category: strFileCat, extension: strExt, uid: uid,
-					url: urlOrData.Select (url => url, _ => (string)null)).idFile.Out (out nIdFile);
+					url: urlOrData.Select (url => url, _ => (string)null)).idFile.Out (ref nIdFile);
 				urlOrData.Do (_ => { }, 
 					buffer => DoUploadFile (buffer, "Files", "Data", "idFile", nIdFile, mTransaction.Transaction));
 				// A nonpositive id from the procedure means nothing was created, so the upload is
@@ -87,7 +87,7 @@ namespace CADLibKernel
 
 			string strDateFn = "getutcdate()";
 			// The current-time SQL function differs by server type.
-			if (Dbcp.ServerType == EServerType.PostgreSQL)
+			if (Dbcp.ServerType == EServerType.PGSQL)
 				strDateFn = "current_timestamp";
 			using(DbCommandInfo update = 
 				CreateDbCommand (string.Format("update Files set FileName=?, ModifiedDate={0}, idFileType={1} where idFile={2}", 

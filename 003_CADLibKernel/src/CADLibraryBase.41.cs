@@ -458,10 +458,10 @@ ObjectsRelationTypes {aliasPrefix}LinkTypes, ObjectsRelations {aliasPrefix}Links
         {
             switch (dbmsType)
             {
-                case EServerType.SQLServer:
+                case EServerType.MSSQL:
                     return ConvertDateValueToTSql(strVal);
 
-                case EServerType.Npgsql:
+                case EServerType.PGSQL:
                     return ConvertDateValueToPgSql(strVal);
 
                 default:

@@ -5,6 +5,7 @@ using System.Text;
 using SyleVik;
 using FLib;
 using LightweightDataAccess;
+using NExtensions;
 
 namespace CADLibKernel
 {
@@ -303,8 +304,8 @@ SysGroupUsers AS GU ON SGP.idSysGroup = GU.idSysGroup");
                     {
                         // objectIds is joined into one IN list per table; every table is queried
                         // over the same native connection.
-                        doGetObjectsParameters(objectIds.Join(), paramTable,
-                        cmd => new DbCommandInfo(conn, cmd), res, neededParamCategories);
+                        doGetObjectsParameters(objectIds.JoinWithComma(), paramTable,
+                        cmd => conn.Command(cmd), res, neededParamCategories);
 
                     }
                 });

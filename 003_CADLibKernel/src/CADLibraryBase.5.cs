@@ -106,7 +106,7 @@ namespace CADLibKernel
                 // work runs.
                 conn.SP(36000).spEnableChangeLog(enable: true);
                 // On PostgreSQL the undo log is enabled per session through a custom setting.
-                if(conn.ServerType == EServerType.PostgreSql)
+                if(conn.ServerType == EServerType.PGSQL)
                     "set cadlib.disable_undo_log = 0;".NonQuery(conn.Command);
                 return func(conn);
             }
@@ -154,7 +154,7 @@ namespace CADLibKernel
             LOG.Trace("Enter OpenUserSession()");
             try
             {
-                if (Dbcp.ServerType == EServerType.PostgreSql) {
+                if (Dbcp.ServerType == EServerType.PGSQL) {
                     "set cadlib.disable_triggers=0;".NonQuery(Command);
                     "set cadlib.disable_undo_log=0;".NonQuery(Command);
                 }

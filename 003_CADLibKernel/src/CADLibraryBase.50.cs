@@ -91,7 +91,7 @@ namespace CADLibKernel
                   if (eFileCategoryAction==EFileReplaceAction.LeaveAll) continue;
                   if (eFileCategoryAction==EFileReplaceAction.ReplaceAll)
                   {
-                    RemoveFilesByCategoryId(o.idObject,nIFileCategoryUnique);
+                    RemoveFilesByCategoryId(o.idObject,nIFileCategoryUnique,false);
                   }
                   else
                   {
@@ -104,7 +104,7 @@ namespace CADLibKernel
                       continue;
                     case EFileReplaceAction.Replace:
                     case EFileReplaceAction.ReplaceAll:
-                      RemoveFilesByCategoryId(o.idObject,nIFileCategoryUnique);
+                      RemoveFilesByCategoryId(o.idObject,nIFileCategoryUnique,false);
                       break;
                     default:
                       // Unlike the name conflict, cancelling here returns false without rolling

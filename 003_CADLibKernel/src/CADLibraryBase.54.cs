@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Collections;
 using CADLibKernel.Models;
+using NExtensions;
 
 using IKernelContext = LightweightDataAccess.DbContext;
 namespace CADLibKernel

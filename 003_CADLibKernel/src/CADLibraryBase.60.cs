@@ -238,7 +238,7 @@ namespace CADLibKernel
 
         // Row limiting depends on the server. MsSql takes top(n) here, and PostgreSql takes
         // limit(n) after the order by. For any other server type no limit is applied.
-        if (Connection.ServerType == EServerType.MsSql)
+        if (Connection.ServerType == EServerType.MSSQL)
         {
           sbSQl.AppendFormat(" top({0}) ", nPageSize);
         }
@@ -312,7 +312,7 @@ namespace CADLibKernel
 
         sbSQl.AppendLine(" order by GraphicsSize DESC,idGraphics ASC");
 
-        if (Connection.ServerType == EServerType.PostgreSql)
+        if (Connection.ServerType == EServerType.PGSQL)
         {
           sbSQl.AppendFormat(" limit({0}) ", nPageSize);
         }

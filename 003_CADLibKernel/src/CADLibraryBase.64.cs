@@ -207,7 +207,7 @@ namespace CADLibKernel
             var newDbcp = Dbcp.Copy(Dbcp.UseOdbcForMSSQL);
             try
             {
-                Disconnect(shutdown_db: true, reset_on_error: true);
+                Disconnect(true, true);
 
                 using (DbConnectionInfo conn = newDbcp.CreateConnection())
                 {
@@ -219,7 +219,7 @@ namespace CADLibKernel
                             "alter database \"{0}\" modify name = \"{1}\"".With(newDbcp.Database, newName).NonQuery(conn.Command);
                             break;
 
-                        case EServerType.PostgreSQL:
+                        case EServerType.PGSQL:
                             "alter database \"{0}\" rename to \"{1}\"".With(newDbcp.Database, newName).NonQuery(conn.Command);
                             break;
                     }

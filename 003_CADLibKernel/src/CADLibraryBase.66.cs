@@ -36,7 +36,7 @@ namespace CADLibKernel
                 // SQL Server before major version 11 lacks concat_ws, so that branch joins the
                 // casts with '+' instead; both branches must keep the same column order and
                 // rounding or clients get different text per server.
-                string selectList = (Dbcp.ServerType == EServerType.SQLServer && Connection.ConnectionInfo.ServerVersion[0] < 11)
+                string selectList = (Dbcp.ServerType == EServerType.MSSQL && Connection.ConnectionInfo.ServerVersion[0] < 11)
                     ? @"
                     SELECT 
                         (
@@ -80,7 +80,7 @@ namespace CADLibKernel
                 // and the text grows with each one; the result is a JSON-style array of triangles,
                 // each nine numbers in the order X, Y, Z of the first, second and third point.
                 var sb = new StringBuilder("[", 1024 * 1024);
-                using (var cmd = this.CreateDbCommand(selectList.With(idLand), SuppressSecurity : true)) {
+                using (var cmd = this.CreateDbCommand(selectList.With(idLand))) {
                     using (var reader = cmd.ExecuteReader()) {
                         int i = 0;
                         while (reader.Read()) {
@@ -238,7 +238,7 @@ namespace CADLibKernel
                     pars.Add(idFile);
                 }
                 sql.AppendFormat(" where idNote={0}", idNote);
-                using (var cmd = this.CreateDbCommand(sql.ToString(), SuppressSecurity: true, pars: pars.ToArray())) {
+                using (var cmd = this.CreateDbCommand(sql.ToString(), true, pars.ToArray())) {
                     cmd.ExecuteNonQuery();
                 }
                 // True means the statement ran, not that a row with idNote existed; an unknown id

@@ -62,7 +62,7 @@ namespace CADLibKernel
         {
             if (!doTrans(txn =>
                     {
-                        var du = ((DbContext)txn).Table(DBTable.dtUserProperty).UserProperties;
+                        var du = ((DbContext)txn).Table(36000).UserProperties;
                         // Deleting before inserting, inside one transaction, makes this act as an
                         // upsert, so there is at most one row per user and property name.
                         du.Delete(idSysUser: mUserId, PropertyName: strProp);
@@ -96,7 +96,7 @@ namespace CADLibKernel
         /// <param name="strProp">имя свойства</param>
         public void RemoveUserProperty(string strProp)
         {
-            doTrans(txn => ((DbContext)txn).Table(DBTable.dtUserProperty).UserProperties.Delete(idSysUser: mUserId, PropertyName: strProp));
+            doTrans(txn => ((DbContext)txn).Table(36000).UserProperties.Delete(idSysUser: mUserId, PropertyName: strProp));
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace CADLibKernel
         protected void SetTransactionIsolationLevel(ETransIsolationLevel tl)
         {
             // On PostgreSQL nothing is executed and the server's current level stays in effect.
-            if (Dbcp.ServerType == EServerType.PostgreSQL)
+            if (Dbcp.ServerType == EServerType.PGSQL)
                 return;
 
             string level;
@@ -207,7 +207,7 @@ namespace CADLibKernel
                 else
                     coConnection = null;
 
-                if (dbcp.ServerType == EServerType.PostgreSQL)
+                if (dbcp.ServerType == EServerType.PGSQL)
                 {
                     // Each new PostgreSQL connection resets these session settings to 0, so a
                     // reused connection does not inherit disabled triggers or a disabled undo log.
@@ -229,7 +229,7 @@ namespace CADLibKernel
                 if(dbcp.OnOpen != null)
                     dbcp.OnOpen(mConnection);
             
-                if (dbcp.UseUpgradeSessionAPI && !UpgradeSessionAPI(true))
+                if (dbcp.UseUpgradeSessionAPI && !UpgradeSessionAPI(true, null))
                 {
                     LOG.Trace("UpgradeSessionAPI() завершилась с ошибкой");
                     return false;
@@ -409,7 +409,7 @@ namespace CADLibKernel
             // The system database is "master" on SQL Server; every other server type uses
             // "postgres".
             return fromDifferentDatabase(dbcp,
-                                         new DbName(dbcp.ServerType == EServerType.MSSql
+                                         new DbName(dbcp.ServerType == EServerType.MSSQL
                                                         ? "master"
                                                         : "postgres"), action);
         }

@@ -13,7 +13,7 @@ namespace CADLibKernel
         {
             // Doubling embedded quotes keeps the name a single quoted identifier; a null Database
             // becomes an empty name.
-            dbcp.UsingMaster(master => string.Format("DROP DATABASE \"{0}\"", (dbcp.Database ?? "").Replace("\"", "\"\"")).NonQuery(new DMakeDbCommandInfo(master.Command)));
+            dbcp.UsingMaster(master => string.Format("DROP DATABASE \"{0}\"", dbcp.Database.ToString().Replace("\"", "\"\"")).NonQuery(new DMakeDbCommandInfo(master.Command)));
         }
     }
 }

@@ -67,8 +67,8 @@ namespace CADLibKernel
             // Parameters are given as name/value pairs in the same order as the "?" placeholders:
             // value, comment, then the Defined flag, which is always true. For two items the array
             // holds 12 entries, six pairs. A null value or comment is sent as DBNull.
-            object[] parValues = list.SelectMany(p => new[] { "@" + p.mParamName, p.Value ?? DBNull.Value, 
-                                                              "@" + p.mParamName + "_Comment", p.Comment ?? DBNull.Value, 
+            object[] parValues = list.SelectMany(p => new[] { "@" + p.mParamName, p.Value ?? (object)DBNull.Value, 
+                                                              "@" + p.mParamName + "_Comment", p.Comment ?? (object)DBNull.Value, 
                                                               "@" + p.mParamName + "_Defined", true }).ToArray();
             ExecuteDbCommand(strUpdate, true, parValues);
 
@@ -101,7 +101,7 @@ namespace CADLibKernel
                     case EServerType.MSSQL:
                         strValue = "Value nvarchar(440)";
                         break;
-                    case EServerType.POSTGRESQL:
+                    case EServerType.PGSQL:
                         strValue = "Value varchar(440)";
                         break;
                 }
@@ -115,7 +115,7 @@ namespace CADLibKernel
                     // strTable.
                     strTableParam = "#tt_" + strTable;
                     break;
-                case EServerType.POSTGRESQL:
+                case EServerType.PGSQL:
                     strComment = "Comment varchar";
                     strTableParam = "tt_" + strTable;
                     break;
@@ -270,7 +270,7 @@ namespace CADLibKernel
                             strValueType = "Value nvarchar(440) null";
                             strCommentType = "Comment nvarchar(max) null";
                             break;
-                        case EServerType.POSTGRESQL:
+                        case EServerType.PGSQL:
                             strValueType = "Value varchar(440) null";
                             strCommentType = "Comment varchar null";
                             break;

@@ -91,7 +91,7 @@ namespace CADLibKernel
 			var hasTimeComponentNullable = hasTimeComponent(mStrValue);
 			string convertedDate = CADLibraryBase.ConvertDateValueToSql(dbmsType, mStrValue);
 
-			if (dbmsType == EServerType.MSSql)
+			if (dbmsType == EServerType.MSSQL)
 			{
 				int styleIndex = hasTimeComponentNullable == true ? 0x10 : 0x8;
 
@@ -105,7 +105,7 @@ namespace CADLibKernel
 					mStrCondition,
 					convertedDate);
 			}
-			else if (dbmsType == EServerType.Postgre)
+			else if (dbmsType == EServerType.PGSQL)
 			{
 				return "({1}.ModifiedDate + (timezone('UTC', now()) - now())::interval)::date  {3}  {4}".With(
 					string.Empty,

@@ -35,8 +35,6 @@ namespace CADLibKernel
 	// Index into CADLibraryBase.UserPermissions: right 1 is index 0.
 	public enum FPermissionCodes { Administrate }
 
-	public enum DBTable { dtUserProperty }
-
 	public static class CLIB_FILTER_SYSTYPES
 	{
 		public const int SYSTP_OBJ_HIERLIST = 0;

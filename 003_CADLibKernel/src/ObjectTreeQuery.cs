@@ -1007,7 +1007,7 @@ namespace CADLibKernel
                 case EServerType.MSSQL:
                     dbContext.SP(36000).spSetObjectParameterMOMP(input_table_name: "#tt_ParamOutput", input_delete_name: "#tt_ParamDelete");
                     break;
-                case EServerType.PG:
+                case EServerType.PGSQL:
                     dbContext.SP(36000).spSetObjectParameterMOMP(input_table_name: "tt_ParamOutput", input_delete_name: "tt_ParamDelete");
                     break;
                 }
@@ -1234,7 +1234,7 @@ ObjectTree(idObject, idParentObject, Name, nElementOrder, level) as (
                 case EServerType.MSSQL:
                     otq.LoadObjectData(dbContext, permanentObjectSet? "tt_Object": "#tt_Object", "idObject", calcNameOnDemand);
                     break;
-                case EServerType.PG:
+                case EServerType.PGSQL:
                     otq.LoadObjectData(dbContext,                               "tt_Object", "idObject", calcNameOnDemand);
                     break;
                 }

@@ -211,7 +211,7 @@ namespace SylaLia {
 				// For extended tables on Postgres every column except idObject is read under its
 				// parameter name, while the mapping below still uses the plain column names.
 				var select=mExportedTableInfo.XTable.ActualColumns().Select(xc=>
-					(mExportedTableInfo.IsExtended && mContainer.mConn.ServerType==EServerType.Postgres && xc.name()!="idObject")
+					(mExportedTableInfo.IsExtended && mContainer.mConn.ServerType==EServerType.PGSQL && xc.name()!="idObject")
 						? (string)HParam.MakeParamName(xc.name())
 						: xc.name()
 				).JoinWithComma(true);

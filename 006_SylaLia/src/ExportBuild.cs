@@ -34,7 +34,7 @@ namespace SylaLia {
         /// PostgreSQL and debug mode use plain tables named tt_, other servers use # session temp
         /// tables.
         /// </summary>
-        public string TEMP => Debug || library.ServerType == EServerType.pgsql ? "tt_" : "#tt_";
+        public string TEMP => Debug || library.ServerType == EServerType.PGSQL ? "tt_" : "#tt_";
 
         public Func<XElement> makeExchange;
         

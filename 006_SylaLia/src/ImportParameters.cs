@@ -50,7 +50,7 @@ namespace SylaLia {
 		/// the "#" prefix makes them temporary tables in the other server types.
 		/// </summary>
 		public string Stage(EServerType dbmsType) {
-			return KeepStagingTables || dbmsType == EServerType.PostgreSQL ? "tt_" : "#tt_";
+			return KeepStagingTables || dbmsType == EServerType.PGSQL ? "tt_" : "#tt_";
 		}
 
 		public class AddParam {

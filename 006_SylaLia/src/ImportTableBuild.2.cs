@@ -278,7 +278,7 @@ SELECT {{0}} FROM (
                 // SourceRows includes DeletedOrphans ({10}), and DiscardingRows is SourceRows
                 // minus InsertingRows. Example: 100 staging rows plus 3 orphans gives 103; with 90
                 // inserted, 13 are discarded.
-                if(Parent.Parent.connDestination.ServerType == EServerType.PostgreSql) {
+                if(Parent.Parent.connDestination.ServerType == EServerType.PGSQL) {
                     strStmt = @"
 DO $$
 DECLARE InitialTargetRows int;
@@ -401,7 +401,7 @@ SrcObjectsRoots (idParentNew, idNew, idRoot) AS (
 
                 Parent.Parent.ReportProgress(EDataExchangeProgress.SecondaryText, "закрытие статистики...");
                 string strStmt;
-                if(Parent.Parent.connDestination.ServerType == EServerType.PostgreSql) {
+                if(Parent.Parent.connDestination.ServerType == EServerType.PGSQL) {
                     // DiscardedRows = SourceRows - inserted - updated. Example: 103 - 90 - 5 = 8.
                     strStmt = @"
 DO $$

@@ -63,12 +63,12 @@ namespace SylaLia
     public string AdaptedSourceName (EServerType ServerType)
     {
       // Only PostgreSQL gets the name quoted. Every other server type gets the raw name.
-      return ServerType.EqualsAny (EServerType.PostgreSQL) ? SourceName.Quote () : SourceName;
+      return ServerType.EqualsAny (EServerType.PGSQL) ? SourceName.Quote () : SourceName;
     }
 
     public string AdaptedTargetName (EServerType ServerType)
     {
-      return ServerType.EqualsAny (EServerType.PostgreSQL) ? TargetName.Quote () : TargetName;
+      return ServerType.EqualsAny (EServerType.PGSQL) ? TargetName.Quote () : TargetName;
     }
 
     public bool IsStringType

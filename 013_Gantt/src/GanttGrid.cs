@@ -1125,10 +1125,9 @@ namespace Gantt
         {
             get
             {
-                // Four or more time-scale rows mean the day level is shown, so the width comes
-                // from the day bounds. Otherwise it is the month count times the month column
-                // width.
-                if (TimeScaleCount >= 4) // show day
+                // Laid out by days, the width comes from the day bounds. Otherwise it is the month
+                // count times the month column width.
+                if (TimeScaleArea.IsDayMode) // show day
                     return TimeScaleArea.DayBounds(DateRange.Item1, DateRange.Item2).Width;
                 else // outline
                     return MonthCount * TimeScaleArea.ColumnWidth(TimeScale.Month);

@@ -9,7 +9,7 @@ namespace LightweightDataAccess
 	/// </summary>
 	public class RecordDataReader<TRecord> : EnumerableDataReader<TRecord>
 	{
-		public RecordDataReader (IEnumerable<TRecord>	seq, Func<TRecord,object>[]	getValue) : base(seq)
+		public RecordDataReader (IEnumerable<TRecord>	seq, params Func<TRecord,object>[]	getValue) : base(seq)
 		{
 			mGetValue	= getValue ;
 		}

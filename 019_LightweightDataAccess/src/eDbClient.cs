@@ -21,9 +21,6 @@ namespace LightweightDataAccess
 		/// MAX follows the real server types and can serve as their count.
 		/// </summary>
 		MAX,
-		FireBird, NativeMSSql,
-		MsSql = MSSQL, MSSql = MSSQL, Mssql = MSSQL, SQLServer = MSSQL, SqlServer = MSSQL,
-		PostgreSql = PGSQL, PostgreSQL = PGSQL, POSTGRESQL = PGSQL, Postgres = PGSQL, Postgre = PGSQL, PostreSQL = PGSQL,
-		Pg = PGSQL, PG = PGSQL, pgsql = PGSQL, Pgsql = PGSQL, Npgsql = PGSQL
+		NativeMSSql
 	}
 }

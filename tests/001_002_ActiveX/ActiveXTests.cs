@@ -6,22 +6,26 @@ using Xunit;
 
 namespace Tests
 {
+	[Collection( "WinForms" )]
 	public class ActiveXTests
 	{
 		[Fact]
 		public void ViewerCallsBeforeTheActiveXExistsThrowInvalidActiveXState()
 		{
+			Ui.Run( () => {
 			var viewer = new AxTORTALORViewerCtl();
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => viewer.BackgroundColor );
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => viewer.IsConnected );
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => viewer.ComponentDir = "x" );
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => viewer.get_CameraKey( 1 ) );
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => viewer.ConnectToSOAPsource( "http://h", 1, 2 ) );
+			} );
 		}
 
 		[Fact]
 		public void ViewerMulticasterRaisesEventsAndReturnsTheHandlersAnswers()
 		{
+			Ui.Run( () => {
 			var viewer = new AxTORTALORViewerCtl();
 			var mc = new AxTORTALORViewerCtlEventMulticaster( viewer );
 			object picked = null, sender = null;
@@ -51,11 +55,13 @@ namespace Tests
 			mc.OnContextMenuUp();
 			mc.OnContextMenuDown();
 			Assert.Equal( 1, menus );
+			} );
 		}
 
 		[Fact]
 		public void EditorCallsBeforeTheActiveXExistThrowButFontForeColorEnabledFallBack()
 		{
+			Ui.Run( () => {
 			var editor = new AxPropertyEditor();
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => editor.Calculate( "1+1" ) );
 			Assert.Throws<AxHost.InvalidActiveXStateException>( () => editor.FillStyle );
@@ -65,11 +71,13 @@ namespace Tests
 			Assert.False( editor.Enabled );
 			editor.ForeColor = System.Drawing.Color.Red;
 			Assert.Equal( System.Drawing.Color.Red, editor.ForeColor );
+			} );
 		}
 
 		[Fact]
 		public void EditorMulticasterRaisesEventsAndReturnsOutValues()
 		{
+			Ui.Run( () => {
 			var editor = new AxPropertyEditor();
 			var mc = new AxPropertyEditorEventMulticaster( editor );
 			Assert.Equal( 0, mc.OnGetParamVariants( null, out object keys, out _, out _ ) );
@@ -92,6 +100,7 @@ namespace Tests
 			Assert.Same( editor, sender );
 			Assert.Equal( 5, flags );
 			Assert.Equal( 0, mc.OnSpecialEdit( null ) );
+			} );
 		}
 	}
 }

@@ -19,7 +19,8 @@ namespace Gantt.Area
         public override int AbscissFromDate(DateTime date, bool bAtStart)
         {
             var firstDate = mOwner.Owner.View.DateRange.Item1;
-            return ((int)(date - firstDate).TotalDays + (bAtStart ? 0 : 1)) * mOwner.ColumnWidth(TimeScale.Day);
+            // The time of day counts too, for the scales that split days.
+            return (int)(((date - firstDate).TotalDays + (bAtStart ? 0 : 1)) * mOwner.ColumnWidth(TimeScale.Day));
         }
 
         public override DateTime DateFromAbsciss(DateTime start, int x)

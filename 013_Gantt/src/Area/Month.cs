@@ -29,10 +29,9 @@ namespace Gantt.Area
         public override string Text { get { return mNumberString; } }
         protected override Rectangle calcBounds()
         {
-            // With fewer than four scale rows there is no day row, so months get a fixed width by
-            // ordinal, e.g. ordinal 3 at width 20 starts at X = 60.
-            int nRowCount = mOwner.Owner.TimeScaleCount;
-            if (nRowCount < 4)
+            // Without a day layout months get a fixed width by ordinal, e.g. ordinal 3 at width 20
+            // starts at X = 60.
+            if (!mOwner.IsDayMode)
                 return new Rectangle() { X = mOrdinal * mOwner.ColumnWidth(TimeScale.Month), Width = mOwner.ColumnWidth(TimeScale.Month) };
 
             var t = mOwner.Owner.DateRange;

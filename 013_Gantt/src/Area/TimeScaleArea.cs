@@ -20,19 +20,20 @@ namespace Gantt.Area
         public static int MonthsPerYear = 12;
         public static int MonthsPerQuarter = MonthsPerYear / QuartersPerYear;
 
-        /// <summary>
-        /// These are indexes into mRows and follow the order of the TimeScale enum.
-        /// </summary>
-        const int Year = 0;
-        const int Quarter = 1;
-        const int Month = 2;
-
         static readonly Dictionary<TimeScale, int> sBaseColumns = new Dictionary<TimeScale, int>
         {
             { TimeScale.Year, 120 },
             { TimeScale.Quarter, 30 },
             { TimeScale.Month, 20 },
             { TimeScale.Day, 20 },
+        };
+        static readonly Dictionary<TimeScale, TimeSpan> sSteps = new Dictionary<TimeScale, TimeSpan>
+        {
+            { TimeScale.Day, TimeSpan.FromDays(1) }, { TimeScale.DayOfWeek, TimeSpan.FromDays(1) },
+            { TimeScale.Hour_12, TimeSpan.FromHours(12) }, { TimeScale.Hour_6, TimeSpan.FromHours(6) }, { TimeScale.Hour_4, TimeSpan.FromHours(4) },
+            { TimeScale.Hour_3, TimeSpan.FromHours(3) }, { TimeScale.Hour_2, TimeSpan.FromHours(2) }, { TimeScale.Hour_1, TimeSpan.FromHours(1) },
+            { TimeScale.Hour_30Min, TimeSpan.FromMinutes(30) }, { TimeScale.Hour_20Min, TimeSpan.FromMinutes(20) }, { TimeScale.Hour_10Min, TimeSpan.FromMinutes(10) },
+            { TimeScale.Hour_5, TimeSpan.FromMinutes(5) }, { TimeScale.Minute_5, TimeSpan.FromSeconds(5) },
         };
 
         private Brush m_currentDateBackroundActive = new SolidBrush(Color.FromArgb(150, 210, 240, 255));
@@ -42,18 +43,28 @@ namespace Gantt.Area
         public TimeScaleArea(GanttGrid owner)
         {
             mOwner = owner;
-            mRows = new Dependent<List<Row>>(() => makeRows(), null);
-            mColumns = new Dependent<List<int>>(() => makeColumns(), null);
+            mRows = new Dependent<Dictionary<TimeScale, Row>>(() => makeRows(), null);
+            mColumns = new Dependent<Dictionary<TimeScale, int>>(() => makeColumns(), null);
         }
 
         public GanttGrid Owner { get { return mOwner; } }
-        public int ColumnWidth(TimeScale scale) { return mColumns.Value[(int)scale]; }
+        public int ColumnWidth(TimeScale scale) { return mColumns.Value[scale]; }
         /// <summary>
-        /// The last visible scale row is the finest one, so its mapping defines the x position of a
-        /// date.
+        /// The view lists its scales coarse to fine, so the last one is the finest.
         /// </summary>
-        public int AbscissFromDate(DateTime date, bool bAtStart) { return mRows.Value[mOwner.TimeScaleCount - 1].AbscissFromDate(date, bAtStart); }
-        public DateTime DateFromAbsciss(DateTime start, int x) { return mRows.Value[mOwner.TimeScaleCount - 1].DateFromAbsciss(start, x); }
+        internal TimeScale Finest { get { return mOwner.Owner.View.TimeScales.LastOrDefault(); } }
+        /// <summary>
+        /// From Day down the timeline is laid out by days, above it by months.
+        /// </summary>
+        internal bool IsDayMode { get { return Finest >= TimeScale.Day; } }
+        internal static TimeSpan Step(TimeScale scale) { return sSteps[scale]; }
+        /// <summary>
+        /// The day row maps dates when the timeline is laid out by days, the month row otherwise.
+        /// </summary>
+        public int AbscissFromDate(DateTime date, bool bAtStart) { return mapping.AbscissFromDate(date, bAtStart); }
+        public DateTime DateFromAbsciss(DateTime start, int x) { return mapping.DateFromAbsciss(start, x); }
+        Row mapping { get { return mRows.Value[IsDayMode ? TimeScale.Day : TimeScale.Month]; } }
+        Row headerRow(int nRow) { return mRows.Value[mOwner.Owner.View.TimeScales.ElementAt(nRow)]; }
 
         public float LinkAbscissStep { get{ return 8; }}
         /// <summary>
@@ -92,10 +103,11 @@ namespace Gantt.Area
 
         public void ShowContextMenu(int nRow, int nColumn, Point globalLocation, Point localLocation)
         {
-            if (nRow == (int)TimeScale.Day || nRow == (int)TimeScale.DayOfWeek) // only the day and day of week header rows offer a context menu
+            var scale = mOwner.Owner.View.TimeScales.ElementAt(nRow);
+            if (scale == TimeScale.Day || scale == TimeScale.DayOfWeek) // only the day and day of week header rows offer a context menu
             {
-                var d = mRows.Value[nRow].DateFromAbsciss(mOwner.DateRange.Item1, localLocation.X);
-                mOwner.Owner.OnContextMenu(mOwner, None<int>.Value, d.ToOption(), ((TimeScale)nRow).ToOption(), globalLocation);
+                var d = mRows.Value[scale].DateFromAbsciss(mOwner.DateRange.Item1, localLocation.X);
+                mOwner.Owner.OnContextMenu(mOwner, None<int>.Value, d.ToOption(), scale.ToOption(), globalLocation);
             }
         }
 
@@ -160,7 +172,7 @@ namespace Gantt.Area
             e.PaintBackground(rc, false);
             DrawCurDateSelRectangle(e, false);
 
-            foreach (Cell cell in mRows.Value[nRow].Cells)
+            foreach (Cell cell in headerRow(nRow).Cells)
                 drawCell(e.Graphics, font, e.CellBounds, cell);
 
             DrawCurDateSelRectangle(e, true);
@@ -192,7 +204,7 @@ namespace Gantt.Area
             int ordinalStart = MonthOrdinal(nStartYear, nStartMonth);
             int ordinalEnd = MonthOrdinal(nEndYear, nEndMonth);
 
-            Row r = mRows.Value[Month];
+            Row r = mRows.Value[TimeScale.Month];
             return new Rectangle() { X = r[ordinalStart].Bounds.Left, Width = r[ordinalEnd].Bounds.Right - r[ordinalStart].Bounds.Left };
         }
 
@@ -212,42 +224,51 @@ namespace Gantt.Area
             int ordinalStart = DayOrdinal(startDay);
             int ordinalEnd = DayOrdinal(endDay);
 
-            // Index 3 is the Day row.
-            Row r = mRows.Value[3];
+            Row r = mRows.Value[TimeScale.Day];
             return new Rectangle() { X = r[ordinalStart].Bounds.Left, Width = r[ordinalEnd].Bounds.Right - r[ordinalStart].Bounds.Left };
         }
 
         /// <summary>
-        /// Widths in TimeScale order: a year is 12 * 20 = 240, a quarter 3 * 20 = 60, a month 20
-        /// and a day 20.
+        /// The finest scale's cell is 20 wide. A month is 20, or 40 and 60 when split into halves and
+        /// decades; a year is 12 months and a quarter 3. A day is 20, or 20 per part of the finest
+        /// split of the day, e.g. 24 * 20 = 480 with Hour_1, where Hour_6 is then 120.
         /// </summary>
-        private List<int> makeColumns()
+        private Dictionary<TimeScale, int> makeColumns()
         {
-            return new[]
+            var finest = Finest;
+            int month = sBaseColumns[TimeScale.Month] * (finest == TimeScale.Decade ? 3 : finest == TimeScale.HalfMonth ? 2 : 1);
+            int day = sBaseColumns[TimeScale.Day] * (IsDayMode ? (int)(TimeSpan.TicksPerDay / sSteps[finest].Ticks) : 1);
+            var widths = new Dictionary<TimeScale, int>
             {
-            MonthsPerYear * sBaseColumns[TimeScale.Month],
-            MonthsPerQuarter * sBaseColumns[TimeScale.Month],
-            sBaseColumns[TimeScale.Month],
-            sBaseColumns[TimeScale.Day]
-            }.ToList();
+                { TimeScale.Year, MonthsPerYear * month }, { TimeScale.Quarter, MonthsPerQuarter * month }, { TimeScale.Month, month },
+                { TimeScale.HalfMonth, month / 2 }, { TimeScale.Decade, month / 3 },
+            };
+            foreach (var step in sSteps)
+                widths.Add(step.Key, (int)(day * step.Value.Ticks / TimeSpan.TicksPerDay));
+            return widths;
         }
-        readonly Dependent<List<Row>> mRows;
+        readonly Dependent<Dictionary<TimeScale, Row>> mRows;
         /// <summary>
-        /// The order must match TimeScale, because rows are looked up by (int)TimeScale.
+        /// A row for every scale; the header shows those the view lists.
         /// </summary>
-        private List<Row> makeRows()
+        private Dictionary<TimeScale, Row> makeRows()
         {
-            return new Row[]
+            var rows = new Dictionary<TimeScale, Row>
             {
-            new YearRow(this),
-            new QuarterRow(this),
-            new MonthRow(this),
-            new DayRow(this),
-            new DayOfWeekRow(this)
-            }.ToList();
+                { TimeScale.Year, new YearRow(this) },
+                { TimeScale.Quarter, new QuarterRow(this) },
+                { TimeScale.Month, new MonthRow(this) },
+                { TimeScale.HalfMonth, new MonthPartRow(this, TimeScale.HalfMonth) },
+                { TimeScale.Decade, new MonthPartRow(this, TimeScale.Decade) },
+                { TimeScale.Day, new DayRow(this) },
+                { TimeScale.DayOfWeek, new DayOfWeekRow(this) }
+            };
+            foreach (var scale in sSteps.Keys.Where(s => s > TimeScale.DayOfWeek))
+                rows.Add(scale, new TimeRow(this, scale));
+            return rows;
         }
 
-        readonly Dependent<List<int>> mColumns;
+        readonly Dependent<Dictionary<TimeScale, int>> mColumns;
 
         private IEnumerable<Cell> makeYears()
         {
