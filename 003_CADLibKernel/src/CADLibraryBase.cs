@@ -328,9 +328,6 @@ namespace CADLibKernel
             {
                 OleDbCommand command = new OleDbCommand(commandText, (OleDbConnection)conn.Connection, (OleDbTransaction)txn);
                 // Parameters arrive as name/value pairs, so index i is a name and i + 1 its value.
-                for (int i = 0; i < cmdParams.Length; i += 2)
-                    command.Parameters.AddWithValue(cmdParams[i].ToString(), cmdParams[i + 1]);
-                return new DbCommandInfo(conn, command);
                 // An odd-length array reads past the end and throws; an empty array adds no
                 // parameters.
                 for (int i = 0; i < cmdParams.Length; i += 2)

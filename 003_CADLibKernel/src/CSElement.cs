@@ -75,8 +75,7 @@ namespace CADLibKernel
         }
 
         /// <summary>
-        /// Turns a missing attribute into an empty string, so the Convert.ToInt32 calls below
-        /// return 0 for absent id or uid instead of failing on null.
+        /// Turns a missing attribute into an empty string.
         /// </summary>
         private string AttrOrDefault(XAttribute attr)
         {
@@ -100,8 +99,9 @@ namespace CADLibKernel
             // "name" is required: a missing attribute throws a NullReferenceException here, after
             // parameters and children were already cleared.
             m_strName = root.Attribute("name").Value;
-            m_nElement = Convert.ToInt32(AttrOrDefault(root.Attribute("id")));
-            m_nElementUID = Convert.ToInt32(AttrOrDefault(root.Attribute("uid")));
+            // An absent id or uid reads as 0.
+            m_nElement = Convert.ToInt32(root.Attribute("id")?.Value);
+            m_nElementUID = Convert.ToInt32(root.Attribute("uid")?.Value);
 
             XElement xParameters = root.Element("Parameters");
             if (xParameters != null)
@@ -125,7 +125,7 @@ namespace CADLibKernel
                     // value converts to 0 and is kept.
                     try
                     {
-                        m_Tag.Add(Convert.ToInt32(AttrOrDefault(xmlTag.Attribute("value"))));
+                        m_Tag.Add(Convert.ToInt32(xmlTag.Attribute("value")?.Value));
                     }
                     catch (Exception)
                     {
@@ -335,12 +335,11 @@ namespace CADLibKernel
             return false;
         }
         /// <summary>
-        /// Only moves within one tree are allowed. A null parent throws on parent.GetRoot() before
-        /// the branch that handles null is ever reached.
+        /// Only moves within one tree are allowed; a null parent detaches the element.
         /// </summary>
         public void ChangeParent(CSElement parent, bool bMakeFirstChild = false)
         {
-            if (GetRoot() != parent.GetRoot())
+            if (parent != null && GetRoot() != parent.GetRoot())
                 throw new Exception("Невозможно переместить элемент "+Name+" в другое дерево "+parent.GetRoot().Name+". Поддерживается только перемещение в рамках одного дерева.");
             if (m_parent != null)
                 Parent.RemoveChild(this);

@@ -10,7 +10,6 @@ using NAlgorithms;
 using NExtensions;
 using NLog;
 using RoundhouseSchema = CADLibKernel;
-using xmlwrapgen;
 
 using Str=FLib.Str;
 

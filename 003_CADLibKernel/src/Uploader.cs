@@ -30,12 +30,12 @@ namespace CADLibKernel
 			/// </summary>
 			public Stack<Result> Results = new Stack<Result>();
 			public CLibObjectInfo CurrentObject;
-			public ObjectData CurrentObjectData;
+			public ObjectUpdate.ObjectData CurrentObjectData;
 			public int CurrentObjectIndex;
 
 			public class Result
 			{
-				public LibOperationResult LastResult;
+				public ObjectUpdate.LibOperationResult LastResult;
 				public Action UploadCurrent;
 				public Action UploadNext;
 			}
@@ -122,7 +122,7 @@ namespace CADLibKernel
 		{
 			if (list != null && list.Length > 0)
 			{
-				var convList = get(list).Convert(convert);
+				var convList = Models.ObjectUpdate.Conversions.Convert(get(list), convert);
 				state.LastResult.UploadCurrent = () => doUpload(convList, state);
 				state.LastResult.UploadNext = doUploadNext;
 				doUpload(convList, state);
@@ -138,7 +138,7 @@ namespace CADLibKernel
 		/// object categories. The last step pops the dependency entry and retries the object
 		/// through the bottom entry.
 		/// </summary>
-		private void uploadDependencies(State state, LibOperationResult result)
+		private void uploadDependencies(State state, ObjectUpdate.LibOperationResult result)
 		{
 			var l = mLibrary;
 			var s = mUpdateService;
@@ -160,10 +160,10 @@ namespace CADLibKernel
 		/// Every reply, for an object or a dependency batch, is reported under the current object's
 		/// index. So one object can trigger several completion callbacks.
 		/// </summary>
-		private void onUploadCompleted(Func<LibOperationResult> getResult, AsyncCompletedEventArgs e)
+		private void onUploadCompleted(Func<ObjectUpdate.LibOperationResult> getResult, AsyncCompletedEventArgs e)
 		{
 			var state = (State)e.UserState;
-			LibOperationResult result = null;
+			ObjectUpdate.LibOperationResult result = null;
 			if (e.Error == null)
 				result = getResult();
 			if (e.Error != null)
@@ -210,7 +210,7 @@ namespace CADLibKernel
 		{
 			// This service returns a bool, which is mapped to success or fail so the shared
 			// handler can process it.
-			var result = new LibOperationResult { result = e.Result ? EObjectOperationResult.opSuccess : EObjectOperationResult.opFail };
+			var result = new ObjectUpdate.LibOperationResult { result = e.Result ? EObjectOperationResult.opSuccess : EObjectOperationResult.opFail };
 			onUploadCompleted(() => result, e);
 		}
 

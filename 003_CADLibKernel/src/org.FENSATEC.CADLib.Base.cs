@@ -57,7 +57,7 @@ namespace CADLibKernel
                     {
                         // A null char_length becomes 0. Other columns are read without null
                         // checks.
-                        list.Add(new ParamDef(row.GetString(0), row.GetString(1), row.GetInt32(2), row.IsDBNull(3) ? 0 : row.GetInt32(3)
+                        list.Add(new Dependencies.ParamDef(row.GetString(0), row.GetString(1), row.GetInt32(2), row.IsDBNull(3) ? 0 : row.GetInt32(3)
                             , row.GetInt16(4) != 0, row.GetString(5), row.GetString(6)));
                     }, sql);
                 }
@@ -74,13 +74,13 @@ namespace CADLibKernel
         /// <returns></returns>
         public List<Tuple<string, Dependencies.ParamDefCategory>> ParamCategories()
         {
-            List<Tuple<string, Dependencies.ParamDefCategory>> list = new List<Tuple<string, ParamDefCategory>>();
+            List<Tuple<string, Dependencies.ParamDefCategory>> list = new List<Tuple<string, Dependencies.ParamDefCategory>>();
 
             // One tuple per parameter-to-category link, so a parameter in several categories
             // appears several times.
             list.AddRange(Database.DefaultDb.Select(
                 db => db.ParamCategory().idParamCategory.idParamCategory.ParamCategories().idParamDef.idParamDef.ParamDefs(),
-                (pc, pcs, pd) => new Tuple<string, ParamDefCategory>(pd.Name, new ParamDefCategory(pc.Name, pc.CategoryOrder, pcs.ParamOrder))));
+                (pc, pcs, pd) => new Tuple<string, Dependencies.ParamDefCategory>(pd.Name, new Dependencies.ParamDefCategory(pc.Name, pc.CategoryOrder, pcs.ParamOrder))));
 
             return list;
         }

@@ -39,5 +39,7 @@ namespace SylaLia
 		Canceled,             // boolean: true/false
 		Stage,                // int: stage number
 		Msg,                  // string: message
+		Reset, Max, PartialProgress, PartialMax, // CSV import (003): restart; int: stages; int: value; int: maximum value
+		Done, Fail, Exception,                   // CSV import: finished; string or nothing: failure; Exception object
 	}
 }

@@ -62,7 +62,8 @@ namespace Dependency {
 				if( draining ) return;
 				draining = true;
 			}
-			ThreadPool.QueueUserWorkItem( _ => drain() );
+			// Writers invalidate before they store the new value: the short wait lets the write finish first.
+			ThreadPool.QueueUserWorkItem( _ => { Thread.Sleep( 10 ); drain(); } );
 		}
 
 		static void drain() {

@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using CADLib;
 using CADLib.XmlExtension;
 using CADLibKernel;
+using LightweightDataAccess;
 using ModelStudio.Graphics3D;
 using Xunit;
 
@@ -136,6 +137,84 @@ namespace Tests
 		public void UpgradeInfo_VersionCodeIsTheVersionTimesAHundred(string version, int code)
 		{
 			Assert.Equal(code, CLibUpgradeInfoFile.GetVersionCode(version));
+		}
+
+		[Fact]
+		public void CSElement_TreeSavedToXmlLoadsBackTheSame()
+		{
+			var root = new CSElement("Сборка", null, 1, 100);
+			root.AddParameter("DIAM", "57", "Диаметр", "мм");
+			var pipe = new CSElement("Труба", root, 2, 101);
+			pipe.SetTag(0, 5);
+			new CSElement("Отвод", pipe, 3, 102);
+			var doc = new XDocument();
+			root.SaveToXml(doc);
+
+			var back = new CSElement();
+			back.LoadFromXml(XElement.Parse(doc.ToString()));
+			Assert.Equal(new[] { "Сборка:1:100", "Труба:2:101", "Отвод:3:102" }, back.RecoursiveView().Select(e => e.Name + ":" + e.Id + ":" + e.Uid).ToArray());
+			var p = back.GetParameter("DIAM");
+			Assert.Equal(new[] { "57", "Диаметр", "мм" }, new[] { p.Value, p.Caption, p.Comment });
+			Assert.Equal(new[] { 5 }, back.GetChild(0).GetTags().ToArray());
+
+			// Without id and uid an element loads with 0; a null parent detaches it.
+			var bare = new CSElement();
+			bare.LoadFromXml(XElement.Parse("<Element name='x'><Tags><Tag /></Tags></Element>"));
+			Assert.Equal(new[] { 0, 0, 0 }, new[] { bare.Id, bare.Uid, bare.GetTags().Single() });
+			var child = back.GetChild(0);
+			child.ChangeParent(null);
+			Assert.Null(child.Parent);
+			Assert.Equal(0, back.GetChildCount());
+		}
+
+		[Fact]
+		public void CSVExportObject_WritesPathNameCaptionAndValueRowsWithQuoting()
+		{
+			var obj = new CLibCSVExportObject("1", new CLibObjectInfo("Труба; 57"));
+			obj.mParameters.Add(new CLibObjectParamValue("DIAM", "Диаметр", "57", ""));
+			obj.mParameters.Add(new CLibObjectParamValue("NOTE", "Примечание \"А\"", "a\r\nb", ""));
+			var node = new CLibCSVExportObject(5, "Узел", 12);
+			var ms = new MemoryStream();
+			using (var w = new StreamWriter(ms))
+			{
+				foreach (Action<CLibCSVExportObject, bool> row in new Action<CLibCSVExportObject, bool>[] { (o, f) => o.WritePath(w, f), (o, f) => o.WriteParamNames(w, f), (o, f) => o.WriteParamCaptions(w, f), (o, f) => o.WriteParamValues(w, f) })
+				{
+					row(obj, true);
+					row(node, false);
+					w.Write("|");
+				}
+			}
+			Assert.Equal(string.Join("|", "1;1;1;N5_12", "SYS_OBJECT_NAME;DIAM;NOTE;SYS_OBJECT_NAME",
+				CADLibraryBase.SYS_NAME_CAPTION + ";Диаметр;\"Примечание \"\"А\"\"\";" + CADLibraryBase.SYS_NAME_CAPTION, "\"Труба; 57\";57;\"a\nb\";Узел", ""),
+				System.Text.Encoding.UTF8.GetString(ms.ToArray()).TrimStart('\uFEFF'));
+		}
+
+		[Theory]
+		[InlineData(EServerType.MSSQL, "2024-01-02", "(CAST(CONVERT(char(8), DATEADD(hour, DATEDIFF(hour, GETUTCDATE(), GETDATE()), T.O.ModifiedDate), 112) AS DATETIME))  >=  CONVERT(datetime, '2024-01-02', 120)")]
+		[InlineData(EServerType.MSSQL, "2024-01-02 10:30", "(CAST(CONVERT(char(16), DATEADD(hour, DATEDIFF(hour, GETUTCDATE(), GETDATE()), T.O.ModifiedDate), 120) AS DATETIME))  >=  CONVERT(datetime, '2024-01-02 10:30', 120)")]
+		[InlineData(EServerType.PGSQL, "2024-01-02", "(T.O.ModifiedDate + (timezone('UTC', now()) - now())::interval)::date  >=  '2024-01-02'")]
+		public void FilterItem_DateConditionIsWrittenForTheServer(EServerType server, string value, string expected)
+		{
+			Assert.Equal(expected, new CLibFilterItem(-4, ">=", value).GetDateFilterExpression(server, "O", "T."));
+		}
+
+		[Theory]
+		[InlineData(EServerType.MSSQL, "TOP(1)", "limit 1")]
+		[InlineData(EServerType.PGSQL, "limit 1", "TOP(1)")]
+		public void CatalogFilterItem_FragmentsPerServer(EServerType server, string present, string absent)
+		{
+			string sql = CLibCatalogFilterItem.GetQueryForRelationType("Child's").AdaptSyntax(server);
+			Assert.Contains(present, sql);
+			Assert.DoesNotContain(absent, sql);
+			Assert.Contains("UPPER(Name)=UPPER('Child''s')", sql);
+
+			var folder = new CLibCatalogFilterItem(null, 1, "f", " where O.idObjectCategory = 3", 0, false, eFolderFlags.None, EResultSetType.rsMain, 7) { RootFilter = true };
+			Assert.Equal(" where O.idObjectCategory = 3 AND O.idSysUser=7 AND O.idParentObject IS NULL", folder.FullFilter);
+			Assert.Equal(" where F.idFileCategory = 2 AND 1 = 1", new CLibCatalogFilterItem(null, 2, "f", " where F.idFileCategory = 2", 0, true, eFolderFlags.None, EResultSetType.rsMain) { RootFilter = true }.FullFilter);
+			Assert.False(new CLibCatalogFilterItem(null, 3, "f", " WHERE ").FullFilterInfo.HasValue);
+
+			var collision = new CLibFilterItemCollision(1, "=", "x", "child('Деталь').child(12)");
+			Assert.Equal("dbo.getFirstChildObject(dbo.getFirstChildObject(O.idObject, 'Деталь', -1), '', 12) = 5", collision.UpdateObjectCondition(collision, "O.idObject = 5"));
 		}
 	}
 }

@@ -10,7 +10,21 @@ namespace Tests
 {
     public class DependencyTests
     {
-        static void WaitFor(Func<bool> condition) { Assert.True(SpinWait.SpinUntil(condition, 5000)); }
+        // Visible posts its runs to the creating thread's context, as on the program's UI thread; here the test runs them.
+        sealed class Loop : SynchronizationContext
+        {
+            readonly Queue<Action> posted = new Queue<Action>();
+            public override void Post(SendOrPostCallback d, object state) { lock (posted) posted.Enqueue(() => d(state)); }
+            public void Run() { for (;;) { Action a; lock (posted) { if (posted.Count == 0) return; a = posted.Dequeue(); } a(); } }
+        }
+
+        static void OnLoop(Action<Loop> body)
+        {
+            var old = SynchronizationContext.Current;
+            var loop = new Loop();
+            SynchronizationContext.SetSynchronizationContext(loop);
+            try { body(loop); } finally { SynchronizationContext.SetSynchronizationContext(old); }
+        }
 
         [Fact]
         public void DependentValueRecomputesOnlyAfterItsSourceChanges()
@@ -32,47 +46,50 @@ namespace Tests
         }
 
         [Fact]
-        public void VisibleRerunsAfterWriteAndStopsAfterDispose()
+        public void VisibleRerunsAfterWriteAndStopsAfterDispose() => OnLoop(loop =>
         {
             var a = 1.ToI<int>();
             int seen = 0, runs = 0;
             var v = new Visible(() => { seen = a; runs++; });
-            WaitFor(() => runs == 1);
+            loop.Run();
+            Assert.Equal(1, runs);
             a.Value = 2;
-            WaitFor(() => seen == 2);
+            loop.Run();
+            Assert.Equal(2, seen);
             v.Dispose();
             a.Value = 3;
-            Thread.Sleep(200);
+            loop.Run();
             Assert.Equal(2, seen);
             Assert.Equal(2, runs);
-        }
+        });
 
         [Fact]
-        public void ChainIndependentDependentVisibleUpdates()
+        public void ChainIndependentDependentVisibleUpdates() => OnLoop(loop =>
         {
             var a = IndependentHelpers.ToIndependent("x");
             var d = new D<string>(() => a.Value + "!", null);
             string seen = null;
             using (new Visible(() => seen = d.Value, "chain"))
             {
-                WaitFor(() => seen == "x!");
+                loop.Run();
+                Assert.Equal("x!", seen);
                 a.Value = "y";
-                WaitFor(() => seen == "y!");
+                loop.Run();
+                Assert.Equal("y!", seen);
             }
-        }
+        });
 
         [Fact]
-        public void WriteDuringUpdateIsPickedUp()
+        public void WriteDuringUpdateIsPickedUp() => OnLoop(loop =>
         {
             var list = new IndependentList<string>();
             int runs = 0;
             var v = new Visible(() => { runs++; if (!list.Any()) list.Add("searching"); });
-            WaitFor(() => runs == 2);
-            Thread.Sleep(100);
+            loop.Run();
             Assert.Equal(2, runs);
             Assert.Equal(new[] { "searching" }, list.ToArray());
             v.Dispose();
-        }
+        });
 
         [Fact]
         public void SentryCollectionChangesReachDependent()

@@ -16,13 +16,13 @@ namespace Tests
 	[CollectionDefinition("WinForms", DisableParallelization = true)]
 	public class WinFormsCollection { }
 
-	// All WinForms work of the tests runs on this one STA thread; tests pump it with Application.DoEvents.
+	// All WinForms work of the tests runs on this one STA thread, which pumps messages between tests.
 	static class Ui
 	{
 		static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
 		static Ui()
 		{
-			var t = new Thread(() => { foreach (var a in queue.GetConsumingEnumerable()) a(); }) { IsBackground = true };
+			var t = new Thread(() => { SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext()); for (;;) { if (queue.TryTake(out var a, 10)) a(); else Application.DoEvents(); } }) { IsBackground = true };
 			t.SetApartmentState(ApartmentState.STA);
 			t.Start();
 		}

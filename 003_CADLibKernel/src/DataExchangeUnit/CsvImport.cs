@@ -2,18 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SyleVik.TreeQueryHelpers;
-using CSAppWorkspace;
-using TankDetails;
 using System.Windows.Forms;
 using System.IO;
-using CSAppWorkspace.Datum;
 using NData;
-using CSAppWorkspace.Load;
 using System.Xml.XPath;
 using SyleVik;
 using SylaLia;
 using LightweightDataAccess;
+using NExtensions;
 
 namespace CADLibKernel.DataExchangeUnit
 {

@@ -8,12 +8,9 @@ using System.Drawing;
 using System.Linq;
 using NData;
 using CADLibKernel.XmlWrappers;
-using NMeasurements;
 using NExtensions;
 using System.IO;
 using System.Windows.Forms;
-using DataServices;
-using CADLibKernel.ScriptParser;
 using SyleVik;
 using NBuild;
 using NLog;
@@ -35,6 +32,11 @@ namespace CADLibKernel.DataExchangeUnit
             // them.
             var xParams = xParamDefs.PARAMETER.Where( ( xParam ) => !xParam.NAME.Value.IsNullOrWhiteSpace() ).ToArray();
 
+            // Measure units are written by their system names, as export writes them; unknown or empty names give null.
+            var units = library.CurrentDbContext.QuerySet( ( db ) => db.MeasureUnits, ( row ) => new KeyValuePair<string, int>( row.SysName ?? "", row.idMeasureUnit ),
+                ( rows ) => rows.GroupBy( ( u ) => u.Key.ToUpper() ).ToDictionary( ( g ) => g.Key, ( g ) => (object)g.First().Value ) );
+            Func<string, object> unitId = ( sysName ) => units.ContainsKey( ( sysName ?? "" ).ToUpper() ) && sysName != "" ? units[sysName.ToUpper()] : null;
+
             // The five readers are passed in a fixed order: an empty id sequence, definitions (11
             // columns), category links (4), list values (4) and categories (2). Values are
             // renumbered 1, 2, 3… across all parameters in document order, so the first VALUE of
@@ -55,8 +57,8 @@ namespace CADLibKernel.DataExchangeUnit
                     int.Parse( xParam._.@readonly.Or( "0" ) ),
                     xParam.DEFAULT.Value,
                     String.Empty,
-                    null,
-                    null,
+                    unitId( xParam._.sysNameMeasureUnitBase ),
+                    unitId( xParam._.sysNameMeasureUnit ),
                     int.Parse( xParam._.accuracy.Or("-1") ),
                     int.Parse( xParam._.valueType.Or( "1" ) ),
                 }  ) ),

@@ -9,6 +9,7 @@ using System.Text;
 using FLib;
 using NData;
 using LightweightDataAccess;
+using NExtensions;
 
 using SylaLia;
 
@@ -79,7 +80,7 @@ namespace CADLibKernel.DataExchangeUnit
 						// becomes "Name = u.Name, Email = u.Email".
 						if(updateExistingUsers)
 							// обновить поля существующих польхователей
-							library.PExec("#TableCommand_UpdateSysUsers", new {p1 = columnMap.Select(c=>c.Key + " = u."+c.Key).ToStr(", ")});
+							library.PExec("#TableCommand_UpdateSysUsers", new {p1 = columnMap.Select(c=>c.Key + " = u."+c.Key).JoinWith(", ")});
 
 						library.PExec("#TableCommand_InsertSysUsers");
 
@@ -161,7 +162,7 @@ update
                 collate Cyrillic_General_CI_AS --*/
             where su.Name is null AND charindex('\', tt.Name, 1) = 0
     )
-", importBuild.Command, default(Str));
+", importBuild.Command, debugInfo: default(Str));
 			}
 
 			// новые пользователи (результат разрешения конфликтов)

@@ -7,8 +7,6 @@ using FLib;
 using CADLibKernel.ObjectUpdate;
 using System.Data;
 using NExtensions;
-using NAlgorithms.Algorithms;
-using NBuild.Generation;
 using LightweightDataAccess;
 
 namespace CADLibKernel.Models.ObjectUpdate
@@ -309,7 +307,7 @@ namespace CADLibKernel.Models.ObjectUpdate
         List<LibObject> objs = new List<LibObject>
           (
             from strObject in e.Result
-            select new LibObject(this.ToFirst<Catalog, Folder>(), strObject)
+            select new LibObject(this.ToFirst<Catalog, Folder>(), strObject, false)
           );
         srs.AddObjects(objs);
       }
@@ -329,7 +327,7 @@ namespace CADLibKernel.Models.ObjectUpdate
         List<LibObject> objs = new List<LibObject>
         (
           from strObject in e.Result
-          select new LibObject(this.ToFirst<Catalog, Folder>(), strObject)
+          select new LibObject(this.ToFirst<Catalog, Folder>(), strObject, false)
         );
         srs.AddObjects(objs);
       }
@@ -401,7 +399,7 @@ namespace CADLibKernel.Models.ObjectUpdate
       {
         // An object whose UID is already in the database is skipped, and its files are not
         // touched.
-        if (mLibrary.GetObjectIdByUID(state.Objects.Current.Object.Id) <= 0)
+        if (mLibrary.GetObjectIdByUID(state.Objects.Current.Object.Id, mLibrary.CurrentUser) <= 0)
         {
           state.idObjectNew = mLibrary.DownloadObject(cloneObjectData(e.Result), this);
           // загрузка файлов присоединенных к объекту
@@ -543,7 +541,7 @@ namespace CADLibKernel.Models.ObjectUpdate
 
     internal Option<byte[]> QueryObjectPreview(string strObject)
     {
-      return mUpdateService.GetPreview(strObject).Create(Option.IsNotNull);
+      return Option.Create(mUpdateService.GetPreview(strObject), Option.IsNotNull);
     }
 
     //----------------

@@ -10,6 +10,8 @@ using CADLibKernel.ObjectUpdate;
 
 namespace CADLibKernel.Models.ObjectUpdate
 {
+    using Parameter = CADLibKernel.ObjectUpdate.Parameter;
+
     /// <summary>
     /// Catalog object parsed from a "guid/id/category/name" string; parameters and preview are
     /// fetched from the catalog on first use.
