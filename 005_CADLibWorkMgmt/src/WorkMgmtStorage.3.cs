@@ -92,17 +92,11 @@ namespace CADLibWorkMgmt
 
         #endregion
 
-        /// <summary>
-        /// Every work of the project takes its planned dates as its actual ones.
-        /// </summary>
         public Boolean ReplaceActualWithPlanned(Project prj)
         {
             return doTransacted((txn) => nonQuery(txn, "UPDATE WrkWork SET ActualStart = PlannedStart, ActualEnd = PlannedEnd WHERE idProject = ?", prj.idProject.Value));
         }
 
-        /// <summary>
-        /// Every work of the project takes its actual dates as its planned ones.
-        /// </summary>
         public Boolean ReplacePlannedWithActual(Project prj)
         {
             return doTransacted((txn) => nonQuery(txn, "UPDATE WrkWork SET PlannedStart = ActualStart, PlannedEnd = ActualEnd WHERE idProject = ?", prj.idProject.Value));

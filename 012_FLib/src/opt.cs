@@ -13,7 +13,7 @@ namespace FLib
 		{
 			return new opt<T>( val );
 		}
-
+		
 		public static readonly None none;
 
 		public struct None {}

@@ -491,8 +491,9 @@ namespace Gantt
             if (TimeScaleCount <= e.RowIndex && string.IsNullOrWhiteSpace(Rows[e.RowIndex].ErrorText))
             {
                 string s = (Owner.LocalRowIndex(e.RowIndex) + 1).ToString();
-                var textSize = TextRenderer.MeasureText(s, e.InheritedRowStyle.Font);
-                TextRenderer.DrawText(e.Graphics, s, e.InheritedRowStyle.Font,
+                var font = e.InheritedRowStyle.Font ?? DefaultCellStyle.Font; // Mono leaves the row style's Font unset
+                var textSize = TextRenderer.MeasureText(s, font);
+                TextRenderer.DrawText(e.Graphics, s, font,
                     new Rectangle(e.RowBounds.Left + this.RowHeadersWidth - textSize.Width, e.RowBounds.Top
                         + (e.RowBounds.Height - textSize.Height) / 2, textSize.Width, textSize.Height),
                     SystemColors.WindowText,

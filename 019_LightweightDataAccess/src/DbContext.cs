@@ -29,7 +29,7 @@ namespace LightweightDataAccess
 
         internal abstract Func<string, string> makeParamMaker();
 
-        public abstract dynamic TempTable(int nTimeout = 36000);
+        public abstract dynamic TempTable(int nTimeout = 0);
 
         internal static object GetParamValue(DbCommand cmd, string strParam)
         {

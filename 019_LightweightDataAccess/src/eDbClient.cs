@@ -20,7 +20,6 @@ namespace LightweightDataAccess
 		/// <summary>
 		/// MAX follows the real server types and can serve as their count.
 		/// </summary>
-		MAX,
-		NativeMSSql
+		MAX
 	}
 }

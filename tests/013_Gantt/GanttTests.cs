@@ -116,6 +116,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EveryDataRowIsPainted()
+		{
+			withChart((chart, view, table, gantt) =>
+			{
+				using (var bmp = new Bitmap(table.Width, table.Height))
+				{
+					table.DrawToBitmap(bmp, new Rectangle(Point.Empty, bmp.Size));
+					var cell = table.GetCellDisplayRectangle(0, 6, false);
+					Assert.Contains(Enumerable.Range(cell.Left, cell.Width).SelectMany(x => Enumerable.Range(cell.Top, cell.Height).Select(y => bmp.GetPixel(x, y))), c => c.R + c.G + c.B < 200);
+				}
+			});
+		}
+
+		[Fact]
 		public void CellEditIsValidatedByTheColumnAndPushed()
 		{
 			withChart((chart, view, table, gantt) =>

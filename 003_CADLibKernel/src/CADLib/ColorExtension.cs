@@ -48,7 +48,6 @@ namespace CADLib
          if (arrColorProps.Length == 0)
          {
              arrVariantsColorsNames = new string[] { "Error" };
-             arrVariantsColors = new Color[0];
              return;
          }
            arrVariantsColorsNames=arrColorProps.Select(c=>c.Name).ToArray();
