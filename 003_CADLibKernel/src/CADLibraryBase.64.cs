@@ -225,7 +225,7 @@ namespace CADLibKernel
                     }
                 }
 
-                newDbcp.Database = newDbcp.NewDatabaseName;
+                newDbcp.Database = newName;
 
                 Connect(newDbcp);
             }

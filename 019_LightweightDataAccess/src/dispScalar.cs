@@ -34,13 +34,13 @@ namespace LightweightDataAccess
 					result	= new dispScalar(mStatement, mMakeParameter, mMakeCommand, mAddParameter, options)
 								{
 									where		= binder.CallInfo.ArgumentNames.Select((a,pos) => DataExtensions.MakeConditionFmt(args[pos]).With(options.QuoteColumnName(a), mMakeParameter(a+"Where"))).ToList(),
-									whereNames	= binder.CallInfo.ArgumentNames.Where((a,pos) => !args[pos].IsDbNullOrNotNull()).Select(arg => arg+"Where").ToList(),
-									whereValues	= args.Where((a,pos) => !args[pos].IsDbNullOrNotNull()).ToArray()
+									whereNames	= binder.CallInfo.ArgumentNames.Where((a,pos) => !args[pos].IsNullOrDbNullOrNotNull()).Select(arg => arg+"Where").ToList(),
+									whereValues	= args.Where((a,pos) => !args[pos].IsNullOrDbNullOrNotNull()).ToArray()
 								} ;
 					return true ;
 
 				case "GO" :
-					// Values for which IsDbNullOrNotNull holds are left out of the parameter
+					// Values for which IsNullOrDbNullOrNotNull holds are left out of the parameter
 					// lists, since their conditions carry no parameter; without Where both lists
 					// are empty.
 					using ( var cmd = makeCommand(whereNames.OrEmpty().ToArray(), whereValues.OrEmpty().ToArray(), string.Empty) )

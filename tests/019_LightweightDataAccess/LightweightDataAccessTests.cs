@@ -58,6 +58,7 @@ namespace Tests
 			Assert.Equal(1, (int)db.Table().item.Update(qty: 9, name: "B").Where(id: 2, qty: 1));
 			Assert.Equal(1, (int)db.Table().item.Delete(id: 1));
 			Assert.Equal(1, Convert.ToInt32(db.Table().item.Count().Where(qty: 9).Go()));
+			Assert.Equal(1, Convert.ToInt32(db.Table().item.Count().Where(qty: null, name: "c").Go()));
 			Assert.Equal(2, Convert.ToInt32(db.Table().item.Count().Go()));
 			Assert.Equal("B", "SELECT name FROM item WHERE qty = 9".Scalar(db.Command));
 			using (var txn = db.BeginTransaction())
