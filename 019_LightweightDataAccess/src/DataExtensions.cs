@@ -260,18 +260,26 @@ namespace LightweightDataAccess
 		#region Dialect
 
 		static readonly Regex sDialectBlock = new Regex(@"--/\*ms\b|/\*pg\b");
-		static readonly Regex sPgTokens = new Regex(@"(?<keep>'(?:[^']|'')*'|--[^\n]*|/\*[\s\S]*?\*/)|(?<![\w@])@(?=[A-Za-z_])|#(?=[A-Za-z_])|(?<![\w\])])\[(?<name>[A-Za-z_][\w ]*)\]");
+		static readonly Regex sPgTokens = new Regex(@"(?<keep>'(?:[^']|'')*'|""(?:[^""]|"""")*""|\$(?<tag>[A-Za-z_]*)\$[\s\S]*?\$\k<tag>\$|--[^\n]*|/\*[\s\S]*?\*/)|(?<![\w@])@(?<var>[A-Za-z_]\w*)|#(?=[A-Za-z_])|(?<![\w\])])\[(?<name>[A-Za-z_][\w ]*)\]|(?<q>\?)");
 
 		/// <summary>
 		/// The code writes one SQL text for both servers: "--/*ms … */" holds SQL Server text (a
 		/// line comment there, so it runs), "/*pg … */" PostgreSQL text (a comment on SQL Server).
 		/// The block of the other server goes, and of this server's block only the text stays
 		/// (the closing "--*/" leaves a harmless "--"). Blocks may hold nested comments. On
-		/// PostgreSQL, outside string literals, temp tables lose "#" (#tt_X -> tt_X) and variables
-		/// "@" (@now -> now; parameters there are ":name"), and with needsAutoquoting T-SQL's
-		/// [Name] becomes "name". The second flag is kept for callers and has no effect.
+		/// PostgreSQL, outside string literals, quoted identifiers and dollar-quoted bodies, temp
+		/// tables lose "#" (#tt_X -> tt_X) and variables "@" (@now -> now; parameters there are
+		/// ":name"), and with needsAutoquoting T-SQL's [Name] becomes "name". The second flag is
+		/// kept for callers and has no effect.
 		/// </summary>
-		public static string AdaptSyntax(this string sql, EServerType serverType, bool needsAutoquoting = false, bool reserved = false)
+		public static string AdaptSyntax(this string sql, EServerType serverType, bool needsAutoquoting = false, bool reserved = false) =>
+			adaptSyntax(sql, serverType, needsAutoquoting, null, null);
+
+		/// <summary>
+		/// AdaptSyntax that also hands each "@name" marker and each "?" placeholder found on
+		/// PostgreSQL to the given functions, which return their text in the command.
+		/// </summary>
+		internal static string adaptSyntax(string sql, EServerType serverType, bool needsAutoquoting, Func<string, string> marker, Func<string> placeholder)
 		{
 			var pg = serverType == EServerType.PGSQL;
 			var sb = new StringBuilder();
@@ -289,7 +297,9 @@ namespace LightweightDataAccess
 				return sb.ToString();
 			return sPgTokens.Replace(sb.ToString(), t =>
 				t.Groups["keep"].Success || t.Groups["name"].Success && !needsAutoquoting ? t.Value
-				: t.Groups["name"].Success ? "\"" + t.Groups["name"].Value.ToLower() + "\"" : "");
+				: t.Groups["name"].Success ? "\"" + t.Groups["name"].Value.ToLower() + "\""
+				: t.Groups["var"].Success ? (marker?.Invoke(t.Groups["var"].Value) ?? t.Groups["var"].Value)
+				: t.Groups["q"].Success ? (placeholder?.Invoke() ?? t.Value) : "");
 		}
 
 		/// <summary>

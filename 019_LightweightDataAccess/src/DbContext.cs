@@ -95,12 +95,28 @@ namespace LightweightDataAccess
 
 		/// <summary>
 		/// args is read in pairs of (name, value). The empty foreach exists only to enumerate the
-		/// lazy Pairwise sequence, which adds the parameters as a side effect.
+		/// lazy Pairwise sequence, which adds the parameters as a side effect. On PostgreSQL the
+		/// text's "@name" markers of the names given, and its "?" placeholders, become the
+		/// connection's placeholders: "?" over ODBC, bound in the order they stand in the text,
+		/// and ":name" over Npgsql.
 		/// </summary>
 		public DbCommandInfo Command(string commandText, IEnumerable<object> args)
 		{
+			var pairs = (args ?? Empty<object>.Seq).ToList();
+			if (ServerType == EServerType.PGSQL && pairs.Count > 0)
+			{
+				var names = pairs.Where((a, i) => i % 2 == 0).Select(a => a.ToString().TrimStart('@', ':').ToLower()).ToList();
+				var order = new List<int>();
+				var npgsql = ConnectionInfo.DbClient == eDbClient.Npgsql;
+				string bind(int i) { order.Add(i); return npgsql ? ":" + names[i] : "?"; }
+				commandText = DataExtensions.adaptSyntax(commandText, ServerType, false,
+					name => names.Contains(name.ToLower()) ? bind(names.IndexOf(name.ToLower())) : null,
+					() => !npgsql || order.Count < names.Count ? bind(order.Count) : null);
+				if (!npgsql && order.Count > 0 && order.All(i => i < names.Count))
+					pairs = order.SelectMany(i => new[] { pairs[2 * i], pairs[2 * i + 1] }).ToList();
+			}
 			DbCommandInfo q = Command(commandText);
-			foreach (var b in args.Pairwise<string, object, DbParameter>((name, value) => addParameter(q.Command, name.ToString(), value)))
+			foreach (var b in pairs.Pairwise<string, object, DbParameter>((name, value) => addParameter(q.Command, name.ToString(), value)))
 			{
 			}
 			return q;
@@ -746,6 +762,8 @@ namespace LightweightDataAccess
                             cmd.Command.Parameters[i].DbType = DbType.Boolean;
                         else if (val is Guid)
                             cmd.Command.Parameters[i].DbType = DbType.Guid;
+                        else if (val is DateTime)
+                            cmd.Command.Parameters[i].DbType = DbType.DateTime;
                         else if (val is byte[])
                             cmd.Command.Parameters[i].DbType = DbType.Binary;
                         else if (val != null && val != DBNull.Value)

@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using FLib;
 using NExtensions;
 using static System.Environment;
@@ -144,9 +145,22 @@ namespace LightweightDataAccess
         bld.ToString() }.JoinWith( Environment.NewLine.Inf() );
     }
 
-    private string makeColumnsDef()
+    /// <summary>
+    /// Column types written in T-SQL, as PostgreSQL names them.
+    /// </summary>
+    static readonly Tuple<Regex, string>[] sPgTypes = new[] {
+      Tuple.Create( new Regex( @"\bn?varchar\s*\(\s*max\s*\)", RegexOptions.IgnoreCase ), "varchar" ),
+      Tuple.Create( new Regex( @"\bnvarchar\b", RegexOptions.IgnoreCase ), "varchar" ),
+      Tuple.Create( new Regex( @"\buniqueidentifier\b", RegexOptions.IgnoreCase ), "uuid" ),
+      Tuple.Create( new Regex( @"\bbit\b", RegexOptions.IgnoreCase ), "bool" ),
+      Tuple.Create( new Regex( @"\btinyint\b", RegexOptions.IgnoreCase ), "smallint" ),
+      Tuple.Create( new Regex( @"\bdatetime2?\b", RegexOptions.IgnoreCase ), "timestamp" ),
+      Tuple.Create( new Regex( @"\bvarbinary\s*\(\s*max\s*\)", RegexOptions.IgnoreCase ), "bytea" ) };
+
+    private string makeColumnsDef( EServerType serverType = EServerType.MSSQL )
     {
-      var columns = ColumnsDef.JoinWithComma();
+      var columns = ColumnsDef.Select( c => serverType != EServerType.PGSQL ? c
+        : sPgTypes.Aggregate( c, ( def, t ) => t.Item1.Replace( def, t.Item2 ) ) ).JoinWithComma();
       if( !string.IsNullOrWhiteSpace( PrimaryKeySpec ) )
         columns += ", " + PrimaryKeySpec;
       return columns;
@@ -169,7 +183,7 @@ namespace LightweightDataAccess
         if( cmd.ServerType == EServerType.PGSQL ) {
           // PostgreSQL tables get no prefix and are TEMP unless PermanentTable is set.
           tparams.Iter( tp => DataExtensions.NonQuery(
-            "CREATE {3} TABLE {0}{1} ({2});".With( string.Empty, tp.TableName, tp.makeColumnsDef(),
+            "CREATE {3} TABLE {0}{1} ({2});".With( string.Empty, tp.TableName, tp.makeColumnsDef( EServerType.PGSQL ),
                           (tp.PermanentTable ? string.Empty : "TEMP") ), makeCommand ) );
         }
         else if( cmd.ServerType == EServerType.MSSQL ) {

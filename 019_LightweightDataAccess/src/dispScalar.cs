@@ -51,6 +51,9 @@ namespace LightweightDataAccess
 														.Or((string)mStatement(cmd)) ;
 						LOG.Trace(cmd.Command.CommandText) ;
 						result			= cmd.Command.ExecuteScalar() ;
+						// PostgreSQL counts in bigint; the callers read an int, as SQL Server gives.
+						if ( result is long )
+							result = Convert.ToInt32(result) ;
 					}
 					return true ;
 

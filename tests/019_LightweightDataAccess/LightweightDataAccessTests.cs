@@ -181,6 +181,51 @@ tt_Root --*/
 		}
 
 		[Fact]
+		public void AdaptSyntax_leaves_quoted_identifiers_and_dollar_bodies()
+		{
+			const string sql = @"SELECT ""NAME#DEFINED"", ""@x"" FROM #tt_p WHERE f($b$ #a @b $b$) = @v";
+			Assert.Equal(@"SELECT ""NAME#DEFINED"", ""@x"" FROM tt_p WHERE f($b$ #a @b $b$) = v", sql.AdaptSyntax(EServerType.PGSQL));
+		}
+
+		[Theory, InlineData("odbc"), InlineData("npgsql")]
+		public void Name_markers_and_placeholders_bind_on_PostgreSQL(string client)
+		{
+			var db = Db(client);
+			Fill(db);
+			DMakeDbParamCommandInfo cmd = db.Command;
+			Assert.Equal(new[] { 2 }, "SELECT id FROM item WHERE qty = @qty AND name = @name".ToEnumerable(cmd, r => r.GetInt32(0), "@name", "ab", "@qty", 7).ToArray());
+			Assert.Equal(new[] { 1 }, "SELECT id FROM item WHERE qty = ? AND name = ?".ToEnumerable(cmd, r => r.GetInt32(0), "@a", 5, "@b", "Ab").ToArray());
+			Assert.Equal(1, "UPDATE item SET qty = @q FROM tag WHERE item.id = tag.item_id AND tag.tag = @t".NonQuery(cmd, 0, new object[] { "@t", "z", "@q", 4 }));
+			Assert.Equal(4, Convert.ToInt32("SELECT qty FROM item WHERE id = 3".Scalar(db.Command)));
+		}
+
+		[Theory, InlineData("odbc"), InlineData("npgsql")]
+		public void TableParam_takes_TSql_types_and_DateTime_rows(string client)
+		{
+			var db = Db(client);
+			var when = new DateTime(2024, 5, 6, 7, 8, 9);
+			var uid = Guid.NewGuid();
+			var text = db.FromTableParams(() => "SELECT to_char(d, 'YYYY-MM-DD HH24:MI:SS') || u::text || f::text || s FROM tp".Scalar(db.Command),
+				new TableParam("tp", new[] { "d datetime", "u UNIQUEIDENTIFIER NOT NULL", "f bit", "s nvarchar(max) null" },
+					new TupleSeqDataReader(4, new[] { new object[] { when, uid, true, "x" } }), false));
+			Assert.Equal("2024-05-06 07:08:09" + uid + "truex", text);
+		}
+
+		[Theory, InlineData("odbc"), InlineData("npgsql")]
+		public void SPOut_reads_six_outputs_and_Count_gives_an_int(string client)
+		{
+			var db = Db(client);
+			Fill(db);
+			@"CREATE FUNCTION six(a float8, OUT o1 float8, OUT o2 float8, OUT o3 float8, OUT o4 float8, OUT o5 float8, OUT o6 float8)
+			  AS $$ SELECT a, a + 1, a + 2, a + 3, a + 4, a + 5 $$ LANGUAGE sql;".NonQuery(db.Command);
+			double v1 = 0, v2 = 0, v3 = 0, v4 = 0, v5 = 0, v6 = 0;
+			db.SPOut().six(a: 1.5).o1.o2.o3.o4.o5.o6.Out(ref v1, ref v2, ref v3, ref v4, ref v5, ref v6);
+			Assert.Equal(new[] { 1.5, 2.5, 3.5, 4.5, 5.5, 6.5 }, new[] { v1, v2, v3, v4, v5, v6 });
+			int n = db.Table().item.Count().Where(qty: 7).Go();
+			Assert.Equal(1, n);
+		}
+
+		[Fact]
 		public void Commands_adapt_temp_tables_and_dialect_blocks_on_the_server()
 		{
 			var db = Db("odbc");
