@@ -25,7 +25,7 @@ namespace CADLibKernel
             {
                 // A missing password marks the account as a Windows user. If the procedure returns
                 // no rows, userID is 0.
-                int userID = ((IEnumerable<int>)SP<int>(row => (int)row[0]).sysUserAdd(dbuser: strUserName, password: password.Select(p => p), is_windows_user: !password.HasValue)).FirstOrDefault();
+                int userID = ((IEnumerable<int>)SP<int>(row => (int)row[0]).sysUserAdd(dbuser: strUserName, password: password.Select(p => p, null), is_windows_user: !password.HasValue)).FirstOrDefault();
 
                 // The property parameters come first, in props order, with idSysUser last. This
                 // matches the "?" placeholders in the SET list followed by the WHERE clause.
@@ -141,7 +141,7 @@ namespace CADLibKernel
         {
             // The order matters. The scripts are listed in the sequence they are added to the
             // list.
-            scripts.Add("initDatabase_mssql.sql");
+            scripts.Add(Dbcp.ServerType == EServerType.PGSQL ? "initDatabase_pgsql.sql" : "initDatabase_mssql.sql");
             scripts.Add("init20_paramdefs.sql");
             scripts.Add("init30_files.sql");
             scripts.Add("init45_folders.sql");

@@ -344,7 +344,9 @@ namespace CADLibKernel
             // All provider pools are cleared so that pooled server connections are actually
             // closed, for example before a database is dropped.
             OdbcConnection.ReleaseObjectPool();
-            OleDbConnection.ReleaseObjectPool();
+            // Mono has no OLE DB: its pool is cleared where the connections are OLE DB ones.
+            if (!Dbcp.UseOdbc)
+                OleDbConnection.ReleaseObjectPool();
             SqlConnection.ClearAllPools();
 
             CleanCache();

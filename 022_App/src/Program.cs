@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using CymeVia;
@@ -11,22 +12,24 @@ using SyleVik;
 namespace App
 {
     /// <summary>
-    /// Start of the program: the connect dialog, then an open connection.
+    /// Start of the program: the connect dialog, then the library it names, opened (with --create,
+    /// made first).
     /// </summary>
     public static class Program
     {
         public static string SettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CADLib", "connection.xml");
 
         [STAThread]
-        public static void Main()
+        public static void Main(string[] args)
         {
             Application.EnableVisualStyles();
             Start();
             CymeVia.Main.OnException += ex => MessageBox.Show(ex.Message, "CADLib", MessageBoxButtons.OK, MessageBoxIcon.Error);
-            using (var connection = Connect())
-            {
-                // The main window comes later.
-            }
+            var library = new CADLibrary();
+            if (!Connect(library, args.Contains("--create")))
+                return;
+            // The main window comes later.
+            library.Disconnect();
         }
 
         public static void Start()
@@ -39,16 +42,22 @@ namespace App
         }
 
         /// <summary>
-        /// Shows the connect dialog; on OK returns the open connection it describes, else null.
+        /// Shows the connect dialog (in its create mode with create) and on OK opens the library it
+        /// names, made first with create, and renamed when the dialog asks; false when cancelled or
+        /// the library does not open.
         /// </summary>
-        public static DbConnectionInfo Connect()
+        public static bool Connect(CADLibrary library, bool create)
         {
+            var dialog = CymeVia.Main.GetViewModel<vmDbConnect>();
+            dialog.CreateMode = create;
             if (!CymeVia.FormManager.OkCancel("frmDbConnect"))
-                return null;
-            // The dialog's binding created the view model on the UI thread.
-            var connection = CymeVia.Main.GetViewModel<vmDbConnect>().MakeConnectionParameters().CreateConnection();
-            connection.Open();
-            return connection;
+                return false;
+            var dbcp = dialog.MakeConnectionParameters();
+            if (!(create ? library.Create(dbcp) : library.Connect(dbcp)))
+                return false;
+            if (dbcp.RenameDatabase)
+                library.RenameLibrary(dbcp.NewDatabaseName);
+            return library.IsConnected;
         }
 
         /// <summary>

@@ -102,24 +102,24 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AppStartOpensTheConnectionFromSavedParameters()
+		public void AppStartOpensTheLibraryFromSavedParameters()
 		{
+			_ = TestLibrary.Shared;
 			Directory.CreateDirectory( Path.GetDirectoryName( App.Program.SettingsPath ) );
 			new XElement( "connection", new XAttribute( "serverType", "PGSQL" ), new XAttribute( "server", TestDb.Host ), new XAttribute( "port", TestDb.Port ),
-				new XAttribute( "database", TestDb.Database ), new XAttribute( "user", TestDb.User ) ).Save( App.Program.SettingsPath );
+				new XAttribute( "database", TestLibrary.SharedName ), new XAttribute( "user", TestDb.User ) ).Save( App.Program.SettingsPath );
 			Ui.Run( () => {
-				DbConnectionInfo connection = null;
-				Dialog( () => ( connection = App.Program.Connect() ) != null, d => {
+				var library = new TestLibrary();
+				Assert.True( Dialog( () => App.Program.Connect( library, false ), d => {
 					Assert.True( Pg( d ).Checked );
 					Assert.Equal( TestDb.Host, Core<ComboBox>( d, "DbConnectServer" ).Text );
-					Assert.Equal( TestDb.Database, Core<ComboBox>( d, "DbConnectDatabase" ).Text );
+					Assert.Equal( TestLibrary.SharedName, Core<ComboBox>( d, "DbConnectDatabase" ).Text );
 					Assert.Equal( TestDb.User, Core<TextBox>( d, "DbConnectUser" ).Text );
 					Core<TextBox>( d, "DbConnectPassword" ).Text = TestDb.Password;
 					Click( d, "DbConnectAccept" );
-				} );
-				using( connection )
-				using( var cmd = connection.Command( "select current_database()" ) )
-					Assert.Equal( TestDb.Database, cmd.ExecuteScalar() );
+				} ), string.Join( "; ", library.Errors ) );
+				Assert.True( library.CurrentUser > 0 );
+				library.Disconnect();
 				Assert.Null( XElement.Load( App.Program.SettingsPath ).Attribute( "password" ) );
 			} );
 		}

@@ -1,0 +1,1 @@
+-- The library database on PostgreSQL: files, their types, categories and parameters.

@@ -1,0 +1,1 @@
+-- The library database on PostgreSQL: folders, directories, classifiers and filters.

@@ -1,0 +1,1 @@
+-- The library database on PostgreSQL: the undo log.

@@ -1,0 +1,184 @@
+-- The library database on PostgreSQL: the core script, run first when the program makes a new library.
+-- Names are unquoted (folded to lower case); a routine's parameter names are those its callers give.
+-- Each batch ends at a GO line.
+
+CREATE EXTENSION IF NOT EXISTS "uuid-ossp";
+DO $$ BEGIN
+  IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'cadlib_user_role') THEN
+    CREATE ROLE cadlib_user_role;
+  END IF;
+END $$;
+GO
+
+-- Ids: each table's id column is a serial; spGetNext<Table>Id reserves nCount ids of it and
+-- returns the last one.
+CREATE FUNCTION spReserveIds(tbl varchar, col varchar, nCount int) RETURNS bigint LANGUAGE sql AS $$
+  SELECT setval(pg_get_serial_sequence(tbl, col), nextval(pg_get_serial_sequence(tbl, col)) + greatest(nCount, 1) - 1)
+$$;
+GO
+
+-- ==== Database properties, users and sessions ====
+
+CREATE TABLE DbInfo (
+  DBPROPERTY varchar(255) NOT NULL PRIMARY KEY,
+  DBPROPValue varchar
+);
+
+CREATE FUNCTION spSetDbInfo(key varchar, value varchar) RETURNS void LANGUAGE sql AS $$
+  INSERT INTO DbInfo (DBPROPERTY, DBPROPValue) VALUES (key, value)
+  ON CONFLICT (DBPROPERTY) DO UPDATE SET DBPROPValue = excluded.DBPROPValue
+$$;
+
+CREATE FUNCTION spClearDbInfo(key varchar) RETURNS void LANGUAGE sql AS $$
+  DELETE FROM DbInfo WHERE DBPROPERTY = key
+$$;
+
+CREATE TABLE SysUsers (
+  idSysUser serial PRIMARY KEY,
+  Name varchar(255) NOT NULL,
+  Alias varchar(255),
+  Mail varchar(255)
+);
+CREATE UNIQUE INDEX ix_SysUsers_Name ON SysUsers (lower(Name));
+
+CREATE TABLE SysGroups (
+  idSysGroup serial PRIMARY KEY,
+  SysName varchar(255) NOT NULL,
+  Caption varchar(255),
+  IsActiveDirectoryGroup boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE SysGroupUsers (
+  idSysGroup int NOT NULL REFERENCES SysGroups ON DELETE CASCADE,
+  idSysUser int NOT NULL REFERENCES SysUsers ON DELETE CASCADE,
+  PRIMARY KEY (idSysGroup, idSysUser)
+);
+
+-- Roles are the users' rights: role n gives right n (1 administrate, 10 information security).
+CREATE TABLE SysRoles (
+  idSysRole serial PRIMARY KEY,
+  Name varchar(255) NOT NULL,
+  Caption varchar(255)
+);
+INSERT INTO SysRoles (idSysRole, Name, Caption) VALUES (1, 'ADMINISTRATOR', 'Администратор'), (10, 'INFOSEC', 'Администратор информационной безопасности');
+SELECT setval(pg_get_serial_sequence('sysroles', 'idsysrole'), 17);
+
+CREATE TABLE SysUserRoles (
+  idSysUser int NOT NULL REFERENCES SysUsers ON DELETE CASCADE,
+  idSysRole int NOT NULL REFERENCES SysRoles ON DELETE CASCADE,
+  PRIMARY KEY (idSysUser, idSysRole)
+);
+
+CREATE TABLE SysStatuses (
+  idSysStatus int PRIMARY KEY,
+  Caption varchar(255) NOT NULL
+);
+INSERT INTO SysStatuses (idSysStatus, Caption) VALUES (1, 'Стандарт'), (2, 'Утверждён'), (3, 'В работе');
+
+CREATE TABLE UserProperties (
+  idSysUser int NOT NULL REFERENCES SysUsers ON DELETE CASCADE,
+  PropertyName varchar(255) NOT NULL,
+  Value varchar(1023),
+  PRIMARY KEY (idSysUser, PropertyName)
+);
+GO
+
+-- The session's user: the login's row of SysUsers, registered on first use when asked (the first
+-- user of a library becomes its administrator). The session's temp table CadLibUser gets the user
+-- (nGroup 0) and its groups.
+CREATE FUNCTION sysOpenSessionUser(bRegister boolean, OUT userId int, OUT userName varchar) LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT U.idSysUser, coalesce(U.Alias, U.Name) INTO userId, userName FROM SysUsers U WHERE lower(U.Name) = lower(session_user);
+  IF userId IS NULL AND bRegister THEN
+    INSERT INTO SysUsers (Name) VALUES (session_user) RETURNING idSysUser, Name INTO userId, userName;
+    IF NOT EXISTS (SELECT 1 FROM SysUserRoles) THEN
+      INSERT INTO SysUserRoles (idSysUser, idSysRole) VALUES (userId, 1);
+    END IF;
+  END IF;
+  userId := coalesce(userId, 0);
+  userName := coalesce(userName, session_user);
+  DELETE FROM CadLibUser;
+  INSERT INTO CadLibUser (idUser, nGroup) VALUES (userId, 0);
+  INSERT INTO CadLibUser (idUser, nGroup) SELECT userId, idSysGroup FROM SysGroupUsers WHERE idSysUser = userId;
+END $$;
+
+CREATE FUNCTION sysOpenSession(OUT userId int, OUT userName varchar) LANGUAGE sql AS $$
+  SELECT * FROM sysOpenSessionUser(true)
+$$;
+
+CREATE FUNCTION sysOpenSessionNoReg(OUT userId int, OUT userName varchar) LANGUAGE sql AS $$
+  SELECT * FROM sysOpenSessionUser(false)
+$$;
+
+CREATE FUNCTION sysCloseSession() RETURNS void LANGUAGE sql AS $$
+  DROP TABLE IF EXISTS CadLibUser
+$$;
+
+-- Rights nFirstRight..nLastRight of a user as bits (right n is bit n - nFirstRight).
+CREATE FUNCTION sysUserCheckPermissionRange(dbuser int, nFirstRight int, nLastRight int, OUT nRights bigint) LANGUAGE sql AS $$
+  SELECT coalesce(sum(1::bigint << (idSysRole - nFirstRight)), 0)::bigint FROM SysUserRoles
+  WHERE idSysUser = dbuser AND idSysRole BETWEEN nFirstRight AND nLastRight
+$$;
+
+-- A library user: a login in cadlib_user_role (with a password, or none for an OS account) and its
+-- row of SysUsers; returns the user's id.
+CREATE FUNCTION sysUserAdd(dbuser varchar, password varchar, is_windows_user boolean) RETURNS TABLE (idSysUser int) LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+BEGIN
+  IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = dbuser) THEN
+    IF is_windows_user THEN
+      EXECUTE format('CREATE ROLE %I LOGIN IN ROLE cadlib_user_role', dbuser);
+    ELSE
+      EXECUTE format('CREATE ROLE %I LOGIN PASSWORD %L IN ROLE cadlib_user_role', dbuser, password);
+    END IF;
+  END IF;
+  INSERT INTO SysUsers (Name) SELECT dbuser WHERE NOT EXISTS (SELECT 1 FROM SysUsers U WHERE lower(U.Name) = lower(dbuser));
+  RETURN QUERY SELECT U.idSysUser FROM SysUsers U WHERE lower(U.Name) = lower(dbuser);
+END $$;
+
+-- An internet user has no login of its own: only its row of SysUsers and its password.
+CREATE TABLE SysInetUsers (
+  idSysUser int PRIMARY KEY REFERENCES SysUsers ON DELETE CASCADE,
+  PasswordHash varchar(64) NOT NULL
+);
+
+CREATE FUNCTION sysInetUserAdd(dbuser varchar, dbpwd varchar) RETURNS TABLE (idSysUser int) LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+DECLARE id int;
+BEGIN
+  SELECT U.idSysUser INTO id FROM SysUsers U WHERE lower(U.Name) = lower(dbuser);
+  IF id IS NULL THEN
+    INSERT INTO SysUsers (Name) VALUES (dbuser) RETURNING SysUsers.idSysUser INTO id;
+  END IF;
+  INSERT INTO SysInetUsers (idSysUser, PasswordHash) VALUES (id, md5(dbpwd))
+  ON CONFLICT (idSysUser) DO UPDATE SET PasswordHash = excluded.PasswordHash;
+  RETURN QUERY SELECT id;
+END $$;
+
+-- Drops a library user: its row of SysUsers, and its login when it is a library login.
+CREATE FUNCTION sysUserDrop(dbuser int) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE login varchar;
+BEGIN
+  DELETE FROM SysUsers WHERE idSysUser = dbuser RETURNING Name INTO login;
+  IF login <> session_user AND EXISTS (SELECT 1 FROM pg_auth_members M JOIN pg_roles R ON R.oid = M.member
+      JOIN pg_roles G ON G.oid = M.roleid WHERE R.rolname = login AND G.rolname = 'cadlib_user_role') THEN
+    EXECUTE format('DROP ROLE IF EXISTS %I', login);
+  END IF;
+END $$;
+GO
+
+-- ==== Object categories ====
+
+CREATE TABLE ObjectCategories (
+  idObjectCategory serial PRIMARY KEY,
+  Name varchar(255) NOT NULL,
+  Caption varchar(255),
+  idIcon int,
+  IsNameCalculated smallint NOT NULL DEFAULT 0,
+  NameFormula varchar
+);
+
+CREATE FUNCTION spGetNextObjectCategoriesId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('objectcategories', 'idobjectcategory', nCount)
+$$;
+GO
