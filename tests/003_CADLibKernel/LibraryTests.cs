@@ -132,6 +132,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void NewIdsAreReservedInBlocks()
+		{
+			var first = Library.GetNewID("Objects", 3);
+			Assert.Equal(first + 3, Library.GetNewID("Objects"));
+			Assert.Equal(first + 4, Library.GetNewID("Objects"));
+		}
+
+		[Fact]
 		public void TransactionsCommitOrRollBackAndNativeConnectionsOpen()
 		{
 			Assert.True(Library.doTrans(txn => txn.SP().spSetDbInfo(key: "t.trans", value: "1")));

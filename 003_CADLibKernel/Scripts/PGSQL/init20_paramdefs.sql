@@ -66,3 +66,9 @@ CREATE FUNCTION spGetNextParamValuesId(nCount int DEFAULT 1) RETURNS bigint LANG
   SELECT spReserveIds('paramvalues', 'idparamvalue', nCount)
 $$;
 GO
+
+-- ==== (issue 21: parameter data tables, ParameterStorageBuild's routines) ====
+GO
+
+-- ==== (issue 23: parameter definitions, categories, value lists, dependencies, measure units) ====
+GO

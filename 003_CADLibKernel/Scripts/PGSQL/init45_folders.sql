@@ -1,1 +1,4 @@
 -- The library database on PostgreSQL: folders, directories, classifiers and filters.
+
+-- ==== (issue 25: folders, directories, classifiers, filters) ====
+GO

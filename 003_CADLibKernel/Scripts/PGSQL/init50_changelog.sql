@@ -5,3 +5,6 @@ CREATE FUNCTION spEnableChangeLog(enable boolean) RETURNS void LANGUAGE sql AS $
   SELECT set_config('cadlib.disable_triggers', CASE WHEN enable THEN '0' ELSE '1' END, false)
 $$;
 GO
+
+-- ==== (issue 26: change log) ====
+GO

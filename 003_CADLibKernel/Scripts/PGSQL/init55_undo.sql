@@ -1,1 +1,4 @@
 -- The library database on PostgreSQL: the undo log.
+
+-- ==== (issue 26: undo) ====
+GO

@@ -182,3 +182,62 @@ CREATE FUNCTION spGetNextObjectCategoriesId(nCount int DEFAULT 1) RETURNS bigint
   SELECT spReserveIds('objectcategories', 'idobjectcategory', nCount)
 $$;
 GO
+
+-- ==== Objects and their parameter values ====
+
+CREATE TABLE Objects (
+  idObject serial PRIMARY KEY,
+  idParentObject int,
+  idObjectCategory int,
+  Name varchar(255) NOT NULL,
+  idSysStatus int,
+  idSysUser int,
+  ModifiedDate timestamp DEFAULT now(),
+  idElementLocal int,
+  UID uuid NOT NULL DEFAULT uuid_generate_v4(),
+  nElementOrder int DEFAULT 0,
+  Tag int
+);
+CREATE UNIQUE INDEX ix_Objects_UID ON Objects (UID);
+CREATE INDEX ix_Objects_idParentObject ON Objects (idParentObject);
+
+CREATE FUNCTION spGetNextObjectsId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('objects', 'idobject', nCount)
+$$;
+
+CREATE TABLE Parameters_STR (
+  idObject int NOT NULL,
+  idParamDef int NOT NULL,
+  Value varchar(448),
+  Comment text,
+  PRIMARY KEY (idObject, idParamDef)
+);
+
+CREATE TABLE Parameters_INT (
+  idObject int NOT NULL,
+  idParamDef int NOT NULL,
+  Value int,
+  Comment text,
+  PRIMARY KEY (idObject, idParamDef)
+);
+
+CREATE TABLE Parameters_DBL (
+  idObject int NOT NULL,
+  idParamDef int NOT NULL,
+  Value float8,
+  Comment text,
+  PRIMARY KEY (idObject, idParamDef)
+);
+GO
+
+-- ==== (issue 21: objects and parameter values) ====
+GO
+
+-- ==== (issue 23: categories, icons, applications, publications, relation types and links) ====
+GO
+
+-- ==== (issue 27: 3D data, lands, presence, chat, expertise, object-tree export) ====
+GO
+
+-- ==== (issue 22: work management) ====
+GO
