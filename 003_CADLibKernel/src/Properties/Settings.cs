@@ -8,7 +8,7 @@ namespace CADLibKernel.Properties
 
 		[ApplicationScopedSetting]
 		[SpecialSetting(SpecialSetting.WebServiceUrl)]
-		[DefaultSettingValue("http://localhost/CADLibService/ObjectUpdateService.asmx")]
+		[DefaultSettingValue("http://localhost:8090/CADLibService/ObjectUpdateService.asmx")]
 		public string CADLibKernel_ObjectUpdateService_ObjectUpdateService => (string)this["CADLibKernel_ObjectUpdateService_ObjectUpdateService"];
 	}
 }
