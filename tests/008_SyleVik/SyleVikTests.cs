@@ -153,6 +153,8 @@ CREATE TRIGGER trb AFTER INSERT ON B FOR EACH ROW EXECUTE FUNCTION f();".NonQuer
 				Tuple.Create( @"Upgrade\old.sql", "SELECT no_such_column FROM DbInfo" ),
 				Tuple.Create( @"Upgrade\rev.sql", "UPDATE DbInfo SET DBPROPValue = '2' WHERE DBPROPERTY = 'REVISION'" ),
 				Tuple.Create( "initInternetSupport.sql", "INSERT INTO DbInfo VALUES ('INTERNET', '1')" ) };
+			// The program's own scripts stand there too: they are put back afterwards.
+			var saved = files.Select( f => Path.Combine( scripts, f.Item1.Replace( '\\', Path.DirectorySeparatorChar ) ) ).Where( File.Exists ).ToDictionary( f => f, File.ReadAllText );
 			try {
 				foreach( var f in files )
 					File.WriteAllText( Path.Combine( scripts, f.Item1.Replace( '\\', Path.DirectorySeparatorChar ) ), f.Item2 );
@@ -169,6 +171,8 @@ CREATE TRIGGER trb AFTER INSERT ON B FOR EACH ROW EXECUTE FUNCTION f();".NonQuer
 			} finally {
 				foreach( var f in files )
 					File.Delete( Path.Combine( scripts, f.Item1.Replace( '\\', Path.DirectorySeparatorChar ) ) );
+				foreach( var f in saved )
+					File.WriteAllText( f.Key, f.Value );
 			}
 		}
 	}
