@@ -113,7 +113,11 @@ namespace CADLibKernel
             // unattached. The sweep deletes every file with no object link in the whole table, not
             // only the files of this object.
             CurrentDbContext.Table(36000).ObjectFiles.Delete(idObject: nObj);
-            "DELETE FROM Files FROM Files LEFT JOIN ObjectFiles ON Files.idFile = ObjectFiles.idFile WHERE ObjectFiles.idObject IS NULL".NonQuery(Command);
+            @"DELETE FROM Files
+--/*ms
+FROM Files LEFT JOIN ObjectFiles ON Files.idFile = ObjectFiles.idFile WHERE ObjectFiles.idObject IS NULL --*/
+/*pg
+WHERE idFile NOT IN (SELECT idFile FROM ObjectFiles) --*/".NonQuery(Command);
         }
 
         /// <summary>
@@ -131,7 +135,7 @@ namespace CADLibKernel
             {
                 // The record is looked up again by UID to get its file ID for the delete call.
                 CLibFileInfo clibFileInfo = GetFileInfoByUID(fileInfo1.UID);
-                SP(0).spFileDelete(idObject: clibFileInfo.midFile);
+                SP(0).spFileDelete(idFile: clibFileInfo.midFile);
             }
 
             SP(0).objDelete(idObject: nObjectID);

@@ -426,7 +426,7 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
                 // With bGetFileSize each entry is "UID/FileName/Size"; otherwise it is
                 // "UID_FileName". On error the entries read so far are returned after reporting.
                 using (var dci = CreateDbCommand
-                    ("select F.UID, F.FileName {0} from Files F inner join ObjectFiles R on F.idFile = R.idFile inner join Objects O on R.idObject = O.idObject where O.UID = ?".With(bGetFileSize ? ", DATALENGTH(Data) as FileSize" : string.Empty), true, "@UID", strUID))
+                    ("select F.UID, F.FileName {0} from Files F inner join ObjectFiles R on F.idFile = R.idFile inner join Objects O on R.idObject = O.idObject where O.UID = ?".With(bGetFileSize ? ", --/*ms\nDATALENGTH--*/\n/*pg octet_length--*/\n(Data) as FileSize" : string.Empty), true, "@UID", strUID))
                 using (var reader = dci.ExecuteReader())
                     while (reader.Read())
                     {

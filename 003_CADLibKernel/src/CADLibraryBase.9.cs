@@ -17,7 +17,7 @@ namespace CADLibKernel
             try
             {
                 // We make sure that this file exists and belongs to any of the available file functions of that category
-                using (var db = this.SP<int?>(row => (int?)row, 0).spCheckFileCatConstrain(idFile: nFileID, idFileNewCategory: nCatId))
+                using (var db = this.SP<int?>(row => (int?)row[0], 0).spCheckFileCatConstrain(idFile: nFileID, idFileNewCategory: nCatId))
                     return ((IEnumerable<int?>)db).SingleOrDefault() == null;
             }
             catch (Exception ex) { ReportError(ex); }
