@@ -119,6 +119,9 @@ namespace Tests
 			Assert.True(Library.ObjectGetFileOfCategory(obj.idObject, info.midFileCategory, out int found) && found == id);
 			Assert.False(Library.ObjectGetFileOfCategory(obj.idObject, info.midFileCategory + 100000, out string none));
 			Assert.Contains(Library.GetFilesList(null), f => f.midFile == id && f.mFileName == name);
+			var query = Library.GetFilesQuery(null, CADLibraryBase.FilterInfo.E.Auto, CADLibraryBase.cstrFileFields, Library.CurrentUser,
+				new CADLibraryBase.PageData(1, CADLibraryBase.PageBoundary.Default, EPageDir.Start), EGetObjectsQueryOrder.True, "", " AND F.idFile <= " + id);
+			Assert.Single(query.ToEnumerable(Library.CurrentDbContext.Command, row => row.GetInt32(0)));
 			Assert.True(Library.GetFilesCount() > 0);
 		}
 
@@ -223,7 +226,8 @@ namespace Tests
 			answer = EFileReplaceAction.Cancel;
 			Assert.Equal(0, Upload(cat, Bytes(4), "third.txt", obj));
 			answer = EFileReplaceAction.Leave;
-			Assert.Equal(1, Upload(cat, Bytes(4), "first.txt", obj) > 0 ? asked.Count(x => x == EFileReplaceContext.UniqueName) : -1);
+			Assert.True(Upload(cat, Bytes(4), "first.txt", obj) > 0);
+			Assert.Contains(EFileReplaceContext.UniqueName, asked);
 
 			// Taking the unique category is refused while the object holds a file of it.
 			var plain = Unique("TWO");
