@@ -93,6 +93,10 @@ namespace Tests
 			File.SetLastWriteTime(copy, DateTime.Now.AddDays(1));
 			Assert.True(Library.DownloadFileIfOutdated(id, copy));
 			Assert.Single(File.ReadAllBytes(copy));
+			File.SetLastWriteTime(copy, DateTime.Now.AddYears(-30));
+			Assert.True(Library.DownloadFileIfOutdated(id, copy));
+			Assert.Equal(data, File.ReadAllBytes(copy));
+			Assert.Equal("DWG (*.DWG)|*.DWG", Library.GetFilterForFile(id));
 			byte[] got = null;
 			Assert.True(Library.DownloadFile(id, (bytes, len) => got = bytes));
 			Assert.Equal(data, got);
@@ -244,6 +248,8 @@ namespace Tests
 			Assert.Equal(0, FileCount(first));
 			Library.AddParameterToFile(Library.GetFileInfoById(other), CADLibraryBase.SYS_FILE_NAME, "renamed.txt");
 			Assert.Equal("renamed.txt", Library.GetFileName(other));
+			var same = Upload(plain, Bytes(6), "RENAMED.txt", obj);
+			Assert.Equal(new[] { 0, 1 }, new[] { Links(other), Links(same) });
 			answer = EFileReplaceAction.Leave;
 		}
 
