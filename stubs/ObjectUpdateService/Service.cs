@@ -8,6 +8,7 @@
 // (the server and its login from PGHOST, PGPORT, PGUSER, PGPASSWORD, by default localhost, 5432, cadlib, cadlib).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -101,20 +102,20 @@ namespace CADLibService
 					throw new Exception("Unknown operation: " + call.Name);
 				var auth = request.Element(soap + "Header")?.Element(xns + "Authentication");
 				var operations = new Operations(mLibrary, login((string)auth?.Element(xns + "User"), (string)auth?.Element(xns + "Password")));
-				var args = op.GetParameters().Select(p => call.Element(xns + p.Name) is XElement x ? serializer(p.ParameterType, p.Name).Deserialize(x.CreateReader())
+				var args = op.GetParameters().Select(p => call.Element(xns + p.Name) is XElement x ? serializer(p.ParameterType, p.Name).Deserialize(new StringReader(x.ToString()))
 					: p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
 				var result = op.Invoke(operations, args);
 				body = new XElement(xns + (op.Name + "Response"));
 				if (result != null)
 				{
-					var doc = new XDocument();
-					using (var writer = doc.CreateWriter())
-						serializer(op.ReturnType, op.Name + "Result").Serialize(writer, result);
-					body.Add(doc.Root);
+					var text = new StringWriter();
+					serializer(op.ReturnType, op.Name + "Result").Serialize(text, result);
+					body.Add(XElement.Parse(text.ToString()));
 				}
 			}
 			catch (Exception e)
 			{
+				Console.Error.WriteLine(e);
 				ctx.Response.StatusCode = 500;
 				body = new XElement(soap + "Fault", new XElement("faultcode", "soap:Server"),
 					new XElement("faultstring", (e is TargetInvocationException ? e.InnerException : e).Message));

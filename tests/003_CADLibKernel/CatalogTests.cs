@@ -8,6 +8,7 @@ using System.Threading;
 using CADLibKernel;
 using CADLibKernel.Models.ObjectUpdate;
 using FLib;
+using LightweightDataAccess;
 using Xunit;
 
 namespace Tests
@@ -41,18 +42,21 @@ namespace Tests
 			if (!r.Library.Create(TestLibrary.Parameters(name)))
 				throw new Exception("The service library was not made: " + string.Join("; ", r.Library.Errors));
 			var svc = r.Library;
-			svc.AddUserToDatabase(Login, Password, new KeyValuePair<string, string>[0]);
+			svc.AddUserToDatabase(Login, Password, new[] { new KeyValuePair<string, string>("Alias", "Catalog reader") });
 			r.Category = "CAT_" + r.Tag;
-			r.Param = "P_" + r.Tag;
+			r.Param = "P_" + r.Tag.ToUpper();
 			r.FileCategory = "FCAT_" + r.Tag;
 			r.Folder = "F_" + r.Tag;
 			var idCategory = svc.CreateCategory(r.Category, "Category " + r.Tag);
-			var ids = new[] { "a", "b", "c" }.Select(n => svc.CreateObjectRecord(r.Tag + "_" + n, idCategory, 0, 0, 0, svc.CurrentUser)).ToList();
+			var ids = new[] { "a", "b", "c" }.Select(n => svc.CreateObjectRecord(r.Tag + "_" + n, idCategory, 0, 0, 0, 0)).ToList();
 			svc.SetParameter(new List<CLibObjectInfo> { svc.GetLibraryObject(ids[0]) }, r.Param, "Param " + r.Tag, "Common", "value " + r.Tag);
 			svc.AddFileCategory(r.FileCategory, "Files " + r.Tag, false, true, 0);
 			svc.UploadObjectFile(ids[0], new DataFile { name = r.Tag + ".txt", category = r.FileCategory, Data = r.FileData, UID = r.FileUid });
-			svc.CreateCatalog(null, r.Folder, new List<CLibFilterItem> { new CLibFilterItem(-2, "=", "Category " + r.Tag) }, EResultSetType.rsMain);
-			Assert.Empty(svc.Errors);
+			var folder = svc.CreateCatalog(null, r.Folder, new List<CLibFilterItem> { new CLibFilterItem(-2, "=", "Category " + r.Tag) }, EResultSetType.rsMain);
+			// The service's session lists the folder through a workgroup of its user.
+			var group = Convert.ToInt32("INSERT INTO SysGroups (SysName, Caption) VALUES (?, ?) RETURNING idSysGroup".Scalar2(svc.CurrentDbContext.Command, "@n", r.Tag, "@c", r.Tag));
+			svc.ExecuteNonResultQuery($"INSERT INTO SysGroupUsers VALUES ({group}, {svc.CurrentUser}); INSERT INTO SysFolderWorkgroups (idFolder, idSysGroup) VALUES ({folder.nCatID}, {group})");
+			Assert.True(svc.Errors.Count == 0, string.Join("; ", svc.Errors));
 
 			var tcp = new TcpListener(IPAddress.Loopback, 0);
 			tcp.Start();
@@ -97,7 +101,8 @@ namespace Tests
 			Assert.Equal(first.Select(o => o.QName), c.QueryObjects(new[] { folder.QName }));
 
 			// A login the service does not know gets the fault in place of the folders.
-			var refused = loaded(() => catalog(new Catalog.PageInfo(), "wrong").Subitems).Single();
+			var wrong = catalog(new Catalog.PageInfo(), "wrong");
+			var refused = loaded(() => wrong.Subitems).Single();
 			Assert.IsType<Error>(refused);
 			Assert.Contains("Access denied", refused.Name);
 		}
