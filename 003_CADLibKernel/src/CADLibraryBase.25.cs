@@ -451,7 +451,12 @@ namespace CADLibKernel
         {
             // The name is matched case-insensitively, and 0 means not found. If several icons
             // share a name up to case, the second query returns one of their ids.
-            if (SelectSingleLong("IF EXISTS (select idIcon from Icons where UPPER(Name)=UPPER(?)) select 1 else select 0", strName) == 0)
+            if (SelectSingleLong(@"--/*ms
+IF EXISTS (select idIcon from Icons where UPPER(Name)=UPPER(?)) select 1 else select 0
+--*/
+/*pg
+select case when exists (select idIcon from Icons where UPPER(Name)=UPPER(?)) then 1 else 0 end
+--*/", strName) == 0)
                 return 0;
             else
                 return (int)SelectSingleLong("select idIcon from Icons where UPPER(Name)=UPPER(?)", strName);

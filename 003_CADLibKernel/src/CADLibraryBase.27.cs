@@ -29,8 +29,10 @@ namespace CADLibKernel
 				return true;
 			}
 			// On a failed update the object is reloaded from its database row, discarding the
-			// unsaved edits held in lci.
-			CurrentDbContext.QuerySet<CLibCategoryInfo>((db) => db.ObjectCategories.Where(idObjectCategory: lci.idCategory),
+			// unsaved edits held in lci. The id is read first: the columns are found by running
+			// the reader on a stand-in row, which overwrites lci.
+			int idCategory = lci.idCategory;
+			CurrentDbContext.QuerySet<CLibCategoryInfo>((db) => db.ObjectCategories.Where(idObjectCategory: idCategory),
         (row) => { lci.Read(row); return lci; },
         (rows) => rows.Iter());
 			return false;

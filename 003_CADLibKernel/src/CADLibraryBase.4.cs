@@ -47,7 +47,7 @@ namespace CADLibKernel
       {
         // Names come back in ColumnOrder, so list position is the column position.
         resultCat.TableRepresentationParams = this.CurrentDbContext
-          .QuerySet(db => db.CatTableDefs().Where(idObjectCategory: nCategoryId).OrderBy(ColumnOrder: true).idParamDef.idParamDef.ParamDefs(), col => (string)col.Name
+          .QuerySet(db => db.CatTableDefs().Where(idObjectCategory: nCategoryId).OrderBy(ColumnOrder: true).idParamDef.idParamDef.ParamDefs(), (ctd, col) => (string)col.Name
           , rows => rows.ToList());
       }
 

@@ -319,7 +319,7 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
                 int nParamDefId = GetParamDefId(param);
                 if (nParamDefId > 0)
                 {
-                    SP(0).spCatTableDefAddColumn(idObjectCategory: nCat, idParamDef: nParamDefId, order: order);
+                    SP(0).spCatTableDefAddColumn(idObjectCategory: nCat, idParamDef: nParamDefId, ColumnOrder: order);
                     ++order;
                 }
             }

@@ -254,8 +254,9 @@ namespace CADLibKernel
                 if (bConnected)
                 {
                     // Parameter definitions, events and cached ids are set up only after a fully
-                    // successful connect.
+                    // successful connect; the FENSATEC adapter then reads this library.
                     dmParamDefs.Load();
+                    FlexDriver.Database.DefaultDb = new FlexDriver.Database(() => CurrentDbContext);
                 }
 
                 if(bConnected && Connected != null)

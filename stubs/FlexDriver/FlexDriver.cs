@@ -1,5 +1,7 @@
 // Stand-in for the outside "Dependencies/FlexDriver" component (not available): only the members that
-// 003_CADLibKernel/src/org.FENSATEC.CADLib.Base.cs calls. Database runs them on a LightweightDataAccess DbContext.
+// 003_CADLibKernel/src/org.FENSATEC.CADLib.Base.cs calls. Database runs them on a LightweightDataAccess DbContext
+// (the library gives DefaultDb its own when it connects); FlexDriver's dictionary (paramdef, paramcategory)
+// is there the library's definitions, as the columns of the table 'ParamDefs'.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -11,10 +13,17 @@ namespace FlexDriver
 	public class Database
 	{
 		public static Database DefaultDb;
-		readonly DbContext mDb;
-		public Database(DbContext db) { mDb = db; }
-		public IEnumerable<T> Select<T>(Func<dynamic, object> query, Func<dynamic, dynamic, dynamic, T> convert) => mDb.QuerySet(query, convert, rows => rows.ToList());
-		public void DataRead(Action<IDataRecord> read, string sql) => sql.ToEnumerable(new DMakeDbCommandInfo(mDb.Command), r => { read(r); return 0; }).Count();
+		readonly Func<DbContext> mDb;
+		public Database(Func<DbContext> db) { mDb = db; }
+		public IEnumerable<T> Select<T>(Func<dynamic, object> query, Func<dynamic, dynamic, dynamic, T> convert) => mDb().QuerySet(query, convert, rows => rows.ToList());
+		public void DataRead(Action<IDataRecord> read, string sql) =>
+			(Dictionary + sql).ToEnumerable(new DMakeDbCommandInfo(mDb().Command), r => { read(r); return 0; }).Count();
+
+		const string Dictionary = @"WITH paramdef AS (SELECT Name AS idparamdef, Name AS name, coalesce(Caption, Name) AS title, idType AS data_type,
+	Size AS char_length, CAST(1 AS smallint) AS ""null"", coalesce(DefaultValue, '') AS default_value, '' AS constraint_expression FROM ParamDefs),
+paramcategory AS (SELECT D.Name AS idparamdef, 'ParamDefs' AS idparamcategory,
+	coalesce((SELECT min(T.ColumnOrder) FROM CatTableDefs T WHERE T.idParamDef = D.idParamDef), 0) AS columnorder FROM ParamDefs D)
+";
 	}
 }
 

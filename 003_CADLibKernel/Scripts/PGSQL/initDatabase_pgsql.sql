@@ -234,6 +234,97 @@ GO
 GO
 
 -- ==== (issue 23: categories, icons, applications, publications, relation types and links) ====
+-- The system categories: structure data (the building and project hierarchies) and miscellany.
+INSERT INTO ObjectCategories (idObjectCategory, Name, Caption) VALUES (1, 'structure_data', 'Структурные данные'), (2, 'misc', 'Разное');
+SELECT setval(pg_get_serial_sequence('objectcategories', 'idobjectcategory'), 2);
+
+-- Icons of categories and relation types: a 16x16 and a 32x32 image.
+CREATE TABLE Icons (
+  idIcon serial PRIMARY KEY,
+  Name varchar(255),
+  ImageSmall bytea,
+  ImageLarge bytea
+);
+
+CREATE FUNCTION spGetNextIconsId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('icons', 'idicon', nCount)
+$$;
+
+-- Applications (Name upper-cased by the kernel) and their commands for the object categories.
+CREATE TABLE Applications (
+  idApplication serial PRIMARY KEY,
+  Name varchar(255) NOT NULL,
+  Caption varchar(255),
+  ExportCmd varchar(1024)
+);
+
+CREATE FUNCTION spGetNextApplicationsId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('applications', 'idapplication', nCount)
+$$;
+
+CREATE TABLE ObjectApplications (
+  idApplication int NOT NULL REFERENCES Applications,
+  idObjectCategory int NOT NULL,
+  InsertCmd varchar(1024),
+  ApplyCmd varchar(1024),
+  PRIMARY KEY (idApplication, idObjectCategory)
+);
+
+-- Publications of files and objects (state 1 when made).
+CREATE TABLE Publications (
+  idPublication serial PRIMARY KEY,
+  idSysUser int,
+  Name varchar(255),
+  idPublicationState int NOT NULL DEFAULT 1,
+  idFile int,
+  idObject int
+);
+
+CREATE FUNCTION spGetNextPublicationsId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('publications', 'idpublication', nCount)
+$$;
+
+-- Relation types of object links; LinkType1/2 (0/1) say whether the link is hard on either side.
+CREATE TABLE ObjectsRelationTypes (
+  idRelationType serial PRIMARY KEY,
+  Name varchar(255) NOT NULL,
+  Caption varchar(255),
+  LinkType1 smallint NOT NULL DEFAULT 0,
+  LinkType2 smallint NOT NULL DEFAULT 0,
+  idIcon int
+);
+CREATE UNIQUE INDEX ix_ObjectsRelationTypes_Name ON ObjectsRelationTypes (upper(Name));
+
+CREATE FUNCTION spGetNextObjectsRelationTypesId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('objectsrelationtypes', 'idrelationtype', nCount)
+$$;
+
+-- Links are written to ObjectsRelationsShadow and read from ObjectsRelations: object 1 is put
+-- into (or goes to) object 2 ("X to Y": idObject1 = X, idObject2 = Y).
+CREATE TABLE ObjectsRelationsShadow (
+  idObject1 int NOT NULL,
+  idObject2 int NOT NULL,
+  idRelType int NOT NULL REFERENCES ObjectsRelationTypes,
+  PRIMARY KEY (idObject1, idObject2, idRelType)
+);
+CREATE INDEX ix_ObjectsRelationsShadow_idObject2 ON ObjectsRelationsShadow (idObject2);
+
+CREATE VIEW ObjectsRelations AS
+  SELECT idObject1, idObject2, idRelType FROM ObjectsRelationsShadow;
+
+-- An object and everything below it: its subobjects and, when a relation type is named, the
+-- objects its links of that type go to (idObject1 -> idObject2), and so on down.
+CREATE FUNCTION spGetObjectHierarchyEx(nIdObject int, strRelTypeName varchar DEFAULT NULL) RETURNS TABLE (idObject int) LANGUAGE sql STABLE AS $$
+  WITH RECURSIVE H(id) AS (
+    SELECT nIdObject
+    UNION
+    SELECT E.id FROM H JOIN (
+      SELECT O.idParentObject AS up, O.idObject AS id FROM Objects O
+      UNION ALL
+      SELECT R.idObject1, R.idObject2 FROM ObjectsRelations R JOIN ObjectsRelationTypes T ON T.idRelationType = R.idRelType
+      WHERE upper(T.Name) = upper(strRelTypeName)) E ON E.up = H.id
+  ) SELECT id FROM H
+$$;
 GO
 
 -- ==== (issue 27: 3D data, lands, presence, chat, expertise, object-tree export) ====
