@@ -99,6 +99,8 @@ namespace Tests
 
 			Assert.Equal(1, Library.StructureDataCategoryId);
 			Assert.Equal(2, Library.MiscCategoryId);
+			Assert.True(Library.ObjectDataFileCategoryId > 0, Errors());
+			Assert.Equal(Library.ObjectDataFileCategoryId, Library.GetFileCategoryId(CADLibraryBase.SYS_FILE_CAT_OBJECT_DATA));
 			Library.Errors.Clear();
 			Assert.False(Library.DeleteCategory(Library.GetObjectCategory(Library.StructureDataCategoryId)));
 			Assert.Contains(Library.Errors, e => e.Contains("structure_data"));

@@ -203,6 +203,8 @@ namespace Tests
 
 				var table = Convert.ToInt32(Scalar("insert into ParamTables (TableName, TableDescription) values (?, 'gf') returning idParamTable", "@t", "gf_" + u));
 				Library.ExecuteNonResultQuery("update ParamDefs set idParamTable = {0} where idParamDef = {1}".With(table, id));
+				Library.dmParamDefs.Load();
+				Assert.Equal("gf_" + u, (string)Library.dmParamDefs.paramDefsById[id].ParamTable.Single().Name);
 				var def = Library.GetParamDefsForTable(table, true).Single();
 				Assert.Equal((id, true, true, 3), (def.midParamDef, def.mbCatHidden, def.mbCatReadOnly, def.mCategories.Count));
 				Library.GetParamValuesTableProperties(table, out var tableName, out var caption);
