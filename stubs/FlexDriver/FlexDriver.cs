@@ -1,7 +1,7 @@
 // Stand-in for the outside "Dependencies/FlexDriver" component (not available): only the members that
 // 003_CADLibKernel/src/org.FENSATEC.CADLib.Base.cs calls. Database runs them on a LightweightDataAccess DbContext
-// (the library gives DefaultDb its own when it connects); FlexDriver's dictionary (paramdef, paramcategory)
-// is there the library's definitions, as the columns of the table 'ParamDefs'.
+// (a library sets DefaultDb to its own when it connects). FlexDriver's dictionary (paramdef, paramcategory) is
+// made of the library's definitions there, as the columns of its table 'ParamDefs'.
 using System;
 using System.Collections.Generic;
 using System.Data;
