@@ -90,10 +90,11 @@ namespace Tests
 			Assert.NotEqual(made.mSysName, other.mSysName);
 			Assert.NotEqual(made.mCaption, other.mCaption);
 			Library.Errors.Clear();
+			var (otherId, otherCaption) = (other.idCategory, other.mCaption);
 			other.mCaption = made.mCaption;
 			Assert.False(Library.UpdateCategory(other));
 			Assert.Contains(Library.Errors, e => e.Contains("уникальным"));
-			Assert.NotEqual(made.mCaption, Library.GetObjectCategory(other.idCategory).mCaption);
+			Assert.Equal((otherId, otherCaption), (other.idCategory, other.mCaption));
 			var named = Library.CreateCategory("n_" + U(), "N " + U());
 			Assert.True(named > 0);
 
@@ -170,7 +171,7 @@ namespace Tests
 			Assert.True(Library.DeleteApplication(app));
 			Assert.Equal(0, Library.GetApplicationId("app_" + u));
 			Assert.True(Library.DeleteCategory(cat), Errors());
-			Assert.NotEqual(Library.GetUniqueGroupName(), "");
+			Assert.StartsWith("GRP", Library.GetUniqueGroupName());
 		}
 
 		[Fact]
