@@ -64,6 +64,10 @@ namespace Tests
 			Assert.Equal("v2 c2 v1", string.Join(" ", xa.Descendants("VALUE").SelectMany(v => v.Elements()).Select(e => e.Value)));
 			Assert.Contains(exported.Descendants("MEASURE_UNIT"), m => (string)m.Attribute("SysName") == "MM");
 
+			var file = Path.GetTempFileName();
+			Library.ExportParameters(file);
+			Assert.Equal(exported.ToString(), XDocument.Load(file).Root.ToString());
+			File.Delete(file);
 			var mine = new XElement("PARAMETERS", exported.Elements("PARAMETER").Where(p => ((string)p.Element("NAME")).EndsWith(u)));
 			mine.Descendants("COMMENT").First().Value = "Изменён";
 			Import(mine, true);
