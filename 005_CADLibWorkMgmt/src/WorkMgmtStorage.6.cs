@@ -19,7 +19,7 @@ namespace CADLibWorkMgmt
             if (mConn().HasValue)
             {
                 return getConn().QuerySet<Project, Project[]>(
-                    db => db.OrderBy(db.WrkProject, Caption: true),
+                    db => db.WrkProject.OrderBy(Caption: true),
                     row => new Project(new idProject(row.idProject), row.Caption),
                     rows => rows.ToArray());
             }

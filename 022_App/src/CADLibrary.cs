@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
+using CADLib.AccessControl;
+using CADLibControls;
 using CADLibKernel;
 using CymeVia;
 using LightweightDataAccess;
@@ -19,6 +21,22 @@ namespace App
     /// </summary>
     public class CADLibrary : CADLibraryBase
     {
+        public CADLibrary()
+        {
+            OnRefresh += set => LoadUsers();
+        }
+
+        /// <summary>
+        /// The library's users (SysUsers) into 023's access control model: on connect and on
+        /// every refresh.
+        /// </summary>
+        public void LoadUsers()
+        {
+            if (IsConnected)
+                Global.AccessControlModel.Reload("SELECT idSysUser, Name, Alias FROM SysUsers ORDER BY Name".ToDynamicEnumerable(CurrentDbContext.Command,
+                    row => new User { Id = row.idSysUser, Caption = row.Alias ?? row.Name, Alias = (string)row.Alias }).ToList());
+        }
+
         /// <summary>
         /// The Scripts folder beside the program.
         /// </summary>

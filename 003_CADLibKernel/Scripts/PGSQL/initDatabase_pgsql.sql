@@ -240,4 +240,118 @@ GO
 GO
 
 -- ==== (issue 22: work management) ====
+-- Projects of works, each a tree of works (one planned and one actual period each) with links,
+-- attached objects, assigned users and custom columns; the working calendar is global. A work's
+-- rows go with it, and a project's works with the project.
+CREATE TABLE WrkProject (
+  idProject serial PRIMARY KEY,
+  UID uuid NOT NULL DEFAULT uuid_generate_v4(),
+  Caption varchar(255)
+);
+
+CREATE FUNCTION spGetNextWrkProjectId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('wrkproject', 'idproject', nCount)
+$$;
+
+CREATE TABLE WrkWork (
+  idWork serial PRIMARY KEY,
+  idProject int NOT NULL REFERENCES WrkProject ON DELETE CASCADE,
+  idParentWork int REFERENCES WrkWork ON DELETE CASCADE,
+  SeqNum int NOT NULL DEFAULT 0,
+  ShortName varchar(255),
+  Name varchar(255),
+  Guid uuid NOT NULL DEFAULT uuid_generate_v4(),
+  PercentComplete float8,
+  PlannedStart timestamp,
+  PlannedEnd timestamp,
+  ActualStart timestamp,
+  ActualEnd timestamp
+);
+CREATE INDEX ix_WrkWork_idProject ON WrkWork (idProject);
+CREATE INDEX ix_WrkWork_idParentWork ON WrkWork (idParentWork);
+
+CREATE FUNCTION spGetNextWrkWorkId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('wrkwork', 'idwork', nCount)
+$$;
+
+-- A link: predDate / succDate true for the work's finish, false for its start.
+CREATE TABLE WrkDepend (
+  idPredecessor int NOT NULL REFERENCES WrkWork ON DELETE CASCADE,
+  predDate boolean NOT NULL,
+  idSuccessor int NOT NULL REFERENCES WrkWork ON DELETE CASCADE,
+  succDate boolean NOT NULL,
+  PRIMARY KEY (idPredecessor, idSuccessor)
+);
+CREATE INDEX ix_WrkDepend_idSuccessor ON WrkDepend (idSuccessor);
+
+CREATE TABLE WrkObjectWork (
+  idWork int NOT NULL REFERENCES WrkWork ON DELETE CASCADE,
+  idObject int NOT NULL,
+  PRIMARY KEY (idWork, idObject)
+);
+
+CREATE TABLE WrkWorkResource (
+  idWork int NOT NULL REFERENCES WrkWork ON DELETE CASCADE,
+  idResource int NOT NULL REFERENCES SysUsers ON DELETE CASCADE,
+  PRIMARY KEY (idWork, idResource)
+);
+
+-- Rest days, each between StartDate and EndDate (NULL: open on that side): a day of the week
+-- (0 Sunday .. 6 Saturday), or a day of a month every year.
+CREATE TABLE WrkWeekend (
+  StartDate timestamp,
+  EndDate timestamp,
+  Weekday int NOT NULL
+);
+
+CREATE TABLE WrkHoliday (
+  StartDate timestamp,
+  EndDate timestamp,
+  Day int NOT NULL,
+  Month int NOT NULL
+);
+
+-- A custom column of a project (DataType 1 text, 2 integer, 3 real, 4 date) and its values.
+CREATE TABLE WrkCustomAttribute (
+  idAttr int PRIMARY KEY,
+  idProject int NOT NULL REFERENCES WrkProject ON DELETE CASCADE,
+  SysName varchar(255),
+  UID uuid NOT NULL DEFAULT uuid_generate_v4(),
+  DataType int NOT NULL,
+  Caption varchar(255),
+  ColumnOrder int NOT NULL DEFAULT 0
+);
+
+CREATE TABLE WrkCustomValue (
+  idWork int NOT NULL REFERENCES WrkWork ON DELETE CASCADE,
+  idAttr int NOT NULL REFERENCES WrkCustomAttribute ON DELETE CASCADE,
+  Value_STR varchar(4000),
+  Value_INT int,
+  Value_DBL float8,
+  Value_DT timestamp,
+  PRIMARY KEY (idWork, idAttr)
+);
+
+-- For the objects whose ids are in column idObjectColumnName of table objectsTableName (a
+-- leading # names the session's temp table), the value of each parameter named in the session's
+-- temp table tt_ParamDefs (or ParamDefs) (ParamName), as text: from the parameter's data table
+-- when it has one, otherwise from Parameters_STR / _INT / _DBL by its type.
+CREATE FUNCTION spGetObjectsParameters(objectsTableName varchar, idObjectColumnName varchar)
+RETURNS TABLE (idObject int, Value_STR varchar) LANGUAGE plpgsql AS $$
+DECLARE
+  names regclass := coalesce(to_regclass('pg_temp.tt_paramdefs'), to_regclass('pg_temp.paramdefs'));
+  ids text := format('SELECT DISTINCT %I AS id FROM %I', lower(idObjectColumnName), lower(ltrim(objectsTableName, '#')));
+  d record;
+BEGIN
+  FOR d IN EXECUTE format('SELECT P.idParamDef, P.Name, P.idType, T.TableName FROM public.ParamDefs P
+      LEFT JOIN public.ParamTables T ON T.idParamTable = P.idParamTable WHERE upper(P.Name) IN (SELECT upper(ParamName) FROM %s)', names) LOOP
+    IF d.TableName IS NOT NULL THEN
+      RETURN QUERY EXECUTE format('SELECT O.id::int, D.%I::varchar FROM (%s) O JOIN %I D ON D.idObject = O.id WHERE D.%I',
+        d.Name, ids, lower(d.TableName), d.Name || '#DEFINED');
+    ELSE
+      RETURN QUERY EXECUTE format('SELECT O.id::int, V.Value::varchar FROM (%s) O JOIN public.%s V ON V.idObject = O.id WHERE V.idParamDef = $1', ids,
+        CASE WHEN d.idType IN (2, 18, 22) THEN 'Parameters_INT' WHEN d.idType IN (3, 19, 23) THEN 'Parameters_DBL' ELSE 'Parameters_STR' END) USING d.idParamDef;
+    END IF;
+  END LOOP;
+END $$;
 GO
