@@ -398,24 +398,28 @@ namespace CADLibWorkMgmt
       Model.MoveCustomAttribute(((Columns.CustomColumn)CustomColumns[index]).idAttr, move);
     }
 
+    /// <summary>
+    /// Renames the custom column's attribute; the column shows the new caption.
+    /// </summary>
+    public void UpdateCustomColumn(int index, string sysName, string caption)
+    {
+      var column = (Columns.CustomColumn)CustomColumns[index];
+      Model.UpdateCustomAttribute(column.idAttr, sysName, caption);
+      column.UpdateCaption(caption);
+    }
+
     private void updateCustomColumns()
     {
-      // Custom columns are matched to attributes by the UID string. Existing column objects are
-      // kept, and only new attributes are inserted and vanished ones removed.
+      // Custom columns are matched to attributes by the UID string and the attribute's position,
+      // which is where the storage loads its values in the works. Existing column objects are
+      // kept; an attribute that is new or has changed its position gets a new column.
+      customAttributeIndex.Clear();
+      Model.CustomAttributes().Iter(ca => customAttributeIndex.Add(ca.idAttr, customAttributeIndex.Count));
       DependentList.StableUpdate<CustomAttribute, string, IDataColumn>(0, Model.CustomAttributes(),
-        ca => ca.UID.ToString(),
+        ca => ca.UID + ":" + customAttributeIndex[ca.idAttr],
         mCustomColumns,
         column => column.Identity,
-        ca =>
-        {
-          int index;
-          // Each attribute id keeps the index it got the first time it was seen, even if its
-          // column is later removed and re-added. Indices are assigned 0, 1, 2… in order of first
-          // appearance.
-          if (!customAttributeIndex.TryGetValue(ca.idAttr, out index))
-            customAttributeIndex.Add(ca.idAttr, index = customAttributeIndex.Count);
-          return (IDataColumn)new Columns.CustomColumn(this, ca.UID.ToString(), ca.Caption, ca.idAttr, ca.DataType, index);
-        },
+        ca => (IDataColumn)new Columns.CustomColumn(this, ca.UID + ":" + customAttributeIndex[ca.idAttr], ca.Caption, ca.idAttr, ca.DataType, customAttributeIndex[ca.idAttr]),
         pos => mCustomColumns[pos],
         (pos, column) => mCustomColumns.Insert(pos, column),
         columns =>

@@ -49,22 +49,25 @@ namespace CADLibWorkMgmt {
         /// </summary>
         public CustomAttribute AddCustomAttribute(idProject idProject, string sysName, eCustomAttributeDataType dataType, string caption) {
             long id = 0;
+            var uid = Guid.NewGuid();
             // The connection is opened with a 10 * 3600 = 36000 timeout for the id request.
             getConn().SPOut(true, 10 * 3600).spGetNextObjectsId(nCount: 1).id.Out(ref id);
                 
             @"
-            insert into WrkCustomAttribute (idAttr, idProject, SysName, DataType, Caption, ColumnOrder) values (?, ?, ?, ?, ?, coalesce((select max(ColumnOrder) + 1 from WrkCustomAttribute), 1));
+            insert into WrkCustomAttribute (idAttr, idProject, SysName, UID, DataType, Caption, ColumnOrder) values (?, ?, ?, ?, ?, ?, coalesce((select max(ColumnOrder) + 1 from WrkCustomAttribute), 1));
             
             ".NonQuery(getConn().Command, -1, new object[]{
                 "@idAttr",    id,
                 "@idProject", idProject.Value,
                 "@sysName",    sysName,
+                "@UID",       uid,
                 "@DataType",  (int)dataType,
                 "@caption",    caption});
             // The id is cast from long to int here, so values above int.MaxValue would overflow.
             return new CustomAttribute{
                 idAttr   = new idCustomAttribute((int)id),
                 SysName  = sysName,
+                UID      = uid,
                 DataType = dataType,
                 Caption  = caption,
             };

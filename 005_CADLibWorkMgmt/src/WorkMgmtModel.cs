@@ -670,7 +670,7 @@ namespace CADLibWorkMgmt
 
 			// The number in a generated code or name is the current item count plus one. It is not
 			// guaranteed unique after deletions.
-			int workcount = mParents.Value.Count + 1;
+			int workcount = mParents.Value.Count + mRoots.Subitems.Count() + 1;
 			return InsertWork(parentWork, insertBefore,  bGenerateName ? Common.Lang.Get("NOV0", "Нов{0}").With(workcount) : "", bGenerateName ? "Новая {0}".With(workcount) : "");
 			
 		}

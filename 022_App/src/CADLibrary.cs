@@ -46,7 +46,7 @@ namespace App
 
         public override void ReportUserError(string msg) => MessageBox.Show(msg, "CADLib", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-        protected virtual bool Ask(string question) =>
+        protected internal virtual bool Ask(string question) =>
             MessageBox.Show(question, "CADLib", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
+using CADLibWorkMgmt;
 using CymeVia;
 using LightweightDataAccess;
 using NordeNia;
@@ -13,7 +14,7 @@ namespace App
 {
     /// <summary>
     /// Start of the program: the connect dialog, then the library it names, opened (with --create,
-    /// made first).
+    /// made first) on the main window.
     /// </summary>
     public static class Program
     {
@@ -28,7 +29,7 @@ namespace App
             var library = new CADLibrary();
             if (!Connect(library, args.Contains("--create")))
                 return;
-            // The main window comes later.
+            Application.Run(new frmWorkMgmt(library));
             library.Disconnect();
         }
 
@@ -39,6 +40,7 @@ namespace App
             NordeNia.Module.WarningIcon = SystemIcons.Warning.ToBitmap();
             NordeNia.Module.LoadConnectionParameters = LoadConnectionParameters;
             NordeNia.Module.SaveConnectionParameters = SaveConnectionParameters;
+            CymeVia.Main.AddControlConfigurer(new ConfigureControlHolder(frmWorkMgmt.Works).ConfigureControl);
         }
 
         /// <summary>

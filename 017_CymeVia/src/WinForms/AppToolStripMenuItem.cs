@@ -109,6 +109,9 @@ namespace CymeVia.WinForms
         protected override void OnLayout(LayoutEventArgs e)
         {
             base.OnLayout(e);
+            // Mono lays the item out in ToolStripItem's constructor, before this one has run.
+            if (conf == null)
+                return;
 
             var owner = Owner as ToolStripDropDownMenu;
 
