@@ -747,6 +747,9 @@ namespace CADLibWorkMgmt
 
 		private void deleteWork(Work work)
 		{
+			// The storage drops a deleted work's links with it; the linked works drop them too.
+			work.Predecessors.ToList().Iter(link => ((Work)link.Predecessor).mSuccessors.RemoveAll(l => l.Successor == work));
+			work.Successors.ToList().Iter(link => ((Work)link.Successor).mPredecessors.RemoveAll(l => l.Predecessor == work));
 			work.Subworks.Iter(deleteWork);
 		}
 
