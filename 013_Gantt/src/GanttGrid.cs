@@ -456,10 +456,6 @@ namespace Gantt
 
         void cellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            if (0 <= e.RowIndex && TimeScaleCount <= e.RowIndex && 0 <= e.ColumnIndex && e.ColumnIndex < mDataArea.ColumnCount)
-            {
-                var column = DataColumn(e.ColumnIndex).Column;
-            }
         }
 
 
@@ -757,7 +753,13 @@ namespace Gantt
                 Invalidate();
             });
 
-            visibles.Add(new Visible(() => { AllowUserToAddRows = View.AllowEdit; }));
+            visibles.Add(new Visible(() =>
+            {
+                // Mono keeps a removed new row as the grid's new row when it holds the current cell.
+                if (!View.AllowEdit && CurrentCell != null && Rows[CurrentCell.RowIndex].IsNewRow)
+                    CurrentCell = null;
+                AllowUserToAddRows = View.AllowEdit;
+            }));
             visibles.Add(new Visible(() => { ReadOnly = !View.AllowEdit; }));
         }
 

@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using App;
+using CADLibKernel;
 using CADLibWorkMgmt;
 using FLib;
 using Gantt;
@@ -49,6 +51,27 @@ namespace Tests
 			menu.Close();
 			Ui.Pump();
 		}
+
+		const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+		static DataGridView grid(frmWorkMgmt window, string name) => (DataGridView)typeof(GanttChart).GetField(name, all).GetValue(window.Chart);
+
+		/// <summary>
+		/// Types text into the table's cell and presses Enter, which moves to the row below (the new
+		/// row below the last).
+		/// </summary>
+		static void type(frmWorkMgmt window, int row, string column, string text)
+		{
+			var table = grid(window, "tableGrid");
+			table.Focus();
+			table.CurrentCell = table.Rows[table.Rows.Count - window.View.Rows.Count() - 1 + row].Cells[column];
+			table.BeginEdit(true);
+			table.EditingControl.Text = text;
+			typeof(DataGridView).GetMethod("ProcessDialogKey", all).Invoke(table, new object[] { Keys.Enter });
+			Ui.Pump(5);
+		}
+
+		static string rows(frmWorkMgmt window, string name) =>
+			string.Join(" ", grid(window, name).Rows.Cast<DataGridViewRow>().Select(r => r.IsNewRow ? "new" : r.Tag?.ToString()));
 
 		static string tree(WorkMgmtModel model) => string.Join(" ", model.Roots.SelectMany(root => NAlgorithms.TreeGraph.DepthFirst(root, w => w.Subitems, (w, level) =>
 			w.Code + string.Concat(w.Predecessors.Select(l => "<" + l.Predecessor.Code)))));
@@ -128,9 +151,11 @@ namespace Tests
 		}
 
 		[Fact]
-		public void AProjectMadeInTheWindowKeepsItsWorksLinksAndCalendarWhenOpenedAgain()
+		public void AProjectMadeInTheWindowKeepsItsWorksLinksObjectsAndCalendarWhenOpenedAgain()
 		{
 			var day = new DateTime(2095, 1, 1).AddDays(new Random().Next(2000));
+			var objectName = "Object " + Guid.NewGuid();
+			var idObject = Library.CreateObjectRecord(objectName, 0, 0, 0, 0, 0);
 			try
 			{
 				Ui.Run(() =>
@@ -141,19 +166,24 @@ namespace Tests
 						click(window.MakeContextMenu(at(null), null), "Добавить работу");
 					click(window.MakeContextMenu(at(2), null), "Уровень ниже");
 					click(window.MakeContextMenu(at(0, day), null), "Пронумеровать коды");
-					window.View.Columns.Single(c => c.Identity == "Predecessors__SYSTEM").SetValue(1, "1");
+					type(window, 2, "Predecessors__SYSTEM", "1");
 					Assert.True(window.View.PendingUpdate);
-					click(window.MakeContextMenu(at(1), null), "Переместить последующие работы");
+					click(window.MakeContextMenu(at(2), null), "Переместить последующие работы");
+					Assert.Equal(rows(window, "ganttGrid"), rows(window, "tableGrid"));
 					click(window.MakeContextMenu(at(0, day), null), "Выходной: " + day.ToString("d MMMM yyyy", new System.Globalization.CultureInfo("ru-RU")));
-					Assert.Equal("1 2<1 2.1", tree(window.Model));
+					var dropped = new ObjectDragInfo { Objects = window.Objects.Items.Cast<CLibObjectInfo>().Where(o => o.idObject == idObject).ToList() };
+					window.OnDrop(window.Chart, new DropEventArgs(2.ToOption(), day.ToOption(), Point.Empty, new DataObject(dropped)));
+					Assert.Equal("1 2 2.1<1", tree(window.Model));
 					window.Close();
 
 					var again = open(project);
-					Assert.Equal("1 2<1 2.1", tree(again.Model));
+					Assert.Equal("1 2 2.1<1", tree(again.Model));
 					Assert.True(again.Model.WorkCalendar.IsHoliday(day));
 					Assert.False(again.Model.WorkCalendar.IsHoliday(day.AddDays(1)));
-					var first = again.Model.Roots.First().PlannedPeriods.First();
-					Assert.True(again.Model.Roots.ElementAt(1).PlannedPeriods.First().Start > first.End);
+					Assert.True(again.View.GetItem(2).PlannedPeriods.First().Start > again.View.GetItem(0).PlannedPeriods.First().End);
+					Assert.Equal(objectName, ((Work)again.View.GetItem(2)).Objects[idObject].Name);
+					click(again.MakeContextMenu(at(2), null), objectName);
+					Assert.Empty(((Work)again.View.GetItem(2)).Objects);
 					click(again.MakeContextMenu(at(0, day), null), "Удалить работу");
 					Assert.Equal("2 2.1", tree(again.Model));
 					again.DeleteProject();
@@ -165,6 +195,7 @@ namespace Tests
 			finally
 			{
 				"DELETE FROM WrkHoliday WHERE StartDate = ?".NonQuery(Library.CurrentDbContext.Command, -1, new object[] { "@d", day });
+				"DELETE FROM Objects WHERE idObject = ?".NonQuery(Library.CurrentDbContext.Command, -1, new object[] { "@id", idObject });
 			}
 		}
 	}
