@@ -217,7 +217,7 @@ SELECT idPredecessor, predDate, idSuccessor, succDate
     /// </summary>
     private void CreateSuccesorPair(DbTransactionInfo txn, int idPredecessor, int predDate, int idSuccessor, int succDate)
     {
-      object[] paramArray = new object[] {idPredecessor, predDate, idSuccessor, succDate};
+      object[] paramArray = new object[] {idPredecessor, txn.MakeDbBool(predDate != 0), idSuccessor, txn.MakeDbBool(succDate != 0)};
       nonQuery(txn, "INSERT INTO WrkDepend(idPredecessor ,predDate ,idSuccessor ,succDate)  VALUES ({0})".With(CollectionExtensions.Inf("?").Take(paramArray.Count()).JoinWithComma(true)), paramArray);
     }
 

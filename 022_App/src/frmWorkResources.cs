@@ -17,7 +17,7 @@ namespace App
         {
             Text = "Исполнители";
             ClientSize = new Size(300, 300);
-            Users.Format += (s, e) => e.Value = ((User)e.ListItem).Caption;
+            Users.DisplayMember = "Caption";
             foreach (var user in users)
                 Users.Items.Add(user, assigned.Contains(user.Id));
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Right };

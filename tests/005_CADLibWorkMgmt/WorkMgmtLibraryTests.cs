@@ -58,6 +58,10 @@ namespace Tests
 				model.UpdateResources(new[] { new ResourceAdded { Work = d, Resource = user } }, new ResourceRemoved[0]);
 				var expected = tree(model);
 				Assert.Equal($"0:1/A/04-06/10/// 0:2/B/04-06/11/1FinishStart//100 0:3/C/06-08/13/// 1:3.1/D/06-08/13//{user.Caption}/", expected);
+				// Works and links imported in bulk are written straight to the library.
+				Assert.True(model.CreateWork(project, out var e, 0, "E", 5, D(20), D(21), "5") & model.CreateWork(project, out var f, 0, "F", 6, D(24), D(25), "6"));
+				Assert.True(model.CreateWrkDeapend(e, 1, f, 1));
+				expected += " 0:5/E/20-21/20/// 0:6/F/24-25/24/5FinishFinish//";
 
 				var other = NewModel();
 				var loaded = other.Projects.Single(x => x.idProject.Value == project.idProject.Value);
