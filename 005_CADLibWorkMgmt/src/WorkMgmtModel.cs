@@ -1171,6 +1171,9 @@ namespace CADLibWorkMgmt
 			if (mStorage.IsOpen)
 			{
 				var loadedData = mStorage.Load(this, project);
+				// A failed load has gone to the storage's listener: the model stays empty.
+				if (loadedData == null)
+					return;
 				mRoots.Subitems = loadedData.Roots;
 				// The calendar object is replaced, not changed in place. Code that holds the old
 				// WorkCalendar instance does not see the loaded one.
