@@ -23,7 +23,7 @@ namespace Tests
 	public class WorkMgmtWindowTests
 	{
 		static readonly Lazy<bool> init = new Lazy<bool>(() => { Ui.Run(App.Program.Start); return true; });
-		public WorkMgmtWindowTests() { _ = init.Value; }
+		public WorkMgmtWindowTests() { _ = init.Value; Library.Errors.Clear(); }
 
 		static TestLibrary Library => TestLibrary.Shared;
 

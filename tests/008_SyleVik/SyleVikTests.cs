@@ -153,6 +153,7 @@ CREATE TRIGGER trb AFTER INSERT ON B FOR EACH ROW EXECUTE FUNCTION f();".NonQuer
 				Tuple.Create( @"Upgrade\old.sql", "SELECT no_such_column FROM DbInfo" ),
 				Tuple.Create( @"Upgrade\rev.sql", "UPDATE DbInfo SET DBPROPValue = '2' WHERE DBPROPERTY = 'REVISION'" ),
 				Tuple.Create( "initInternetSupport.sql", "INSERT INTO DbInfo VALUES ('INTERNET', '1')" ) };
+			var kept = files.Select( f => Path.Combine( scripts, f.Item1.Replace( '\\', Path.DirectorySeparatorChar ) ) ).Where( File.Exists ).ToDictionary( p => p, File.ReadAllText );
 			try {
 				foreach( var f in files )
 					File.WriteAllText( Path.Combine( scripts, f.Item1.Replace( '\\', Path.DirectorySeparatorChar ) ), f.Item2 );
@@ -169,6 +170,8 @@ CREATE TRIGGER trb AFTER INSERT ON B FOR EACH ROW EXECUTE FUNCTION f();".NonQuer
 			} finally {
 				foreach( var f in files )
 					File.Delete( Path.Combine( scripts, f.Item1.Replace( '\\', Path.DirectorySeparatorChar ) ) );
+				foreach( var k in kept )
+					File.WriteAllText( k.Key, k.Value );
 			}
 		}
 	}
