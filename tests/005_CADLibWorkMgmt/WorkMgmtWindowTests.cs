@@ -177,6 +177,7 @@ namespace Tests
 					var dropped = new ObjectDragInfo { Objects = window.Objects.Items.Cast<CLibObjectInfo>().Where(o => o.idObject == idObject).ToList() };
 					window.OnDrop(window.Chart, new DropEventArgs(2.ToOption(), day.ToOption(), Point.Empty, new DataObject(dropped)));
 					Assert.Equal("1 2 2.1<1", tree(window.Model));
+					window.RenameProject(project += " renamed");
 					window.Close();
 
 					var again = open(project);
