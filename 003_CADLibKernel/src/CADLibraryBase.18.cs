@@ -20,7 +20,7 @@ namespace CADLibKernel
 
                             (Models.Parameter)new Models.FastParameter(strTableName: pt.TableName, strColumnName: pd.Name, nDataType: pd.idType, 
                                         nParamDefId: pd.idParamDef, nParamTableId: pt.idParamTable, bCommentMode: bCommentMode)
-                            : new Models.ExtendedParameter(strTableName: GetParamSrcTable(pd.idType),  nDataType: pd.idType,
+                            : new Models.ExtendedParameter(strTableName: GetParamSrcTable((int)pd.idType),  nDataType: pd.idType,
                                         nParamDefId: pd.idParamDef, strParamName: pd.Name, bCommentMode: bCommentMode));
         }
 

@@ -685,6 +685,7 @@ WITH CT(idObject, idParentObject) as (
                         nIdObject = GetNextSibling(nIdObject, idx);
                     return true;
                 default:
+                    nPos--;
                     return false;
             }
         }
@@ -721,7 +722,7 @@ TOP(1) --*/
   S1.idObject 
     from Objects S1 
     inner join Objects S2 on S1.idParentObject = S2.idParentObject 
-    where S2.idObject = ? AND S1.idObject > S2.idObject order by S2.nElementOrder, S2.idObject
+    where S2.idObject = ? AND S1.idObject > S2.idObject order by S1.nElementOrder, S1.idObject
 /*pg
 LIMIT 1 --*/    
     ";
@@ -736,7 +737,7 @@ TOP(1) --*/
   S1.idObject 
     from Objects S1 
     inner join Objects S2 on S1.idParentObject = S2.idParentObject
-    where S2.idObject = ? AND S1.idObject > S2.idObject AND UPPER(S1.Name) = UPPER(?) order by nElementOrder, S2.idObject
+    where S2.idObject = ? AND S1.idObject > S2.idObject AND UPPER(S1.Name) = UPPER(?) order by S1.nElementOrder, S1.idObject
 /*pg
 LIMIT 1 --*/    
 ";
@@ -799,7 +800,7 @@ SELECT
     from Objects S1 
     INNER JOIN Objects S2 ON S1.idParentObject = S2.idParentObject
     WHERE S2.idObject = ? AND S1.idObject < S2.idObject 
-    ORDER BY S2.nElementOrder, S2.idObject
+    ORDER BY S1.nElementOrder DESC, S1.idObject DESC
     /*pg
     LIMIT 1 --*/
     ";
@@ -817,7 +818,7 @@ SELECT
     WHERE S2.idObject = ? 
         AND S1.idObject < S2.idObject 
         AND UPPER(S1.Name) = UPPER(?) 
-        ORDER BY S2.nElementOrder, S2.idObject
+        ORDER BY S1.nElementOrder DESC, S1.idObject DESC
     /*pg
     LIMIT 1 --*/
     ";
@@ -840,7 +841,7 @@ SELECT idObject
             (select 
                 --/*ms
                 TOP({0}) --*/
-                idObject from Objects where idParentObject = ? AND idObject < ? order by nElementOrder, idObject DESC
+                idObject from Objects where idParentObject = ? AND idObject < ? order by nElementOrder DESC, idObject DESC
                 /*pg
                 LIMIT {0} --*/
             ) T
@@ -970,9 +971,9 @@ SELECT idObject
             // match in row order is used.
             if (index is string)
             {
-                // Unlike GetFileObjects, this CTE has no RECURSIVE keyword.
                 strSQL = @"
-WITH CT(idObject, idParentObject, Name) as (
+WITH /*pg RECURSIVE --*/
+CT(idObject, idParentObject, Name) as (
     select O.idObject, O.idParentObject, O.Name 
         from Objects O 
         where idObject = ?
@@ -986,7 +987,8 @@ WITH CT(idObject, idParentObject, Name) as (
             else
             {
                 strSQL = @"
-WITH CT(idObject, idParentObject, objLevel) as (
+WITH /*pg RECURSIVE --*/
+CT(idObject, idParentObject, objLevel) as (
     select O.idObject, O.idParentObject, 0 
         from Objects O 
         where idObject = ?

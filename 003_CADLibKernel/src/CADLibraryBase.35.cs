@@ -301,7 +301,7 @@ namespace CADLibKernel
                 conn.WithTableParams(() =>
                 {
                     conn.Fill2<CLibObjectInfo>(
-                        "SELECT o.idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser, ModifiedDate, o.idElementLocal, o.UID FROM dbo.Objects o " +
+                        "SELECT o.idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser, ModifiedDate, o.idElementLocal, o.UID FROM --/*ms\r\ndbo. --*/\r\nObjects o " +
                         "INNER JOIN ObjectUIDs ou ON ou.ObjectUID = o.UID",
                                                  rows: row => new CLibObjectInfo(row),
                                                  Fill: records => result.AddRange(records));
@@ -349,7 +349,8 @@ namespace CADLibKernel
             return nParentId <= 0
                 ? Empty<CLibObjectInfo>.Seq
                 : DataExtensions.ToEnumerable(@"
-with CT(idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser, ModifiedDate, idElementLocal, UID) as 
+with /*pg RECURSIVE --*/
+CT(idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser, ModifiedDate, idElementLocal, UID) as 
 (
     select RO.idObject, RO.idParentObject, RO.idObjectCategory, RO.Name, RO.idSysStatus, RO.idSysUser, RO.ModifiedDate, RO.idElementLocal, RO.UID 
         from Objects RO 

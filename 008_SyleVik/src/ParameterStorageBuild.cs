@@ -771,11 +771,13 @@ create trigger tr_{0} after update on {0} for each row execute procedure tf_{0}(
 		}
 
 		/// <summary>
-		/// Runs one composed script as a non-query on a command from makeCommand.
+		/// Runs one composed script as a non-query on a command from makeCommand. The text both
+		/// servers share names the T-SQL variables @now, @idUser and @v_nGroup, which the
+		/// PostgreSQL function bodies declare without "@".
 		/// </summary>
 		private void cn(string t)
 		{
-			t.NonQuery(makeCommand);
+			(library.ServerType == EServerType.PGSQL ? System.Text.RegularExpressions.Regex.Replace(t, @"@(now|idUser|v_nGroup)\b", "$1") : t).NonQuery(makeCommand);
 		}
 	}
 }

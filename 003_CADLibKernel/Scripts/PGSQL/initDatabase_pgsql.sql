@@ -231,6 +231,226 @@ CREATE TABLE Parameters_DBL (
 GO
 
 -- ==== (issue 21: objects and parameter values) ====
+-- Every object ever made keeps its row here (UID, isDeleted 1 once deleted), kept by the
+-- triggers of Objects; the logging triggers and the exchange read deleted objects' UIDs here.
+CREATE TABLE ObjectsShadow (
+  idObject int PRIMARY KEY,
+  UID uuid NOT NULL,
+  isDeleted int NOT NULL DEFAULT 0
+);
+
+CREATE FUNCTION tfObjectsShadow() RETURNS trigger LANGUAGE plpgsql AS $$
+BEGIN
+  IF TG_OP = 'DELETE' THEN
+    UPDATE ObjectsShadow SET isDeleted = 1 WHERE idObject = OLD.idObject;
+  ELSE
+    INSERT INTO ObjectsShadow (idObject, UID) VALUES (NEW.idObject, NEW.UID)
+    ON CONFLICT (idObject) DO UPDATE SET UID = excluded.UID, isDeleted = 0;
+  END IF;
+  RETURN NULL;
+END $$;
+
+CREATE TRIGGER trObjectsShadow AFTER INSERT OR DELETE OR UPDATE OF idObject, UID ON Objects
+  FOR EACH ROW EXECUTE PROCEDURE tfObjectsShadow();
+
+-- The parameter data tables an object has a row in.
+CREATE TABLE ObjectTablesMap (
+  idObject int NOT NULL,
+  idParamTable int NOT NULL,
+  PRIMARY KEY (idObject, idParamTable)
+);
+
+-- Deleting objects takes their subtrees out of Objects (ObjectsShadow marks them deleted); their
+-- values, files and links stay until spCleanObjects purges them.
+CREATE FUNCTION fnDeleteObjectTrees(roots int[]) RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+  WITH RECURSIVE T(idObject) AS (
+    SELECT O.idObject FROM Objects O WHERE O.idObject = ANY(roots)
+    UNION SELECT O.idObject FROM Objects O JOIN T ON O.idParentObject = T.idObject)
+  DELETE FROM Objects WHERE Objects.idObject IN (SELECT T.idObject FROM T);
+END $$;
+
+CREATE FUNCTION objDelete(idObject int) RETURNS void LANGUAGE sql AS $$
+  SELECT fnDeleteObjectTrees(ARRAY[idObject])
+$$;
+
+-- Deletes the subtrees of the roots in the session's tt_DeletedRootObjects; returns the roots deleted.
+CREATE FUNCTION spDeleteObjects() RETURNS TABLE (idObject int) LANGUAGE plpgsql AS $$
+DECLARE roots int[];
+BEGIN
+  roots := ARRAY(SELECT DISTINCT O.idObject FROM Objects O JOIN tt_DeletedRootObjects R ON R.idObject = O.idObject);
+  PERFORM fnDeleteObjectTrees(roots);
+  RETURN QUERY SELECT unnest(roots);
+END $$;
+
+-- Purges what deleted objects left: the rows of the library's tables that refer to one (columns
+-- idObject, idObject1, idObject2), then their rows of ObjectsShadow.
+CREATE FUNCTION spCleanObjects() RETURNS void LANGUAGE plpgsql AS $$
+DECLARE col record;
+BEGIN
+  FOR col IN SELECT C.table_name, C.column_name FROM information_schema.columns C
+      JOIN information_schema.tables T ON T.table_schema = C.table_schema AND T.table_name = C.table_name
+      WHERE C.table_schema = current_schema() AND T.table_type = 'BASE TABLE'
+        AND C.column_name IN ('idobject', 'idobject1', 'idobject2') AND C.table_name NOT IN ('objects', 'objectsshadow') LOOP
+    EXECUTE format('DELETE FROM %I WHERE %I IN (SELECT idObject FROM ObjectsShadow WHERE isDeleted = 1)', col.table_name, col.column_name);
+  END LOOP;
+  DELETE FROM ObjectsShadow WHERE isDeleted = 1;
+END $$;
+
+-- Makes an object and its subobjects standard (status 1); given idUser, only those of that user.
+CREATE FUNCTION objApprove(idObject int, idUser int DEFAULT NULL) RETURNS void LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+BEGIN
+  WITH RECURSIVE T(id) AS (
+    SELECT idObject UNION SELECT O.idObject FROM Objects O JOIN T ON O.idParentObject = T.id)
+  UPDATE Objects SET idSysStatus = 1
+  WHERE Objects.idObject IN (SELECT id FROM T) AND (idUser IS NULL OR Objects.idSysUser = idUser);
+END $$;
+
+-- Where a parameter's values live: its data table (one row per object, columns "NAME",
+-- "NAME#DEFINED", "NAME#COMMENT") or Parameters_INT (types 2, 18, 22), _DBL (3, 19, 23), _STR;
+-- castFmt turns the text of a value into the column's type.
+CREATE FUNCTION fnParamStorage(idDef int, OUT idType int, OUT Name varchar, OUT idParamTable int, OUT tableName varchar, OUT castFmt varchar)
+LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT D.idType, D.Name, D.idParamTable, lower(T.TableName) INTO idType, Name, idParamTable, tableName
+  FROM ParamDefs D LEFT JOIN ParamTables T ON T.idParamTable = D.idParamTable WHERE D.idParamDef = idDef;
+  IF NOT FOUND THEN
+    RAISE EXCEPTION 'Нет определения параметра %', idDef;
+  END IF;
+  IF idParamTable IS NULL THEN
+    tableName := CASE WHEN idType IN (2, 18, 22) THEN 'parameters_int' WHEN idType IN (3, 19, 23) THEN 'parameters_dbl' ELSE 'parameters_str' END;
+  END IF;
+  -- Numbers may come with a decimal comma; an empty one is no value.
+  castFmt := CASE WHEN tableName = 'parameters_int' OR idParamTable IS NOT NULL AND idType IN (2, 18)
+      THEN 'CAST(CAST(nullif(trim(replace(%s, '','', ''.'')), '''') AS numeric) AS int)'
+    WHEN tableName = 'parameters_dbl' OR idParamTable IS NOT NULL AND idType IN (3, 19)
+      THEN 'CAST(nullif(trim(replace(%s, '','', ''.'')), '''') AS float8)'
+    ELSE '%s' END;
+END $$;
+
+CREATE FUNCTION fnParamDefByName(paramName varchar) RETURNS int LANGUAGE plpgsql AS $$
+DECLARE id int;
+BEGIN
+  SELECT idParamDef INTO id FROM ParamDefs WHERE upper(Name) = upper(paramName);
+  IF id IS NULL THEN
+    RAISE EXCEPTION 'Нет определения параметра %', paramName;
+  END IF;
+  RETURN id;
+END $$;
+
+-- Sets the value and/or the comment (as asked) of a parameter of an object.
+CREATE FUNCTION fnSetParameter(idObj int, idDef int, bValue boolean, val varchar, bComment boolean, cmt varchar) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE s record;
+BEGIN
+  SELECT * INTO s FROM fnParamStorage(idDef);
+  IF s.idParamTable IS NULL THEN
+    EXECUTE format('INSERT INTO %I AS T (idObject, idParamDef, Value, Comment) VALUES ($1, $2, CASE WHEN $3 THEN %s END, CASE WHEN $5 THEN $6 END)
+      ON CONFLICT (idObject, idParamDef) DO UPDATE SET Value = CASE WHEN $3 THEN excluded.Value ELSE T.Value END,
+      Comment = CASE WHEN $5 THEN excluded.Comment ELSE T.Comment END', s.tableName, format(s.castFmt, '$4'))
+    USING idObj, idDef, bValue, val, bComment, cmt;
+  ELSE
+    EXECUTE format('INSERT INTO %1$I AS T (idObject, %2$I, %3$I, %4$I) VALUES ($1, CASE WHEN $2 THEN %5$s END, CASE WHEN $4 THEN $5 END, true)
+      ON CONFLICT (idObject) DO UPDATE SET %2$I = CASE WHEN $2 THEN excluded.%2$I WHEN T.%4$I THEN T.%2$I END,
+      %3$I = CASE WHEN $4 THEN excluded.%3$I WHEN T.%4$I THEN T.%3$I END, %4$I = true',
+      s.tableName, s.Name, s.Name || '#COMMENT', s.Name || '#DEFINED', format(s.castFmt, '$3'))
+    USING idObj, bValue, val, bComment, cmt;
+    INSERT INTO ObjectTablesMap (idObject, idParamTable) VALUES (idObj, s.idParamTable) ON CONFLICT DO NOTHING;
+  END IF;
+END $$;
+
+CREATE FUNCTION fnDeleteParameter(idObj int, idDef int) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE s record;
+BEGIN
+  SELECT * INTO s FROM fnParamStorage(idDef);
+  IF s.idParamTable IS NULL THEN
+    EXECUTE format('DELETE FROM %I WHERE idObject = $1 AND idParamDef = $2', s.tableName) USING idObj, idDef;
+  ELSE
+    EXECUTE format('UPDATE %I SET %I = NULL, %I = NULL, %I = false WHERE idObject = $1', s.tableName, s.Name, s.Name || '#COMMENT', s.Name || '#DEFINED') USING idObj;
+  END IF;
+END $$;
+
+CREATE FUNCTION spSetObjectParameterValueById(idObject int, idParamDef int, value varchar) RETURNS void LANGUAGE sql AS $$
+  SELECT fnSetParameter(idObject, idParamDef, true, value, false, NULL)
+$$;
+
+CREATE FUNCTION spSetObjectParameterValueByName(idObject int, paramName varchar, value varchar) RETURNS void LANGUAGE sql AS $$
+  SELECT fnSetParameter(idObject, fnParamDefByName(paramName), true, value, false, NULL)
+$$;
+
+-- The parameter is named by paramName or (as one caller names it) by idParamDef.
+CREATE FUNCTION spSetObjectParameterComment(idObject int, paramName varchar DEFAULT NULL, comment varchar DEFAULT NULL, idParamDef varchar DEFAULT NULL) RETURNS void LANGUAGE sql AS $$
+  SELECT fnSetParameter(idObject, fnParamDefByName(coalesce(paramName, idParamDef)), false, NULL, true, comment)
+$$;
+
+-- For the objects of the session's tt_OBJECT_MODIFY_DATA: the value unless null, the comment unless null.
+CREATE FUNCTION spSetMultiObjectParameterValueById(idParamDef int, value varchar, comment varchar) RETURNS void LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+BEGIN
+  PERFORM fnSetParameter(M.idObject, idParamDef, value IS NOT NULL, value, comment IS NOT NULL, comment) FROM tt_OBJECT_MODIFY_DATA M;
+END $$;
+
+-- Gives an object the parameter with its default value and comment, unless it has it already.
+CREATE FUNCTION spAddObjectParameter(idObject int, idParamDef int) RETURNS void LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+DECLARE s record; has boolean;
+BEGIN
+  SELECT * INTO s FROM fnParamStorage(idParamDef);
+  IF s.idParamTable IS NULL THEN
+    EXECUTE format('SELECT EXISTS (SELECT 1 FROM %I WHERE idObject = $1 AND idParamDef = $2)', s.tableName) INTO has USING idObject, idParamDef;
+  ELSE
+    EXECUTE format('SELECT EXISTS (SELECT 1 FROM %I WHERE idObject = $1 AND %I)', s.tableName, s.Name || '#DEFINED') INTO has USING idObject;
+  END IF;
+  IF NOT has THEN
+    PERFORM fnSetParameter(idObject, idParamDef, true, D.DefaultValue, true, D.DefaultValueComment) FROM ParamDefs D WHERE D.idParamDef = spAddObjectParameter.idParamDef;
+  END IF;
+END $$;
+
+CREATE FUNCTION spDelObjectParameterById(idObject int, idParamDef int) RETURNS void LANGUAGE sql AS $$
+  SELECT fnDeleteParameter(idObject, idParamDef)
+$$;
+
+CREATE FUNCTION spDelObjectParameterByName(idObject int, paramName varchar) RETURNS void LANGUAGE sql AS $$
+  SELECT fnDeleteParameter(idObject, fnParamDefByName(paramName))
+$$;
+
+-- Deletes the parameters of the session's tt_InputParamDef from the objects of tt_InputObjects.
+CREATE FUNCTION spDeleteObjectParametersMOMP() RETURNS void LANGUAGE plpgsql AS $$
+BEGIN
+  PERFORM fnDeleteParameter(O.idObject, P.idParamDef) FROM tt_InputObjects O CROSS JOIN tt_InputParamDef P;
+END $$;
+
+CREATE FUNCTION spDeleteAllParameters(idObject int) RETURNS void LANGUAGE plpgsql AS $$
+#variable_conflict use_variable
+DECLARE tb record;
+BEGIN
+  DELETE FROM Parameters_STR P WHERE P.idObject = idObject;
+  DELETE FROM Parameters_INT P WHERE P.idObject = idObject;
+  DELETE FROM Parameters_DBL P WHERE P.idObject = idObject;
+  FOR tb IN SELECT lower(T.TableName) AS name FROM ParamTables T JOIN ObjectTablesMap M ON M.idParamTable = T.idParamTable WHERE M.idObject = idObject LOOP
+    EXECUTE format('DELETE FROM %I WHERE idObject = $1', tb.name) USING idObject;
+  END LOOP;
+  DELETE FROM ObjectTablesMap M WHERE M.idObject = idObject;
+END $$;
+
+-- Removes the parameters of an object, then the object.
+CREATE FUNCTION spCleanupParameters(idObject int) RETURNS void LANGUAGE sql AS $$
+  SELECT spDeleteAllParameters(idObject);
+  SELECT objDelete(idObject);
+$$;
+
+-- The first object whose string parameter has the value (0 for none), and the reverse ('' for none).
+CREATE FUNCTION spGetObjectIdFromParamValue_STR(param_name varchar, param_value varchar, OUT id_object int) LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT coalesce(min(P.idObject), 0) INTO id_object FROM Parameters_STR P JOIN ParamDefs D ON D.idParamDef = P.idParamDef
+  WHERE upper(D.Name) = upper(param_name) AND P.Value = param_value;
+END $$;
+
+CREATE FUNCTION spGetParamValueFromObjectId_STR(id_object int, param_name varchar, OUT param_value text) LANGUAGE plpgsql AS $$
+BEGIN
+  SELECT coalesce(max(P.Value), '') INTO param_value FROM Parameters_STR P JOIN ParamDefs D ON D.idParamDef = P.idParamDef
+  WHERE P.idObject = id_object AND upper(D.Name) = upper(param_name);
+END $$;
 GO
 
 -- ==== (issue 23: categories, icons, applications, publications, relation types and links) ====

@@ -73,7 +73,7 @@ namespace CADLibKernel.Models
 		string valueColumn(string alias) => Prefix(alias) + MakeTableDataColumnName(ColumnName);
 		// No row comes back when the object has no value.
 		public string MakeGetParamValue(int idObject) => makeValueQuery(idObject.ToString());
-		public string MakeObjectParameterValueQuery() => makeValueQuery("@idObject");
+		public string MakeObjectParameterValueQuery() => makeValueQuery("?");
 		string makeValueQuery(string id) =>
 			$"SELECT {valueColumn("P")} FROM {mMain.TableName} {mMain.TableAlias}, {TableName} P WHERE {mMain.TableAlias}.{mMain.IdColumnName} = {id} AND {MakeParamTableJoin(mMain, "P", IsLinkedObjectParam.False)} AND {GetLevelWhere("P")}";
 		public string MakeGetAllParamValues() => $"SELECT DISTINCT {valueColumn(null)} FROM {TableName} WHERE {GetLevelWhere(null)}";
