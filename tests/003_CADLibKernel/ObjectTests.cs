@@ -29,6 +29,16 @@ namespace Tests
 			return id;
 		}
 
+		/// <summary>A file (of a new category) uploaded to the object.</summary>
+		internal static int AttachFile(CLibObjectInfo o)
+		{
+			var category = Unique("t21f");
+			Library.AddFileCategory(category, category, false, false, 0);
+			var action = EFileReplaceAction.Leave;
+			return Library.UploadFile(new List<CLibObjectInfo> { o }, category, FLib.Either.ToSecond<string, byte[]>(new byte[] { 2, 1 }), category + ".txt",
+				(obj, existing, title, cat, context) => EFileReplaceAction.Leave, null, ref action);
+		}
+
 		/// <summary>A root with children a, b, c (b has a child d) as CreateChildObject makes them.</summary>
 		internal static CLibObjectInfo[] Tree()
 		{
@@ -137,12 +147,17 @@ namespace Tests
 			var t = Tree();
 			Library.EnsureParamExists("T21_COPY", "copy", "t21", true);
 			Library.AddParameterToObject(t[4], "T21_COPY", "deep");
+			var file = AttachFile(t[4]);
 			var copy = Library.CopyObject(t[2], 0, true);
 			Assert.True(copy != null, string.Join("; ", Library.Errors));
 			Assert.Equal(t[2].Name + " - Копия", Library.GetObjectName(copy.idObject));
 			Assert.Equal(t[0].idObject, Library.GetObjectParent(copy.idObject));
 			var copiedD = Library.GetChildObjects(copy.idObject).Single();
 			Assert.Equal(new object[] { "d", "deep" }, new[] { Library.GetObjectName(copiedD), Library.GetObjectParameterValue(copiedD, "T21_COPY") });
+			// The copy shares the files: deleting it leaves them to the original.
+			Assert.Equal(new[] { t[4].idObject, copiedD }, Library.GetFileObjects(file, false).OrderBy(i => i));
+			Library.DeleteObject(Library.GetLibraryObject(copiedD));
+			Assert.Equal(new[] { t[4].idObject }, Library.GetFileObjects(file, false));
 
 			var map = Library.CopyObjects(0, new[] { t[0], t[1] }, true);
 			Assert.Equal(new[] { t[0].idObject }, map.Keys);
@@ -160,26 +175,28 @@ namespace Tests
 		}
 
 		[Fact]
-		public void DeletedSubtreesLeaveTheirValuesUntilCleaned()
+		public void DeletedSubtreesGoWithTheirValuesAndFilesAndStayInTheShadowUntilCleaned()
 		{
 			var t = Tree();
-			var param = Library.EnsureParamExists("T21_DEL", "del", "t21", true);
+			Library.EnsureParamExists("T21_DEL", "del", "t21", true);
 			Library.AddParameterToObject(t[4], "T21_DEL", "x");
 			var deleted = Library.DeleteObjects(new[] { t[2], t[1] });
 			Assert.Equal(new[] { t[1].idObject, t[2].idObject }, deleted.OrderBy(i => i));
 			Assert.Null(Library.GetLibraryObject(t[4].idObject));
 			Assert.Equal(new[] { t[3].idObject }, Library.GetChildObjects(t[0].idObject));
-			Assert.Equal(1, (int)Scalar("select isDeleted from ObjectsShadow where idObject = ?", "@id", t[4].idObject));
-			Assert.Equal(1L, Scalar("select count(*) from Parameters_STR where idObject = ? and idParamDef = ?", "@o", t[4].idObject, "@p", param));
-
-			Assert.True(Library.CleanDeletedObjects());
 			Assert.Equal(0L, Scalar("select count(*) from Parameters_STR where idObject = ?", "@o", t[4].idObject));
+			Assert.Equal(1, (int)Scalar("select isDeleted from ObjectsShadow where idObject = ?", "@id", t[4].idObject));
+			Assert.True(Library.CleanDeletedObjects());
 			Assert.Equal(0L, Scalar("select count(*) from ObjectsShadow where idObject in (?, ?, ?)", "@a", t[1].idObject, "@b", t[2].idObject, "@d", t[4].idObject));
 
+			int file = AttachFile(t[3]), first = AttachFile(t[0]), second = AttachFile(t[0]);
 			Library.DeleteObject(t[3]);
+			Assert.Equal(0L, Scalar("select count(*) from Files where idFile = ?", "@f", file));
 			Library.DeleteTemplateObject(t[0].idObject);
 			Assert.Null(Library.GetLibraryObject(t[0].idObject));
-			Assert.Null(Library.GetLibraryObject(t[3].idObject));
+			// Its first file is deleted, the other one left without objects.
+			Assert.Equal(1L, Scalar("select count(*) from Files where idFile in (?, ?)", "@a", first, "@b", second));
+			Assert.Equal(0L, Scalar("select count(*) from ObjectFiles where idFile in (?, ?)", "@a", first, "@b", second));
 			Assert.Empty(Library.DeleteObjects(new[] { t[0] }));
 		}
 

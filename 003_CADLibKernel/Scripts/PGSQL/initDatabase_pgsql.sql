@@ -260,14 +260,30 @@ CREATE TABLE ObjectTablesMap (
   PRIMARY KEY (idObject, idParamTable)
 );
 
--- Deleting objects takes their subtrees out of Objects (ObjectsShadow marks them deleted); their
--- values, files and links stay until spCleanObjects purges them.
-CREATE FUNCTION fnDeleteObjectTrees(roots int[]) RETURNS void LANGUAGE plpgsql AS $$
+-- Deletes the rows of the library's tables that refer to the objects (columns idObject,
+-- idObject1, idObject2): their values, files' links, directories' and relations' links.
+CREATE FUNCTION fnPurgeObjectRows(ids int[]) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE col record;
 BEGIN
-  WITH RECURSIVE T(idObject) AS (
-    SELECT O.idObject FROM Objects O WHERE O.idObject = ANY(roots)
-    UNION SELECT O.idObject FROM Objects O JOIN T ON O.idParentObject = T.idObject)
-  DELETE FROM Objects WHERE Objects.idObject IN (SELECT T.idObject FROM T);
+  FOR col IN SELECT C.table_name, C.column_name FROM information_schema.columns C
+      JOIN information_schema.tables T ON T.table_schema = C.table_schema AND T.table_name = C.table_name
+      WHERE C.table_schema = current_schema() AND T.table_type = 'BASE TABLE'
+        AND C.column_name IN ('idobject', 'idobject1', 'idobject2') AND C.table_name NOT IN ('objects', 'objectsshadow') LOOP
+    EXECUTE format('DELETE FROM %I WHERE %I = ANY ($1)', col.table_name, col.column_name) USING ids;
+  END LOOP;
+END $$;
+
+-- Deleting objects deletes their subtrees and what refers to them; ObjectsShadow keeps them,
+-- marked deleted, until spCleanObjects.
+CREATE FUNCTION fnDeleteObjectTrees(roots int[]) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE ids int[];
+BEGIN
+  WITH RECURSIVE T(id) AS (
+    SELECT O.idObject FROM Objects O WHERE O.idObject = ANY (roots)
+    UNION SELECT O.idObject FROM Objects O JOIN T ON O.idParentObject = T.id)
+  SELECT array_agg(id) INTO ids FROM T;
+  PERFORM fnPurgeObjectRows(ids);
+  DELETE FROM Objects WHERE idObject = ANY (ids);
 END $$;
 
 CREATE FUNCTION objDelete(idObject int) RETURNS void LANGUAGE sql AS $$
@@ -283,17 +299,10 @@ BEGIN
   RETURN QUERY SELECT unnest(roots);
 END $$;
 
--- Purges what deleted objects left: the rows of the library's tables that refer to one (columns
--- idObject, idObject1, idObject2), then their rows of ObjectsShadow.
+-- Purges what still refers to deleted objects, then their rows of ObjectsShadow.
 CREATE FUNCTION spCleanObjects() RETURNS void LANGUAGE plpgsql AS $$
-DECLARE col record;
 BEGIN
-  FOR col IN SELECT C.table_name, C.column_name FROM information_schema.columns C
-      JOIN information_schema.tables T ON T.table_schema = C.table_schema AND T.table_name = C.table_name
-      WHERE C.table_schema = current_schema() AND T.table_type = 'BASE TABLE'
-        AND C.column_name IN ('idobject', 'idobject1', 'idobject2') AND C.table_name NOT IN ('objects', 'objectsshadow') LOOP
-    EXECUTE format('DELETE FROM %I WHERE %I IN (SELECT idObject FROM ObjectsShadow WHERE isDeleted = 1)', col.table_name, col.column_name);
-  END LOOP;
+  PERFORM fnPurgeObjectRows(ARRAY(SELECT idObject FROM ObjectsShadow WHERE isDeleted = 1));
   DELETE FROM ObjectsShadow WHERE isDeleted = 1;
 END $$;
 
