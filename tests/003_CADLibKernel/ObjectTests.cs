@@ -115,12 +115,23 @@ namespace Tests
 			var uids = new[] { a, c }.Select(o => Library.GetLibraryObject(o.idObject).UID).ToList();
 			Assert.Equal(new[] { "a", "c" }, Library.GetLibraryObjects(uids).Select(o => o.Name).OrderBy(n => n));
 			Assert.Equal(5, Library.GetLibraryObjectsByCategory(Library.GetObjectCategory(root.idObjectCategory).mSysName).Length);
+
+			// The project's object: a root of the structure data category grouped as the project's information.
+			if (Library.StructureDataCategoryId == 0)
+				Library.CreateCategory(CADLibraryBase.SYS_CAT_STRUCTURE_DATA, Unique("Структура "));
+			Library.EnsureParamExists(CADLibraryBase.SYS_CATEGORY_GROUP, "group", "t21", true);
+			Library.dmParamDefs.Load();
+			var project = new CLibObjectInfo(Unique("project")) { idObjectCategory = Library.StructureDataCategoryId };
+			Library.CreateObjectByTemplate(project);
+			Library.AddParameterToObject(project, CADLibraryBase.SYS_CATEGORY_GROUP, "Информация проекта");
+			Assert.Equal(Library.StructureDataCategoryId, Library.GetProjectObject().idObjectCategory);
 		}
 
 		[Fact]
 		public void ObjectsAreRenamedAloneAndInGroups()
 		{
 			var t = Tree();
+			var other = Category(out _);
 			var renamed = new List<string>();
 			CADLibraryBase.ObjectNameChangedEventHandler onRenamed = (lib, o) => renamed.Add(o.Name);
 			Library.OnObjectNameChanged += onRenamed;
@@ -129,6 +140,8 @@ namespace Tests
 				Assert.True(Library.UpdateObjectName(t[1], "a1"));
 				Library.SetObjectName(t[2].idObject, "b1");
 				Assert.True(Library.SetObjectName(new List<CLibObjectInfo> { t[3], t[4] }, "cd"));
+				Assert.True(Library.ModifyObjectParameters(new List<CLibObjectInfo> { t[0], t[4] }, new Dictionary<string, string> { { CADLibraryBase.SYS_CATEGORY, Library.GetObjectCategory(other).mCaption } },
+					new Dictionary<string, CLibParamValue>(), new Dictionary<string, CLibParamValue>(), new Dictionary<string, CLibParamValue>(), new Dictionary<string, CLibParamValue>()));
 				Assert.True(Library.ModifyObjectParameters(new List<CLibObjectInfo> { t[0] }, new Dictionary<string, string> { { CADLibraryBase.SYS_NAME, "r1" } },
 					new Dictionary<string, CLibParamValue>(), new Dictionary<string, CLibParamValue>(), new Dictionary<string, CLibParamValue>(), new Dictionary<string, CLibParamValue>()));
 			}
@@ -138,6 +151,7 @@ namespace Tests
 			}
 			Assert.Equal(new[] { "a1", "b1", "cd", "cd", "r1" }, renamed);
 			Assert.Equal(new[] { "r1", "a1", "b1", "cd", "cd" }, t.Select(o => Library.GetObjectName(o.idObject)));
+			Assert.Equal(new[] { other, t[1].idObjectCategory, other }, new[] { t[0], t[1], t[4] }.Select(o => Library.GetLibraryObject(o.idObject).idObjectCategory));
 			Assert.True((DateTime.UtcNow - t[1].modifiedDate).Duration() < TimeSpan.FromMinutes(1));
 		}
 

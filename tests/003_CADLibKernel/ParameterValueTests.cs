@@ -120,16 +120,19 @@ namespace Tests
 
 			Library.SetParameter(new List<CLibObjectInfo> { t[2], t[3] }, i, "", "t21", "5");
 			Assert.True(Modify(new[] { t[2] }, added: Values(i, "6", "six")));
+			var v = Param(3, out _);
 			var map = new CLibObjectParamsMap();
-			Assert.True(map.AddParameter(s, "", Library) && map.AddParameter(i, "", Library));
+			Assert.True(map.AddParameter(s, "", Library) && map.AddParameter(i, "", Library) && map.AddParameter(v, "", Library));
 			map.SetValue(s, "mapped", "m");
 			map.SetValue(i, 9, null);
+			map.SetValue(v, "0,5", "half");
 			Library.SetObjectParameters(t[4].idObject, map);
+			Assert.Equal(new object[] { 0.5, "half" }, new[] { Library.GetObjectParameterValue(t[4].idObject, v), Library.GetObjectParameterValue(t[4].idObject, "@?" + v) });
 			Library.DeleteParameter(t[3].idObject, i);
 			Assert.Equal(new object[] { 6, "six", null, "mapped", 9, null }, new[] { Library.GetObjectParameterValue(t[2].idObject, i), Library.GetObjectParameterValue(t[2].idObject, "@?" + i),
 				Library.GetObjectParameterValue(t[3].idObject, "@C" + i), Library.GetObjectParameterValue(t[4].idObject, s), Library.GetObjectParameterValue(t[4].idObject, i),
 				Library.GetObjectParameterValue(t[3].idObject, "@C" + s) });
-			Assert.Equal(new[] { "6", "9", "before", "mapped" },
+			Assert.Equal(new[] { 0.5.ToString(), "6", "9", "before", "mapped" },
 				Library.QueryParameters2020(new[] { t[1].idObject, t[2].idObject, t[4].idObject }).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
 			Assert.Equal(new[] { "6", "9" }, Library.QueryParametersLim(new[] { t[2].idObject, t[4].idObject }, new[] { iId }).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
 			Assert.Equal(new object[] { "before", "kept" }, Library.GetObjectsParameters(new[] { t[1].idObject })[t[1].idObject].Select(v => new object[] { v.Value, v.Comment }).Single());
