@@ -136,6 +136,10 @@ namespace Tests
 				Library.QueryParameters2020(new[] { t[1].idObject, t[2].idObject, t[4].idObject }).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
 			Assert.Equal(new[] { "6", "9" }, Library.QueryParametersLim(new[] { t[2].idObject, t[4].idObject }, new[] { iId }).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
 			Assert.Equal(new object[] { "before", "kept" }, Library.GetObjectsParameters(new[] { t[1].idObject })[t[1].idObject].Select(v => new object[] { v.Value, v.Comment }).Single());
+			Assert.Equal(new object[] { 6, 9 }, Library.GetObjectsParameters(new[] { t[2].idObject, t[4].idObject }, new[] { iId }).OrderBy(kv => kv.Key).Select(kv => kv.Value.Single().Value));
+			// A path reads the value of another object: here the parent's.
+			var byPath = Library.GetObjectsParameters(new[] { t[4].idObject }, new[] { new ParamDefIdEx(iId), new ParamDefIdEx(iId, "(select idParentObject from Objects where idObject = {0})") });
+			Assert.Equal(new object[] { 9, 6 }, byPath[t[4].idObject].OrderBy(p => p.Path.Length).Select(p => p.Value));
 			// The logging triggers the build made write the change log.
 			Assert.Equal(1L, Scalar("select count(*) from ChangeLog where TableName = ? and ColumnName = ? and Operation = 'U' and NewValue = '6'", "@t", table, "@c", i));
 
