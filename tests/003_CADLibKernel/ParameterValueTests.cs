@@ -60,6 +60,8 @@ namespace Tests
 			Assert.True(Modify(new[] { t[4] }, modified: Values(d, "2.25", null), comments: Values(i, "", "note")));
 			Library.SetObjectParameter(Library.GetLibraryObject(t[2].idObject).UID, s, "by uid", "c2");
 			Library.SP().spSetObjectParameterValueById(idObject: t[3].idObject, idParamDef: iId, value: "");
+			Library.SetParameter(new List<CLibObjectInfo> { t[1] }, d, "", "t21", 3);
+			Assert.Equal(3.0, Library.GetObjectParameterValue(t[1].idObject, d));
 
 			Assert.Equal(new object[] { "text", 42, 7, "dflt", 1.5, "about", 2.25, "note", "by uid", "c2", null },
 				new[] { Library.GetObjectParameterValue(t[1].idObject, s), Library.GetObjectParameterValue(t[1].idObject, i), Library.GetObjectParameterValue(t[2].idObject, i),

@@ -387,6 +387,15 @@ CREATE FUNCTION spSetObjectParameterValueByName(idObject int, paramName varchar,
   SELECT fnSetParameter(idObject, fnParamDefByName(paramName), true, value, false, NULL)
 $$;
 
+-- The callers' values are objects: numbers come as numbers.
+CREATE FUNCTION spSetObjectParameterValueById(idObject int, idParamDef int, value float8) RETURNS void LANGUAGE sql AS $$
+  SELECT fnSetParameter(idObject, idParamDef, true, CAST(value AS varchar), false, NULL)
+$$;
+
+CREATE FUNCTION spSetObjectParameterValueByName(idObject int, paramName varchar, value float8) RETURNS void LANGUAGE sql AS $$
+  SELECT fnSetParameter(idObject, fnParamDefByName(paramName), true, CAST(value AS varchar), false, NULL)
+$$;
+
 -- The parameter is named by paramName or (as one caller names it) by idParamDef.
 CREATE FUNCTION spSetObjectParameterComment(idObject int, paramName varchar DEFAULT NULL, comment varchar DEFAULT NULL, idParamDef varchar DEFAULT NULL) RETURNS void LANGUAGE sql AS $$
   SELECT fnSetParameter(idObject, fnParamDefByName(coalesce(paramName, idParamDef)), false, NULL, true, comment)
