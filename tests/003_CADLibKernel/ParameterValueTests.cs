@@ -134,9 +134,10 @@ namespace Tests
 			Assert.Equal(new object[] { 6, "six", null, "mapped", 9, null }, new[] { Library.GetObjectParameterValue(t[2].idObject, i), Library.GetObjectParameterValue(t[2].idObject, "@?" + i),
 				Library.GetObjectParameterValue(t[3].idObject, "@C" + i), Library.GetObjectParameterValue(t[4].idObject, s), Library.GetObjectParameterValue(t[4].idObject, i),
 				Library.GetObjectParameterValue(t[3].idObject, "@C" + s) });
+			// These read through the connection opened last: here the library's own.
 			Assert.Equal(new[] { 0.5.ToString(), "6", "9", "before", "mapped" },
-				Library.QueryParameters2020(new[] { t[1].idObject, t[2].idObject, t[4].idObject }).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
-			Assert.Equal(new[] { "6", "9" }, Library.QueryParametersLim(new[] { t[2].idObject, t[4].idObject }, new[] { iId }).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
+				Library.FromNativeConnection(_ => Library.QueryParameters2020(new[] { t[1].idObject, t[2].idObject, t[4].idObject })).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
+			Assert.Equal(new[] { "6", "9" }, Library.FromNativeConnection(_ => Library.QueryParametersLim(new[] { t[2].idObject, t[4].idObject }, new[] { iId })).SelectMany(kv => kv.Value.Select(v => v.Value.ToString())).OrderBy(v => v));
 			Assert.Equal(new object[] { "before", "kept" }, Library.GetObjectsParameters(new[] { t[1].idObject })[t[1].idObject].Select(v => new object[] { v.Value, v.Comment }).Single());
 			Assert.Equal(new object[] { 6, 9 }, Library.GetObjectsParameters(new[] { t[2].idObject, t[4].idObject }, new[] { iId }).OrderBy(kv => kv.Key).Select(kv => kv.Value.Single().Value));
 			// A path reads the value of another object: here the parent's.
