@@ -130,6 +130,10 @@ namespace Tests
 			map.SetValue(v, "0,5", "half");
 			Library.SetObjectParameters(t[4].idObject, map);
 			Assert.Equal(new object[] { 0.5, "half" }, new[] { Library.GetObjectParameterValue(t[4].idObject, v), Library.GetObjectParameterValue(t[4].idObject, "@?" + v) });
+			// An object's parameters from both storages, by its id or its UID.
+			Assert.Equal(new[] { i + "=9/", s + "=mapped/m", v + "=" + 0.5 + "/half" }.OrderBy(x => x),
+				Library.GetObjectParameters(Library.GetLibraryObject(t[4].idObject).UID.ToString(), Library.CurrentUser).Select(p => $"{p.name}={p.value}/{p.comment}").OrderBy(x => x));
+			Assert.Equal(new[] { v }, Library.FromNativeConnection(_ => Library.QueryParameters(new[] { "Parameters_DBL" }, new[] { t[4].idObject }, null))[t[4].idObject].Select(p => p.name));
 			Library.DeleteParameter(t[3].idObject, i);
 			Assert.Equal(new object[] { 6, "six", null, "mapped", 9, null }, new[] { Library.GetObjectParameterValue(t[2].idObject, i), Library.GetObjectParameterValue(t[2].idObject, "@?" + i),
 				Library.GetObjectParameterValue(t[3].idObject, "@C" + i), Library.GetObjectParameterValue(t[4].idObject, s), Library.GetObjectParameterValue(t[4].idObject, i),
