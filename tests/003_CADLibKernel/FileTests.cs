@@ -277,6 +277,15 @@ namespace Tests
 			Assert.Equal(0, more.Sum(FileCount));
 			Assert.True(Library.DeleteFileCategory(idCat), Errors);
 			Assert.Equal(0, Library.GetFileCategoryId(cat));
+
+			// A copy shares the template's file; deleting the template deletes its file with it.
+			var template = NewObject();
+			Category(cat);
+			var shared = Upload(cat, Bytes(3), "t.txt", template);
+			var copy = Library.CopyObject(template, 0, true);
+			Assert.Equal(new[] { template.idObject, copy.idObject }, Library.GetFileObjects(shared, false).OrderBy(x => x));
+			Library.DeleteTemplateObject(template.idObject);
+			Assert.Equal(new object[] { 0, 0, null, copy.Name }, new object[] { FileCount(shared), Links(shared), Library.GetObjectName(template.idObject), Library.GetObjectName(copy.idObject) });
 		}
 
 		[Fact]
@@ -302,6 +311,11 @@ namespace Tests
 			Library.AddParameterToFile(file, p2.ToLower(), "v2");
 			Assert.True(Library.DoSetFileParameter(id, p1, "v1"));
 			Assert.Equal(new[] { "v1", "v2" }, new[] { Value(d1), Value(d2) });
+			var pcat = Unique("FPCat");
+			Library.setParamCategory(d1, pcat, 1, 1);
+			var read = Library.GetFileParameters(file.mUID.ToString(), Library.CurrentUser);
+			Assert.Equal(new[] { "p.txt", cat, "TXT" }, read.Take(3).Select(p => p.value));
+			Assert.Equal((p1, "v1", pcat), read.Skip(4).Select(p => (p.name, p.value, p.category)).Single());
 			Library.DeleteFileParameter(id, p1);
 			Assert.Null(Value(d1));
 			Library.RemoveAllParams(file);
@@ -353,6 +367,11 @@ namespace Tests
 			Assert.Equal("New caption 1 0 9", Scalar("select Caption || ' ' || IsUnique::int || ' ' || IsAutonomous::int || ' ' || idIcon from FileCategories where idFileCategory = ?", "@id", id));
 			var file = Upload(cat, Bytes(1), "icon.txt");
 			Assert.Equal(9L, Library.GetFileIconId(file));
+			var png = Bytes(64);
+			Assert.True(Library.UpdateFileCategory(id, cat, "New caption", true, false, Convert.ToBase64String(png)), Errors);
+			var icon = Library.GetIcon((int)Library.GetFileIconId(file));
+			Assert.Equal("FILECAT_" + cat, icon.name);
+			Assert.Equal(new[] { png, png }, new[] { icon.ImageSmall, icon.ImageLarge });
 
 			var ext = Unique("E").ToUpper();
 			var type = Library.CreateFileType(ref ext, "Ext file");
