@@ -79,7 +79,7 @@ namespace CADLibKernel
 				paramId = idParam.ToString(CultureInfo.InvariantCulture);
 			}
 
-			string updatedStr = string.Format("dbo.getFirstChildObject({0}, {1}, {2})", idObject, meaning, paramId);
+			string updatedStr = string.Format("\r\n--/*ms\r\ndbo. --*/\r\ngetFirstChildObject({0}, {1}, {2})", idObject, meaning, paramId);
 
 			charindex = endBracketPosition + 1;
 

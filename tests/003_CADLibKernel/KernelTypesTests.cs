@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 using CADLib;
@@ -214,7 +215,9 @@ namespace Tests
 			Assert.False(new CLibCatalogFilterItem(null, 3, "f", " WHERE ").FullFilterInfo.HasValue);
 
 			var collision = new CLibFilterItemCollision(1, "=", "x", "child('Деталь').child(12)");
-			Assert.Equal("dbo.getFirstChildObject(dbo.getFirstChildObject(O.idObject, 'Деталь', -1), '', 12) = 5", collision.UpdateObjectCondition(collision, "O.idObject = 5"));
+			var dbo = server == EServerType.MSSQL ? "dbo." : "";
+			Assert.Equal(dbo + "getFirstChildObject(" + dbo + "getFirstChildObject(O.idObject,'Деталь',-1),'',12)=5",
+				Regex.Replace(collision.UpdateObjectCondition(collision, "O.idObject = 5").AdaptSyntax(server), @"--.*|\s", ""));
 		}
 	}
 }

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CADLibKernel;
+using LightweightDataAccess;
+using Xunit;
+using static CADLibKernel.CADLibraryBase;
+
+namespace Tests
+{
+	/// <summary>
+	/// Folders, directories, classifiers, filters, listing and search on the test library.
+	/// </summary>
+	public class FolderTests
+	{
+		static TestLibrary Library => TestLibrary.Shared;
+
+		static object Scalar(string sql, params object[] args) => sql.Scalar2(Library.CurrentDbContext.Command, args);
+		static int Id(string sql, params object[] args) => Convert.ToInt32(Scalar(sql, args));
+		static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+		static int NewCategory() => Id("insert into ObjectCategories (Name, Caption) values (?, ?) returning idObjectCategory", "@n", Unique("T25CAT"), "@c", Unique("T25 category"));
+		static int NewParamDef(int type = 1) => Id("insert into ParamDefs (idType, Name, Caption) values (?, ?, ?) returning idParamDef", "@t", type, "@n", Unique("T25P").Replace(' ', '_').ToUpper(), "@c", "T25");
+		static int NewObject(string name, int category, int? parent = null) =>
+			Id("insert into Objects (Name, idObjectCategory, idParentObject, idSysStatus, idSysUser) values (?, ?, ?, 1, ?) returning idObject", "@n", name, "@c", category, "@p", parent, "@u", Library.CurrentUser);
+		static void SetValue(int obj, int param, string value) => Scalar("insert into Parameters_STR (idObject, idParamDef, Value) values (?, ?, ?)", "@o", obj, "@p", param, "@v", value);
+		static string Name(string objectString) => objectString.Split('/')[3];
+
+		[Fact]
+		public void ACatalogOverAParameterListsItsObjectsPagesAndIsFoundByPath()
+		{
+			int cat = NewCategory(), param = NewParamDef();
+			var tag = Unique("tag");
+			var names = Enumerable.Range(1, 5).Select(i => tag + " n" + i).ToList();
+			foreach (var name in names)
+				SetValue(NewObject(name, cat), param, "yes");
+			SetValue(NewObject(tag + " other", cat), param, "no");
+			NewObject(tag + " none", cat);
+
+			var folderName = Unique("T25 folder");
+			var folder = Library.CreateCatalog(null, folderName, new List<CLibFilterItem> { new CLibFilterItem(param, "=", "yes"), new CLibFilterItem(-1, "like", tag + "%") }, EResultSetType.rsMain);
+			Assert.True(folder != null, string.Join("; ", Library.Errors));
+			Assert.Equal(names, Library.GetObjectsList(folder).Select(o => o.Name));
+			Assert.Equal(5, Library.GetObjectsListCount(folder));
+
+			var first = Library.GetObjects(folder, new PageData(2, PageBoundary.Default, EPageDir.Start));
+			Assert.Equal(names.Take(2), first.Select(Name));
+			var last = first.Last().Split('/');
+			var next = Library.GetObjects(folder, new PageData(2, new PageBoundary(last[3], int.Parse(last[1])), EPageDir.Next));
+			Assert.Equal(names.Skip(2).Take(2), next.Select(Name));
+			var top = next.First().Split('/');
+			var back = Library.GetObjects(folder, new PageData(2, new PageBoundary(top[3], int.Parse(top[1])), EPageDir.Prev));
+			Assert.Equal(names.Take(2).Reverse(), back.Select(Name));
+
+			var byPath = Library.GetFolderByPath("F:" + folderName.ToUpper());
+			Assert.Equal(folder.nCatID, byPath.nCatID);
+			Assert.Equal(names, Library.GetObjects("F:" + folderName, PageData.Default).Select(Name));
+		}
+	}
+}
