@@ -223,7 +223,7 @@ namespace CADLibKernel
 			{
 				result.strFrom = ", " + paramInfo.TableName + " " + alias + " ";
 				List<string> tableWhere = paramInfo.MakeParamConditionWhere(main, alias);
-				if (lfi.idObjectRelationType != null)
+				if (lfi.idObjectRelationType.HasValue)
 				{
 					result.strFrom += AddLinkedObjectTableToFrom(nTableID);
 					tableWhere.AddRange(AddLinkedObjectTableToWhere(lfi.idObjectRelationType.ToString(), nTableID));

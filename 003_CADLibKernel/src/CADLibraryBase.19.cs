@@ -174,7 +174,7 @@ bUserIncluded, int nTableId)
 
             string strMainTableId = "O";
 
-            if (lfi.idObjectRelationType != null)
+            if (lfi.idObjectRelationType.HasValue)
             {
                 strMainTableId = "OL" + nTableId.ToString();
             }
@@ -208,7 +208,7 @@ bUserIncluded, int nTableId)
                     break;
                 case -4:
 
-                    strMainTableId = lfi.idObjectRelationType != null ? "OL" + nTableId.ToString() : MainTableInfo[false].TableAlias;
+                    strMainTableId = lfi.idObjectRelationType.HasValue ? "OL" + nTableId.ToString() : MainTableInfo[false].TableAlias;
                     cond.strWhere.Add(lfi.GetDateFilterExpression(Dbcp.ServerType, strMainTableId, strTablesPrefix));
                     break;
 
@@ -223,7 +223,7 @@ bUserIncluded, int nTableId)
                     break;
             }
 
-            if (lfi.idObjectRelationType != null)
+            if (lfi.idObjectRelationType.HasValue)
             {
                 //только для отношений между объектами каталога - не для отношения иерархии объектов каталога
                 cond.strFrom += AddLinkedObjectTableToFrom(nTableId);

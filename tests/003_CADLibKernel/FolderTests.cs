@@ -25,6 +25,7 @@ namespace Tests
 			Id("insert into Objects (Name, idObjectCategory, idParentObject, idSysStatus, idSysUser) values (?, ?, ?, 1, ?) returning idObject", "@n", name, "@c", category, "@p", parent, "@u", Library.CurrentUser);
 		static void SetValue(int obj, int param, string value) => Scalar("insert into Parameters_STR (idObject, idParamDef, Value) values (?, ?, ?)", "@o", obj, "@p", param, "@v", value);
 		static string Name(string objectString) => objectString.Split('/')[3];
+		static T Ok<T>(T value) where T : class { Assert.True(value != null, string.Join("; ", Library.Errors)); return value; }
 
 		[Fact]
 		public void ACatalogOverAParameterListsItsObjectsPagesAndIsFoundByPath()
@@ -39,8 +40,7 @@ namespace Tests
 
 			var folderName = Unique("T25 folder");
 			var folder = Library.CreateCatalog(null, folderName, new List<CLibFilterItem> { new CLibFilterItem(param, "=", "yes"), new CLibFilterItem(-1, "like", tag + "%") }, EResultSetType.rsMain);
-			Assert.True(folder != null, string.Join("; ", Library.Errors));
-			Assert.Equal(names, Library.GetObjectsList(folder).Select(o => o.Name));
+			Assert.Equal(names, Ok(Library.GetObjectsList(Ok(folder))).Select(o => o.Name));
 			Assert.Equal(5, Library.GetObjectsListCount(folder));
 
 			var first = Library.GetObjects(folder, new PageData(2, PageBoundary.Default, EPageDir.Start));
