@@ -23,7 +23,10 @@ namespace Tests
 		static int NewParamDef(int type = 1) => Id("insert into ParamDefs (idType, Name, Caption) values (?, ?, ?) returning idParamDef", "@t", type, "@n", Unique("T25P").Replace(' ', '_').ToUpper(), "@c", "T25");
 		static int NewObject(string name, int category, int? parent = null) =>
 			Id("insert into Objects (Name, idObjectCategory, idParentObject, idSysStatus, idSysUser) values (?, ?, ?, 1, ?) returning idObject", "@n", name, "@c", category, "@p", parent, "@u", Library.CurrentUser);
-		static void SetValue(int obj, int param, string value) => Scalar("insert into Parameters_STR (idObject, idParamDef, Value) values (?, ?, ?)", "@o", obj, "@p", param, "@v", value);
+		static void SetValue(int obj, int param, object value) =>
+			Scalar("insert into Parameters_" + (value is int ? "INT" : "STR") + " (idObject, idParamDef, Value) values (?, ?, ?)", "@o", obj, "@p", param, "@v", value);
+		static List<CLibFilterItem> Conditions(params CLibFilterItem[] items) => items.ToList();
+		static IEnumerable<string> Names(string path) => Library.GetObjects(path, PageData.Default).Select(Name);
 		static string Name(string objectString) => objectString.Split('/')[3];
 		static T Ok<T>(T value) where T : class { Assert.True(value != null, string.Join("; ", Library.Errors)); return value; }
 
@@ -55,6 +58,43 @@ namespace Tests
 			var byPath = Library.GetFolderByPath("F:" + folderName.ToUpper());
 			Assert.Equal(folder.nCatID, byPath.nCatID);
 			Assert.Equal(names, Library.GetObjects("F:" + folderName, PageData.Default).Select(Name));
+		}
+
+		[Fact]
+		public void SubcatalogsInheritTheirParentsConditionsThroughUpdatesRebuildsAndDeletes()
+		{
+			int cat = NewCategory(), param = NewParamDef(2);
+			var tag = Unique("sub");
+			for (int i = 1; i <= 4; i++)
+				SetValue(NewObject(tag + " o" + i, cat), param, i);
+			string top = Unique("T25 top"), sub = Unique("T25 sub");
+			var parent = Ok(Library.CreateCatalog(null, top, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(param, ">", "1")), EResultSetType.rsMain));
+			var child = Ok(Library.CreateCatalog(parent, sub, Conditions(new CLibFilterItem(param, "<", "4")), EResultSetType.rsMain));
+			Assert.Equal(new[] { tag + " o2", tag + " o3" }, Names("F:" + top + "\\F:" + sub));
+
+			Library.UpdateCatalog(parent, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(param, ">", "2")), EResultSetType.rsMain);
+			Assert.Equal(new[] { tag + " o3" }, Names("F:" + top + "\\F:" + sub));
+			Assert.Equal(new[] { tag + " o3", tag + " o4" }, Names("F:" + top));
+
+			int group = Id("insert into SysGroups (SysName) values (?) returning idSysGroup", "@n", Unique("T25G"));
+			Scalar("insert into SysGroupUsers (idSysGroup, idSysUser) values (?, ?)", "@g", group, "@u", Library.CurrentUser);
+			Scalar("insert into SysFolderWorkgroups (idFolder, idSysGroup) values (?, ?)", "@f", parent.nCatID, "@g", group);
+			Assert.Contains("F:" + top, Library.GetFolders(""));
+			Assert.Equal(new[] { "F:" + sub }, Library.GetFolders("F:" + top));
+
+			Scalar("update Folders set Filter = null where idFolder in (?, ?)", "@p", parent.nCatID, "@c", child.nCatID);
+			Library.RebuildFolder(parent.nCatID);
+			Assert.Equal(new[] { tag + " o3" }, Names("F:" + top + "\\F:" + sub));
+
+			Assert.False(Library.CanDeleteFolder(parent, false));
+			Library.Errors.Clear();
+			Assert.False(Library.DeleteFolder(parent));
+			Assert.Contains(Library.Errors, e => e.Contains("вложенные выборки"));
+			Assert.True(Library.CanDeleteFolder(child, false));
+			Assert.True(Library.DeleteFolder(child) && Library.DeleteFolder(parent));
+			Assert.Equal(0L, Scalar("select (select count(*) from Folders where idFolder in (?, ?)) + (select count(*) from FilterSource where idFolder in (?, ?))",
+				"@p", parent.nCatID, "@c", child.nCatID, "@p2", parent.nCatID, "@c2", child.nCatID));
+			Scalar("delete from SysGroups where idSysGroup = ?", "@g", group);
 		}
 	}
 }
