@@ -207,10 +207,9 @@ namespace CADLibKernel
 			{
 				RollbackTransaction();
 				// An ODBC error, also when the SQL layer wraps it. Only the second ODBC error record
-				// is checked, and native error 547 (on PostgreSQL
-				// the first record's SQLSTATE 23503) is treated as a constraint conflict. That
-				// conflict is reported to the user as a folder that still has sub-folders; any other
-				// ODBC error goes to ReportError.
+				// is checked, and native error 547 (on PostgreSQL the first record's SQLSTATE 23503)
+				// is treated as a constraint conflict. That conflict is reported to the user as a
+				// folder that still has sub-folders; any other ODBC error goes to ReportError.
 				if (ex.Errors.Count > 1 && ex.Errors[1].NativeError == 547 || ex.Errors[0].SQLState == "23503")
 					ReportUserError(Lang.Get("NEVOZMOZHNO_UDALIT", "Невозможно удалить выборку, так как она содержит вложенные выборки."));
 				else
