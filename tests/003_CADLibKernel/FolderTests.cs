@@ -96,5 +96,37 @@ namespace Tests
 				"@p", parent.nCatID, "@c", child.nCatID, "@p2", parent.nCatID, "@c2", child.nCatID));
 			Scalar("delete from SysGroups where idSysGroup = ?", "@g", group);
 		}
+
+		[Fact]
+		public void DirectoriesHoldTheirObjectsAndCopyClearRenameAndDeleteThem()
+		{
+			int cat = NewCategory();
+			var tag = Unique("dir");
+			var objects = Enumerable.Range(1, 3).Select(i => new CLibObjectInfo(tag + " d" + i) { idObject = NewObject(tag + " d" + i, cat) }).ToList();
+			string caption = Unique("T25 dir"), other = Unique("T25 dir2");
+			var dir = Ok(Library.CreateDirectory(null, Unique("T25DIR"), caption, "notes"));
+			var dir2 = Ok(Library.CreateDirectory(null, Unique("T25DIR"), other, ""));
+			Assert.Equal(FolderType.ftDirectory, dir.FolderType);
+
+			Assert.True(Library.AddToDirectory(objects.Take(2), dir.nDirectory) && Library.AddToDirectory(objects[2].idObject, dir.nDirectory));
+			Assert.True(Library.RemoveFromDirectory(objects.Skip(1).Take(1).ToList(), dir.nDirectory));
+			Assert.Equal(new[] { tag + " d1", tag + " d3" }, Ok(Library.GetObjectsList(dir)).Select(o => o.Name));
+
+			Assert.True(Library.AddToDirectory(objects[0].idObject, dir2.nDirectory));
+			Assert.Equal(1, Library.CopyDirectoryContents(dir.nDirectory, dir2.nDirectory));
+			Assert.Equal(new[] { tag + " d1", tag + " d3" }, Names("F:" + other));
+			Library.ClearDirectory(dir.nDirectory);
+			Assert.Empty(Names("F:" + caption));
+
+			var renamed = Unique("T25 renamed");
+			Library.UpdateDirectory(dir, "T25DIRX", renamed, "changed");
+			Assert.Equal(renamed, dir.mStrName);
+			Assert.Equal(dir.nCatID, Library.GetFolderByPath("F:" + renamed).nCatID);
+			Assert.Equal("T25DIRX changed", Scalar("select SysName || ' ' || Notes from Directories where idDirectory = ?", "@d", dir.nDirectory));
+
+			Assert.True(Library.DeleteFolder(dir) && Library.DeleteFolder(dir2));
+			Assert.Equal(0L, Scalar("select (select count(*) from Directories where idDirectory in (?, ?)) + (select count(*) from DirectoryObjects where idDirectory in (?, ?)) + (select count(*) from Folders where idDirectory in (?, ?))",
+				"@a", dir.nDirectory, "@b", dir2.nDirectory, "@c", dir.nDirectory, "@d", dir2.nDirectory, "@e", dir.nDirectory, "@f", dir2.nDirectory));
+		}
 	}
 }
