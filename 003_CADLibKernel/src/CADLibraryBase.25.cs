@@ -29,9 +29,13 @@ namespace CADLibKernel
                 nClsId,
                 bFileMode,
                 (cp, pd) => new CLibClassifier.CLibParamDef(cp.idParamDef, pd.idType, pd.Name, pd.Caption, classifierLink(bFileMode, cp), classifierRelation(bFileMode, cp)),
-                cp => new CLibClassifier.CLibParamDef(cp.idParamDef, SystemParameters.Instance[cp.idParamDef].DataType, SystemParameters.Instance[cp.idParamDef].Name,
-                    SystemParameters.Instance[cp.idParamDef].Caption, classifierLink(bFileMode, cp), classifierRelation(bFileMode, cp)));
+                cp => new CLibClassifier.CLibParamDef(cp.idParamDef, sysp(cp.idParamDef).DataType, sysp(cp.idParamDef).Name,
+                    sysp(cp.idParamDef).Caption, classifierLink(bFileMode, cp), classifierRelation(bFileMode, cp)));
         }
+
+        // The SQL layer first reads the converter's columns with a placeholder row (ids of 1), so
+        // an id that names no system parameter gives an empty definition.
+        static SysParamDef sysp(int nParamId) => SystemParameters.Instance.Params.FirstOrDefault(p => p.Id == nParamId) ?? new SysParamDef();
 
         // In file mode a field is never a linked object's and has no relation type.
         IsLinkedObjectParam classifierLink(bool bFileMode, dynamic cp) => new IsLinkedObjectParam(!bFileMode && (bool)Connection.DbBool(cp.IsLinkedObjectParam));

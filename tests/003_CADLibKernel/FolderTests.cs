@@ -15,6 +15,8 @@ namespace Tests
 	{
 		static TestLibrary Library => TestLibrary.Shared;
 
+		public FolderTests() => Library.Errors.Clear();
+
 		static object Scalar(string sql, params object[] args) => sql.Scalar2(Library.CurrentDbContext.Command, args);
 		static int Id(string sql, params object[] args) => Convert.ToInt32(Scalar(sql, args));
 		static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -127,6 +129,69 @@ namespace Tests
 			Assert.True(Library.DeleteFolder(dir) && Library.DeleteFolder(dir2));
 			Assert.Equal(0L, Scalar("select (select count(*) from Directories where idDirectory in (?, ?)) + (select count(*) from DirectoryObjects where idDirectory in (?, ?)) + (select count(*) from Folders where idDirectory in (?, ?))",
 				"@a", dir.nDirectory, "@b", dir2.nDirectory, "@c", dir.nDirectory, "@d", dir2.nDirectory, "@e", dir.nDirectory, "@f", dir2.nDirectory));
+		}
+
+		[Fact]
+		public void AClassifierSortsItsFoldersObjectsIntoLevelsByParameterValues()
+		{
+			int cat = NewCategory(), a = NewParamDef(), b = NewParamDef(2);
+			var tag = Unique("cls");
+			int x1 = NewObject(tag + " x1", cat), x2 = NewObject(tag + " x2", cat), x3 = NewObject(tag + " x3", cat);
+			NewObject(tag + " x4", cat);
+			SetValue(x1, a, "a1"); SetValue(x1, b, 1);
+			SetValue(x2, a, "a1"); SetValue(x2, b, 2);
+			SetValue(x3, a, "a2");
+			string top = Unique("T25 ctop"), name = Unique("T25 cls");
+			var folder = Ok(Library.CreateCatalog(null, top, Conditions(new CLibFilterItem(-1, "like", tag + "%")), EResultSetType.rsMain));
+			var fields = new[] { a, b }.Select(p => new ClassifierParamInfo { idParamDef = p }).ToList();
+			var cls = Ok(Library.CreateClassifier(false, name, fields, folder, folder.nCatID));
+			Assert.Equal(2, cls.mClassifier.MaxLevel);
+
+			var path = "F:" + top + "\\C:" + name;
+			Assert.Contains("C:" + name, Library.GetFolders("F:" + top));
+			Assert.Equal(new[] { "V:a1", "V:a2", "N:<Не определено>" }, Library.GetFolders(path));
+			Assert.Equal(new[] { "V:1", "V:2" }, Library.GetFolders(path + "\\V:a1"));
+			Assert.Equal(new[] { tag + " x2" }, Names(path + "\\V:a1\\V:2"));
+			Assert.Equal(new[] { tag + " x4" }, Names(path + "\\N:x"));
+			Assert.Equal(2, Library.GetClassifierParameters(path, false).Length);
+			Assert.Equal(2L, Scalar("select count(*) from pg_indexes where indexname in ('ix_parameters_str_value', 'ix_parameters_int_value')"));
+
+			Library.UpdateClassifier(cls.mClassifier, name, fields.Take(1));
+			Assert.Equal(1, cls.mClassifier.MaxLevel);
+			Assert.Equal(new[] { tag + " x1", tag + " x2" }, Names(path + "\\V:a1"));
+			Assert.True(Library.CanDeleteFolder(folder, false) == false && Library.DeleteFolder(cls) && Library.DeleteFolder(folder));
+		}
+
+		[Fact]
+		public void FiltersAndTextSearchFindObjectsByNameParametersDateAndStatus()
+		{
+			int cat = NewCategory(), p = NewParamDef(), n = NewParamDef(2);
+			var tag = Unique("find");
+			int f1 = NewObject(tag + " alpha", cat), f2 = NewObject(tag + " beta", cat), child = NewObject(tag + " gamma", cat, f1);
+			SetValue(f1, p, "Red " + tag); SetValue(f2, p, "blue"); SetValue(child, p, "red"); SetValue(f2, n, 4217);
+			var pname = (string)Scalar("select Name from ParamDefs where idParamDef = ?", "@p", p);
+			Func<CLibCatalogFilterItem, IEnumerable<string>> list = f => Ok(Library.GetObjectsList(f)).Select(o => o.Name);
+
+			Assert.Equal(new[] { tag + " alpha" }, Library.FindObjects($"name like {tag}%;[{pname}]=Red {tag}", PageData.Default).Select(Name));
+			var mine = Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%")), true);
+			Assert.Equal(new[] { tag + " alpha", tag + " beta", tag + " gamma" }, list(mine));
+			Assert.Equal(new[] { tag + " alpha" }, Library.FindObjectsSimple("red", false, true, true, mine, PageData.Default).Select(Name));
+			Assert.Equal(new[] { tag + " beta" }, Library.FindObjectsSimple("4217", false, true, false, mine, PageData.Default).Select(Name));
+			Assert.Equal(new[] { tag + " beta" }, Library.FindObjectsSimple(tag + " BET", true, false, false, null, PageData.Default).Select(Name));
+			Assert.Equal(new[] { tag + " alpha", tag + " gamma" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(p, PRED_LIKE, "red%")), mine, EResultSetType.rsAll)));
+			Assert.Equal(new[] { tag + " alpha" }, list(Library.CreateFilterParameters(Conditions(new CLibFilterItem(p, "in", "Red " + tag)), 0, 0)));
+
+			var today = DateTime.Now.ToString("yyyy-MM-dd");
+			Assert.Equal(new[] { tag + " alpha", tag + " beta" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "=", today)))));
+			Assert.Empty(list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "<", PRED_DATE_LAST_DAY)))));
+
+			Scalar("update Objects set idSysStatus = 3 where idObject = ?", "@o", f2);
+			var byCategory = Library.CreateFilter(Conditions(new CLibFilterItem(-2, "=", (string)Scalar("select Caption from ObjectCategories where idObjectCategory = ?", "@c", cat)),
+				new CLibFilterItem(-5, "=", "В работе")));
+			Assert.Equal(new[] { tag + " beta" }, list(byCategory));
+			Assert.Equal(new[] { tag + " beta" }, Library.GetExpertiseObjects(mine, PageData.Default, true).Select(Name));
+			Assert.Equal(new[] { $"{f1}/{tag} alpha" }, Library.QueryObjects("select O.UID, O.idObject, O.idObjectCategory, O.Name from Objects O where O.idObject = " + f1, 0, 1, 2, 3, null).Select(o => o.Substring(37).Replace($"/{cat}/", "/")));
+			Assert.Equal(Convert.ToInt32(Scalar("select count(*) from Objects")), Library.GetObjectsCount());
 		}
 	}
 }
