@@ -316,7 +316,8 @@ bUserIncluded, int nTableId)
 
                 //индексация классификаторов
                 DoUpdateClassifierFilters(clsTable, indexFolders, catSelected.nCatID, strFrom, strWhere);
-                UpdateSubfolderFilters(catSelected.nCatID, catSelected.ResultSetType);
+                if (bIsFile) UpdateFileSubfolderFilters(catSelected.nCatID);
+                else UpdateSubfolderFilters(catSelected.nCatID, catSelected.ResultSetType);
                 CommitTransaction();
 
             }

@@ -22,7 +22,7 @@ namespace Tests
 		static string Unique(string name) => name + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
 
 		static int NewCategory() => Id("insert into ObjectCategories (Name, Caption) values (?, ?) returning idObjectCategory", "@n", Unique("T25CAT"), "@c", Unique("T25 category"));
-		static int NewParamDef(int type = 1) => Id("insert into ParamDefs (idType, Name, Caption) values (?, ?, ?) returning idParamDef", "@t", type, "@n", Unique("T25P").Replace(' ', '_').ToUpper(), "@c", "T25");
+		static int NewParamDef(int type = 1) => Id("insert into ParamDefs (idType, Name, Caption, Accuracy, ValueType) values (?, ?, ?, -1, 1) returning idParamDef", "@t", type, "@n", Unique("T25P").Replace(' ', '_').ToUpper(), "@c", "T25");
 		static int NewObject(string name, int category, int? parent = null) =>
 			Id("insert into Objects (Name, idObjectCategory, idParentObject, idSysStatus, idSysUser) values (?, ?, ?, 1, ?) returning idObject", "@n", name, "@c", category, "@p", parent, "@u", Library.CurrentUser);
 		static void SetValue(int obj, int param, object value) =>
@@ -73,6 +73,8 @@ namespace Tests
 			var parent = Ok(Library.CreateCatalog(null, top, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(param, ">", "1")), EResultSetType.rsMain));
 			var child = Ok(Library.CreateCatalog(parent, sub, Conditions(new CLibFilterItem(param, "<", "4")), EResultSetType.rsMain));
 			Assert.Equal(new[] { tag + " o2", tag + " o3" }, Names("F:" + top + "\\F:" + sub));
+			string from = "", where = "";
+			Assert.Equal(Scalar("select Filter from Folders where idFolder = ?", "@f", child.nCatID), Library.BuildFilter(child.nCatID, 0, ref from, ref where));
 
 			Library.UpdateCatalog(parent, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(param, ">", "2")), EResultSetType.rsMain);
 			Assert.Equal(new[] { tag + " o3" }, Names("F:" + top + "\\F:" + sub));
@@ -192,6 +194,92 @@ namespace Tests
 			Assert.Equal(new[] { tag + " beta" }, Library.GetExpertiseObjects(mine, PageData.Default, true).Select(Name));
 			Assert.Equal(new[] { $"{f1}/{tag} alpha" }, Library.QueryObjects("select O.UID, O.idObject, O.idObjectCategory, O.Name from Objects O where O.idObject = " + f1, 0, 1, 2, 3, null).Select(o => o.Substring(37).Replace($"/{cat}/", "/")));
 			Assert.Equal(Convert.ToInt32(Scalar("select count(*) from Objects")), Library.GetObjectsCount());
+		}
+
+		[Fact]
+		public void ARecursiveCatalogListsTheMatchingObjectsWithTheirParents()
+		{
+			int cat = NewCategory(), p = NewParamDef();
+			var tag = Unique("rec");
+			int root = NewObject(tag + " root", cat), mid = NewObject(tag + " mid", cat, root);
+			SetValue(NewObject(tag + " leaf", cat, mid), p, "hit");
+			SetValue(NewObject(tag + " other", cat), p, "miss");
+			var folder = Ok(Library.CreateCatalog(null, Unique("T25 rec"), Conditions(new CLibFilterItem(p, "=", "hit")), EResultSetType.rsMainWithSubs));
+			Assert.True(folder.IsRecursive);
+			Assert.Equal(new[] { tag + " leaf", tag + " mid", tag + " root" }, Ok(Library.GetObjectsListForAllUsers(folder)).Select(o => o.Name));
+			Assert.True(Library.DeleteFolder(folder));
+		}
+
+		[Fact]
+		public void AHierarchicalListClassifierMatchesTheValuesStartingWithItsItemsMasks()
+		{
+			int cat = NewCategory(), mask = NewParamDef(), code = NewParamDef();
+			string maskName = (string)Scalar("select Name from ParamDefs where idParamDef = ?", "@p", mask), codeName = (string)Scalar("select Name from ParamDefs where idParamDef = ?", "@p", code);
+			var tag = Unique("hl");
+			int list = NewObject(tag + " list", cat), a = NewObject(tag + " A", cat, list), b = NewObject(tag + " B", cat, list);
+			SetValue(a, mask, "01"); SetValue(b, mask, "02");
+			foreach (var v in new[] { "01.1", "01.2", "02.1" })
+				SetValue(NewObject(tag + " item " + v, cat), code, v);
+			var folder = Ok(Library.CreateCatalog(null, Unique("T25 hl"), Conditions(new CLibFilterItem(-1, "like", tag + " item%")), EResultSetType.rsMain));
+
+			var hlc = Ok(Library.CreateHierListClassifier(folder, new CLibObjectInfo(tag + " list") { idObject = list }, maskName, codeName));
+			Assert.Equal(FolderType.ftHierListClassifier, hlc.FolderType);
+			var items = hlc.GetSublevel(Library).ToList();
+			Assert.Equal(new[] { tag + " A", tag + " B" }, items.Select(i => i.mStrName));
+			items[0].UpdateFilter(Library);
+			Assert.Equal(new[] { tag + " item 01.1", tag + " item 01.2" }, Ok(Library.GetObjectsList(items[0])).Select(o => o.Name));
+
+			Library.UpdateHierListClassifier(hlc.nCatID, a, mask, code);
+			Assert.Equal((long)a, Convert.ToInt64(Scalar("select idObjectHList from HierListClassifiers where idClassifier = ?", "@c", hlc.nCatID)));
+			Assert.False(Library.DeleteFolder(folder));
+			Assert.True(Library.DeleteFolder(hlc) && Library.DeleteFolder(folder));
+		}
+
+		[Fact]
+		public void FileCatalogsClassifiersAndDirectoriesKeepTheirFiltersAndFiles()
+		{
+			Func<int, string> filter = id => (string)Scalar("select Filter from FileFolders where idFileFolder = ?", "@f", id);
+			string top = Unique("T25 files"), sub = Unique("T25 fsub"), name = Unique("T25 fcls");
+			var folder = Ok(Library.CreateFileCatalog(null, top, Conditions(new CLibFilterItem(-10, "like", "t25%"))));
+			var child = Ok(Library.CreateFileCatalog(folder, sub, Conditions(new CLibFilterItem(-10, "like", "%.txt"))));
+			Assert.Equal(FolderType.ftFileFolder, child.FolderType);
+			Assert.Matches("%.TXT.*T25%", filter(child.nCatID));
+			Library.UpdateFileCatalog(folder, Conditions(new CLibFilterItem(-10, "like", "u25%")));
+			var updated = filter(child.nCatID);
+			Assert.Matches("%.TXT.*U25%", updated);
+			Scalar("update FileFolders set Filter = null where idFileFolder = ?", "@f", child.nCatID);
+			Library.RebuildFileFolder(folder.nCatID);
+			Assert.Equal(updated, filter(child.nCatID));
+
+			var cls = Ok(Library.CreateClassifier(true, name, new[] { new ClassifierParamInfo { idParamDef = NewParamDef() } }, folder, folder.nCatID));
+			Assert.Equal(FolderType.ftFileClassifier, cls.FolderType);
+			Library.UpdateClassifier(cls.mClassifier, name, new[] { new ClassifierParamInfo { idParamDef = -10 }, new ClassifierParamInfo { idParamDef = NewParamDef() } });
+			Assert.Equal(new[] { "SYS_FILE_NAME" }, Library.LoadClassifierFields(cls.nCatID, true).Take(1).Select(f => f.mSysName));
+			int group = Id("insert into SysGroups (SysName) values (?) returning idSysGroup", "@n", Unique("T25G"));
+			Scalar("insert into SysGroupUsers (idSysGroup, idSysUser) values (?, ?)", "@g", group, "@u", Library.CurrentUser);
+			Scalar("insert into SysFileFolderWorkgroups (idFileFolder, idSysGroup) values (?, ?)", "@f", folder.nCatID, "@g", group);
+			Assert.Contains("F:" + top, Library.GetFolders("", true));
+			Assert.Equal(new[] { "F:" + sub, "C:" + name }, Library.GetFolders("F:" + top, true));
+			Scalar("delete from SysGroups where idSysGroup = ?", "@g", group);
+
+			var dir = Ok(Library.CreateFileDirectory("T25FD", Unique("T25 fdir"), ""));
+			var dir2 = Ok(Library.CreateFileDirectory("T25FD", Unique("T25 fdir"), ""));
+			Assert.Equal(FolderType.ftFileDirectory, dir.FolderType);
+			Assert.True(new[] { -11, -12, -13 }.All(f => Library.AddToDirectory(new CLibFileInfo { midFile = f }, dir.nDirectory)));
+			Assert.True(Library.RemoveFromDirectory(new CLibFileInfo { midFile = -12 }, dir.nDirectory));
+			Assert.Equal(2, Library.CopyFileDirectoryContents(dir.nDirectory, dir2.nDirectory));
+			Library.ClearFileDirectory(dir.nDirectory);
+			Func<int, long> files = d => (long)Scalar("select count(*) from DirectoryFiles where idFileDirectory = ?", "@d", d);
+			Assert.Equal(0L, files(dir.nDirectory));
+			Assert.Equal(2L, files(dir2.nDirectory));
+			var caption = Unique("T25 frenamed");
+			Library.UpdateFileDirectory(dir, "T25FDX", caption, "n");
+			Assert.Equal(caption, Scalar("select Name from FileFolders where idFileDirectory = ?", "@d", dir.nDirectory));
+
+			Assert.True(Library.DeleteFolder(dir) && Library.DeleteFolder(dir2) && Library.DeleteFolder(child));
+			Assert.False(Library.DeleteFolder(folder));
+			Assert.True(Library.DeleteFolder(cls) && Library.DeleteFolder(folder));
+			Assert.Equal(0L, files(dir2.nDirectory) + (long)Scalar("select count(*) from FileFolders where idFileFolder in (?, ?)", "@a", folder.nCatID, "@b", child.nCatID));
 		}
 	}
 }
