@@ -158,6 +158,8 @@ namespace Tests
 			Assert.Equal(2, Library.GetClassifierParameters(path, false).Length);
 			Assert.Equal(2L, Scalar("select count(*) from pg_indexes where indexname in ('ix_parameters_str_value', 'ix_parameters_int_value')"));
 
+			Library.UpdateCatalog(folder, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-1, PRED_NOT_LIKE, "%x4")), EResultSetType.rsMain);
+			Assert.Equal(new[] { "V:a1", "V:a2" }, Library.GetFolders(path));
 			Library.UpdateClassifier(cls.mClassifier, name, fields.Take(1));
 			Assert.Equal(1, cls.mClassifier.MaxLevel);
 			Assert.Equal(new[] { tag + " x1", tag + " x2" }, Names(path + "\\V:a1"));
