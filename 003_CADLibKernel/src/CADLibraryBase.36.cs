@@ -706,7 +706,7 @@ SELECT F.Data
             CLibCatalogFilterItem filter = GetFolderByPath(strPath, true);
 
             // Level 0 is the classification itself, which files are not bound to directly.
-            if (filter.FolderType == FolderType.ftClassifier &&
+            if (filter.FolderType == FolderType.ftFileClassifier &&
                 ((CLibClassifierFilterItem)filter).mLevel == 0)
                 return new List<string>();  // Пустой список. Классификацию объекты напрямую не не привязаны.
 
@@ -747,7 +747,7 @@ SELECT F.Data
                 CLibCatalogFilterItem filter = GetFolderByPath(strPath, bFilesFolders);
                 if (filter != null)
                 {
-                    if (filter.FolderType == FolderType.ftClassifier)
+                    if (filter.FolderType == FolderType.ftClassifier || filter.FolderType == FolderType.ftFileClassifier)
                     {
                         GetSubClassifiers(folders, (CLibClassifierFilterItem)filter, bFilesFolders);
                     }
@@ -776,7 +776,7 @@ SELECT F.Data
             if (string.IsNullOrWhiteSpace(strPath)) throw new ArgumentException("Empty strPath");
             CLibCatalogFilterItem filter = GetFolderByPath(strPath, bFiles);
             if (filter == null) throw new ArgumentException("Invalid strPath");
-            if (filter.FolderType != FolderType.ftClassifier) throw new ArgumentException("strPath is not a classifier");
+            if (filter.FolderType != FolderType.ftClassifier && filter.FolderType != FolderType.ftFileClassifier) throw new ArgumentException("strPath is not a classifier");
 
             return ((CLibClassifierFilterItem)filter).mClassifier.Fields.Select((f) => new[] { f.mSysName, f.mCaption }).ToArray();
         }

@@ -283,5 +283,38 @@ namespace Tests
 			Assert.True(Library.DeleteFolder(cls) && Library.DeleteFolder(folder));
 			Assert.Equal(0L, files(dir2.nDirectory) + (long)Scalar("select count(*) from FileFolders where idFileFolder in (?, ?)", "@a", folder.nCatID, "@b", child.nCatID));
 		}
+
+		[Fact]
+		public void FileCatalogsAndClassifiersListTheirFilesAndAFileFilterItsObjects()
+		{
+			var category = Unique("T25FC");
+			Library.AddFileCategory(category, category, false, false, 0);
+			var tag = Unique("t25f").Replace(' ', '_');
+			var owner = new CLibObjectInfo(tag) { idObject = NewObject(tag + " owner", NewCategory()) };
+			var action = EFileReplaceAction.Leave;
+			var files = new[] { "a.txt", "b.txt", "c.dat" }.Select(n => Library.UploadFile(new List<CLibObjectInfo> { owner }, category, FLib.Either.ToSecond<string, byte[]>(new byte[] { 1 }), tag + n,
+				(o, e, t, c, x) => EFileReplaceAction.Leave, null, ref action)).ToArray();
+			Assert.True(files.All(f => f > 0), string.Join("; ", Library.Errors));
+			string top = Unique("T25 ftop"), sub = Unique("T25 ftxt"), name = Unique("T25 fcls");
+			var folder = Ok(Library.CreateFileCatalog(null, top, Conditions(new CLibFilterItem(-10, "like", tag + "%"))));
+			Ok(Library.CreateFileCatalog(folder, sub, Conditions(new CLibFilterItem(-10, "like", "%.txt"))));
+			Func<string, PageData, IEnumerable<string>> list = (path, page) => Ok(Library.GetFiles(path, page)).Select(Name);
+			Assert.Equal(new[] { tag + "a.txt", tag + "b.txt", tag + "c.dat" }.OrderBy(n => n), list("F:" + top, PageData.Default));
+			Assert.Equal(new[] { tag + "a.txt" }, list("F:" + top + "\\F:" + sub, new PageData(1, PageBoundary.Default, EPageDir.Start)));
+			Assert.Equal(new[] { tag + "b.txt" }, list("F:" + top + "\\F:" + sub, new PageData(1, new PageBoundary(tag + "a.txt", files[0]), EPageDir.Next)));
+			Assert.Empty(Library.GetFiles("F:" + top, PageData.Default, new[] { category.ToLower() }));
+
+			int param = NewParamDef();
+			Scalar("insert into FileParameters_STR (idFile, idParamDef, Value) values (?, ?, 'x'), (?, ?, 'y')", "@a", files[0], "@p", param, "@b", files[2], "@q", param);
+			var cls = Ok(Library.CreateClassifier(true, name, new[] { new ClassifierParamInfo { idParamDef = param } }, folder, folder.nCatID));
+			var path = "F:" + top + "\\C:" + name;
+			Assert.Equal(new[] { "V:x", "V:y", "N:<Не определено>" }, Library.GetFolders(path, true));
+			Assert.Equal(new[] { tag + "c.dat" }, list(path + "\\V:y", PageData.Default));
+			Assert.Equal(new[] { tag + "b.txt" }, list(path + "\\N:", PageData.Default));
+			Assert.Empty(list(path, PageData.Default));
+			Assert.Equal(new[] { param }, Library.GetClassifierParameters(path, true).Select(f => Library.GetParamDefId(f[0])));
+
+			Assert.Equal(new[] { tag + " owner" }, Ok(Library.GetObjectsList(Library.CreateFileFilter(files[1]))).Select(o => o.Name));
+		}
 	}
 }
