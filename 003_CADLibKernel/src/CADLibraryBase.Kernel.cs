@@ -75,7 +75,7 @@ namespace CADLibKernel
 			{
 				var columns = CurrentDbContext.QuerySet(
 					db => db.CatTableDefs().Where(idObjectCategory: idCategory).OrderBy(ColumnOrder: true).idParamDef.idParamDef.ParamDefs(),
-					row => { var pd = new CLibParamDefInfo(row, false); return new CLibTableViewColumn(pd.midParamDef, pd.mstrName, pd.mstrCaption, pd.midType, pd.mbReadonly, pd.midDependency != 0); },
+					(ctd, row) => { var pd = new CLibParamDefInfo(row, false); return new CLibTableViewColumn(pd.midParamDef, pd.mstrName, pd.mstrCaption, pd.midType, pd.mbReadonly, pd.midDependency != 0); },
 					rows => rows.ToList());
 				common = common == null ? columns : common.Where(c => columns.Any(x => x.mIdParamDef == c.mIdParamDef)).ToList();
 			}
