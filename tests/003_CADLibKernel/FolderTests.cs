@@ -316,5 +316,49 @@ namespace Tests
 
 			Assert.Equal(new[] { tag + " owner" }, Ok(Library.GetObjectsList(Library.CreateFileFilter(files[1]))).Select(o => o.Name));
 		}
+
+		[Fact]
+		public void CatalogsClassifiersAndSearchReadParametersKeptInADataTable()
+		{
+			int cat = NewCategory(), kind = NewParamDef(), color = NewParamDef();
+			var tag = Unique("dt");
+			var objects = Enumerable.Range(1, 4).Select(i => NewObject(tag + " d" + i, cat)).ToArray();
+			SetValue(objects[0], kind, "k"); SetValue(objects[1], kind, "k"); SetValue(objects[2], kind, "k");
+			SetValue(objects[0], color, "red"); SetValue(objects[1], color, "blue");
+			var table = Unique("t25_sp").Replace(' ', '_');
+			var build = new SyleVik.ParameterStorageBuild(() => null, () => SylaLia.ExtendedTable.QuerySchemas(Library.Command, FLib.None<string>.Value).ToList(), () => { })
+			{
+				library = Library.CurrentDbContext, makeCommand = Library.Command, ParamTableName = table, paramDefIds = new[] { kind, color }
+			};
+			build.Execute(build.Start);
+
+			string top = Unique("T25 dtop"), name = Unique("T25 dcls");
+			var folder = Ok(Library.CreateCatalog(null, top, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(kind, PRED_EXISTS_INTERNATIONAL, "")), EResultSetType.rsMain));
+			var cls = Ok(Library.CreateClassifier(false, name, new[] { new ClassifierParamInfo { idParamDef = color } }, folder, folder.nCatID));
+			Assert.Equal(new Dictionary<string, string> { { table, "PT0" } }, Library.LoadClassifierTables(cls.nCatID, false));
+			var path = "F:" + top + "\\C:" + name;
+			Assert.Equal(new[] { "V:blue", "V:red", "N:<Не определено>" }, Library.GetFolders(path));
+			Assert.Equal(new[] { tag + " d2" }, Names(path + "\\V:blue"));
+			Assert.Equal(new[] { tag + " d3" }, Names(path + "\\N:"));
+			Assert.Equal(new[] { tag + " d1" }, Library.FindObjectsSimple("RE", false, true, false, folder, PageData.Default).Select(Name));
+			Assert.Equal(1L, Scalar("select count(*) from pg_indexes where tablename = ? and indexname like 'ix%'", "@t", table));
+		}
+
+		[Fact]
+		public void TheTableViewShowsTheColumnsCommonToTheCategoriesOfAFolder()
+		{
+			int c1 = NewCategory(), c2 = NewCategory(), p = NewParamDef(), q = NewParamDef(2);
+			foreach (var column in new[] { new[] { c1, q, 1 }, new[] { c1, p, 2 }, new[] { c2, p, 1 } })
+				Scalar("insert into CatTableDefs (idObjectCategory, idParamDef, ColumnOrder) values (?, ?, ?)", "@c", column[0], "@p", column[1], "@o", column[2]);
+			var tag = Unique("tv");
+			int o1 = NewObject(tag + " 1", c1), o2 = NewObject(tag + " 2", c2);
+			SetValue(o1, p, "one"); SetValue(o1, q, 7); SetValue(o2, p, "two");
+			var folder = Ok(Library.CreateCatalog(null, Unique("T25 tv"), Conditions(new CLibFilterItem(-1, "like", tag + "%")), EResultSetType.rsMain));
+			Assert.Equal(new[] { p }, Library.GetCommonTableView(folder, IsLinkedObjectParam.False).Select(c => c.mIdParamDef));
+			var table = new List<List<string>>();
+			var objects = Ok(Library.GetObjectsTable(folder, PageData.Default, Library.CurrentUser, ref table));
+			Assert.Equal(new[] { tag + " 1", tag + " 2" }, objects.Select(Name));
+			Assert.Equal(new[] { "T25", "one", "two" }, table.Select(r => r.Single()));
+		}
 	}
 }
