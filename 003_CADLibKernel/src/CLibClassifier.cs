@@ -8,7 +8,8 @@ using NExtensions;
 namespace CADLibKernel
 {
 	// Classifier: folders by the values of its fields, level i by field i-1, under the filter FilterFrom/FilterWhere.
-	// A path value "$$NULL$$" stands for objects without a value at that level.
+	// A path value "$$NULL$$" stands for objects without a value at that level. With fields of linked
+	// objects the filter joins the links itself (RO, to the linked object ORO).
 	public class CLibClassifier
 	{
 		public class CLibParamDef
@@ -69,7 +70,7 @@ namespace CADLibKernel
 			string column;
 			Dictionary<string, string> aliases = null;
 			Func<Func<int, object, string>, string> make = param => build(path, false, lib, param, out column, out aliases);
-			return new CADLibraryBase.FilterInfo(make((i, v) => "@p" + i), make((i, v) => "?"), make((i, v) => literal(v)), aliases, IsLinkedObjectParam.False);
+			return new CADLibraryBase.FilterInfo(make((i, v) => "@p" + i), make((i, v) => "?"), make((i, v) => literal(v)), aliases, HasLinkedObjectParams);
 		}
 
 		public CADLibraryBase.FilterInfo GetFilterOthers(List<object> values, int level, CADLibraryBase lib) => GetFilter(values, level, NullValue, lib);
@@ -92,6 +93,11 @@ namespace CADLibKernel
 			var where = new List<string> { mFilterWhere.Trim() };
 			if (where[0].EndsWith("AND", StringComparison.OrdinalIgnoreCase))
 				where[0] = where[0].Remove(where[0].Length - 3).Trim();
+			if (HasLinkedObjectParams)
+			{
+				from += ", ObjectsRelations RO, Objects ORO";
+				where.Add($"{main.TableAlias}.{main.IdColumnName} = RO.idObject1 AND ORO.idObject = RO.idObject2");
+			}
 			column = null;
 			for (int i = 0, nParam = 0; i < values.Count + (bSelectNext ? 1 : 0); i++)
 			{
@@ -103,11 +109,11 @@ namespace CADLibKernel
 				{
 					from += ", " + p.TableName + " " + alias;
 					where.Add(p.MakeParamTableJoin(main, alias, field.IsLinkedObjectParam));
-					if (field.IsLinkedObjectParam)
-						field.idObjectRelationType.Do(rt => where.Add("RO.idRelType = " + rt));
 				}
+				if (field.IsLinkedObjectParam)
+					field.idObjectRelationType.Do(rt => where.Add("RO.idRelType = " + rt));
 				column = alias + "." + p.MakeTableDataColumnName(p.ColumnName);
-				where.Add(bNull ? p.MakeNotExistsParamCondition(alias) : i < values.Count ? column + " = " + param(nParam++, values[i]) : p.MakeParamCondition(alias));
+				where.Add(bNull ? p.MakeNotExistsParamCondition(alias, field.IsLinkedObjectParam) : i < values.Count ? column + " = " + param(nParam++, values[i]) : p.MakeParamCondition(alias));
 			}
 			return from + " where " + where.Where(w => w != "").JoinWith(" AND ");
 		}

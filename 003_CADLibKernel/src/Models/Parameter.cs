@@ -63,8 +63,9 @@ namespace CADLibKernel.Models
 			$"{(lop ? "ORO" : main.TableAlias)}.{main.IdColumnName} = {alias}.{main.IdColumnName}";
 		public List<string> MakeParamConditionWhere(MainTableInfo main, string alias) => new List<string> { MakeParamTableJoin(main, alias, IsLinkedObjectParam.False) };
 		public string MakeParamCondition(string alias) => GetLevelWhere(alias);
-		public string MakeNotExistsParamCondition(string alias) =>
-			$"NOT EXISTS (SELECT 1 FROM {TableName} {alias} WHERE {MakeParamTableJoin(mMain, alias, IsLinkedObjectParam.False)} AND {GetLevelWhere(alias)})";
+		// Of the linked object ORO when lop is set.
+		public string MakeNotExistsParamCondition(string alias, IsLinkedObjectParam lop = default(IsLinkedObjectParam)) =>
+			$"NOT EXISTS (SELECT 1 FROM {TableName} {alias} WHERE {MakeParamTableJoin(mMain, alias, lop)} AND {GetLevelWhere(alias)})";
 
 		public string MakeDependentParamFrom(string alias) => $"{TableName} {alias} ON {MakeParamTableJoin(mMain, alias, IsLinkedObjectParam.False)}";
 		public string MakeAppendDataColumnFrom(string alias) => " LEFT JOIN " + MakeDependentParamFrom(alias) + " ";
