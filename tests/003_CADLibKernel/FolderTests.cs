@@ -360,5 +360,35 @@ namespace Tests
 			Assert.Equal(new[] { tag + " 1", tag + " 2" }, objects.Select(Name));
 			Assert.Equal(new[] { "T25", "one", "two" }, table.Select(r => r.Single()));
 		}
+
+		[Fact]
+		public void LinkedObjectConditionsSelectObjectsByWhatTheyAreLinkedTo()
+		{
+			int cat = NewCategory(), p = NewParamDef();
+			var tag = Unique("lnk");
+			var rel = new ObjectRelationType { Name = Unique("T25Rel").Replace(' ', '_'), Caption = "t25" };
+			Assert.True(Library.AddObjectRelationType(ref rel) > 0, string.Join("; ", Library.Errors));
+			int house = NewObject(tag + " house", cat), room = NewObject(tag + " room", cat, house), lamp = NewObject(tag + " lamp", cat), chair = NewObject(tag + " chair", cat);
+			NewObject(tag + " tree", cat);
+			Assert.True(Library.LinkObjects(lamp, room, rel.Id) && Library.LinkObjects(chair, house, rel.Id));
+			SetValue(house, p, "wood"); SetValue(room, p, "stone");
+			var mine = Conditions(new CLibFilterItem(-1, "like", tag + "%"));
+			Func<CLibCatalogFilterItem, IEnumerable<string>> list = f => Ok(Library.GetObjectsList(f)).Select(o => o.Name);
+
+			var toHouse = new LinkedObjectConditions { RelationTypeName = rel.Name, IncludeLinkedChildren = false, Conditions = Conditions(new CLibFilterItem(-1, "like", tag + " house")) };
+			Assert.Equal(new[] { tag + " chair" }, list(Library.CreateFilterWithLinked(mine, false, new[] { toHouse })));
+			toHouse.IncludeLinkedChildren = true;
+			Assert.Equal(new[] { tag + " chair", tag + " lamp" }, list(Library.CreateFilterWithLinked(mine, false, new[] { toHouse })));
+			Assert.Equal(new[] { tag + " lamp" }, list(Library.CreateFilter(Conditions(mine[0], new CLibFilterItem(-1, "like", "%room", rel.Id)))));
+
+			var folder = Ok(Library.CreateCatalog(null, Unique("T25 lnk"), mine, EResultSetType.rsMain));
+			var name = Unique("T25 lcls");
+			Ok(Library.CreateClassifier(false, name, new[] { new ClassifierParamInfo { idParamDef = p, idObjectRelationType = rel.Id } }, folder, folder.nCatID));
+			var path = "F:" + folder.mStrName + "\\C:" + name;
+			Assert.True(Library.LinkObjects(NewObject(tag + " bare", cat), lamp, rel.Id));
+			Assert.Equal(new[] { "V:stone", "V:wood", "N:<Не определено>" }, Library.GetFolders(path));
+			Assert.Equal(new[] { tag + " lamp" }, Names(path + "\\V:stone"));
+			Assert.Equal(new[] { tag + " bare" }, list(Library.GetFolderByPath(path + "\\N:")));
+		}
 	}
 }
