@@ -390,5 +390,36 @@ namespace Tests
 			Assert.Equal(new[] { tag + " lamp" }, Names(path + "\\V:stone"));
 			Assert.Equal(new[] { tag + " bare" }, list(Library.GetFolderByPath(path + "\\N:")));
 		}
+
+		[Fact]
+		public void HierarchyFoldersListTheProjectStructureAndTheObjectsLinkedToIt()
+		{
+			Func<string, int> relation = n => { var t = new ObjectRelationType { Name = n, Caption = n }; return Library.AddObjectRelationType(ref t); };
+			int toBuilding = relation("ObjectToBuildingHierarchy"), toDiscipline = relation("ObjectToDisciplinesHierarchy"), other = relation(Unique("T25Rel").Replace(' ', '_'));
+			int level = Library.EnsureParamExists("BUILDINGS_STRUCT_LEVEL", "level", "t25", true);
+			int sd = Library.StructureDataCategoryId, cat = NewCategory();
+			var tag = Unique("prj");
+			int proj = NewObject(tag, sd), bld = NewObject(tag + " bld", sd, proj), room = NewObject(tag + " room", sd, bld);
+			int pump = NewObject(tag + " pump", cat), valve = NewObject(tag + " valve", cat), pipe = NewObject(tag + " pipe", cat);
+			SetValue(room, level, "room");
+			Assert.True(Library.LinkObjects(pump, room, toBuilding) && Library.LinkObjects(valve, bld, toDiscipline) && Library.LinkObjects(pipe, room, other));
+			var structure = Conditions(new CLibFilterItem(-2, "=", SYS_CAT_STRUCTURE_DATA_CAPTION));
+			var folders = new[] { "ProjectHierarchy_SYS", "StructureHierarchy_SYS", "CustomHierarchy_SYS" }.Select(n => Ok(Library.CreateCatalog(null, n, structure, EResultSetType.rsMain))).ToList();
+			folders.Insert(0, Ok(Library.CreateCatalog(folders[0], Unique("T25 sub"), structure, EResultSetType.rsMain)));
+			try
+			{
+				Assert.Contains("F:" + tag, Library.GetFolders("F:ProjectHierarchy_SYS"));
+				Assert.Equal(new[] { "F:" + tag + " bld" }, Library.GetFolders("F:ProjectHierarchy_SYS\\R:" + tag));
+				Assert.Equal(new[] { tag + " pump" }, Names("F:ProjectHierarchy_SYS\\R:" + tag));
+				Assert.Equal(new[] { tag + " valve" }, Names("F:StructureHierarchy_SYS\\S:" + tag));
+				Assert.Empty(Library.GetFolders("F:ProjectHierarchy_SYS\\F:" + folders[0].mStrName));
+				Assert.Equal(new[] { tag + " bld" }, Library.GetObjects(Library.GetFolderByPath("H:CustomHierarchy_SYS?" + proj), PageData.Default, IncludeSubobjects.True).Select(Name));
+				Assert.Equal(new[] { tag + " pipe", tag + " pump" }, Names("HF:ProjectHierarchy_SYS?" + proj));
+			}
+			finally
+			{
+				Assert.True(folders.All(Library.DeleteFolder));
+			}
+		}
 	}
 }
