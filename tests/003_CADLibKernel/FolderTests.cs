@@ -184,6 +184,8 @@ namespace Tests
 			Assert.Equal(new[] { tag + " beta" }, Library.FindObjectsSimple(tag + " BET", true, false, false, null, PageData.Default).Select(Name));
 			Assert.Equal(new[] { tag + " alpha", tag + " gamma" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(p, PRED_LIKE, "red%")), mine, EResultSetType.rsAll)));
 			Assert.Equal(new[] { tag + " alpha" }, list(Library.CreateFilterParameters(Conditions(new CLibFilterItem(p, "in", "Red " + tag)), 0, 0)));
+			Assert.Equal(new[] { tag + " alpha" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItemCollision(p, "=", "red", $"child('{tag} gamma')")))));
+			Assert.Equal(new[] { tag + " gamma" }, Library.GetObjectsList("select " + cstrObjectFields + " from Objects O where O.idParentObject = ?", new object[] { "@p", f1 }).Select(o => o.Name));
 
 			var today = DateTime.Now.ToString("yyyy-MM-dd");
 			Assert.Equal(new[] { tag + " alpha", tag + " beta" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "=", today)))));
