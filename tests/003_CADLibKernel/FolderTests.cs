@@ -29,6 +29,7 @@ namespace Tests
 			Scalar("insert into Parameters_" + (value is int ? "INT" : "STR") + " (idObject, idParamDef, Value) values (?, ?, ?)", "@o", obj, "@p", param, "@v", value);
 		static List<CLibFilterItem> Conditions(params CLibFilterItem[] items) => items.ToList();
 		static IEnumerable<string> Names(string path) => Library.GetObjects(path, PageData.Default).Select(Name);
+		static IEnumerable<string> List(CLibCatalogFilterItem folder) => Ok(Library.GetObjectsList(folder)).Select(o => o.Name);
 		static string Name(string objectString) => objectString.Split('/')[3];
 		static T Ok<T>(T value) where T : class { Assert.True(value != null, string.Join("; ", Library.Errors)); return value; }
 
@@ -44,8 +45,8 @@ namespace Tests
 			NewObject(tag + " none", cat);
 
 			var folderName = Unique("T25 folder");
-			var folder = Library.CreateCatalog(null, folderName, new List<CLibFilterItem> { new CLibFilterItem(param, "=", "yes"), new CLibFilterItem(-1, "like", tag + "%") }, EResultSetType.rsMain);
-			Assert.Equal(names, Ok(Library.GetObjectsList(Ok(folder))).Select(o => o.Name));
+			var folder = Library.CreateCatalog(null, folderName, Conditions(new CLibFilterItem(param, "=", "yes"), new CLibFilterItem(-1, "like", tag + "%")), EResultSetType.rsMain);
+			Assert.Equal(names, List(Ok(folder)));
 			Assert.Equal(5, Library.GetObjectsListCount(folder));
 
 			var first = Library.GetObjects(folder, new PageData(2, PageBoundary.Default, EPageDir.Start));
@@ -114,7 +115,7 @@ namespace Tests
 
 			Assert.True(Library.AddToDirectory(objects.Take(2), dir.nDirectory) && Library.AddToDirectory(objects[2].idObject, dir.nDirectory));
 			Assert.True(Library.RemoveFromDirectory(objects.Skip(1).Take(1).ToList(), dir.nDirectory));
-			Assert.Equal(new[] { tag + " d1", tag + " d3" }, Ok(Library.GetObjectsList(dir)).Select(o => o.Name));
+			Assert.Equal(new[] { tag + " d1", tag + " d3" }, List(dir));
 
 			Assert.True(Library.AddToDirectory(objects[0].idObject, dir2.nDirectory));
 			Assert.Equal(1, Library.CopyDirectoryContents(dir.nDirectory, dir2.nDirectory));
@@ -174,27 +175,26 @@ namespace Tests
 			int f1 = NewObject(tag + " alpha", cat), f2 = NewObject(tag + " beta", cat), child = NewObject(tag + " gamma", cat, f1);
 			SetValue(f1, p, "Red " + tag); SetValue(f2, p, "blue"); SetValue(child, p, "red"); SetValue(f2, n, 4217);
 			var pname = (string)Scalar("select Name from ParamDefs where idParamDef = ?", "@p", p);
-			Func<CLibCatalogFilterItem, IEnumerable<string>> list = f => Ok(Library.GetObjectsList(f)).Select(o => o.Name);
 
 			Assert.Equal(new[] { tag + " alpha" }, Library.FindObjects($"name like {tag}%;[{pname}]=Red {tag}", PageData.Default).Select(Name));
 			var mine = Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%")), true);
-			Assert.Equal(new[] { tag + " alpha", tag + " beta", tag + " gamma" }, list(mine));
+			Assert.Equal(new[] { tag + " alpha", tag + " beta", tag + " gamma" }, List(mine));
 			Assert.Equal(new[] { tag + " alpha" }, Library.FindObjectsSimple("red", false, true, true, mine, PageData.Default).Select(Name));
 			Assert.Equal(new[] { tag + " beta" }, Library.FindObjectsSimple("4217", false, true, false, mine, PageData.Default).Select(Name));
 			Assert.Equal(new[] { tag + " beta" }, Library.FindObjectsSimple(tag + " BET", true, false, false, null, PageData.Default).Select(Name));
-			Assert.Equal(new[] { tag + " alpha", tag + " gamma" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(p, PRED_LIKE, "red%")), mine, EResultSetType.rsAll)));
-			Assert.Equal(new[] { tag + " alpha" }, list(Library.CreateFilterParameters(Conditions(new CLibFilterItem(p, "in", "Red " + tag)), 0, 0)));
-			Assert.Equal(new[] { tag + " alpha" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItemCollision(p, "=", "red", $"child('{tag} gamma')")))));
+			Assert.Equal(new[] { tag + " alpha", tag + " gamma" }, List(Library.CreateFilter(Conditions(new CLibFilterItem(p, PRED_LIKE, "red%")), mine, EResultSetType.rsAll)));
+			Assert.Equal(new[] { tag + " alpha" }, List(Library.CreateFilterParameters(Conditions(new CLibFilterItem(p, "in", "Red " + tag)), 0, 0)));
+			Assert.Equal(new[] { tag + " alpha" }, List(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItemCollision(p, "=", "red", $"child('{tag} gamma')")))));
 			Assert.Equal(new[] { tag + " gamma" }, Library.GetObjectsList("select " + cstrObjectFields + " from Objects O where O.idParentObject = ?", new object[] { "@p", f1 }).Select(o => o.Name));
 
 			var today = DateTime.Now.ToString("yyyy-MM-dd");
-			Assert.Equal(new[] { tag + " alpha", tag + " beta" }, list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "=", today)))));
-			Assert.Empty(list(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "<", PRED_DATE_LAST_DAY)))));
+			Assert.Equal(new[] { tag + " alpha", tag + " beta" }, List(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "=", today)))));
+			Assert.Empty(List(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "<", PRED_DATE_LAST_DAY)))));
 
 			Scalar("update Objects set idSysStatus = 3 where idObject = ?", "@o", f2);
 			var byCategory = Library.CreateFilter(Conditions(new CLibFilterItem(-2, "=", (string)Scalar("select Caption from ObjectCategories where idObjectCategory = ?", "@c", cat)),
 				new CLibFilterItem(-5, "=", "В работе")));
-			Assert.Equal(new[] { tag + " beta" }, list(byCategory));
+			Assert.Equal(new[] { tag + " beta" }, List(byCategory));
 			Assert.Equal(new[] { tag + " beta" }, Library.GetExpertiseObjects(mine, PageData.Default, true).Select(Name));
 			Assert.Equal(new[] { $"{f1}/{tag} alpha" }, Library.QueryObjects("select O.UID, O.idObject, O.idObjectCategory, O.Name from Objects O where O.idObject = " + f1, 0, 1, 2, 3, null).Select(o => o.Substring(37).Replace($"/{cat}/", "/")));
 			Assert.Equal(Convert.ToInt32(Scalar("select count(*) from Objects")), Library.GetObjectsCount());
@@ -231,7 +231,7 @@ namespace Tests
 			var items = hlc.GetSublevel(Library).ToList();
 			Assert.Equal(new[] { tag + " A", tag + " B" }, items.Select(i => i.mStrName));
 			items[0].UpdateFilter(Library);
-			Assert.Equal(new[] { tag + " item 01.1", tag + " item 01.2" }, Ok(Library.GetObjectsList(items[0])).Select(o => o.Name));
+			Assert.Equal(new[] { tag + " item 01.1", tag + " item 01.2" }, List(items[0]));
 
 			Library.UpdateHierListClassifier(hlc.nCatID, a, mask, code);
 			Assert.Equal((long)a, Convert.ToInt64(Scalar("select idObjectHList from HierListClassifiers where idClassifier = ?", "@c", hlc.nCatID)));
@@ -316,7 +316,7 @@ namespace Tests
 			Assert.Empty(list(path, PageData.Default));
 			Assert.Equal(new[] { param }, Library.GetClassifierParameters(path, true).Select(f => Library.GetParamDefId(f[0])));
 
-			Assert.Equal(new[] { tag + " owner" }, Ok(Library.GetObjectsList(Library.CreateFileFilter(files[1]))).Select(o => o.Name));
+			Assert.Equal(new[] { tag + " owner" }, List(Library.CreateFileFilter(files[1])));
 		}
 
 		[Fact]
@@ -375,13 +375,12 @@ namespace Tests
 			Assert.True(Library.LinkObjects(lamp, room, rel.Id) && Library.LinkObjects(chair, house, rel.Id));
 			SetValue(house, p, "wood"); SetValue(room, p, "stone");
 			var mine = Conditions(new CLibFilterItem(-1, "like", tag + "%"));
-			Func<CLibCatalogFilterItem, IEnumerable<string>> list = f => Ok(Library.GetObjectsList(f)).Select(o => o.Name);
 
 			var toHouse = new LinkedObjectConditions { RelationTypeName = rel.Name, IncludeLinkedChildren = false, Conditions = Conditions(new CLibFilterItem(-1, "like", tag + " house")) };
-			Assert.Equal(new[] { tag + " chair" }, list(Library.CreateFilterWithLinked(mine, false, new[] { toHouse })));
+			Assert.Equal(new[] { tag + " chair" }, List(Library.CreateFilterWithLinked(mine, false, new[] { toHouse })));
 			toHouse.IncludeLinkedChildren = true;
-			Assert.Equal(new[] { tag + " chair", tag + " lamp" }, list(Library.CreateFilterWithLinked(mine, false, new[] { toHouse })));
-			Assert.Equal(new[] { tag + " lamp" }, list(Library.CreateFilter(Conditions(mine[0], new CLibFilterItem(-1, "like", "%room", rel.Id)))));
+			Assert.Equal(new[] { tag + " chair", tag + " lamp" }, List(Library.CreateFilterWithLinked(mine, false, new[] { toHouse })));
+			Assert.Equal(new[] { tag + " lamp" }, List(Library.CreateFilter(Conditions(mine[0], new CLibFilterItem(-1, "like", "%room", rel.Id)))));
 
 			var folder = Ok(Library.CreateCatalog(null, Unique("T25 lnk"), mine, EResultSetType.rsMain));
 			var name = Unique("T25 lcls");
@@ -390,7 +389,7 @@ namespace Tests
 			Assert.True(Library.LinkObjects(NewObject(tag + " bare", cat), lamp, rel.Id));
 			Assert.Equal(new[] { "V:stone", "V:wood", "N:<Не определено>" }, Library.GetFolders(path));
 			Assert.Equal(new[] { tag + " lamp" }, Names(path + "\\V:stone"));
-			Assert.Equal(new[] { tag + " bare" }, list(Library.GetFolderByPath(path + "\\N:")));
+			Assert.Equal(new[] { tag + " bare" }, List(Library.GetFolderByPath(path + "\\N:")));
 		}
 
 		[Fact]
