@@ -187,7 +187,7 @@ namespace Tests
 			Assert.Equal(new[] { tag + " alpha" }, List(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItemCollision(p, "=", "red", $"child('{tag} gamma')")))));
 			Assert.Equal(new[] { tag + " gamma" }, Library.GetObjectsList("select " + cstrObjectFields + " from Objects O where O.idParentObject = ?", new object[] { "@p", f1 }).Select(o => o.Name));
 
-			var today = DateTime.Now.ToString("yyyy-MM-dd");
+			var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
 			Assert.Equal(new[] { tag + " alpha", tag + " beta" }, List(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "=", today)))));
 			Assert.Empty(List(Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(-4, "<", PRED_DATE_LAST_DAY)))));
 
