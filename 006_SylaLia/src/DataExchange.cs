@@ -40,9 +40,9 @@ namespace SylaLia
             mxExchange = MakeMergedExchange(scriptsDir, exchangeInfo);
         }
 
-        /// <summary> Uses the Exchange.xml of the application's Scripts directory; dbcp is the source of ExportObjects. </summary>
+        /// <summary> Uses the Exchange.xml of the Scripts directory beside the program; dbcp is the source of ExportObjects. </summary>
         public DataExchange(ImportLogChange logChange, DbConnectParameters dbcp)
-            : this((Str)Common.Lang.getScriptsDir(), new List<string> { "Exchange.xml" })
+            : this((Str)Path.Combine(Path.GetDirectoryName(typeof(DataExchange).Assembly.Location), "Scripts"), new List<string> { "Exchange.xml" })
         {
             LogChange = logChange;
             this.dbcp = dbcp;

@@ -105,7 +105,7 @@ namespace SylaLia {
                 // replaced; its argument is command text.
                 makeCommand = connectionString => {
                     return new DbCommandInfo(mTxn.ConnectionInfo, mTxn.ConnectionInfo.Connection.CreateCommand()) {
-                        Command = { Transaction = mTxn.Transaction, CommandText = connectionString }
+                        Command = { Transaction = mTxn.Transaction, CommandText = connectionString.AdaptSyntax(library.ServerType) }
                     };
                 };
             }

@@ -51,6 +51,7 @@ namespace SylaLia
 						.Where(t => t.TableInfo != null)
 						.ToList()
 						;
+				verticalTablesOther.Iter(t => t.TableInfo.Execute(t.TableInfo.GetSourceColumnInfo, t.TableInfo.MakeJoinForeignTablesClause));
 				var convitableColumnClause =
 					XTable.XPathSelectElement("column[@convertible = 1]");
 				// An empty exclusion list adds no filter.

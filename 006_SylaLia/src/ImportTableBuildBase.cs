@@ -198,6 +198,7 @@ TEMP
 --*/
 
 TABLE {0}ReplacedSubobjects (idObject INT NOT NULL)".With(this.Parent.iparams.Stage(Parent.Parent.connDestination.ServerType) ));
+                Parent.AddWorkTable(this.Parent.iparams.Stage(Parent.Parent.connDestination.ServerType) + "ReplacedSubobjects");
 
                 // Walks the target Objects tree from existing roots that are being replaced,
                 // explicitly or by default. It records only the descendants: the roots themselves
@@ -229,6 +230,11 @@ ObjectsTree (idObject, idParentObject) AS (
 ").With(this.Parent.iparams.Stage(Parent.Parent.connDestination.ServerType), null, 
  (int)this.Parent.ImportConflictResolution.DefaultObjectConflictResolution.ObjectConflictResolution);
                 nonQuery(qs);
+
+                // The saved subobjects leave Objects (marked deleted in ObjectsShadow), so that the
+                // subobjects of the replacing objects take their place.
+                nonQuery("UPDATE ObjectsShadow SET isDeleted = 1 WHERE idObject IN (SELECT idObject FROM {0}ReplacedSubobjects);\r\nDELETE FROM Objects WHERE idObject IN (SELECT idObject FROM {0}ReplacedSubobjects)"
+                    .With(this.Parent.iparams.Stage(Parent.Parent.connDestination.ServerType)));
             }
         }
 
@@ -250,6 +256,7 @@ TEMP
 --*/
 
 TABLE {0}DeletedSubobjects (idObject INT NOT NULL)".With(this.Parent.iparams.Stage(Parent.Parent.connDestination.ServerType)));
+                Parent.AddWorkTable(this.Parent.iparams.Stage(Parent.Parent.connDestination.ServerType) + "DeletedSubobjects");
 
                 // Same walk as for replacement, but over staged rows using the new keys idNew and
                 // idParentNew. For that reason it depends on SetDestinationKey having filled both.
@@ -421,6 +428,9 @@ INSERT INTO {0}ObjectsConflictResolution (Id, Resolution, ParameterResolution)
                 string qs =
  @"
 DELETE FROM {1}
+    /*pg
+    Q
+    --*/
     
     --/*ms
     FROM 
@@ -436,6 +446,9 @@ DELETE FROM {1}
         AND (P.idObject IN (SELECT Id FROM {0}ObjectsConflictResolution WHERE ParameterResolution IN ({3} /*ReplaceAll*/))
              OR (P.idObject not IN (SELECT Id FROM {0}ObjectsConflictResolution)
                  AND {2} IN ({3} /*ReplaceAll*/)))
+        /*pg
+        AND Q.idObject = P.idObject
+        --*/
 "
 
             .With(Parent.iparams.Stage(Parent.Parent.connDestination.ServerType),
@@ -461,6 +474,9 @@ DELETE FROM {1}
                 string qs =
  @"
 DELETE FROM {1}
+    /*pg
+    Q
+    --*/
     
     --/*ms
     FROM 
@@ -476,6 +492,9 @@ DELETE FROM {1}
         AND (P.idFile IN (SELECT Id FROM {0}FilesConflictResolution WHERE ParameterResolution IN ({3} /*ReplaceAll*/))
              OR (P.idFile not IN (SELECT Id FROM {0}FilesConflictResolution)
                  AND {2} IN ({3} /*ReplaceAll*/)))
+        /*pg
+        AND Q.idFile = P.idFile
+        --*/
 "
 
             .With(Parent.iparams.Stage(Parent.Parent.connDestination.ServerType),

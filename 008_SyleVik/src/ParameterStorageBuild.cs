@@ -180,6 +180,10 @@ create or replace function tfi_{0}() returns trigger as $$
     declare idUser int;
     begin
 
+    if not IsChangeLogEnabled() then
+        return null;
+        end if;
+
     now := fnObjectNewDate();
     idUser := spGetCurrentUser();
 
@@ -213,7 +217,9 @@ create or replace function tfi_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, NewValue)
-        select @now, @idUser, 'I', O.UID, 1, '{1}', '{0}', INS.{3}
+        select --/*ms
+            @now --*/ /*pg now --*/
+            , @idUser, 'I', O.UID, 1, '{1}', '{0}', INS.{3}
             from
                 --/*ms
                 INSERTED --*/
@@ -323,7 +329,9 @@ create or replace function tfd_{0}() returns trigger as $$
         .ChangeLog 
 
        (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue)
-            select @now, @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}
+            select --/*ms
+                @now --*/ /*pg now --*/
+                , @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}
                 from 
                     --/*ms
                     DELETED --*/
@@ -479,7 +487,9 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select @now, @idUser, 'I', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
+        select --/*ms
+            @now --*/ /*pg now --*/
+            , @idUser, 'I', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
             from 
                 --/*ms
                 INSERTED 
@@ -523,7 +533,9 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select @now, @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
+        select --/*ms
+            @now --*/ /*pg now --*/
+            , @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
             from 
                 --/*ms
                 INSERTED 
@@ -566,7 +578,9 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select @now, @idUser, 'U', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
+        select --/*ms
+            @now --*/ /*pg now --*/
+            , @idUser, 'U', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
             from 
                 --/*ms
                 INSERTED 
@@ -613,7 +627,9 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select @now, @idUser, 'U', O.UID, 2, '{1}', '{0}', DEL.{4}, INS.{4}
+        select --/*ms
+            @now --*/ /*pg now --*/
+            , @idUser, 'U', O.UID, 2, '{1}', '{0}', DEL.{4}, INS.{4}
             from 
                 --/*ms
                 INSERTED 
