@@ -282,7 +282,7 @@ LIMIT 1
       destinationLibrary.RollbackTransaction();
       var bResult = false;
       try {
-        var dataExchange = new DataExchange(GetScriptsDir(), GetExchangeInfo());
+        var dataExchange = new DataExchange(GetScriptsDir(), GetExchangeInfo(), Dbcp);
 
         destinationLibrary.WithNativeConnection(tconn => {
           bResult = dataExchange.ExportObjects(tconn, sel, resolveConflicts, reportProgress);

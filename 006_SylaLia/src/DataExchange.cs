@@ -33,19 +33,20 @@ namespace SylaLia
 
         public delegate void ImportLogChange(ImportLogChange change, DID idStuffOwner, int idStuff);
 
-        public DataExchange(Str scriptsDir, List<string> exchangeInfo)
+        /// <summary> dbcp is the source of ExportObjects. </summary>
+        public DataExchange(Str scriptsDir, List<string> exchangeInfo, DbConnectParameters dbcp = null)
         {
             this.scriptsDir = scriptsDir;
             this.exchangeInfo = exchangeInfo;
+            this.dbcp = dbcp;
             mxExchange = MakeMergedExchange(scriptsDir, exchangeInfo);
         }
 
         /// <summary> Uses the Exchange.xml of the Scripts directory beside the program; dbcp is the source of ExportObjects. </summary>
         public DataExchange(ImportLogChange logChange, DbConnectParameters dbcp)
-            : this((Str)Path.Combine(Path.GetDirectoryName(typeof(DataExchange).Assembly.Location), "Scripts"), new List<string> { "Exchange.xml" })
+            : this((Str)Path.Combine(Path.GetDirectoryName(typeof(DataExchange).Assembly.Location), "Scripts"), new List<string> { "Exchange.xml" }, dbcp)
         {
             LogChange = logChange;
-            this.dbcp = dbcp;
         }
 
         public static XElement MakeMergedExchange(Str scriptsDir, List<string> exchangeInfo)

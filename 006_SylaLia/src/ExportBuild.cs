@@ -490,7 +490,7 @@ SELECT COUNT(*) FROM {0}
 
                 using (var report = new SyleVik.CHTMLReport((string)exportParams.ReportPath.FromValue(p => (Str)p.FullName, Str.Empty), (string)exportParams.ReportTitle)) {
 
-                    library.WithTableParams(() => {
+                    ((DbContext)mTxn ?? library).WithTableParams(() => {
                         // With a filter, only root objects among the exported keys are reported;
                         // otherwise all root objects are.
                         if (FilterName != null) {

@@ -26,7 +26,7 @@ namespace Tests
 			return Tuple.Create(library, library.IsEmptyDatabase());
 		});
 		/// <summary> B, its connection made the current one (the destination of the kernel's imports). </summary>
-		static TestLibrary B
+		internal static TestLibrary B
 		{
 			get
 			{
@@ -63,12 +63,12 @@ INSERT INTO Parameters_DBL (idObject, idParamDef, Value) SELECT ?, idParamDef, 2
 		}
 
 		/// <summary> The objects of this test: name, parent and UID, then name, parameter, value and comment. </summary>
-		string[] Content(CADLibraryBase lib) => Rows(lib, @"
+		string[] Content(CADLibraryBase lib, string tag = null) => Rows(lib, @"
 SELECT O.Name || '<' || coalesce(P.Name, '') || ' ' || O.UID FROM Objects O LEFT JOIN Objects P ON P.idObject = O.idParentObject WHERE O.Name LIKE ?
 UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.Comment, '') FROM Objects O
   JOIN (SELECT idObject, idParamDef, Value, Comment FROM Parameters_STR UNION ALL SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_INT
     UNION ALL SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_DBL) V ON V.idObject = O.idObject
-  JOIN ParamDefs D ON D.idParamDef = V.idParamDef WHERE O.Name LIKE ?", "@a", "%-" + g, "@b", "%-" + g);
+  JOIN ParamDefs D ON D.idParamDef = V.idParamDef WHERE O.Name LIKE ?", "@a", "%-" + (tag ?? g), "@b", "%-" + (tag ?? g));
 
 		string ExportAll(CADLibraryBase lib, ExportParameters xparams = null)
 		{
@@ -92,11 +92,12 @@ UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.
 			var path = ExportAll(A);
 			var empty = second.Value.Item2;
 
-			B.Import(new[] { path }, true, new ImportParameters(), null, Progress);
-			Assert.Equal(Content(A), Content(B));
-			Assert.Equal(5, Content(B).Length);
+			var b = B;
+			b.Import(new[] { path }, true, new ImportParameters(), null, Progress);
+			Assert.Equal(Content(A), Content(b));
+			Assert.Equal(5, Content(b).Length);
 			Assert.True(empty);
-			Assert.False(B.IsEmptyDatabase(), string.Join("; ", B.Errors));
+			Assert.False(b.IsEmptyDatabase(), string.Join("; ", b.Errors));
 		}
 
 		[Fact]
@@ -104,25 +105,70 @@ UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.
 		{
 			var ids = MakeObjects(A, g);
 			var first = ExportAll(A);
-			MakeObjects(B, Guid.NewGuid().ToString("N").Substring(0, 8));
-			B.Import(new[] { first }, true, new ImportParameters(), null, Progress);
-			var before = Content(B);
+			var b = B;
+			MakeObjects(b, Guid.NewGuid().ToString("N").Substring(0, 8));
+			b.Import(new[] { first }, true, new ImportParameters(), null, Progress);
+			var before = Content(b);
 			Exec(A, "UPDATE Objects SET Name = 'x' || Name WHERE idObject = ?; UPDATE Parameters_INT SET Value = 43 WHERE idObject = ?; DELETE FROM Parameters_STR WHERE idObject = ?",
 				"@a", ids[1], "@b", ids[0], "@c", ids[0]);
 			var second = ExportAll(A);
 
-			B.Import(new[] { second }, true, new ImportParameters(), null, Progress);
-			Assert.Equal(before, Content(B));
+			b.Import(new[] { second }, true, new ImportParameters(), null, Progress);
+			Assert.Equal(before, Content(b));
 
-			var others = Rows(B, "SELECT count(*)::text FROM Parameters_STR");
-			B.Import(new[] { second }, true, new ImportParameters(), b => Resolve(b, EObjectConflictResolution.Overwrite, EParameterConflictResolution.ReplaceAll), Progress);
-			Assert.Single(conflicts);
-			Assert.Empty(B.Errors);
-			var after = Content(B);
+			var others = Rows(b, "SELECT count(*)::text FROM Parameters_STR");
+			for (int i = 0; i < 2; i++)
+				b.Import(new[] { second }, true, new ImportParameters(), r => Resolve(r, EObjectConflictResolution.Overwrite, EParameterConflictResolution.ReplaceAll), Progress);
+			Assert.Equal(2, conflicts.Count);
+			Assert.Empty(b.Errors);
+			var after = Content(b);
 			Assert.Contains(after, r => r.StartsWith("xC-" + g + "<R-" + g));
 			Assert.Contains("R-" + g + ".I_" + g + "=43", after);
 			Assert.DoesNotContain(after, r => r.Contains(".S_" + g));
-			Assert.Equal(int.Parse(others[0]) - 1, int.Parse(Rows(B, "SELECT count(*)::text FROM Parameters_STR")[0]));
+			Assert.Equal(int.Parse(others[0]) - 1, int.Parse(Rows(b, "SELECT count(*)::text FROM Parameters_STR")[0]));
+		}
+
+		[Fact]
+		public void ObjectsImportFromAnotherLibraryAndCopyToIt()
+		{
+			var ids = MakeObjects(A, g);
+			string other = Guid.NewGuid().ToString("N").Substring(0, 8), third = Guid.NewGuid().ToString("N").Substring(0, 8);
+			var copied = MakeObjects(A, other);
+			MakeObjects(A, third);
+			var b = B;
+			Assert.True(A.ImportObjects(new List<CLibObjectInfo> { A.GetLibraryObject(ids[0]) }, null, Progress));
+			Assert.Equal(Content(A), Content(b));
+			A.Errors.Clear();
+			Assert.True(A.ExportObjects(new List<CLibObjectInfo> { A.GetLibraryObject(copied[0]) }, b, null, Progress), string.Join("; ", A.Errors));
+			Assert.Equal(Content(A, other), Content(b, other));
+			Assert.Empty(Content(b, third));
+		}
+
+		[Fact]
+		public void SettingsExportCarriesTheChosenObjectsAndAStreamImportBringsThemIn()
+		{
+			var ids = MakeObjects(A, g);
+			var third = Guid.NewGuid().ToString("N").Substring(0, 8);
+			MakeObjects(A, third);
+			var path = Path.Combine(dir, "settings.cde");
+			new DataExchange(A.GetScriptsDir(), A.GetExchangeInfo()).ExportDatabaseSettingsToCDE(A.Connection, new DMakeDbCommandInfo(A.Command),
+				new Dictionary<string, IEnumerable<int>> { { "Objects", new[] { ids[0] } } }, path, new ExportParameters(), Progress);
+			var b = B;
+			Assert.True(b.ImportDatabaseFromStream(new[] { path }, true, new ImportParameters(), null, Progress), string.Join("; ", b.Errors));
+			Assert.Equal(Content(A).Where(r => r.Contains("<")), Content(b));
+			Assert.Empty(Content(b, third));
+		}
+
+		[Fact]
+		public void AnExportWithAReportWritesTheExportedObjects()
+		{
+			MakeObjects(A, g);
+			var report = new FileInfo(Path.Combine(dir, "report.html"));
+			ExportAll(A, new ExportParameters { ReportPath = report.to_optref(), ReportTitle = (Str)("Report " + g) });
+			var html = File.ReadAllText(report.FullName);
+			Assert.Contains("Report " + g, html);
+			Assert.Contains("Cat " + g, html);
+			Assert.Contains("R-" + g, html);
 		}
 	}
 }

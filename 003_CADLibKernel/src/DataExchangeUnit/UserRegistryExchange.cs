@@ -28,16 +28,16 @@ namespace CADLibKernel.DataExchangeUnit
 			// the export follows that library's schema.
 			var dx = new DataExchange(library.GetScriptsDir(), library.GetExchangeInfo());
 
-			// Security spaces and system tables are always exported; user catalogs are appended
+			// User groups and users are always exported; folders (the user catalogs) are appended
 			// only when exportCatalogs is true, otherwise an empty array is concatenated.
 			var exportParams = new ExportParameters 
 			{
 				TableGroups = 
 					new [] { 
-						eTableGroup.SecuritySpaces,
-						eTableGroup.SystemTables
+						eTableGroup.user_groups,
+						eTableGroup.users
 					}
-					.Concat(exportCatalogs ? new [] { eTableGroup.UserCatalogs } : Empty<eTableGroup>.Array)
+					.Concat(exportCatalogs ? new [] { eTableGroup.folders } : Empty<eTableGroup>.Array)
 					.ToArray(),
 				ExcludeFromFileColumns = true
 			};
