@@ -461,7 +461,7 @@ UPDATE {1} SET
                 // key conflict). Their parameter resolution must equal 1, taken either explicitly
                 // from an Update resolution or from the default when no resolution row exists.
                 // DISTINCT collapses the many parameter rows of one object.
-                nonQuery(@"
+                nonQuery((@"
 INSERT INTO {0}ModifiedObjects (idObject)
     SELECT DISTINCT {5} FROM 
     (
@@ -475,7 +475,7 @@ INSERT INTO {0}ModifiedObjects (idObject)
        ((int)EObjectConflictResolution.Update).ToString() + @" AND OCR.ParameterResolution = {3})
                OR
              (OCR.Resolution IS NULL AND {2} = {3}) )
-"
+")
                             .With(Parent.iparams.Stage(Parent.Parent.connDestination.ServerType),
                             SelectQuery[T, UPDATE],
                             Parent.ImportConflictResolution == null ? 
@@ -496,7 +496,7 @@ INSERT INTO {0}ModifiedObjects (idObject)
 
 // Expects the file id to be the column aliased C0001 in the update query. Only files that already
 // existed are recorded, with the same resolution rule as objects.
-nonQuery(@"
+nonQuery((@"
 INSERT INTO {0}ModifiedFiles (idFile)
     SELECT DISTINCT C0001 FROM 
     (
@@ -508,7 +508,7 @@ INSERT INTO {0}ModifiedFiles (idFile)
       AND ((FCR.Resolution = " + ((int)EFileConflictResolution.Update).ToString() + @" AND FCR.ParameterResolution = {3})         
             OR
           (FCR.Resolution IS NULL AND {2} = {3}) )
-"
+")
                     .With(Parent.iparams.Stage(Parent.Parent.connDestination.ServerType),
                     SelectQuery[T, UPDATE],
                     Parent.ImportConflictResolution == null ? (int)EFileConflictResolution.Update : (int)Parent.ImportConflictResolution.DefaultFileConflictResolution.ParameterConflictResolution,

@@ -49,7 +49,7 @@ namespace Tests
 			sql.ToEnumerable(lib.CurrentDbContext.Command, r => r.GetString(0), args).OrderBy(v => v, StringComparer.Ordinal).ToArray();
 		static void Progress(EDataExchangeProgress p, object value) { Assert.False(p == EDataExchangeProgress.Error && value is string, value as string); }
 
-		/// <summary> Objects R-g and its child C-g, of a category of their own, with a value in each vertical table. </summary>
+		/// <summary> Objects R-g and its child C-g, of a category of their own, with a value in each vertical table, the child with a file. </summary>
 		static int[] MakeObjects(CADLibraryBase lib, string g)
 		{
 			var cat = Convert.ToInt32(Scalar(lib, "INSERT INTO ObjectCategories (Name, Caption) VALUES (?, ?) RETURNING idObjectCategory", "@n", "CAT_" + g, "@c", "Cat " + g));
@@ -59,16 +59,23 @@ namespace Tests
 INSERT INTO Parameters_INT (idObject, idParamDef, Value) SELECT ?, idParamDef, 42 FROM ParamDefs WHERE Name = ?;
 INSERT INTO Parameters_DBL (idObject, idParamDef, Value) SELECT ?, idParamDef, 2.5 FROM ParamDefs WHERE Name = ?",
 				"@o1", root, "@s", "S_" + g, "@o2", root, "@i", "I_" + g, "@o3", child, "@d", "D_" + g);
+			Exec(lib, @"WITH F AS (INSERT INTO Files (FileName, Data) VALUES (?, ?) RETURNING idFile), L AS (INSERT INTO ObjectFiles (idObject, idFile) SELECT ?, idFile FROM F)
+INSERT INTO FileParameters_STR (idFile, idParamDef, Value) SELECT idFile, idParamDef, 'page' FROM F, ParamDefs WHERE Name = ?",
+				"@f", "F-" + g + ".txt", "@d", new byte[] { 1, 2, 3 }, "@o", child, "@s", "S_" + g);
 			return new[] { root, child };
 		}
 
-		/// <summary> The objects of this test: name, parent and UID, then name, parameter, value and comment. </summary>
+		/// <summary> The objects of this test: name, parent and UID; name, parameter, value and comment; name and file with its parameters. </summary>
 		string[] Content(CADLibraryBase lib, string tag = null) => Rows(lib, @"
 SELECT O.Name || '<' || coalesce(P.Name, '') || ' ' || O.UID FROM Objects O LEFT JOIN Objects P ON P.idObject = O.idParentObject WHERE O.Name LIKE ?
 UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.Comment, '') FROM Objects O
   JOIN (SELECT idObject, idParamDef, Value, Comment FROM Parameters_STR UNION ALL SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_INT
     UNION ALL SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_DBL) V ON V.idObject = O.idObject
-  JOIN ParamDefs D ON D.idParamDef = V.idParamDef WHERE O.Name LIKE ?", "@a", "%-" + (tag ?? g), "@b", "%-" + (tag ?? g));
+  JOIN ParamDefs D ON D.idParamDef = V.idParamDef WHERE O.Name LIKE ?
+UNION ALL SELECT O.Name || ' ' || F.FileName || ' ' || F.UID || ' ' || md5(F.Data) || coalesce(' ' || D.Name || '=' || P.Value, '') FROM Objects O
+  JOIN ObjectFiles L ON L.idObject = O.idObject JOIN Files F ON F.idFile = L.idFile
+  LEFT JOIN FileParameters_STR P ON P.idFile = F.idFile LEFT JOIN ParamDefs D ON D.idParamDef = P.idParamDef WHERE O.Name LIKE ?",
+			"@a", "%-" + (tag ?? g), "@b", "%-" + (tag ?? g), "@c", "%-" + (tag ?? g));
 
 		string ExportAll(CADLibraryBase lib, ExportParameters xparams = null)
 		{
@@ -95,7 +102,7 @@ UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.
 			var b = B;
 			b.Import(new[] { path }, true, new ImportParameters(), null, Progress);
 			Assert.Equal(Content(A), Content(b));
-			Assert.Equal(5, Content(b).Length);
+			Assert.Equal(6, Content(b).Length);
 			Assert.True(empty);
 			Assert.False(b.IsEmptyDatabase(), string.Join("; ", b.Errors));
 		}
@@ -137,10 +144,10 @@ UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.
 			MakeObjects(A, third);
 			var b = B;
 			Assert.True(A.ImportObjects(new List<CLibObjectInfo> { A.GetLibraryObject(ids[0]) }, null, Progress));
-			Assert.Equal(Content(A), Content(b));
+			Assert.Equal(Content(A).Select(r => r.Replace(" S_" + g + "=page", "")), Content(b));
 			A.Errors.Clear();
 			Assert.True(A.ExportObjects(new List<CLibObjectInfo> { A.GetLibraryObject(copied[0]) }, b, null, Progress), string.Join("; ", A.Errors));
-			Assert.Equal(Content(A, other), Content(b, other));
+			Assert.Equal(Content(A, other).Select(r => r.Replace(" S_" + other + "=page", "")), Content(b, other));
 			Assert.Empty(Content(b, third));
 		}
 
