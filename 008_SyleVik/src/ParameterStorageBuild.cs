@@ -217,9 +217,7 @@ create or replace function tfi_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, NewValue)
-        select --/*ms
-            @now --*/ /*pg now --*/
-            , @idUser, 'I', O.UID, 1, '{1}', '{0}', INS.{3}
+        select @now, @idUser, 'I', O.UID, 1, '{1}', '{0}', INS.{3}
             from
                 --/*ms
                 INSERTED --*/
@@ -329,9 +327,7 @@ create or replace function tfd_{0}() returns trigger as $$
         .ChangeLog 
 
        (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue)
-            select --/*ms
-                @now --*/ /*pg now --*/
-                , @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}
+            select @now, @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}
                 from 
                     --/*ms
                     DELETED --*/
@@ -487,9 +483,7 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select --/*ms
-            @now --*/ /*pg now --*/
-            , @idUser, 'I', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
+        select @now, @idUser, 'I', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
             from 
                 --/*ms
                 INSERTED 
@@ -533,9 +527,7 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select --/*ms
-            @now --*/ /*pg now --*/
-            , @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
+        select @now, @idUser, 'D', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
             from 
                 --/*ms
                 INSERTED 
@@ -578,9 +570,7 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select --/*ms
-            @now --*/ /*pg now --*/
-            , @idUser, 'U', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
+        select @now, @idUser, 'U', O.UID, 1, '{1}', '{0}', DEL.{5}, INS.{5}
             from 
                 --/*ms
                 INSERTED 
@@ -627,9 +617,7 @@ create or replace function public.tf_{0}() returns trigger as $$
         .ChangeLog 
 
         (dtTimeStamp, idUser, Operation, ObjectUID, ChangeType, TableName, ColumnName, OldValue, NewValue)
-        select --/*ms
-            @now --*/ /*pg now --*/
-            , @idUser, 'U', O.UID, 2, '{1}', '{0}', DEL.{4}, INS.{4}
+        select @now, @idUser, 'U', O.UID, 2, '{1}', '{0}', DEL.{4}, INS.{4}
             from 
                 --/*ms
                 INSERTED 

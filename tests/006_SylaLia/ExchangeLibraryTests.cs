@@ -101,6 +101,7 @@ UNION ALL SELECT O.Name || ' ' || F.FileName || ' ' || F.UID || ' ' || md5(F.Dat
 
 			var b = B;
 			b.Import(new[] { path }, true, new ImportParameters(), null, Progress);
+			b.PostImportAction();
 			Assert.Equal(Content(A), Content(b));
 			Assert.Equal(6, Content(b).Length);
 			Assert.True(empty);

@@ -33,8 +33,8 @@ CREATE OR REPLACE FUNCTION fnUndoLogDisabled() RETURNS boolean LANGUAGE sql STAB
   SELECT coalesce(current_setting('cadlib.disable_undo_log', true), '') = '1'
 $$;
 
-CREATE OR REPLACE FUNCTION spTestTempTableExists(tableName varchar) RETURNS boolean LANGUAGE sql STABLE AS $$
-  SELECT EXISTS (SELECT 1 FROM pg_class WHERE relnamespace = pg_my_temp_schema() AND relname = lower(tableName))
+CREATE OR REPLACE FUNCTION spTestTempTableExists(name varchar) RETURNS boolean LANGUAGE sql STABLE AS $$
+  SELECT EXISTS (SELECT 1 FROM pg_class WHERE relnamespace = pg_my_temp_schema() AND relname = lower(name))
 $$;
 
 -- Puts back the values of the user's last undo group (in the table ParamDefs stores them in, on
@@ -48,8 +48,8 @@ BEGIN
   blocked := g IS NULL;
   PERFORM set_config('cadlib.disable_undo_log', '1', true);
   FOR r IN SELECT O.idObject, D.idParamDef, D.Name, T.TableName, U.Comment,
-      CASE WHEN D.idType IN (2, 18) THEN 'Parameters_INT' WHEN D.idType IN (3, 19) THEN 'Parameters_DBL' ELSE 'Parameters_STR' END AS VTable,
-      CASE WHEN D.idType IN (2, 18) THEN U.Value_INT::text WHEN D.idType IN (3, 19) THEN U.Value_DBL::text ELSE U.Value_STR END AS Value
+      CASE WHEN D.idType IN (2, 18, 22) THEN 'Parameters_INT' WHEN D.idType IN (3, 19, 23) THEN 'Parameters_DBL' ELSE 'Parameters_STR' END AS VTable,
+      coalesce(U.Value_STR, U.Value_INT::text, U.Value_DBL::text) AS Value
     FROM UndoParameters U
     INNER JOIN Objects O ON O.UID = U.ObjectUID
     INNER JOIN ParamDefs D ON upper(D.Name) = upper(U.ParamDefName)
