@@ -51,7 +51,7 @@ namespace CADLibKernel
                     PostImportAction, (cmd, name, id) => new SyleVik.ParameterStorageBuild(() =>
                     {
                         return DataExchange.MakeMergedExchange(GetScriptsDir(), GetExchangeInfo());
-                    }, () => ExtendedTable.QuerySchemas(cmd, None<string>.Value).ToList(), RebuildFolders)
+                    }, () => ExtendedTable.QuerySchemas(cmd, None<string>.Value).ToList(), () => rebuildFoldersIn(cmd))
                      { makeCommand = cmd, ParamTableName = name, idParamTable = id });
                 mDBImporting.Value = false;
             });
@@ -71,11 +71,22 @@ namespace CADLibKernel
                     (cmd, name, id) => new SyleVik.ParameterStorageBuild(() =>
                     {
                         return DataExchange.MakeMergedExchange(GetScriptsDir(), GetExchangeInfo());
-                    }, () => ExtendedTable.QuerySchemas(cmd, None<string>.Value).ToList(), RebuildFolders)
+                    }, () => ExtendedTable.QuerySchemas(cmd, None<string>.Value).ToList(), () => rebuildFoldersIn(cmd))
                     { makeCommand = cmd, ParamTableName = name, idParamTable = id });
             });
 
             return bResult;
+        }
+
+        /// <summary>
+        /// Folders rebuilt in the import's transaction, whose commands cmd makes.
+        /// </summary>
+        void rebuildFoldersIn(DMakeDbCommandInfo cmd)
+        {
+            var txn = mTransaction;
+            mTransaction = cmd.Target as DbTransactionInfo ?? txn;
+            try { RebuildFolders(); }
+            finally { mTransaction = txn; }
         }
 
         #endregion

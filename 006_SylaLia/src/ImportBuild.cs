@@ -173,9 +173,14 @@ namespace SylaLia
 			if (CONDITION(() => makeParameterStorageBuild != null && SourceTableExists("ParamTables")))
 				foreach (var pt in "SELECT idParamTable, TableName FROM ParamTables".ToEnumerable(Command, row => Tuple.Create(row.GetInt32(0), row.GetString(1))).ToList())
 				{
-					var psb = makeParameterStorageBuild(Command, pt.Item2, pt.Item1);
+					var paramDefIds = "SELECT idParamDef FROM ParamDefs WHERE idParamTable = ?".ToEnumerable(ParamCommand, row => row.GetInt32(0), new object[] { "@id", pt.Item1 }).ToArray();
+					// A table imported with its definitions is made anew by the build, its parameters moved into it.
+					var exists = "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE UPPER(TABLE_NAME) = UPPER(?)".ToEnumerable(ParamCommand, row => Convert.ToInt32(row.GetValue(0)), new object[] { "@name", pt.Item2 }).First() > 0;
+					if (!exists)
+						"UPDATE ParamDefs SET idParamTable = NULL WHERE idParamTable = ?;\r\nDELETE FROM ParamTables WHERE idParamTable = ?".NonQuery(ParamCommand, SqlTimeout, new object[] { "@id", pt.Item1, "@id2", pt.Item1 });
+					var psb = makeParameterStorageBuild(Command, pt.Item2, exists ? pt.Item1 : 0);
 					psb.library = psb.library ?? Transaction;
-					psb.paramDefIds = "SELECT idParamDef FROM ParamDefs WHERE idParamTable = ?".ToEnumerable(ParamCommand, row => row.GetInt32(0), new object[] { "@id", pt.Item1 }).ToArray();
+					psb.paramDefIds = paramDefIds;
 					psb.Execute(psb.Start);
 				}
 		}
