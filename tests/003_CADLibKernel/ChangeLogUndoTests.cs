@@ -88,6 +88,7 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 			Exec(lib, "SET cadlib.disable_undo_log = 1; DELETE FROM Parameters_INT WHERE idObject = ?; SET cadlib.disable_undo_log = 0", "@o", id);
 			Assert.False(lib.Undo());
 			Assert.Equal(new[] { "S_" + g + "=a" }, values());
+			lib.Disconnect();
 		}
 
 		[Fact]

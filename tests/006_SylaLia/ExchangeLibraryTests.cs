@@ -41,7 +41,13 @@ namespace Tests
 		readonly List<ImportBuild> conflicts = new List<ImportBuild>();
 
 		public ExchangeLibraryTests() { Directory.CreateDirectory(dir); }
-		public void Dispose() { Directory.Delete(dir, true); }
+		/// <summary> B closes, so the connection made current before it is the current one again. </summary>
+		public void Dispose()
+		{
+			Directory.Delete(dir, true);
+			if (second.IsValueCreated)
+				second.Value.Item1.Disconnect();
+		}
 
 		static object Scalar(CADLibraryBase lib, string sql, params object[] args) => sql.Scalar2(lib.CurrentDbContext.Command, args);
 		static void Exec(CADLibraryBase lib, string sql, params object[] args) => sql.NonQuery(lib.CurrentDbContext.Command, 600, args);
