@@ -105,7 +105,7 @@ namespace SylaLia {
                 // replaced; its argument is command text.
                 makeCommand = connectionString => {
                     return new DbCommandInfo(mTxn.ConnectionInfo, mTxn.ConnectionInfo.Connection.CreateCommand()) {
-                        Command = { Transaction = mTxn.Transaction, CommandText = connectionString }
+                        Command = { Transaction = mTxn.Transaction, CommandText = connectionString.AdaptSyntax(library.ServerType) }
                     };
                 };
             }
@@ -490,7 +490,7 @@ SELECT COUNT(*) FROM {0}
 
                 using (var report = new SyleVik.CHTMLReport((string)exportParams.ReportPath.FromValue(p => (Str)p.FullName, Str.Empty), (string)exportParams.ReportTitle)) {
 
-                    library.WithTableParams(() => {
+                    ((DbContext)mTxn ?? library).WithTableParams(() => {
                         // With a filter, only root objects among the exported keys are reported;
                         // otherwise all root objects are.
                         if (FilterName != null) {
