@@ -180,6 +180,10 @@ create or replace function tfi_{0}() returns trigger as $$
     declare idUser int;
     begin
 
+    if not IsChangeLogEnabled() then
+        return null;
+        end if;
+
     now := fnObjectNewDate();
     idUser := spGetCurrentUser();
 
