@@ -23,21 +23,6 @@ CREATE TABLE IF NOT EXISTS ChangeLog (
 );
 ALTER TABLE ChangeLog ADD COLUMN IF NOT EXISTS idChangeLog serial;
 
--- Objects as the triggers find them, the deleted ones too (issue 21 keeps it; here until it lands).
-CREATE TABLE IF NOT EXISTS ObjectsShadow (
-  idObject int PRIMARY KEY,
-  UID uuid NOT NULL,
-  isDeleted int DEFAULT 0
-);
-
-CREATE FUNCTION tfObjectsShadow() RETURNS trigger LANGUAGE plpgsql AS $$
-BEGIN
-  INSERT INTO ObjectsShadow (idObject, UID, isDeleted) VALUES (NEW.idObject, NEW.UID, 0)
-  ON CONFLICT (idObject) DO UPDATE SET UID = excluded.UID, isDeleted = 0;
-  RETURN NULL;
-END $$;
-CREATE TRIGGER trs_Objects AFTER INSERT OR UPDATE OF UID ON Objects FOR EACH ROW EXECUTE FUNCTION tfObjectsShadow();
-
 -- The log is on unless the session switched it off.
 CREATE OR REPLACE FUNCTION IsChangeLogEnabled(OUT enabled boolean) LANGUAGE sql STABLE AS $$
   SELECT coalesce(current_setting('cadlib.disable_triggers', true), '') <> '1'
