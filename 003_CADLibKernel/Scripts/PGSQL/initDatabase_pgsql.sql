@@ -237,6 +237,295 @@ GO
 GO
 
 -- ==== (issue 27: 3D data, lands, presence, chat, expertise, object-tree export) ====
+-- 3D data. A shape (Graphics) places a mesh in the model: its axes and position, and the extents
+-- of the placed mesh. A mesh keeps its base point and its own extents (in its own axes); its
+-- coarser levels are in LoDetailMesh.
+CREATE TABLE Mesh (
+  idMesh serial PRIMARY KEY,
+  Mesh bytea,
+  Base_X float8 NOT NULL DEFAULT 0, Base_Y float8 NOT NULL DEFAULT 0, Base_Z float8 NOT NULL DEFAULT 0,
+  ExtMin_X float8 NOT NULL DEFAULT 0, ExtMin_Y float8 NOT NULL DEFAULT 0, ExtMin_Z float8 NOT NULL DEFAULT 0,
+  ExtMax_X float8 NOT NULL DEFAULT 0, ExtMax_Y float8 NOT NULL DEFAULT 0, ExtMax_Z float8 NOT NULL DEFAULT 0,
+  ModifiedDate timestamp NOT NULL DEFAULT now()
+);
+
+CREATE TABLE LoDetailMesh (
+  idMesh int NOT NULL,
+  nLevel int NOT NULL,
+  Data bytea,
+  ModifiedDate timestamp NOT NULL DEFAULT now(),
+  PRIMARY KEY (idMesh, nLevel)
+);
+
+CREATE TABLE Graphics (
+  idGraphics serial PRIMARY KEY,
+  idObject int,
+  idMesh int,
+  ExtMin_X float8 NOT NULL, ExtMin_Y float8 NOT NULL, ExtMin_Z float8 NOT NULL,
+  ExtMax_X float8 NOT NULL, ExtMax_Y float8 NOT NULL, ExtMax_Z float8 NOT NULL,
+  XAxis_X float8 NOT NULL DEFAULT 1, XAxis_Y float8 NOT NULL DEFAULT 0, XAxis_Z float8 NOT NULL DEFAULT 0,
+  YAxis_X float8 NOT NULL DEFAULT 0, YAxis_Y float8 NOT NULL DEFAULT 1, YAxis_Z float8 NOT NULL DEFAULT 0,
+  ZAxis_X float8 NOT NULL DEFAULT 0, ZAxis_Y float8 NOT NULL DEFAULT 0, ZAxis_Z float8 NOT NULL DEFAULT 1,
+  Position_X float8 NOT NULL DEFAULT 0, Position_Y float8 NOT NULL DEFAULT 0, Position_Z float8 NOT NULL DEFAULT 0,
+  Color int, ColorBlock int, ColorLayer int,
+  ModifiedDate timestamp NOT NULL DEFAULT now()
+);
+CREATE INDEX ix_Graphics_idObject ON Graphics (idObject);
+CREATE INDEX ix_Graphics_idMesh ON Graphics (idMesh);
+
+-- The shapes of the objects the filter (SQL after "from Objects O") selects, or without a filter
+-- those whose extents meet the volume, and the bytes of their distinct meshes of that level.
+CREATE FUNCTION spCountShapesSize(idUser int, idSession int, filter text,
+    volume_minX float8, volume_minY float8, volume_minZ float8, volume_maxX float8, volume_maxY float8, volume_maxZ float8,
+    detalizationLevel int, OUT cnt int, OUT datasize int) LANGUAGE plpgsql AS $$
+BEGIN
+  EXECUTE 'SELECT count(*)::int, coalesce(sum(size) FILTER (WHERE n = 1), 0)::int FROM (SELECT octet_length('
+    || CASE WHEN detalizationLevel = 0 THEN 'M.Mesh) size, row_number() OVER (PARTITION BY M.idMesh) n FROM Graphics S JOIN Mesh M ON M.idMesh = S.idMesh'
+       ELSE 'M.Data) size, row_number() OVER (PARTITION BY M.idMesh) n FROM Graphics S JOIN LoDetailMesh M ON M.idMesh = S.idMesh AND M.nLevel = $7' END
+    || CASE WHEN coalesce(filter, '') <> '' THEN ' WHERE S.idObject IN (SELECT O.idObject FROM Objects O ' || filter || ')'
+       ELSE ' WHERE S.ExtMax_X >= $1 AND S.ExtMin_X <= $4 AND S.ExtMax_Y >= $2 AND S.ExtMin_Y <= $5 AND S.ExtMax_Z >= $3 AND S.ExtMin_Z <= $6' END
+    || ') X'
+  INTO cnt, datasize USING volume_minX, volume_minY, volume_minZ, volume_maxX, volume_maxY, volume_maxZ, detalizationLevel;
+END $$;
+
+-- The extents of a mesh placed at the origin point with the given axes: those of its own
+-- extents' corners (zeros for an unknown mesh).
+CREATE FUNCTION spGetTransformedExtents(nMeshId int, ptOriginX float8, ptOriginY float8, ptOriginZ float8,
+    vtXx float8, vtXy float8, vtXz float8, vtYx float8, vtYy float8, vtYz float8, vtZx float8, vtZy float8, vtZz float8,
+    OUT ptMinX float8, OUT ptMinY float8, OUT ptMinZ float8, OUT ptMaxX float8, OUT ptMaxY float8, OUT ptMaxZ float8) LANGUAGE sql AS $$
+  SELECT coalesce(min(X), 0), coalesce(min(Y), 0), coalesce(min(Z), 0), coalesce(max(X), 0), coalesce(max(Y), 0), coalesce(max(Z), 0)
+  FROM (SELECT ptOriginX + x * vtXx + y * vtYx + z * vtZx X, ptOriginY + x * vtXy + y * vtYy + z * vtZy Y, ptOriginZ + x * vtXz + y * vtYz + z * vtZz Z
+    FROM Mesh M CROSS JOIN LATERAL (VALUES (M.ExtMin_X), (M.ExtMax_X)) CX(x) CROSS JOIN LATERAL (VALUES (M.ExtMin_Y), (M.ExtMax_Y)) CY(y)
+      CROSS JOIN LATERAL (VALUES (M.ExtMin_Z), (M.ExtMax_Z)) CZ(z)
+    WHERE M.idMesh = nMeshId) C
+$$;
+
+-- Copies the shapes of one object to another, moved by the vector; a row per new shape.
+CREATE FUNCTION spCopyMovedShapes(idObjectSour int, idObjectDest int, deltaX float8, deltaY float8, deltaZ float8) RETURNS SETOF int LANGUAGE sql AS $$
+  INSERT INTO Graphics (idObject, idMesh, ExtMin_X, ExtMin_Y, ExtMin_Z, ExtMax_X, ExtMax_Y, ExtMax_Z, XAxis_X, XAxis_Y, XAxis_Z,
+      YAxis_X, YAxis_Y, YAxis_Z, ZAxis_X, ZAxis_Y, ZAxis_Z, Position_X, Position_Y, Position_Z, Color, ColorBlock, ColorLayer)
+  SELECT idObjectDest, idMesh, ExtMin_X + deltaX, ExtMin_Y + deltaY, ExtMin_Z + deltaZ, ExtMax_X + deltaX, ExtMax_Y + deltaY, ExtMax_Z + deltaZ,
+      XAxis_X, XAxis_Y, XAxis_Z, YAxis_X, YAxis_Y, YAxis_Z, ZAxis_X, ZAxis_Y, ZAxis_Z,
+      Position_X + deltaX, Position_Y + deltaY, Position_Z + deltaZ, Color, ColorBlock, ColorLayer
+  FROM Graphics WHERE idObject = idObjectSour ORDER BY idGraphics
+  RETURNING idGraphics
+$$;
+
+-- Lands: a surface of triangles (LandSurface, the numbers of its points in LandPoints) owned by
+-- an object.
+CREATE TABLE Land (
+  idLand serial PRIMARY KEY,
+  idObject int,
+  UID uuid NOT NULL DEFAULT uuid_generate_v4(),
+  Name varchar(255),
+  Color int,
+  ModifiedDate timestamp NOT NULL DEFAULT now(),
+  Origin_X float8 NOT NULL DEFAULT 0, Origin_Y float8 NOT NULL DEFAULT 0, Origin_Z float8 NOT NULL DEFAULT 0,
+  XAxis_X float8 NOT NULL DEFAULT 1, XAxis_Y float8 NOT NULL DEFAULT 0, XAxis_Z float8 NOT NULL DEFAULT 0,
+  YAxis_X float8 NOT NULL DEFAULT 0, YAxis_Y float8 NOT NULL DEFAULT 1, YAxis_Z float8 NOT NULL DEFAULT 0,
+  ZAxis_X float8 NOT NULL DEFAULT 0, ZAxis_Y float8 NOT NULL DEFAULT 0, ZAxis_Z float8 NOT NULL DEFAULT 1
+);
+CREATE UNIQUE INDEX ix_Land_UID ON Land (UID);
+CREATE INDEX ix_Land_idObject ON Land (idObject);
+
+CREATE TABLE LandPoints (
+  idLand int NOT NULL REFERENCES Land ON DELETE CASCADE,
+  idLandPoint int NOT NULL,
+  X float8 NOT NULL, Y float8 NOT NULL, Z float8 NOT NULL,
+  PRIMARY KEY (idLand, idLandPoint)
+);
+
+CREATE TABLE LandSurface (
+  idLand int NOT NULL REFERENCES Land ON DELETE CASCADE,
+  pt1 int NOT NULL, pt2 int NOT NULL, pt3 int NOT NULL
+);
+CREATE INDEX ix_LandSurface_idLand ON LandSurface (idLand);
+
+-- Presence: each user's place and view in the model, and the chat (idUserDest 0: to everyone).
+CREATE TABLE PersonsInfo (
+  idSysUser int PRIMARY KEY,
+  displayName varchar(255),
+  UserColor int NOT NULL DEFAULT 0,
+  Position_X float8 NOT NULL DEFAULT 0, Position_Y float8 NOT NULL DEFAULT 0, Position_Z float8 NOT NULL DEFAULT 0,
+  LookAt_X float8 NOT NULL DEFAULT 0, LookAt_Y float8 NOT NULL DEFAULT 0, LookAt_Z float8 NOT NULL DEFAULT 0
+);
+
+CREATE FUNCTION spUpdatePersonInfo(idUser int, displayName varchar, posX float8, posY float8, posZ float8,
+    lookAtX float8, lookAtY float8, lookAtZ float8, color int) RETURNS void LANGUAGE sql AS $$
+  INSERT INTO PersonsInfo (idSysUser, displayName, UserColor, Position_X, Position_Y, Position_Z, LookAt_X, LookAt_Y, LookAt_Z)
+  VALUES ($1, $2, $9, $3, $4, $5, $6, $7, $8)
+  ON CONFLICT (idSysUser) DO UPDATE SET displayName = excluded.displayName, UserColor = excluded.UserColor,
+    Position_X = excluded.Position_X, Position_Y = excluded.Position_Y, Position_Z = excluded.Position_Z,
+    LookAt_X = excluded.LookAt_X, LookAt_Y = excluded.LookAt_Y, LookAt_Z = excluded.LookAt_Z
+$$;
+
+CREATE TABLE MultiuserChat (
+  idMsg serial PRIMARY KEY,
+  idSysUser int NOT NULL,
+  idUserDest int NOT NULL DEFAULT 0,
+  msgText text NOT NULL,
+  date timestamp NOT NULL DEFAULT now()
+);
+
+CREATE FUNCTION spAddChatMessage(idUser int, msgText text, idDestUser int, OUT idMsgAdded int) LANGUAGE sql AS $$
+  INSERT INTO MultiuserChat (idSysUser, msgText, idUserDest) VALUES ($1, $2, $3) RETURNING idMsg
+$$;
+
+-- Expertise notes (a tree of notes on objects and files) and the objects users tagged.
+CREATE TABLE Expertise (
+  idNote serial PRIMARY KEY,
+  idParentNote int,
+  Status varchar(255),
+  Date timestamp NOT NULL DEFAULT now(),
+  Message text,
+  Comment text,
+  idObject int,
+  idFile int
+);
+
+CREATE FUNCTION spGetNextExpertiseId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
+  SELECT spReserveIds('expertise', 'idnote', nCount)
+$$;
+
+CREATE TABLE UserTaggingObjects (
+  idObject int NOT NULL,
+  idTag int NOT NULL
+);
+CREATE INDEX ix_UserTaggingObjects_idTag ON UserTaggingObjects (idTag);
+
+-- The object-tree export. UViewObjectTree holds each object under each of its ancestors and
+-- under itself (level: steps down from objIdParent to objectId = objIdChild), as sppUpdateObjectTree
+-- last left it; UObjectLinks and ULinks give each object with its parent. The rows are read as
+-- the object list's (CLibObjectInfo): after the ids and category come the name, status, user,
+-- date, category name and UID, in the columns the export's queries name.
+CREATE VIEW UObjectLinks AS
+SELECT O.idObject AS objIdChild, O.idParentObject AS objIdParent, O.idObjectCategory AS objectCategory,
+  O.Name AS objectCategoryName, O.idSysStatus AS objectName, O.idSysUser AS exportName, O.ModifiedDate AS paramString,
+  C.Name AS objectType, O.UID AS objectDescription
+FROM Objects O LEFT JOIN ObjectCategories C ON C.idObjectCategory = O.idObjectCategory;
+
+CREATE VIEW ULinks AS
+SELECT objIdChild AS objectId, objIdParent AS objectIdParent, * FROM UObjectLinks;
+
+CREATE MATERIALIZED VIEW UViewObjectTree AS
+WITH RECURSIVE T(objIdParent, objectId, level) AS (
+  SELECT idObject, idObject, 0 FROM Objects
+  UNION ALL
+  SELECT T.objIdParent, O.idObject, T.level + 1 FROM T JOIN Objects O ON O.idParentObject = T.objectId
+)
+SELECT T.objIdParent, L.objIdChild, T.objectId, T.level, L.objectCategory, L.objectCategoryName, L.objectName, L.exportName,
+  L.paramString, L.objectType, L.objectDescription
+FROM T JOIN UObjectLinks L ON L.objIdChild = T.objectId;
+
+CREATE FUNCTION sppUpdateObjectTree() RETURNS void LANGUAGE sql AS $$
+  REFRESH MATERIALIZED VIEW UViewObjectTree
+$$;
+
+-- Object trees and their parameters (ObjectTreeQuery, the CSV import). A parameter is stored by
+-- its definition: in a parameter data table (ParamDefs.idParamTable) or in Parameters_STR / _INT /
+-- _DBL by its type (2, 18, 22 integer; 3, 19, 23 real; others text). The system parameters are the
+-- object's own fields; the comment of its name (a name formula) is kept in Parameters_STR under -1.
+CREATE FUNCTION ftSysParamDef() RETURNS TABLE (idParameter int, paramName varchar) LANGUAGE sql AS $$
+  VALUES (-1, 'SYS_OBJECT_NAME'::varchar), (-2, 'SYS_OBJECT_CATEGORY'), (-3, 'SYS_OBJECT_USER'), (-4, 'SYS_OBJECT_MODIFIED'),
+    (-5, 'SYS_OBJECT_STATUS'), (-6, 'SYS_ELEMENT_INDEX'), (-7, 'SYS_ELEMENT_ORDER')
+$$;
+
+CREATE FUNCTION fnParamStorageType(idType int) RETURNS int LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN idType IN (2, 18, 22) THEN 2 WHEN idType IN (3, 19, 23) THEN 3 ELSE 1 END
+$$;
+
+-- Fills the parameter table (tt_Param) with the values of the objects of the tree table
+-- (tt_ObjectTree): their name (-1) and category (-2), then every stored value. The callers pass
+-- false as the third argument.
+CREATE FUNCTION spCollectParameters(treeTableName varchar, paramTableName varchar, flag boolean) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE r record;
+BEGIN
+  EXECUTE format('INSERT INTO %2$s (idObject, idParamDef, idType, Value_STR, Value_INT, Value_DBL, Comment, idParamTable, ParamName)
+    SELECT O.idObject, -1, 1, O.Name, NULL::int, NULL::float8, S.Comment, 0, ''SYS_OBJECT_NAME'' FROM %1$s T JOIN Objects O ON O.idObject = T.idObject
+      LEFT JOIN Parameters_STR S ON S.idObject = O.idObject AND S.idParamDef = -1
+    UNION ALL SELECT O.idObject, -2, 2, NULL, O.idObjectCategory, NULL, NULL, 0, ''SYS_OBJECT_CATEGORY'' FROM %1$s T JOIN Objects O ON O.idObject = T.idObject
+    UNION ALL SELECT P.idObject, P.idParamDef, 1, P.Value, NULL, NULL, P.Comment, 0, D.Name FROM %1$s T JOIN Parameters_STR P ON P.idObject = T.idObject
+      JOIN ParamDefs D ON D.idParamDef = P.idParamDef AND D.idParamTable IS NULL
+    UNION ALL SELECT P.idObject, P.idParamDef, 2, NULL, P.Value, NULL, P.Comment, 0, D.Name FROM %1$s T JOIN Parameters_INT P ON P.idObject = T.idObject
+      JOIN ParamDefs D ON D.idParamDef = P.idParamDef AND D.idParamTable IS NULL
+    UNION ALL SELECT P.idObject, P.idParamDef, 3, NULL, NULL, P.Value, P.Comment, 0, D.Name FROM %1$s T JOIN Parameters_DBL P ON P.idObject = T.idObject
+      JOIN ParamDefs D ON D.idParamDef = P.idParamDef AND D.idParamTable IS NULL', treeTableName, paramTableName);
+  FOR r IN SELECT D.idParamDef, D.Name, fnParamStorageType(D.idType) t, T.idParamTable, T.TableName FROM ParamDefs D JOIN ParamTables T ON T.idParamTable = D.idParamTable LOOP
+    EXECUTE format('INSERT INTO %1$s (idObject, idParamDef, idType, Value_STR, Value_INT, Value_DBL, Comment, idParamTable, ParamName)
+      SELECT H.idObject, %3$s, %4$s, %5$s, %6$s, %7$s, H.%8$I, %9$s, %10$L FROM %2$s T JOIN %11$s H ON H.idObject = T.idObject WHERE H.%12$I',
+      paramTableName, treeTableName, r.idParamDef, r.t,
+      CASE r.t WHEN 1 THEN format('H.%I::varchar(448)', r.Name) ELSE 'NULL' END, CASE r.t WHEN 2 THEN format('H.%I', r.Name) ELSE 'NULL' END,
+      CASE r.t WHEN 3 THEN format('H.%I', r.Name) ELSE 'NULL' END, r.Name || '#COMMENT', r.idParamTable, r.Name, r.TableName, r.Name || '#DEFINED');
+  END LOOP;
+END $$;
+
+-- Writes the rows of the input table (tt_ParamOutput: a value where SetValue, a comment where
+-- SetComment) to where each parameter is stored, and removes the values listed in the delete
+-- table (all of an object's where its idParamDef is NULL).
+CREATE FUNCTION spSetObjectParameterMOMP(input_table_name varchar, input_delete_name varchar) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE r record;
+BEGIN
+  EXECUTE format('UPDATE Objects O SET Name = coalesce(I.Value_STR, O.Name) FROM %1$s I WHERE I.idObject = O.idObject AND I.idParamDef = -1 AND I.SetValue;
+    UPDATE Objects O SET idObjectCategory = I.Value_INT FROM %1$s I WHERE I.idObject = O.idObject AND I.idParamDef = -2 AND I.SetValue;
+    UPDATE Objects O SET nElementOrder = I.Value_INT FROM %1$s I WHERE I.idObject = O.idObject AND I.idParamDef = -7 AND I.SetValue', input_table_name);
+  FOR r IN SELECT * FROM (VALUES ('Parameters_STR', 'Value_STR', 1), ('Parameters_INT', 'Value_INT', 2), ('Parameters_DBL', 'Value_DBL', 3)) V(tbl, col, t) LOOP
+    EXECUTE format('DELETE FROM %1$s P USING %2$s X WHERE P.idObject = X.idObject AND (P.idParamDef = X.idParamDef OR X.idParamDef IS NULL)', r.tbl, input_delete_name);
+    EXECUTE format('UPDATE %3$s P SET Value = CASE WHEN I.SetValue THEN I.%4$s ELSE P.Value END, Comment = CASE WHEN I.SetComment THEN I.Comment ELSE P.Comment END
+        FROM (%1$s) I WHERE P.idObject = I.idObject AND P.idParamDef = I.idParamDef;
+      INSERT INTO %3$s (idObject, idParamDef, Value, Comment) SELECT I.idObject, I.idParamDef, CASE WHEN I.SetValue THEN I.%4$s END, CASE WHEN I.SetComment THEN I.Comment END
+        FROM (%1$s) I WHERE NOT EXISTS (SELECT 1 FROM %3$s P WHERE P.idObject = I.idObject AND P.idParamDef = I.idParamDef)',
+      format('SELECT I.* FROM %s I LEFT JOIN ParamDefs D ON D.idParamDef = I.idParamDef WHERE D.idParamTable IS NULL
+        AND (D.idParamDef IS NOT NULL OR I.idParamDef = -1 AND I.SetComment) AND fnParamStorageType(coalesce(D.idType, 1)) = %s', input_table_name, r.t), r.t, r.tbl, r.col);
+  END LOOP;
+  FOR r IN EXECUTE format('SELECT DISTINCT D.idParamDef, D.Name, fnParamStorageType(D.idType) t, T.idParamTable, T.TableName, X.del FROM (SELECT idObject, idParamDef, false del FROM %1$s
+      UNION ALL SELECT X.idObject, D.idParamDef, true FROM %2$s X JOIN ParamDefs D ON D.idParamDef = X.idParamDef OR X.idParamDef IS NULL) X
+      JOIN ParamDefs D ON D.idParamDef = X.idParamDef JOIN ParamTables T ON T.idParamTable = D.idParamTable', input_table_name, input_delete_name) LOOP
+    IF r.del THEN
+      EXECUTE format('UPDATE %1$s H SET %3$I = NULL, %4$I = NULL, %5$I = false FROM %2$s X WHERE X.idObject = H.idObject AND (X.idParamDef = %6$s OR X.idParamDef IS NULL)',
+        r.TableName, input_delete_name, r.Name, r.Name || '#COMMENT', r.Name || '#DEFINED', r.idParamDef);
+    ELSE
+      EXECUTE format('INSERT INTO %1$s (idObject) SELECT DISTINCT I.idObject FROM %2$s I WHERE I.idParamDef = %3$s AND NOT EXISTS (SELECT 1 FROM %1$s H WHERE H.idObject = I.idObject);
+        INSERT INTO ObjectTablesMap (idObject, idParamTable) SELECT DISTINCT I.idObject, %4$s FROM %2$s I WHERE I.idParamDef = %3$s
+          AND NOT EXISTS (SELECT 1 FROM ObjectTablesMap M WHERE M.idObject = I.idObject AND M.idParamTable = %4$s);
+        UPDATE %1$s H SET %5$I = CASE WHEN I.SetValue THEN I.%6$s ELSE H.%5$I END, %7$I = CASE WHEN I.SetComment THEN I.Comment ELSE H.%7$I END, %8$I = true
+          FROM %2$s I WHERE I.idObject = H.idObject AND I.idParamDef = %3$s',
+        r.TableName, input_table_name, r.idParamDef, r.idParamTable, r.Name, (ARRAY['Value_STR', 'Value_INT', 'Value_DBL'])[r.t], r.Name || '#COMMENT', r.Name || '#DEFINED');
+    END IF;
+  END LOOP;
+END $$;
+
+-- Copies every parameter value of the objects in one column of the map table to those in the
+-- other (the name comment and the data tables' rows with them).
+CREATE FUNCTION spCopyParametersMO2(objectMapTableName varchar, idObjectColumnNameSrc varchar, idObjectColumnNameDest varchar) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE tbl varchar; t record; cols text; srcCols text;
+BEGIN
+  FOREACH tbl IN ARRAY ARRAY['Parameters_STR', 'Parameters_INT', 'Parameters_DBL'] LOOP
+    EXECUTE format('INSERT INTO %1$s (idObject, idParamDef, Value, Comment) SELECT M.%3$I, P.idParamDef, P.Value, P.Comment FROM %1$s P JOIN %2$s M ON M.%4$I = P.idObject',
+      tbl, objectMapTableName, idObjectColumnNameDest, idObjectColumnNameSrc);
+  END LOOP;
+  FOR t IN SELECT idParamTable, TableName FROM ParamTables LOOP
+    SELECT string_agg(', ' || quote_ident(column_name), ''), string_agg(', H.' || quote_ident(column_name), '') INTO cols, srcCols
+    FROM information_schema.columns WHERE table_schema = current_schema() AND table_name = lower(t.TableName) AND column_name <> 'idobject';
+    EXECUTE format('INSERT INTO %1$s (idObject%3$s) SELECT M.%5$I%4$s FROM %1$s H JOIN %2$s M ON M.%6$I = H.idObject;
+      INSERT INTO ObjectTablesMap (idObject, idParamTable) SELECT M.%5$I, T.idParamTable FROM ObjectTablesMap T JOIN %2$s M ON M.%6$I = T.idObject WHERE T.idParamTable = %7$s',
+      t.TableName, objectMapTableName, coalesce(cols, ''), coalesce(srcCols, ''), idObjectColumnNameDest, idObjectColumnNameSrc, t.idParamTable);
+  END LOOP;
+END $$;
+
+-- The parameter data tables holding a row of the object.
+CREATE FUNCTION spGetObjectTables(idObject int) RETURNS TABLE (idParamTable int, TableName text) LANGUAGE plpgsql AS $$
+#variable_conflict use_column
+DECLARE t record; present boolean;
+BEGIN
+  FOR t IN SELECT P.idParamTable id, P.TableName tn FROM ParamTables P ORDER BY P.idParamTable LOOP
+    EXECUTE format('SELECT EXISTS (SELECT 1 FROM %s WHERE idObject = $1)', t.tn) INTO present USING $1;
+    IF present THEN
+      idParamTable := t.id;
+      TableName := t.tn;
+      RETURN NEXT;
+    END IF;
+  END LOOP;
+END $$;
 GO
 
 -- ==== (issue 22: work management) ====
