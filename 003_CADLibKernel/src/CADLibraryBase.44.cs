@@ -54,7 +54,7 @@ ORDER BY PCW.idParamCategory
             return FromNativeConnection(dbcon =>
             {
                 var parameters = new Dictionary<int, List<ParamValue>>();
-                WithTableParams(() =>
+                dbcon.WithTableParams(() =>
                 {
                     getVParameters(dbcon.CommandInfo, parameters);
                     getHParameters(dbcon.CommandInfo, parameters);
@@ -282,7 +282,7 @@ inner join
             return FromNativeConnection(dbcon =>
             {
                 var parameters = new Dictionary<int, List<ParamValue>>();
-                WithTableParams(() => WithTableParams(() =>
+                dbcon.WithTableParams(() => dbcon.WithTableParams(() =>
                 {
                     getVParametersLim(dbcon.CommandInfo, parameters);
                     getHParametersLim(dbcon.CommandInfo, parameters);

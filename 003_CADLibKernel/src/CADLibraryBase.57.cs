@@ -161,8 +161,14 @@ namespace CADLibKernel
 			try
 			{
 				// The count itself is ignored; only whether the query succeeds matters, so any
-				// exception is taken to mean there is no land data.
-				SelectSingleLong("select count(*) from Land");
+				// exception is taken to mean there is no land data. PostgreSQL asks the catalog,
+				// as a failed statement would abort an open transaction (the null of a missing
+				// table fails the conversion).
+				SelectSingleLong(@"
+--/*ms
+select count(*) from Land --*/
+/*pg
+select to_regclass('land')::oid::bigint --*/");
 				m_nDbHasLands = 1;
 			}
 			catch (Exception)

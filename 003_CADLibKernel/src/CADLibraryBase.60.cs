@@ -400,7 +400,7 @@ namespace CADLibKernel
       }
       else
       {
-        sbSQlObjects.AppendFormat(",M.Mesh from LoDetailMesh M where M.nLevel={0} AND \n", nDetalizationLevel);
+        sbSQlObjects.AppendFormat(",M.Data from LoDetailMesh M where M.nLevel={0} AND \n", nDetalizationLevel);
       }
 
       // An empty id list produces "in()", and the statement will not run.

@@ -18,7 +18,8 @@ namespace CADLibKernel
 		private CSShapeInfo shapeInfoFromDbRow(dynamic row)
 		{
 			// CachedFileId is derived from idGraphics with 0 as the second argument, not from
-			// idMesh.
+			// idMesh. The cast binds that call when compiled: bound at run time it would load
+			// every member of the class, and Mono lacks the AccountManagement types of some.
 			return new CSShapeInfo
 			{
 				nGraphicsId = (int)row.idGraphics,
@@ -33,7 +34,7 @@ namespace CADLibKernel
 				ColorBlock = ((row.ColorBlock != null) ? row.ColorBlock : null),
 				ColorLayer = ((row.ColorLayer != null) ? row.ColorLayer : null),
 				modifiedDate = ((row.ModifiedDate != null) ? row.ModifiedDate : DateTime.MinValue),
-				CachedFileId = makeMeshFileId(row.idGraphics, 0)
+				CachedFileId = makeMeshFileId((int)row.idGraphics, 0)
 			};
 		}
 	}

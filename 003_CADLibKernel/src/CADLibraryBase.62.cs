@@ -34,6 +34,8 @@ namespace CADLibKernel
             var result = new List<CSShapeInfo>();
 
             if (!IsConnected) return result;
+            // The 2D table belongs to another program on SQL Server; PostgreSQL reads the shapes.
+            if (Connection.ServerType == EServerType.PGSQL) return queryGraphics(objectsToRetrieve, orderBySize);
 
             var conn = mConnection;
             ((DbContext)conn).WithTableParams(() =>
@@ -75,6 +77,7 @@ FROM dbo.Geometrie2D geom
             var result = new List<CSShapeInfo>();
 
             if (!IsConnected) return result;
+            if (Connection.ServerType == EServerType.PGSQL) return queryGraphics(graphicsToRetrieve);
 
             var conn = mConnection;
             ((DbContext)conn).WithTableParams(() =>
@@ -132,8 +135,11 @@ FROM dbo.Geometrie2D geom
             if (!vFilter.TrimStart().ToUpper().Contains("WHERE"))
                 vWhere.Append(" WHERE ");
 
+            // Without a folder an always-true term comes before the joined conditions.
             if (!string.IsNullOrWhiteSpace(vFilter))
                 vWhere.Append(vFilter);
+            else
+                vWhere.Append("1 = 1");
 
             if (nDetailLevel != 0)
             {
@@ -201,7 +207,7 @@ FROM Objects O
                 Position_X, Position_Y, Position_Z,
                 Color, ColorBlock, ColorLayer,
                 ModifiedDate, GraphicsSize 
-            FROM (", nPageSize > 0 ? $"TOP({nPageSize})" : "");
+            FROM (", nPageSize > 0 && Connection.ServerType == EServerType.MSSQL ? $"TOP({nPageSize})" : "");
 
             vQuery.AppendFormat(@"
             SELECT
@@ -236,6 +242,8 @@ FROM Objects O
             }
 
             vQuery.AppendLine(" ORDER BY GraphicsSize DESC, idGraphics ASC");
+            if (nPageSize > 0 && Connection.ServerType == EServerType.PGSQL)
+                vQuery.AppendFormat(" LIMIT {0}", nPageSize);
 
             var vQueryString = vQuery.ToString();
 
@@ -249,7 +257,7 @@ FROM Objects O
                     while (vReader.Read())
                     {
                         dynamic vRecord = new DynamicDataRecord(vReader);
-                        CSShapeInfo vInfo = shapeInfoFromDbRow(vRecord);
+                        CSShapeInfo vInfo = shapeInfoFromDbRow((object)vRecord);
 
                         nLastGraphicsSize = vRecord.GraphicsSize != null ? vRecord.GraphicsSize : 0;
                         vResult.Add(vInfo);

@@ -124,7 +124,7 @@ namespace CADLibKernel
             string strPathFilter = filterFromPath(strPath);
             StringBuilder strSQL = new StringBuilder();
 
-            strSQL.AppendLine("SELECT COUNT(*) AS nCount FROM Graphics S ");
+            strSQL.AppendLine("SELECT CAST(COUNT(*) AS int) AS nCount FROM Graphics S ");
 
             if (strPathFilter.Length > 0)
             {
@@ -174,7 +174,7 @@ namespace CADLibKernel
         public CSExtents GetTransformedExtents(int nMeshId, CSMatrixD mtTransformation)            
         {
             CSVectorD3 ptOx, ptOy, ptOz, ptOrigin;
-            mtTransformation.GetCoordSystem(out ptOx, out ptOy, out ptOz, out ptOrigin);
+            mtTransformation.GetCoordSystem(out ptOrigin, out ptOx, out ptOy, out ptOz);
 
             // Bounds stay zero unless the procedure fills the six outputs; the call below passes
             // 60*60*10, which is 36000.

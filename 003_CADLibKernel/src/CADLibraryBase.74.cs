@@ -90,7 +90,7 @@ WITH ids AS (SELECT t.objIdChild FROM (SELECT objIdChild FROM UViewObjectTree WH
   --/*ms
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
-    (SELECT query_to_xml('SELECT idObject FROM tt_ObjectIds', true, false, '') FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
+    SELECT idObject FROM tt_ObjectIds --*/
     )) t GROUP BY t.objIdChild HAVING COUNT(*) > 1)
 --/*ms
 SELECT --TOP 1000000  --*/
@@ -99,20 +99,27 @@ SELECT --*/
   objIdChild, objIdParent, objectCategory, objectCategoryName, objectName, exportName, paramString
 , objectType, objectDescription
     FROM (
-      SELECT *, ROW_NUMBER() OVER (ORDER BY NEWID()) AS mpid
-      FROM UObjectLinks WITH (NOLOCK)
+      SELECT *, ROW_NUMBER() OVER (ORDER BY 
+  --/*ms
+      NEWID() --*/
+  /*pg
+      random() --*/
+      ) AS mpid
+      FROM UObjectLinks 
+  --/*ms
+      WITH (NOLOCK) --*/
       WHERE (objIdChild IN (SELECT * FROM ids) AND ( objIdParent IN (
   --/*ms
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
-    (SELECT query_to_xml('SELECT idObject FROM tt_ObjectIds', true, false, '') FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
+    SELECT idObject FROM tt_ObjectIds --*/
     ))  AND objIdChild IN (SELECT objIdParent FROM UViewObjectTree 
     
     WHERE objIdParent IN (
   --/*ms
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
-    (SELECT query_to_xml('SELECT idObject FROM tt_ObjectIds', true, false, '') FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
+    SELECT idObject FROM tt_ObjectIds --*/
     ))))
     ) v
     WHERE v.mpid = 1
@@ -120,28 +127,31 @@ SELECT --*/
   --/*ms
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
-    (SELECT query_to_xml('SELECT idObject FROM tt_ObjectIds', true, false, '') FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
+    SELECT idObject FROM tt_ObjectIds --*/
     ) 
     union all  
     SELECT objectId as objIdChild, objectId as objIdParent, objectCategory, objectCategoryName, objectName, exportName, paramString, objectType, objectDescription  from UViewObjectTree where objectId in (
   --/*ms
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
-    (SELECT query_to_xml('SELECT idObject FROM tt_ObjectIds', true, false, '') FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
+    SELECT idObject FROM tt_ObjectIds --*/
     ) and level=0
     ";
 
-                // The reader is closed before the tree query runs, so the connection is free for
-                // the next command.
-                conn.NonQuery(MDbCommand("sppUpdateObjectTree" + conn.SpSuffix), null, Empty<object>.Seq).Close();
+                WithTableParams(() =>
+                {
+                    // The reader is closed before the tree query runs, so the connection is free for
+                    // the next command.
+                    conn.NonQuery(MDbCommand("sppUpdateObjectTree" + conn.SpSuffix), null, Empty<object>.Seq).Close();
 
-                // index is captured by the row lambda and increments once per row read. ToList
-                // drains the reader at once, so each CLibObjectInfo gets its 0-based position in
-                // result order.
-                int index = 0;
-                result = conn.Query(strQry, MDbCommand("tblObjectTree"),
-                    Empty<object>.Seq,
-                    (IDataRecord row) => new CLibObjectInfo(row, index++)).ToList();
+                    // index is captured by the row lambda and increments once per row read. ToList
+                    // drains the reader at once, so each CLibObjectInfo gets its 0-based position in
+                    // result order.
+                    int index = 0;
+                    result = conn.Query(strQry, MDbCommand("tblObjectTree"),
+                        Empty<object>.Seq,
+                        (IDataRecord row) => new CLibObjectInfo(row, index++)).ToList();
+                }, new TableParam("tt_ObjectIds", new[] { "idObject int NOT NULL" }, new IntSeqDataReader(objectIds), true));
             });
             return result;
         }
@@ -157,15 +167,16 @@ SELECT --*/
   --/*ms
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
-    (SELECT query_to_xml('SELECT idObject FROM tt_ObjectIds', true, false, '') FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
+    SELECT idObject FROM tt_ObjectIds --*/
     )";
 
                 // Each row is numbered by its 0-based position in the result, as in
                 // QueryObjectTree.
                 int index = 0;
-                result = conn.Query(strQry, MDbCommand("tblObjectTree"),
+                WithTableParams(() => result = conn.Query(strQry, MDbCommand("tblObjectTree"),
                     Empty<object>.Seq,
-                    (IDataRecord row) => new CLibObjectInfo(row, index++)).ToList();
+                    (IDataRecord row) => new CLibObjectInfo(row, index++)).ToList(),
+                    new TableParam("tt_ObjectIds", new[] { "idObject int NOT NULL" }, new IntSeqDataReader(selectedObjects.Select(o => o.idObject)), true));
             });
             return result;
         }
@@ -288,8 +299,9 @@ select idObject from
                                     tt_ObjectIds --*/
                                    ){(orderBySize ? " ORDER BY GraphicsSize DESC " : "")}";
 
-                result = strQry.ToDynamicEnumerable<CSShapeInfo>(new DMakeDbParamCommandInfo(conn.Command),
-                    shapeInfoFromDbRow, Empty<object>.Seq).ToList();
+                ((DbContext)conn).WithTableParams(() => result = strQry.ToDynamicEnumerable<CSShapeInfo>(new DMakeDbParamCommandInfo(conn.Command),
+                    shapeInfoFromDbRow, Empty<object>.Seq).ToList(),
+                    new TableParam("tt_ObjectIds", new[] { "idObject int NOT NULL" }, new IntSeqDataReader(objectIds), true));
             });
             return result;
         }
@@ -318,8 +330,9 @@ select idObject from
     tt_GraphicsIds --*/
     )";
 
-                result = strQry.ToDynamicEnumerable<CSShapeInfo>(new DMakeDbParamCommandInfo(conn.Command),
-                    shapeInfoFromDbRow, Empty<object>.Seq).ToList();
+                ((DbContext)conn).WithTableParams(() => result = strQry.ToDynamicEnumerable<CSShapeInfo>(new DMakeDbParamCommandInfo(conn.Command),
+                    shapeInfoFromDbRow, Empty<object>.Seq).ToList(),
+                    new TableParam("tt_GraphicsIds", new[] { "idGraphics int NOT NULL" }, new IntSeqDataReader(graphicsIds), true));
             });
             return result;
         }

@@ -238,14 +238,14 @@ GO
 
 -- ==== (issue 27: 3D data, lands, presence, chat, expertise, object-tree export) ====
 -- 3D data. A shape (Graphics) places a mesh in the model: its axes and position, and the extents
--- of the placed mesh. A mesh keeps its base point and its own extents (in its own axes); its
--- coarser levels are in LoDetailMesh.
+-- of the placed mesh. A mesh keeps its base point and its own extents (Min, Max: in its own axes);
+-- its coarser levels are in LoDetailMesh.
 CREATE TABLE Mesh (
   idMesh serial PRIMARY KEY,
   Mesh bytea,
   Base_X float8 NOT NULL DEFAULT 0, Base_Y float8 NOT NULL DEFAULT 0, Base_Z float8 NOT NULL DEFAULT 0,
-  ExtMin_X float8 NOT NULL DEFAULT 0, ExtMin_Y float8 NOT NULL DEFAULT 0, ExtMin_Z float8 NOT NULL DEFAULT 0,
-  ExtMax_X float8 NOT NULL DEFAULT 0, ExtMax_Y float8 NOT NULL DEFAULT 0, ExtMax_Z float8 NOT NULL DEFAULT 0,
+  Min_X float8 NOT NULL DEFAULT 0, Min_Y float8 NOT NULL DEFAULT 0, Min_Z float8 NOT NULL DEFAULT 0,
+  Max_X float8 NOT NULL DEFAULT 0, Max_Y float8 NOT NULL DEFAULT 0, Max_Z float8 NOT NULL DEFAULT 0,
   ModifiedDate timestamp NOT NULL DEFAULT now()
 );
 
@@ -295,8 +295,8 @@ CREATE FUNCTION spGetTransformedExtents(nMeshId int, ptOriginX float8, ptOriginY
     OUT ptMinX float8, OUT ptMinY float8, OUT ptMinZ float8, OUT ptMaxX float8, OUT ptMaxY float8, OUT ptMaxZ float8) LANGUAGE sql AS $$
   SELECT coalesce(min(X), 0), coalesce(min(Y), 0), coalesce(min(Z), 0), coalesce(max(X), 0), coalesce(max(Y), 0), coalesce(max(Z), 0)
   FROM (SELECT ptOriginX + x * vtXx + y * vtYx + z * vtZx X, ptOriginY + x * vtXy + y * vtYy + z * vtZy Y, ptOriginZ + x * vtXz + y * vtYz + z * vtZz Z
-    FROM Mesh M CROSS JOIN LATERAL (VALUES (M.ExtMin_X), (M.ExtMax_X)) CX(x) CROSS JOIN LATERAL (VALUES (M.ExtMin_Y), (M.ExtMax_Y)) CY(y)
-      CROSS JOIN LATERAL (VALUES (M.ExtMin_Z), (M.ExtMax_Z)) CZ(z)
+    FROM Mesh M CROSS JOIN LATERAL (VALUES (M.Min_X), (M.Max_X)) CX(x) CROSS JOIN LATERAL (VALUES (M.Min_Y), (M.Max_Y)) CY(y)
+      CROSS JOIN LATERAL (VALUES (M.Min_Z), (M.Max_Z)) CZ(z)
     WHERE M.idMesh = nMeshId) C
 $$;
 
