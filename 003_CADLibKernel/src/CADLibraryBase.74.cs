@@ -120,7 +120,7 @@ SELECT --*/
     (SELECT idObject FROM #tt_ObjectIds FOR XML RAW('row'),ELEMENTS, TYPE).query('/row/idObject') --*/
     /*pg
     SELECT idObject FROM tt_ObjectIds --*/
-    ))))
+    )))
     ) v
     WHERE v.mpid = 1
   union all  SELECT objectId as objIdChild, objectIdParent as objIdParent, objectCategory, objectCategoryName, objectName, exportName, paramString, objectType, objectDescription  from ULinks where objectId in (

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using CADLibKernel;
+using CADLibKernel.DataExchangeUnit;
+using LightweightDataAccess;
+using SylaLia;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// Object trees on the test library: CSV export and import, formulas over the tree, the
+	/// object-tree export query. Objects and parameter definitions get names of their own.
+	/// </summary>
+	public class CsvAndFormulaTests
+	{
+		static TestLibrary Library => TestLibrary.Shared;
+		static int Insert(string sql, params object[] args) => Model3DTests.Insert(sql, args);
+		static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpper();
+		static object Scalar(string sql, params object[] args) =>
+			sql.Scalar2(Library.CurrentDbContext.Command, args.SelectMany((a, i) => new[] { "@p" + i, a }).ToArray());
+
+		// A root with a child; the parameters of the given types (1 text, 2 integer, 3 real).
+		static (int root, int child, string[] names) Tree(params int[] types)
+		{
+			int category = Insert("insert into ObjectCategories (Name, Caption) values (?, ?) returning idObjectCategory", Unique("c"), Unique("C"));
+			int root = Insert("insert into Objects (Name, idObjectCategory, nElementOrder) values (?, ?, 1) returning idObject", Unique("R"), category);
+			int child = Insert("insert into Objects (Name, idObjectCategory, idParentObject, nElementOrder) values (?, ?, ?, 1) returning idObject", Unique("C"), category, root);
+			var names = types.Select(t => Unique("V")).ToArray();
+			for (int i = 0; i < types.Length; i++)
+				Insert("insert into ParamDefs (idType, Name, Caption) values (?, ?, ?) returning idParamDef", types[i], names[i], "cap " + names[i]);
+			return (root, child, names);
+		}
+
+		static void SetValue(int idObject, string name, object value, string comment = null) =>
+			Insert($"insert into {CADLibraryBase.GetParamSrcTable(value is int ? 2 : value is double ? 3 : 1)} (idObject, idParamDef, Value, Comment)"
+				+ " select ?, idParamDef, ?, ? from ParamDefs where Name = ?", idObject, value, (object)comment ?? DBNull.Value, name);
+
+		static object Value(int idObject, string name) =>
+			Scalar("select coalesce((select Value::text from Parameters_STR P where P.idObject = O.idObject and P.idParamDef = D.idParamDef), "
+				+ "(select Value::text from Parameters_INT P where P.idObject = O.idObject and P.idParamDef = D.idParamDef)) from Objects O, ParamDefs D where O.idObject = ? and D.Name = ?", idObject, name);
+
+		[Fact]
+		public void ExportCsvWritesTheObjectAndItsChildrenWithTheirParameters()
+		{
+			var (root, child, p) = Tree(1, 2, 3);
+			SetValue(root, p[0], "a;b");
+			SetValue(root, p[1], 5);
+			SetValue(child, p[2], 2.5);
+			var file = Path.GetTempFileName();
+			try
+			{
+				var rootName = (string)Scalar("select Name from Objects where idObject = ?", root);
+				Assert.True(Library.ExportCSV(new CLibObjectInfo(rootName, root, 0, 0, 0, 0, DateTime.Now), file, false), string.Join("; ", Library.Errors));
+				var childName = (string)Scalar("select Name from Objects where idObject = ?", child);
+				Assert.Equal(new[] {
+					"1;1;1;1_1;1_1",
+					$"SYS_OBJECT_NAME;{p[0]};{p[1]};SYS_OBJECT_NAME;{p[2]}",
+					$"{CADLibraryBase.SYS_NAME_CAPTION};cap {p[0]};cap {p[1]};{CADLibraryBase.SYS_NAME_CAPTION};cap {p[2]}",
+					$"{rootName};\"a;b\";5;{childName};{2.5}" }, File.ReadAllLines(file, Encoding.GetEncoding(1251)));
+			}
+			finally { File.Delete(file); }
+		}
+
+		[Fact]
+		public void AFormulaParameterIsComputedFromItsParentsAndWrittenBack()
+		{
+			var (root, child, p) = Tree(2, 2);
+			SetValue(root, p[0], 5);
+			SetValue(child, p[1], 0, "=@P" + p[0] + "*2");
+			ObjectTreeQuery.WithObjectTreeQuery(Library, Library.CurrentDbContext, ObjectTreeQuery.MakeInputObjects(new[] { new object[] { child, null } })(), otq =>
+			{
+				var a = new ObjectTreeQuery.ParamKey(new idObject(root), otq.GetParamDefId(p[0]));
+				Assert.Equal(5, otq.GetObjectParameterValue(new idObject(child), p[0]));
+				otq.SetObjectParameterValue(new idObject(root), p[0], 6, false);
+				var updated = otq.UpdateCalculatedParameterValues(new[] { a }, f => new[] { f.Split('*')[0] },
+					(f, id, value) => (int)otq.GetObjectParameterValue(id, f.Split('*')[0]) * int.Parse(f.Split('*')[1]));
+				Assert.Equal(new[] { new ObjectTreeQuery.ParamKey(new idObject(child), otq.GetParamDefId(p[1])) }, updated);
+				otq.WriteObjectParameters();
+			});
+			Assert.Equal(new object[] { "6", "12", "=@P" + p[0] + "*2" }, new[] { Value(root, p[0]), Value(child, p[1]), Scalar("select Comment from Parameters_INT where idObject = ?", child) });
+
+			// The values read back by the kernel, their temp tables on the connection that reads them.
+			var read = Library.GetObjectsParameters(new[] { child });
+			Assert.Equal(12, read[child].Single().Value);
+			Assert.Equal(p[1], read[child].Single().ParamDef.Name);
+			Assert.Equal(6, Library.GetObjectsParameters(new[] { root, child }, new[] { (int)ParamId(p[0]) })[root].Single().Value);
+		}
+
+		static int ParamId(string name) => (int)Scalar("select idParamDef from ParamDefs where Name = ?", name);
+
+		[Fact]
+		public void TheObjectTreeExportListsTheChosenObjectsWithTheirParents()
+		{
+			var (root, child, _) = Tree();
+			var names = new[] { root, child }.ToDictionary(id => id, id => (string)Scalar("select Name from Objects where idObject = ?", id));
+			var rows = Library.QueryObjectTree(new[] { root, child });
+			Assert.Equal(new[] { $"{child}<{child}", $"{child}<{root}", $"{child}<{root}", $"{root}<0", $"{root}<{root}" }.OrderBy(s => s),
+				rows.Select(o => $"{o.idObject}<{o.idParentObject}").OrderBy(s => s));
+			Assert.All(rows, o => Assert.Equal(names[o.idObject], o.Name));
+			var one = Library.QueryObjects(rows.Where(o => o.idObject == child).Take(1).ToList()).Single();
+			Assert.Equal(new object[] { child, root, names[child], Scalar("select UID from Objects where idObject = ?", child) }, new object[] { one.idObject, one.idParentObject, one.Name, one.UID });
+		}
+	}
+}
