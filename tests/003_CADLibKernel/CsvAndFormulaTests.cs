@@ -6,6 +6,7 @@ using CADLibKernel;
 using CADLibKernel.DataExchangeUnit;
 using LightweightDataAccess;
 using SylaLia;
+using SyleVik;
 using Xunit;
 
 namespace Tests
@@ -17,6 +18,7 @@ namespace Tests
 	public class CsvAndFormulaTests
 	{
 		static TestLibrary Library => TestLibrary.Shared;
+		class Reports : System.Collections.Generic.List<ProgressInfo>, IProgress<ProgressInfo> { public void Report(ProgressInfo value) => Add(value); }
 		static int Insert(string sql, params object[] args) => Model3DTests.Insert(sql, args);
 		static string Unique(string name) => name + Guid.NewGuid().ToString("N").Substring(0, 10).ToUpper();
 		static object Scalar(string sql, params object[] args) =>
@@ -62,6 +64,51 @@ namespace Tests
 					$"{rootName};\"a;b\";5;{childName};{2.5}" }, File.ReadAllLines(file, Encoding.GetEncoding(1251)));
 			}
 			finally { File.Delete(file); }
+		}
+
+		[Fact]
+		public void ACsvOfThreeRowsMakesThreeObjectsFromATemplateAndASecondImportUpdatesThem()
+		{
+			var (template, part, p) = Tree(2, 1, 2);
+			SetValue(template, p[0], 1);
+			SetValue(part, p[1], "steel");
+			SetValue(part, p[2], 2, "=@P" + p[0] + "*2");
+			var names = new[] { Unique("a"), Unique("b"), Unique("c") };
+			var note = Unique("N");
+			var file = new FileInfo(Path.GetTempFileName());
+			var options = new CsvImport.Options
+			{
+				CsvFile = file, CsvEncoding = Encoding.UTF8, UpdateCalculatedParameters = true,
+				GetParamRefs = f => new[] { f.Split('*')[0] },
+				EvaluateFormula = (f, get, cur) => Convert.ToInt32(get(f.Split('*')[0])) * int.Parse(f.Split('*')[1]),
+			};
+			Func<eCsvImportMode, string, string> import = (mode, csv) =>
+			{
+				File.WriteAllText(file.FullName, csv);
+				var progress = new Reports();
+				Assert.True(CsvImport.ImportCsv(mode, Library, new CLibObjectInfo("", template, 0, 0, 0, 0, DateTime.Now), options, progress),
+					string.Join("; ", progress.Where(r => r.Key == EDataExchangeProgress.Exception).Select(r => r.Value)));
+				return string.Join("|", progress.Where(r => r.Key == EDataExchangeProgress.Fail || r.Key == EDataExchangeProgress.Done).Select(r => r.Key + ":" + r.Value));
+			};
+			try
+			{
+				Assert.Equal("Done:", import(eCsvImportMode.DimType, $"1;1;1_1\r\nSYS_OBJECT_NAME;{p[0]};{p[1]}\r\nИмя;Длина;Материал\r\n"
+					+ $"{names[0]};10;wood\r\n{names[1]};20;iron\r\n{names[2]};30;glass\r\n"));
+				var roots = names.Select(n => (int)Scalar("select idObject from Objects where Name = ? and idParentObject is null", n)).ToArray();
+				var parts = roots.Select(r => (int)Scalar("select idObject from Objects where idParentObject = ?", r)).ToArray();
+				Assert.Equal(new object[] { "10", "20", "30", "wood", "iron", "glass", "20", "40", "60" },
+					roots.Select(r => Value(r, p[0])).Concat(parts.Select(o => Value(o, p[1]))).Concat(parts.Select(o => Value(o, p[2]))));
+				Assert.Equal(new object[] { "1", "steel", "2" }, new[] { Value(template, p[0]), Value(part, p[1]), Value(part, p[2]) });
+
+				// Rows matched to the objects by name; a new parameter is made for the new column.
+				Assert.Equal("Done:", import(eCsvImportMode.Parameters, $"SYS_OBJECT_NAME;{p[0]};{note}\r\n;;\r\n{names[0]};11;x\r\n"));
+				Assert.Equal(new object[] { "11", "22", "20", "x" }, new[] { Value(roots[0], p[0]), Value(parts[0], p[2]), Value(roots[1], p[0]), Value(roots[0], note) });
+
+				// A row whose path the template lacks: a structure mismatch, nothing kept.
+				Assert.StartsWith("Fail:", import(eCsvImportMode.DimType, $"1;1_2\r\nSYS_OBJECT_NAME;{p[1]}\r\nИмя;М\r\n{Unique("d")};x\r\n"));
+				Assert.Equal(8L, Scalar("select count(*) from Objects where idObjectCategory = (select idObjectCategory from Objects where idObject = ?)", template));
+			}
+			finally { file.Delete(); }
 		}
 
 		[Fact]

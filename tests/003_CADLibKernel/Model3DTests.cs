@@ -44,8 +44,12 @@ namespace Tests
 			Assert.Equal(new[] { near, far }, shapes.Select(s => s.nGraphicsId));
 			Assert.Equal(new CSVectorD3(o + 1, o + 2, o + 3), shapes[0].extents.MaxPoint);
 			Assert.Equal(7, shapes[0].Color);
-			Assert.Equal(new[] { near, far }, Library.GetObject3DShapesInfo(new[] { obj }).Select(s => s.nGraphicsId).OrderBy(i => i));
-			Assert.Equal(far, Library.GetGraphicsByIds(new[] { far }).Single().nGraphicsId);
+			// These read on the connection opened last (DbConnectionInfo.Current): here the native one.
+			Library.WithNativeConnection(_ =>
+			{
+				Assert.Equal(new[] { near, far }, Library.GetObject3DShapesInfo(new[] { obj }).Select(s => s.nGraphicsId).OrderBy(i => i));
+				Assert.Equal(far, Library.GetGraphicsByIds(new[] { far }).Single().nGraphicsId);
+			});
 			var identity = Library.GetObjectIDENTY3DShapesInfo().Select(s => s.nGraphicsId).ToList();
 			Assert.Contains(near, identity);
 			Assert.DoesNotContain(far, identity);

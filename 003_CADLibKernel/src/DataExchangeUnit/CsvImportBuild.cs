@@ -70,7 +70,7 @@ select coalesce(S.id_copy, C.id_obj_copy_root), C.idParamDef, coalesce(PD.idType
                 var paramNames = ParamDefs.GroupBy(pd => pd.Value.Value).ToDictionary(g => g.Key, g => g.First().Key);
                 var partType = idPartType == null ? "null"
                     : isPartTypeVertical ? string.Format("(select max(P.Value) from {0} P where P.idObject = R.id_copy and P.idParamDef = {1})", partTypeTableName, idPartType.Value.Value)
-                    : string.Format("(select max(P.{0}) from {1} P where P.idObject = R.id_copy)", PART_TYPE_NAME, partTypeTableName);
+                    : string.Format("(select max(P.\"{0}\") from {1} P where P.idObject = R.id_copy)", PART_TYPE_NAME, partTypeTableName);
                 var parms = DataExtensions.ToEnumerable(string.Format(@"
 select R.id_copy, C.level, C.elem_ord, C.idParamDef, C.Value, {1}, O.Name
     from {0}tt_RootObject R
