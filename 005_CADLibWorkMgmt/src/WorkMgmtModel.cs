@@ -670,7 +670,7 @@ namespace CADLibWorkMgmt
 
 			// The number in a generated code or name is the current item count plus one. It is not
 			// guaranteed unique after deletions.
-			int workcount = mParents.Value.Count + 1;
+			int workcount = mParents.Value.Count + mRoots.Subitems.Count() + 1;
 			return InsertWork(parentWork, insertBefore,  bGenerateName ? Common.Lang.Get("NOV0", "Нов{0}").With(workcount) : "", bGenerateName ? "Новая {0}".With(workcount) : "");
 			
 		}
@@ -747,6 +747,9 @@ namespace CADLibWorkMgmt
 
 		private void deleteWork(Work work)
 		{
+			// The storage drops a deleted work's links with it; the linked works drop them too.
+			work.Predecessors.ToList().Iter(link => ((Work)link.Predecessor).mSuccessors.RemoveAll(l => l.Successor == work));
+			work.Successors.ToList().Iter(link => ((Work)link.Successor).mPredecessors.RemoveAll(l => l.Predecessor == work));
 			work.Subworks.Iter(deleteWork);
 		}
 
@@ -1168,6 +1171,9 @@ namespace CADLibWorkMgmt
 			if (mStorage.IsOpen)
 			{
 				var loadedData = mStorage.Load(this, project);
+				// A failed load has gone to the storage's listener: the model stays empty.
+				if (loadedData == null)
+					return;
 				mRoots.Subitems = loadedData.Roots;
 				// The calendar object is replaced, not changed in place. Code that holds the old
 				// WorkCalendar instance does not see the loaded one.
