@@ -27,7 +27,7 @@ namespace Tests
 		// A root with a child; the parameters of the given types (1 text, 2 integer, 3 real).
 		static (int root, int child, string[] names) Tree(params int[] types)
 		{
-			int category = Insert("insert into ObjectCategories (Name, Caption) values (?, ?) returning idObjectCategory", Unique("c"), Unique("C"));
+			int category = Library.CreateCategory(Unique("c"), Unique("C"));
 			int root = Insert("insert into Objects (Name, idObjectCategory, nElementOrder) values (?, ?, 1) returning idObject", Unique("R"), category);
 			int child = Insert("insert into Objects (Name, idObjectCategory, idParentObject, nElementOrder) values (?, ?, ?, 1) returning idObject", Unique("C"), category, root);
 			var names = types.Select(t => Unique("V")).ToArray();

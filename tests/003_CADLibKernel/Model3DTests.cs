@@ -23,8 +23,8 @@ namespace Tests
 			Convert.ToInt32(sql.Scalar2(Library.CurrentDbContext.Command, args.SelectMany((a, i) => new[] { "@p" + i, a }).ToArray()));
 
 		internal static int NewObject(string name, int? parent = null) =>
-			Insert("with C as (insert into ObjectCategories (Name) values ('t27') returning idObjectCategory) insert into Objects (Name, idParentObject, idObjectCategory)"
-				+ " select ?, ?, idObjectCategory from C returning idObject", name + Guid.NewGuid().ToString("N"), (object)parent ?? DBNull.Value);
+			Insert("insert into Objects (Name, idParentObject, idObjectCategory) values (?, ?, ?) returning idObject", name + Guid.NewGuid().ToString("N"), (object)parent ?? DBNull.Value, category.Value);
+		static readonly Lazy<int> category = new Lazy<int>(() => Library.CreateCategory("t27_" + Guid.NewGuid().ToString("N"), "t27"));
 
 		static int Shape(int idObject, int idMesh, double x, double y, double z, double dx, double dy, double dz, bool rotated = false) =>
 			Insert("insert into Graphics (idObject, idMesh, ExtMin_X, ExtMin_Y, ExtMin_Z, ExtMax_X, ExtMax_Y, ExtMax_Z, XAxis_X, XAxis_Y, Position_X, Position_Y, Position_Z, Color)"
