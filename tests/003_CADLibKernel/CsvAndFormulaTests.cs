@@ -40,9 +40,18 @@ namespace Tests
 			Insert($"insert into {CADLibraryBase.GetParamSrcTable(value is int ? 2 : value is double ? 3 : 1)} (idObject, idParamDef, Value, Comment)"
 				+ " select ?, idParamDef, ?, ? from ParamDefs where Name = ?", idObject, value, (object)comment ?? DBNull.Value, name);
 
-		static object Value(int idObject, string name) =>
-			Scalar("select coalesce((select Value::text from Parameters_STR P where P.idObject = O.idObject and P.idParamDef = D.idParamDef), "
-				+ "(select Value::text from Parameters_INT P where P.idObject = O.idObject and P.idParamDef = D.idParamDef)) from Objects O, ParamDefs D where O.idObject = ? and D.Name = ?", idObject, name);
+		static object Value(int idObject, string name) => Library.GetObjectParameterValue(idObject, name);
+
+		/// <summary>The parameters moved into a new parameter data table by the storage build.</summary>
+		static void DataTable(params string[] names)
+		{
+			var build = new ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(Library.Command, FLib.None<string>.Value).ToList(), () => { })
+			{
+				library = Library.CurrentDbContext, makeCommand = Library.Command, ParamTableName = Unique("t27_sp"),
+				paramDefIds = names.Select(n => (int)Scalar("select idParamDef from ParamDefs where Name = ?", n)).ToArray()
+			};
+			build.Execute(build.Start);
+		}
 
 		[Fact]
 		public void ExportCsvWritesTheObjectAndItsChildrenWithTheirParameters()
@@ -51,6 +60,7 @@ namespace Tests
 			SetValue(root, p[0], "a;b");
 			SetValue(root, p[1], 5);
 			SetValue(child, p[2], 2.5);
+			DataTable(p[1]);
 			var file = Path.GetTempFileName();
 			try
 			{
@@ -59,9 +69,9 @@ namespace Tests
 				var childName = (string)Scalar("select Name from Objects where idObject = ?", child);
 				Assert.Equal(new[] {
 					"1;1;1;1_1;1_1",
-					$"SYS_OBJECT_NAME;{p[0]};{p[1]};SYS_OBJECT_NAME;{p[2]}",
-					$"{CADLibraryBase.SYS_NAME_CAPTION};cap {p[0]};cap {p[1]};{CADLibraryBase.SYS_NAME_CAPTION};cap {p[2]}",
-					$"{rootName};\"a;b\";5;{childName};{2.5}" }, File.ReadAllLines(file, Encoding.GetEncoding(1251)));
+					$"SYS_OBJECT_NAME;{p[1]};{p[0]};SYS_OBJECT_NAME;{p[2]}",
+					$"{CADLibraryBase.SYS_NAME_CAPTION};cap {p[1]};cap {p[0]};{CADLibraryBase.SYS_NAME_CAPTION};cap {p[2]}",
+					$"{rootName};5;\"a;b\";{childName};{2.5}" }, File.ReadAllLines(file, Encoding.GetEncoding(1251)));
 			}
 			finally { File.Delete(file); }
 		}
@@ -73,6 +83,7 @@ namespace Tests
 			SetValue(template, p[0], 1);
 			SetValue(part, p[1], "steel");
 			SetValue(part, p[2], 2, "=@P" + p[0] + "*2");
+			DataTable(p[0]);
 			var names = new[] { Unique("a"), Unique("b"), Unique("c") };
 			var note = Unique("N");
 			var file = new FileInfo(Path.GetTempFileName());
@@ -96,13 +107,13 @@ namespace Tests
 					+ $"{names[0]};10;wood\r\n{names[1]};20;iron\r\n{names[2]};30;glass\r\n"));
 				var roots = names.Select(n => (int)Scalar("select idObject from Objects where Name = ? and idParentObject is null", n)).ToArray();
 				var parts = roots.Select(r => (int)Scalar("select idObject from Objects where idParentObject = ?", r)).ToArray();
-				Assert.Equal(new object[] { "10", "20", "30", "wood", "iron", "glass", "20", "40", "60" },
+				Assert.Equal(new object[] { 10, 20, 30, "wood", "iron", "glass", 20, 40, 60 },
 					roots.Select(r => Value(r, p[0])).Concat(parts.Select(o => Value(o, p[1]))).Concat(parts.Select(o => Value(o, p[2]))));
-				Assert.Equal(new object[] { "1", "steel", "2" }, new[] { Value(template, p[0]), Value(part, p[1]), Value(part, p[2]) });
+				Assert.Equal(new object[] { 1, "steel", 2 }, new[] { Value(template, p[0]), Value(part, p[1]), Value(part, p[2]) });
 
 				// Rows matched to the objects by name; a new parameter is made for the new column.
 				Assert.Equal("Done:", import(eCsvImportMode.Parameters, $"SYS_OBJECT_NAME;{p[0]};{note}\r\n;;\r\n{names[0]};11;x\r\n"));
-				Assert.Equal(new object[] { "11", "22", "20", "x" }, new[] { Value(roots[0], p[0]), Value(parts[0], p[2]), Value(roots[1], p[0]), Value(roots[0], note) });
+				Assert.Equal(new object[] { 11, 22, 20, "x" }, new[] { Value(roots[0], p[0]), Value(parts[0], p[2]), Value(roots[1], p[0]), Value(roots[0], note) });
 
 				// A row whose path the template lacks: a structure mismatch, nothing kept.
 				Assert.StartsWith("Fail:", import(eCsvImportMode.DimType, $"1;1_2\r\nSYS_OBJECT_NAME;{p[1]}\r\nИмя;М\r\n{Unique("d")};x\r\n"));
@@ -117,6 +128,7 @@ namespace Tests
 			var (root, child, p) = Tree(2, 2);
 			SetValue(root, p[0], 5);
 			SetValue(child, p[1], 0, "=@P" + p[0] + "*2");
+			DataTable(p[0]);
 			ObjectTreeQuery.WithObjectTreeQuery(Library, Library.CurrentDbContext, ObjectTreeQuery.MakeInputObjects(new[] { new object[] { child, null } })(), otq =>
 			{
 				var a = new ObjectTreeQuery.ParamKey(new idObject(root), otq.GetParamDefId(p[0]));
@@ -127,7 +139,7 @@ namespace Tests
 				Assert.Equal(new[] { new ObjectTreeQuery.ParamKey(new idObject(child), otq.GetParamDefId(p[1])) }, updated);
 				otq.WriteObjectParameters();
 			});
-			Assert.Equal(new object[] { "6", "12", "=@P" + p[0] + "*2" }, new[] { Value(root, p[0]), Value(child, p[1]), Scalar("select Comment from Parameters_INT where idObject = ?", child) });
+			Assert.Equal(new object[] { 6, 12, "=@P" + p[0] + "*2" }, new[] { Value(root, p[0]), Value(child, p[1]), Value(child, "@?" + p[1]) });
 
 			// The values read back by the kernel, their temp tables on the connection that reads them.
 			var read = Library.GetObjectsParameters(new[] { child });
