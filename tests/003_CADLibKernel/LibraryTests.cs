@@ -67,6 +67,7 @@ namespace Tests
 			var other = new TestLibrary();
 			Assert.False(other.Connect(TestLibrary.Parameters(TestDb.Database)));
 			Assert.Contains(other.Errors, e => e.Contains("sysopensession"));
+			other.Disconnect(false);
 		}
 
 		[Fact]
