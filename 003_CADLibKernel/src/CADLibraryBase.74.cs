@@ -79,14 +79,16 @@ namespace CADLibKernel
         }
 
         /// <summary>
-        /// Folders rebuilt in the import's transaction, whose commands cmd makes.
+        /// Folders rebuilt in the import's transaction, whose commands cmd makes, and on its connection
+        /// (the destination's, which CreateDbCommand pairs with it).
         /// </summary>
         void rebuildFoldersIn(DMakeDbCommandInfo cmd)
         {
-            var txn = mTransaction;
+            var txn = mTransaction; var conn = mConnection;
             mTransaction = cmd.Target as DbTransactionInfo ?? txn;
+            mConnection = mTransaction?.ConnectionInfo ?? conn;
             try { RebuildFolders(); }
-            finally { mTransaction = txn; }
+            finally { mTransaction = txn; mConnection = conn; }
         }
 
         #endregion

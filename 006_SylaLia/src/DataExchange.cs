@@ -380,12 +380,14 @@ namespace SylaLia
             return ImportDatabaseFromCDE(path, bMerge, 0, iparams, connDestination, resolveConflicts, reportProgress, null, null);
         }
 
-        /// <summary> Copies the selected objects (having an idObject) of the dbcp database into connDestination. </summary>
+        /// <summary> Copies the selected objects (having an idObject) of the dbcp database into connDestination,
+        /// their parameter data tables made there (its caller rebuilds the folders). </summary>
         public bool ExportObjects(DbConnectionInfo connDestination, IEnumerable<object> objects,
                                   DResolveConflicts resolveConflicts, DReportExchangeProgress reportProgress)
         {
             return ImportObjectsFromDatabase(0, new ImportParameters(), dbcp, objects.Select(o => (int)((dynamic)o).idObject).ToList(), connDestination,
-                resolveConflicts, reportProgress, null, null);
+                resolveConflicts, reportProgress, null, (cmd, name, id) => new ParameterStorageBuild(() => MakeMergedExchange(scriptsDir, exchangeInfo),
+                    () => ExtendedTable.QuerySchemas(cmd, None<string>.Value).ToList(), () => { }) { makeCommand = cmd, ParamTableName = name, idParamTable = id });
         }
 
         public bool IsEmptyDatabase(DbTransactionInfo transaction)

@@ -24,11 +24,13 @@ namespace SylaLia {
 
             var existing = new HashSet<string>("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES".ToEnumerable(makeCommand, row => row.GetString(0)), StringComparer.OrdinalIgnoreCase);
             var groups = exportParams != null ? exportParams.TableGroups : new ExportParameters().TableGroups;
+            // A table excluded from export (the mapping CreateHParametersMapping makes later) is not
+            // exported but links the tables it references in the paths.
             var xTables = groups.SelectMany(g => xExchange.XPathSelectElements("tables[@group='{0}']/table".With(g)))
-                .Where(xt => xt.Int("excludeFromExport") != 1 && !XExchange.IsDisabled(xt) && !xt.temporary()
-                    && existing.Contains(xt.StorageTableName()) && shouldExportTable(xt))
+                .Where(xt => !XExchange.IsDisabled(xt) && !xt.temporary()
+                    && (existing.Contains(xt.StorageTableName()) || xt.Int("excludeFromExport") == 1) && shouldExportTable(xt))
                 .ToList();
-            definedExistingTablesView = xTables.TopologicalSort(xt => xt.DirectlyReferencedTables().Where(xTables.Contains))
+            definedExistingTablesView = xTables.Where(xt => xt.Int("excludeFromExport") != 1).TopologicalSort(xt => xt.DirectlyReferencedTables().Where(xTables.Contains))
                 .Select(xt => new ExportedTableInfo2 { XTable = xt, MaxVersion = xt.SafeInt("maxVersion") })
                 .ToList();
 

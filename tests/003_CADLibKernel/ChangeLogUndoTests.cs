@@ -27,13 +27,19 @@ namespace Tests
 		static string[] Rows(CADLibraryBase lib, string sql, params object[] args) => sql.ToEnumerable(lib.CurrentDbContext.Command, r => r.GetString(0), args).ToArray();
 		static bool Enabled(CADLibraryBase lib) { bool enabled = false; lib.CurrentDbContext.SPOut(0).IsChangeLogEnabled().enabled.Out(ref enabled); return enabled; }
 
-		/// <summary> An object O-g with the value 1 (comment c) of parameter I_g in Parameters_INT and 'a' of S_g in Parameters_STR. </summary>
+		/// <summary> An object O-g with the value 1 (comment c) of parameter I_g in Parameters_INT, 'a' of S_g in Parameters_STR
+		/// and 5 (comment h) of H_g in the data table t26_g the storage build makes. </summary>
 		int MakeObject(CADLibraryBase lib)
 		{
 			int id = lib.CreateObjectRecord("O-" + g, 0, 0, 0, 0, lib.CurrentUser);
-			Exec(lib, @"INSERT INTO ParamDefs (idType, Name, Caption) VALUES (2, ?, 'I'), (1, ?, 'S');
+			Exec(lib, @"INSERT INTO ParamDefs (idType, Name, Caption) VALUES (2, ?, 'I'), (1, ?, 'S'), (2, ?, 'H');
 INSERT INTO Parameters_INT (idObject, idParamDef, Value, Comment) SELECT ?, idParamDef, 1, 'c' FROM ParamDefs WHERE Name = ?;
-INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, 'a' FROM ParamDefs WHERE Name = ?", "@i", "I_" + g, "@s", "S_" + g, "@o1", id, "@n1", "I_" + g, "@o2", id, "@n2", "S_" + g);
+INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, 'a' FROM ParamDefs WHERE Name = ?", "@i", "I_" + g, "@s", "S_" + g, "@h", "H_" + g, "@o1", id, "@n1", "I_" + g, "@o2", id, "@n2", "S_" + g);
+			var build = new ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(lib.Command, None<string>.Value).ToList(), () => { })
+				{ library = lib.CurrentDbContext, makeCommand = lib.Command, ParamTableName = "t26_" + g, paramDefIds = new[] { Convert.ToInt32(Scalar(lib, "SELECT idParamDef FROM ParamDefs WHERE Name = ?", "@h", "H_" + g)) } };
+			build.Execute(build.Start);
+			lib.SP().spSetObjectParameterValueByName(idObject: id, paramName: "H_" + g, value: "5");
+			lib.SP().spSetObjectParameterComment(idObject: id, paramName: "H_" + g, comment: "h");
 			return id;
 		}
 
@@ -45,8 +51,10 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 		{
 			var id = MakeObject(Library);
 			Exec(Library, "UPDATE Parameters_INT SET Value = 2, Comment = 'd' WHERE idObject = ?; UPDATE Objects SET Name = 'P-' || ? WHERE idObject = ?", "@o", id, "@g", g, "@o2", id);
-			Assert.Equal(new[] { "I 1 Objects Name O-" + g, $"I 1 Parameters_INT I_{g} 1", $"I 1 Parameters_STR S_{g} a", $"U 1 Parameters_INT I_{g} 1 2",
-				$"U 2 Parameters_INT I_{g} c d", $"U 1 Objects Name O-{g} P-{g}" }, Log(Library, id));
+			Library.SP().spSetObjectParameterValueByName(idObject: id, paramName: "H_" + g, value: "6");
+			Library.DeleteParameter(id, "H_" + g);
+			Assert.Equal(new[] { "I 1 Objects Name O-" + g, $"I 1 Parameters_INT I_{g} 1", $"I 1 Parameters_STR S_{g} a", $"I 1 t26_{g} H_{g} 5", $"U 2 t26_{g} H_{g} h",
+				$"U 1 Parameters_INT I_{g} 1 2", $"U 2 Parameters_INT I_{g} c d", $"U 1 Objects Name O-{g} P-{g}", $"U 1 t26_{g} H_{g} 5 6", $"D 1 t26_{g} H_{g} 6" }, Log(Library, id));
 
 			ChangeLog.WithDisabledChangeLog(Library.CurrentDbContext, () =>
 			{
@@ -61,7 +69,7 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 			triggers.EnableLoggingTriggers(false, Library.Command);
 			try { Exec(Library, "DELETE FROM Parameters_STR WHERE idObject = ?", "@o", id); }
 			finally { triggers.EnableLoggingTriggers(true, Library.Command); }
-			Assert.Equal(6, Log(Library, id).Length);
+			Assert.Equal(10, Log(Library, id).Length);
 
 			ChangeLog.AddRecord(Library.SP(0), "Import", 1, null, g);
 			Assert.Equal("Import 1  " + Library.CurrentUser, Scalar(Library, "SELECT concat_ws(' ', Operation, ChangeType, OldValue, idUser) FROM ChangeLog WHERE NewValue = ?", "@g", g));
@@ -72,14 +80,18 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 		{
 			var lib = ExchangeLibraryTests.B;
 			var id = MakeObject(lib);
-			Func<string[]> values = () => Rows(lib, @"SELECT D.Name || '=' || V.Value || coalesce(' ' || V.Comment, '') FROM (SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_INT
-  UNION ALL SELECT idObject, idParamDef, Value, Comment FROM Parameters_STR) V JOIN ParamDefs D USING (idParamDef) WHERE V.idObject = ? ORDER BY 1", "@o", id);
+			Func<string[]> values = () => Rows(lib, $@"SELECT D.Name || '=' || V.Value || coalesce(' ' || V.Comment, '') FROM (SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_INT
+  UNION ALL SELECT idObject, idParamDef, Value, Comment FROM Parameters_STR) V JOIN ParamDefs D USING (idParamDef) WHERE V.idObject = ?
+  UNION ALL SELECT 'H_{g}=' || ""H_{g}"" || ' ' || ""H_{g}#COMMENT"" FROM t26_{g} WHERE idObject = ? AND ""H_{g}#DEFINED"" ORDER BY 1", "@o", id, "@o2", id);
 			var all = values();
 			Exec(lib, "DELETE FROM Parameters_INT WHERE idObject = ?", "@o", id);
 			Exec(lib, "DELETE FROM Parameters_STR WHERE idObject = ?", "@o", id);
+			lib.DeleteParameter(id, "H_" + g);
 			Assert.Empty(values());
 			Assert.True(lib.Undo());
-			Assert.Equal(new[] { "S_" + g + "=a" }, values());
+			Assert.Equal(new[] { "H_" + g + "=5 h" }, values());
+			Assert.True(lib.Undo());
+			Assert.Equal(new[] { "H_" + g + "=5 h", "S_" + g + "=a" }, values());
 			Assert.True(lib.Undo());
 			Assert.Equal(all, values());
 			for (int i = 0; i < 1000 && lib.Undo(); i++) { }
@@ -87,7 +99,7 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 
 			Exec(lib, "SET cadlib.disable_undo_log = 1; DELETE FROM Parameters_INT WHERE idObject = ?; SET cadlib.disable_undo_log = 0", "@o", id);
 			Assert.False(lib.Undo());
-			Assert.Equal(new[] { "S_" + g + "=a" }, values());
+			Assert.Equal(new[] { "H_" + g + "=5 h", "S_" + g + "=a" }, values());
 			lib.Disconnect();
 		}
 

@@ -6,6 +6,7 @@ using CADLibKernel;
 using FLib;
 using LightweightDataAccess;
 using SylaLia;
+using SyleVik;
 using Xunit;
 
 namespace Tests
@@ -55,33 +56,41 @@ namespace Tests
 			sql.ToEnumerable(lib.CurrentDbContext.Command, r => r.GetString(0), args).OrderBy(v => v, StringComparer.Ordinal).ToArray();
 		static void Progress(EDataExchangeProgress p, object value) { Assert.False(p == EDataExchangeProgress.Error && value is string, value as string); }
 
-		/// <summary> Objects R-g and its child C-g, of a category of their own, with a value in each vertical table, the child with a file. </summary>
+		/// <summary> Objects R-g and its child C-g, of a category of their own, with a value in each vertical table and in the data table t26_g, the child with a file. </summary>
 		static int[] MakeObjects(CADLibraryBase lib, string g)
 		{
 			var cat = Convert.ToInt32(Scalar(lib, "INSERT INTO ObjectCategories (Name, Caption) VALUES (?, ?) RETURNING idObjectCategory", "@n", "CAT_" + g, "@c", "Cat " + g));
-			Exec(lib, "INSERT INTO ParamDefs (idType, Name, Caption) VALUES (1, ?, 'S'), (2, ?, 'I'), (3, ?, 'D')", "@s", "S_" + g, "@i", "I_" + g, "@d", "D_" + g);
+			Exec(lib, "INSERT INTO ParamDefs (idType, Name, Caption) VALUES (1, ?, 'S'), (2, ?, 'I'), (3, ?, 'D'), (2, ?, 'H')", "@s", "S_" + g, "@i", "I_" + g, "@d", "D_" + g, "@h", "H_" + g);
+			var build = new ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(lib.Command, None<string>.Value).ToList(), () => { })
+				{ library = lib.CurrentDbContext, makeCommand = lib.Command, ParamTableName = "t26_" + g, paramDefIds = new[] { Convert.ToInt32(Scalar(lib, "SELECT idParamDef FROM ParamDefs WHERE Name = ?", "@h", "H_" + g)) } };
+			build.Execute(build.Start);
 			int root = lib.CreateObjectRecord("R-" + g, cat, 0, 0, 0, lib.CurrentUser), child = lib.CreateObjectRecord("C-" + g, cat, root, 0, 0, lib.CurrentUser);
 			Exec(lib, @"INSERT INTO Parameters_STR (idObject, idParamDef, Value, Comment) SELECT ?, idParamDef, 'text', 'note' FROM ParamDefs WHERE Name = ?;
 INSERT INTO Parameters_INT (idObject, idParamDef, Value) SELECT ?, idParamDef, 42 FROM ParamDefs WHERE Name = ?;
 INSERT INTO Parameters_DBL (idObject, idParamDef, Value) SELECT ?, idParamDef, 2.5 FROM ParamDefs WHERE Name = ?",
 				"@o1", root, "@s", "S_" + g, "@o2", root, "@i", "I_" + g, "@o3", child, "@d", "D_" + g);
+			lib.SP().spSetObjectParameterValueByName(idObject: root, paramName: "H_" + g, value: "7");
+			lib.SP().spSetObjectParameterComment(idObject: root, paramName: "H_" + g, comment: "h");
 			Exec(lib, @"WITH F AS (INSERT INTO Files (FileName, Data) VALUES (?, ?) RETURNING idFile), L AS (INSERT INTO ObjectFiles (idObject, idFile) SELECT ?, idFile FROM F)
 INSERT INTO FileParameters_STR (idFile, idParamDef, Value) SELECT idFile, idParamDef, 'page' FROM F, ParamDefs WHERE Name = ?",
 				"@f", "F-" + g + ".txt", "@d", new byte[] { 1, 2, 3 }, "@o", child, "@s", "S_" + g);
 			return new[] { root, child };
 		}
 
-		/// <summary> The objects of this test: name, parent and UID; name, parameter, value and comment; name and file with its parameters. </summary>
+		/// <summary> The objects of this test: name, parent and UID; name, parameter, value and comment (the data table's too); name and file with its parameters. </summary>
 		string[] Content(CADLibraryBase lib, string tag = null) => Rows(lib, @"
 SELECT O.Name || '<' || coalesce(P.Name, '') || ' ' || O.UID FROM Objects O LEFT JOIN Objects P ON P.idObject = O.idParentObject WHERE O.Name LIKE ?
 UNION ALL SELECT O.Name || '.' || D.Name || '=' || V.Value || coalesce(' ' || V.Comment, '') FROM Objects O
   JOIN (SELECT idObject, idParamDef, Value, Comment FROM Parameters_STR UNION ALL SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_INT
     UNION ALL SELECT idObject, idParamDef, Value::text, Comment FROM Parameters_DBL) V ON V.idObject = O.idObject
   JOIN ParamDefs D ON D.idParamDef = V.idParamDef WHERE O.Name LIKE ?
+UNION ALL SELECT O.Name || '.' || D.Name || '=' || H.v FROM Objects O CROSS JOIN ParamDefs D JOIN ParamTables T USING (idParamTable) CROSS JOIN LATERAL (SELECT (xpath('//v/text()', query_to_xml(format(
+    'SELECT concat_ws(%L, %I, %I) AS v FROM %I WHERE idObject = %s AND %I', ' ', D.Name, D.Name || '#COMMENT', T.TableName, O.idObject, D.Name || '#DEFINED'), false, false, '')))[1]::text AS v) H
+  WHERE O.Name LIKE ? AND D.Name = ? AND H.v IS NOT NULL
 UNION ALL SELECT O.Name || ' ' || F.FileName || ' ' || F.UID || ' ' || md5(F.Data) || coalesce(' ' || D.Name || '=' || P.Value, '') FROM Objects O
   JOIN ObjectFiles L ON L.idObject = O.idObject JOIN Files F ON F.idFile = L.idFile
   LEFT JOIN FileParameters_STR P ON P.idFile = F.idFile LEFT JOIN ParamDefs D ON D.idParamDef = P.idParamDef WHERE O.Name LIKE ?",
-			"@a", "%-" + (tag ?? g), "@b", "%-" + (tag ?? g), "@c", "%-" + (tag ?? g));
+			"@a", "%-" + (tag ?? g), "@b", "%-" + (tag ?? g), "@h", "%-" + (tag ?? g), "@n", "H_" + (tag ?? g), "@c", "%-" + (tag ?? g));
 
 		string ExportAll(CADLibraryBase lib, ExportParameters xparams = null)
 		{
@@ -109,7 +118,7 @@ UNION ALL SELECT O.Name || ' ' || F.FileName || ' ' || F.UID || ' ' || md5(F.Dat
 			b.Import(new[] { path }, true, new ImportParameters(), null, Progress);
 			b.PostImportAction();
 			Assert.Equal(Content(A), Content(b));
-			Assert.Equal(6, Content(b).Length);
+			Assert.Equal(7, Content(b).Length);
 			Assert.True(empty);
 			Assert.False(b.IsEmptyDatabase(), string.Join("; ", b.Errors));
 		}
@@ -150,6 +159,9 @@ UNION ALL SELECT O.Name || ' ' || F.FileName || ' ' || F.UID || ' ' || md5(F.Dat
 			var copied = MakeObjects(A, other);
 			MakeObjects(A, third);
 			var b = B;
+			// The import rebuilds the destination's folders, a subfolder among them, in its own transaction.
+			var none = new List<CLibFilterItem>();
+			Assert.NotNull(b.CreateCatalog(b.CreateCatalog(null, "F-" + g, none, EResultSetType.rsMain), "G-" + g, none, EResultSetType.rsMain));
 			Assert.True(A.ImportObjects(new List<CLibObjectInfo> { A.GetLibraryObject(ids[0]) }, null, Progress));
 			Assert.Equal(Content(A).Select(r => r.Replace(" S_" + g + "=page", "")), Content(b));
 			A.Errors.Clear();
