@@ -68,53 +68,8 @@ $$;
 GO
 
 -- ==== (issue 21: parameter data tables, ParameterStorageBuild's routines) ====
--- Minimal helpers of the logging triggers ParameterStorageBuild makes (the change log and undo
--- scripts fill them in).
-CREATE TABLE ChangeLog (
-  dtTimeStamp timestamptz NOT NULL DEFAULT now(),
-  idUser int,
-  Operation varchar(16),
-  ObjectUID uuid,
-  ChangeType int,
-  TableName varchar(255),
-  ColumnName varchar(255),
-  OldValue text,
-  NewValue text
-);
-
-CREATE TABLE UndoParameters (
-  ParamDefName varchar(255),
-  ObjectUID uuid,
-  Value_INT int,
-  Value_DBL float8,
-  Value_STR varchar,
-  Comment text,
-  nGroup int
-);
-
-CREATE OR REPLACE FUNCTION fnObjectNewDate() RETURNS timestamptz LANGUAGE sql AS $$
-  SELECT now()
-$$;
-
-CREATE OR REPLACE FUNCTION spGetCurrentUser() RETURNS int LANGUAGE sql AS $$
-  SELECT coalesce((SELECT idSysUser FROM SysUsers WHERE lower(Name) = lower(session_user)), 0)
-$$;
-
-CREATE OR REPLACE FUNCTION spGetUndoGroup() RETURNS int LANGUAGE sql AS $$
-  SELECT NULL::int
-$$;
-
-CREATE OR REPLACE FUNCTION IsChangeLogEnabled() RETURNS boolean LANGUAGE sql AS $$
-  SELECT coalesce(current_setting('cadlib.disable_triggers', true), '0') <> '1'
-$$;
-
-CREATE OR REPLACE FUNCTION fnUndoLogDisabled() RETURNS boolean LANGUAGE sql AS $$
-  SELECT coalesce(current_setting('cadlib.disable_undo_log', true), '0') = '1'
-$$;
-
-CREATE OR REPLACE FUNCTION spTestTempTableExists(name varchar) RETURNS boolean LANGUAGE sql AS $$
-  SELECT to_regclass('pg_temp.' || quote_ident(lower(name))) IS NOT NULL
-$$;
+-- The helpers of the logging triggers ParameterStorageBuild makes are in init50_changelog and
+-- init55_undo.
 
 -- A parameter data table is made by spCreateParamTableDef; its columns change in two steps:
 -- spRemoveAllParamColumns and spAddParameterColumn note what goes ('D') and what comes ('A'),

@@ -10,8 +10,9 @@ GO
 
 -- The log: one row per change of an object or of a parameter value (ChangeType 1 the value, 2 the
 -- comment), written by the logging triggers and by spCreateChangeLogRecord.
-CREATE TABLE IF NOT EXISTS ChangeLog (
-  dtTimeStamp timestamptz,
+CREATE TABLE ChangeLog (
+  idChangeLog serial,
+  dtTimeStamp timestamptz NOT NULL DEFAULT now(),
   idUser int,
   Operation varchar(16),
   ObjectUID uuid,
@@ -21,7 +22,6 @@ CREATE TABLE IF NOT EXISTS ChangeLog (
   OldValue text,
   NewValue text
 );
-ALTER TABLE ChangeLog ADD COLUMN IF NOT EXISTS idChangeLog serial;
 
 -- The log is on unless the session switched it off.
 CREATE OR REPLACE FUNCTION IsChangeLogEnabled(OUT enabled boolean) LANGUAGE sql STABLE AS $$

@@ -4,16 +4,16 @@
 
 -- The undo log: parameter values the logging triggers saw deleted, by object and parameter name,
 -- in groups (one a transaction) of the user who made them.
-CREATE TABLE IF NOT EXISTS UndoParameters (
+CREATE TABLE UndoParameters (
   ParamDefName varchar(255),
   ObjectUID uuid,
   Value_INT int,
   Value_DBL float8,
   Value_STR varchar(448),
   Comment text,
-  nGroup int
+  nGroup int,
+  idUser int DEFAULT spGetCurrentUser()
 );
-ALTER TABLE UndoParameters ADD COLUMN IF NOT EXISTS idUser int DEFAULT spGetCurrentUser();
 
 CREATE SEQUENCE UndoGroups;
 
