@@ -223,15 +223,7 @@ LIMIT 1
         ImportConflictResolution icr,
         DReportExchangeProgress reportProgress) { }
 
-    /// <summary>
-    /// After an import: the folders rebuilt and the parameter definitions read again.
-    /// </summary>
-    public virtual void PostImportAction() {
-      BeginTransaction();
-      RebuildFolders();
-      CommitTransaction();
-      dmParamDefs.Load();
-    }
+    public virtual void PostImportAction() { }
 
     private DbConnection CreateConnection() => new SqlConnection(GetConnectionStringSQL());
 

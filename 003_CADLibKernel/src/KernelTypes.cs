@@ -3,16 +3,16 @@ using System.Collections.Generic;
 
 namespace CADLibKernel
 {
-	// Column Folders.ResultSetType: root objects only, roots with their subobjects, or all objects.
+	/// <summary>Column Folders.ResultSetType: root objects only, roots with their subobjects, or all objects.</summary>
 	public enum EResultSetType { rsMain, rsMainWithSubs, rsAll }
 
-	// Column Folders.FolderFlags.
+	/// <summary>Column Folders.FolderFlags.</summary>
 	[Flags]
 	public enum eFolderFlags { None = 0 }
 
 	public enum FolderType { ftFolder, ftDirectory, ftFileFolder, ftFileDirectory, ftClassifier, ftFileClassifier, ftHierListClassifier, ftSearchFolder, ftUsers, ftUser, ftMRU, ftFavorites }
 
-	// Start asks for the first page, which has no boundary, the same as Unset.
+	/// <summary>Start asks for the first page, which has no boundary, the same as Unset.</summary>
 	public enum EPageDir { Unset, Start = Unset, Next, Prev }
 
 	public enum EGetObjectsQueryOrder { True, False, Manual }
@@ -25,14 +25,14 @@ namespace CADLibKernel
 
 	public enum EObjectOperationResult { opSuccess = 0, opFail, opNeedsData, opExists }
 
-	// Order of the elements CLibUpgradeInfoFile reads.
+	/// <summary>Order of the elements CLibUpgradeInfoFile reads.</summary>
 	public enum EUpgradeInfo { Version, Revision, SessionAPIRevision, MinimumVersion, MinimumRevision }
 
 	public enum EConnectionType { native }
 
 	public enum eAddFileMode { Embedded }
 
-	// Index into CADLibraryBase.UserPermissions: right 1 is index 0.
+	/// <summary>Index into CADLibraryBase.UserPermissions: right 1 is index 0.</summary>
 	public enum FPermissionCodes { Administrate }
 
 	public static class CLIB_FILTER_SYSTYPES
@@ -42,10 +42,10 @@ namespace CADLibKernel
 
 	public enum HierarchyLevelType { UnknownLevel }
 
-	// Parameter data types (ParamTypes.idType).
+	/// <summary>Parameter data types (ParamTypes.idType).</summary>
 	public enum CLTypeConstants { String = 1, Integer = 2, Real = 3 }
 
-	// Whether a parameter belongs to an object linked to the main one.
+	/// <summary>Whether a parameter belongs to an object linked to the main one.</summary>
 	public struct IsLinkedObjectParam
 	{
 		public enum eValue { True, False, Auto }
@@ -67,7 +67,7 @@ namespace CADLibKernel
 
 	public delegate void ProgressAction(CLibObjectInfo obj, int nPercent, object data);
 
-	// Marks a source objects are downloaded from.
+	/// <summary>Marks a source objects are downloaded from.</summary>
 	public interface ICadDataSource { }
 
 	public interface ICADLibItem

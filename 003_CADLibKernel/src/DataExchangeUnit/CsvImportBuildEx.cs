@@ -899,7 +899,7 @@ match (level, elem_ord) as (
         }
 
         /// <summary>
-        /// Writes a table as tab-separated UTF-8 text to the temp directory.
+        /// Writes a table as tab-separated UTF-8 text to a fixed directory.
         /// </summary>
         private static void dump_table(DbContext dbContext, string tableName)
         {
@@ -915,7 +915,7 @@ match (level, elem_ord) as (
                 }
                 csv_sb.AppendLine();
             }
-            System.IO.File.WriteAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), tableName + ".tsv"), csv_sb.ToString(), System.Text.Encoding.UTF8);
+            System.IO.File.WriteAllText(@"D:\tmp\" + tableName + ".tsv", csv_sb.ToString(), System.Text.Encoding.UTF8);
         }
 
         private class ParamHeader

@@ -4,8 +4,10 @@ using SyleVik;
 
 namespace CADLibKernel.Models
 {
-	// Where the values of one parameter are kept, and the SQL fragments that reach them; columns
-	// of a null or empty alias are written unqualified.
+	/// <summary>
+	/// Where the values of one parameter are kept, and the SQL fragments that reach them. Columns
+	/// of a null or empty alias are written unqualified.
+	/// </summary>
 	public abstract class Parameter
 	{
 		static readonly string[] sNotExistsPredicates = { Common.Lang.Get("NE_ZADAN", "не задан"), "undefined" };
@@ -17,7 +19,7 @@ namespace CADLibKernel.Models
 		protected readonly string mParamName;
 		protected readonly int mParamTableId;
 		protected readonly bool mCommentMode;
-		// Table whose rows own the values: objects or files.
+		/// <summary>Table whose rows own the values: objects or files.</summary>
 		protected readonly MainTableInfo mMain;
 
 		protected Parameter(string strTableName, string strColumnName, int nDataType, int nParamDefId, string strParamName, int nParamTableId, bool bCommentMode, MainTableInfo main)
@@ -32,7 +34,7 @@ namespace CADLibKernel.Models
 			mMain = main;
 		}
 
-		// Keys of the joined table in alias maps; a table whose row holds many parameters is joined once.
+		/// <summary>Keys of the joined table in alias maps; a table whose row holds many parameters is joined once.</summary>
 		protected virtual string TableKey => TableName + "#" + ParamDefId;
 		protected virtual int TableId => -ParamDefId;
 		public string DependentParamTableAlias => "DPT" + System.Math.Abs(ParamDefId);
@@ -40,7 +42,7 @@ namespace CADLibKernel.Models
 		public bool ShouldAddTable(string strCondition, Dictionary<string, string> aliases, string strAlias, out string strTableAlias) => shouldAddTable(strCondition, aliases, TableKey, strAlias, out strTableAlias);
 		public bool ShouldAddTable(string strCondition, Dictionary<int, string> aliases, string strAlias, out string strTableAlias) => shouldAddTable(strCondition, aliases, TableId, strAlias, out strTableAlias);
 
-		// A table already in the map is reused; a "not defined" condition reads the table in its own subquery.
+		/// <summary>A table already in the map is reused; a "not defined" condition reads the table in its own subquery.</summary>
 		static bool shouldAddTable<T>(string strCondition, Dictionary<T, string> aliases, T key, string strAlias, out string strTableAlias)
 		{
 			if (aliases.TryGetValue(key, out strTableAlias))
@@ -53,12 +55,12 @@ namespace CADLibKernel.Models
 		}
 
 		protected static string Prefix(string alias) => string.IsNullOrEmpty(alias) ? "" : alias + ".";
-		// Condition that holds where the parameter has a value.
+		/// <summary>Condition that holds where the parameter has a value.</summary>
 		public abstract string GetLevelWhere(string alias);
 		public virtual string MakeTableDataColumnName(string strColumnName) => strColumnName;
 		protected abstract string CommentColumn { get; }
 
-		// Join of the value table to the main table, or to the linked object ORO.
+		/// <summary>Join of the value table to the main table, or to the linked object ORO.</summary>
 		public virtual string MakeParamTableJoin(MainTableInfo main, string alias, IsLinkedObjectParam lop) =>
 			$"{(lop ? "ORO" : main.TableAlias)}.{main.IdColumnName} = {alias}.{main.IdColumnName}";
 		public List<string> MakeParamConditionWhere(MainTableInfo main, string alias) => new List<string> { MakeParamTableJoin(main, alias, IsLinkedObjectParam.False) };
@@ -72,13 +74,13 @@ namespace CADLibKernel.Models
 		public string MakeFilesTableFrom(string alias) => MakeAppendDataColumnFrom(alias);
 
 		string valueColumn(string alias) => Prefix(alias) + MakeTableDataColumnName(ColumnName);
-		// No row comes back when the object has no value.
+		/// <summary>No row comes back when the object has no value.</summary>
 		public string MakeGetParamValue(int idObject) => makeValueQuery(idObject.ToString());
 		public string MakeObjectParameterValueQuery() => makeValueQuery("?");
 		string makeValueQuery(string id) =>
 			$"SELECT {valueColumn("P")} FROM {mMain.TableName} {mMain.TableAlias}, {TableName} P WHERE {mMain.TableAlias}.{mMain.IdColumnName} = {id} AND {MakeParamTableJoin(mMain, "P", IsLinkedObjectParam.False)} AND {GetLevelWhere("P")}";
 		public string MakeGetAllParamValues() => $"SELECT DISTINCT {valueColumn(null)} FROM {TableName} WHERE {GetLevelWhere(null)}";
-		// Values with their comments.
+		/// <summary>Values with their comments.</summary>
 		public string MakeParamDefValuesQuery() => $"SELECT DISTINCT {valueColumn(null)}, {CommentColumn} FROM {TableName} WHERE {GetLevelWhere(null)} ORDER BY {valueColumn(null)}";
 
 		public CLibObjectParamsMap.CLibParamsMapItem MakeParameterMapItem() => new CLibObjectParamsMap.CLibParamsMapItem
@@ -87,7 +89,7 @@ namespace CADLibKernel.Models
 		};
 	}
 
-	// Parameter kept in a column of a parameter table, one row per object, with #COMMENT and #DEFINED columns beside it.
+	/// <summary>Parameter kept in a column of a parameter table, one row per object, with #COMMENT and #DEFINED columns beside it.</summary>
 	public class FastParameter : Parameter
 	{
 		public FastParameter(string strTableName, string strColumnName, int nDataType, int nParamDefId, int nParamTableId, bool bCommentMode)
@@ -99,7 +101,7 @@ namespace CADLibKernel.Models
 		public override string GetLevelWhere(string alias) => $"CAST({Prefix(alias)}{HParam.MakeDefined(ColumnName)} AS INT) = 1";
 	}
 
-	// Parameter kept as rows (id, idParamDef, Value, Comment) of Parameters_STR/_INT/_DBL or FileParameters_STR.
+	/// <summary>Parameter kept as rows (id, idParamDef, Value, Comment) of Parameters_STR/_INT/_DBL or FileParameters_STR.</summary>
 	public class ExtendedParameter : Parameter
 	{
 		public ExtendedParameter(string strTableName, int nDataType, int nParamDefId, string strParamName, bool bCommentMode)
@@ -111,7 +113,7 @@ namespace CADLibKernel.Models
 		public override string GetLevelWhere(string alias) => $"{Prefix(alias)}idParamDef = {ParamDefId}";
 	}
 
-	// Built-in parameter read from a column of the main table or of a table joined to it.
+	/// <summary>Built-in parameter read from a column of the main table or of a table joined to it.</summary>
 	public class SystemParameter : Parameter
 	{
 		readonly SysParamDef mDef;

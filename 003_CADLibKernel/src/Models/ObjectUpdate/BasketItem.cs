@@ -1,6 +1,6 @@
 namespace CADLibKernel.Models.ObjectUpdate
 {
-	// An object of a catalog chosen for download.
+	/// <summary>An object of a catalog chosen for download.</summary>
 	public class BasketItem
 	{
 		public LibObject Object;

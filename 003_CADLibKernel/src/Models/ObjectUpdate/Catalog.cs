@@ -348,6 +348,9 @@ namespace CADLibKernel.Models.ObjectUpdate
         // The enumerator is moved to the first item here. The handlers read Current and only call
         // MoveNext after an item is done.
         enumerator.MoveNext();
+        // The exchange setup runs once per batch, before any object is saved.
+        DataExchange.MakeMergedExchange(mLibrary.GetScriptsDir(), mLibrary.GetExchangeInfo());
+        var schemas = ExtendedTable.QuerySchemas(mLibrary.Command, None<string>.Value).ToList();
         GetObjectsState state = new GetObjectsState { Objects = enumerator, OnCompleteItem = onCompleteItem, OnCompleteAllObjects = onCompleteAllObjects};
         // Objects are loaded one at a time. Each reply handler starts the next request, so the
         // order of the input is kept.
