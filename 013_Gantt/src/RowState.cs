@@ -135,6 +135,7 @@ namespace Gantt {
 						initBar(ref bar, 5, timePeriod.BarHeight, Color.AliceBlue, Color.Red, null);
 						break;
 					case BarAppearance.Independent2:
+					case BarAppearance.Inprogress:
 						initBar(ref bar, 5, timePeriod.BarHeight, Color.AliceBlue, Color.Green, null);
 						break;
 					case BarAppearance.Dependent:
@@ -152,9 +153,6 @@ namespace Gantt {
 						break;
 					case BarAppearance.Branch:
 						initBar(ref bar, 5, timePeriod.BarHeight, Color.Gray, Color.Black, null);
-						break;
-					case BarAppearance.Inprogress:
-						initBar(ref bar, 5, timePeriod.BarHeight, Color.AliceBlue, Color.Green, null);
 						break;
 					case BarAppearance.Regular:
 						initBar(ref bar, 5, timePeriod.BarHeight, Color.AliceBlue, Color.RoyalBlue, null);

@@ -102,7 +102,7 @@ namespace LightweightDataAccess
 		/// </summary>
 		public DbCommandInfo Command(string commandText, IEnumerable<object> args)
 		{
-			var pairs = (args ?? Empty<object>.Seq).ToList();
+			var pairs = args.ToList();
 			if (ServerType == EServerType.PGSQL && pairs.Count > 0)
 			{
 				var names = pairs.Where((a, i) => i % 2 == 0).Select(a => a.ToString().TrimStart('@', ':').ToLower()).ToList();

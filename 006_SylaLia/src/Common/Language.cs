@@ -191,7 +191,7 @@ namespace Common // используется в других библиотек�
 		/// Отдаёт путь в каталог со скриптами
 		/// </summary>
 		/// <returns></returns>
-		internal static string getScriptsDir()
+		static string getScriptsDir()
 		{
 			if (typeof(Lang).Assembly != null)
 			{
@@ -199,7 +199,7 @@ namespace Common // используется в других библиотек�
 				// Keeps the path up to the separator before the last \bin\ and appends Scripts, so
 				// C:\App\bin\Lib.dll gives C:\App\Scripts. Without \bin\ the index is -1 + 1 = 0,
 				// the whole path is removed, and the result is the relative path Scripts.
-				int nRemoveFromIndex = strAssemblyLocation.LastIndexOf(Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar) + 1;
+				int nRemoveFromIndex = strAssemblyLocation.LastIndexOf("\\bin\\") + 1;
 				return Path.Combine(strAssemblyLocation.Remove(nRemoveFromIndex, strAssemblyLocation.Length - nRemoveFromIndex), "Scripts");
 			}
 			return null;
