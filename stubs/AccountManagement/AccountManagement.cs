@@ -11,9 +11,9 @@ using System.Security.Principal;
 
 namespace System.DirectoryServices.AccountManagement
 {
-	public enum ContextType { Machine, Domain, ApplicationDirectory }
+	public enum ContextType { Domain }
 
-	public enum IdentityType { SamAccountName, Name, UserPrincipalName, DistinguishedName, Sid, Guid }
+	public enum IdentityType { Sid, Guid }
 
 	public class PrincipalServerDownException : Exception
 	{
@@ -22,12 +22,9 @@ namespace System.DirectoryServices.AccountManagement
 
 	public class PrincipalContext : IDisposable
 	{
-		public PrincipalContext(ContextType contextType) : this(contextType, null) { }
-
-		public PrincipalContext(ContextType contextType, string name)
+		public PrincipalContext(ContextType contextType, string name = null)
 		{
-			if (contextType != ContextType.Machine)
-				throw new PrincipalServerDownException("The server could not be contacted: " + name);
+			throw new PrincipalServerDownException("The server could not be contacted: " + name);
 		}
 
 		public void Dispose() { }

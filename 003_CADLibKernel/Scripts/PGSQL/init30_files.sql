@@ -25,10 +25,6 @@ CREATE TABLE FileCategories (
 );
 CREATE UNIQUE INDEX ix_FileCategories_SysName ON FileCategories (upper(SysName));
 
-CREATE FUNCTION spGetNextFileCategoriesId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
-  SELECT spReserveIds('filecategories', 'idfilecategory', nCount)
-$$;
-
 -- ModifiedDate is UTC, as the program writes it.
 CREATE TABLE Files (
   idFile serial PRIMARY KEY,
@@ -74,8 +70,7 @@ CREATE TABLE FileParametersDefault (
 -- Locks of shared items (coordinate grids) taken by users; CleanCoordGridBlock clears them all.
 CREATE TABLE CustomLocks (
   Name varchar(255) PRIMARY KEY,
-  idSysUser int,
-  LockDate timestamp DEFAULT timezone('utc', now())
+  idSysUser int
 );
 GO
 
@@ -165,16 +160,6 @@ GO
 
 -- ---- File parameters (string values; the parameter by its definition's name, ignoring case) ----
 
-CREATE FUNCTION spFileParamDefId(paramName varchar) RETURNS int LANGUAGE plpgsql AS $$
-DECLARE id int;
-BEGIN
-  SELECT D.idParamDef INTO id FROM ParamDefs D WHERE upper(D.Name) = upper(paramName);
-  IF id IS NULL THEN
-    RAISE EXCEPTION 'Параметр % не найден', paramName;
-  END IF;
-  RETURN id;
-END $$;
-
 -- Adds the parameter to the file (idObject is the file), keeping a value it has.
 CREATE FUNCTION spAddFileParameter(idObject int, idParamDef int, value varchar, comment varchar) RETURNS void LANGUAGE sql AS $$
   INSERT INTO FileParameters_STR (idFile, idParamDef, Value, Comment) VALUES (idObject, idParamDef, value, comment) ON CONFLICT DO NOTHING
@@ -182,18 +167,18 @@ $$;
 
 -- Sets the parameter's value of the file (idObject is the file).
 CREATE FUNCTION spSetFileParameterValueByName(idObject int, paramName varchar, value varchar) RETURNS void LANGUAGE sql AS $$
-  INSERT INTO FileParameters_STR (idFile, idParamDef, Value) VALUES (idObject, spFileParamDefId(paramName), value)
+  INSERT INTO FileParameters_STR (idFile, idParamDef, Value) VALUES (idObject, fnParamDefByName(paramName), value)
   ON CONFLICT (idFile, idParamDef) DO UPDATE SET Value = excluded.Value
 $$;
 
 -- Sets the parameter's comment of the file (idParamDef is the parameter's name).
 CREATE FUNCTION spSetFileParameterComment(idFile int, idParamDef varchar, comment varchar) RETURNS void LANGUAGE sql AS $$
-  INSERT INTO FileParameters_STR (idFile, idParamDef, Comment) VALUES (idFile, spFileParamDefId(idParamDef), comment)
+  INSERT INTO FileParameters_STR (idFile, idParamDef, Comment) VALUES (idFile, fnParamDefByName(idParamDef), comment)
   ON CONFLICT (idFile, idParamDef) DO UPDATE SET Comment = excluded.Comment
 $$;
 
 CREATE FUNCTION spDelFileParameterByName(idFile int, paramName varchar) RETURNS void LANGUAGE sql AS $$
-  DELETE FROM FileParameters_STR P WHERE P.idFile = spDelFileParameterByName.idFile AND P.idParamDef = spFileParamDefId(paramName)
+  DELETE FROM FileParameters_STR P WHERE P.idFile = spDelFileParameterByName.idFile AND P.idParamDef = fnParamDefByName(paramName)
 $$;
 
 CREATE FUNCTION spDeleteAllFileParameters(idFile int) RETURNS void LANGUAGE sql AS $$

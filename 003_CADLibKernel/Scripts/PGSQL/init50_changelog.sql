@@ -39,10 +39,7 @@ BEGIN
   IF to_regclass('pg_temp.cadlibuser') IS NOT NULL THEN
     SELECT U.idUser INTO id FROM CadLibUser U WHERE U.nGroup = 0;
   END IF;
-  IF id IS NULL THEN
-    SELECT U.idSysUser INTO id FROM SysUsers U WHERE lower(U.Name) = lower(session_user);
-  END IF;
-  RETURN coalesce(id, 0);
+  RETURN coalesce(id, sysCurrentUserId(), 0);
 END $$;
 
 CREATE OR REPLACE FUNCTION spCreateChangeLogRecord(Operation varchar, ChangeType int, OldValue text, NewValue text) RETURNS void LANGUAGE sql AS $$

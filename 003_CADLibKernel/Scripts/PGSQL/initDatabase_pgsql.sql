@@ -451,9 +451,8 @@ BEGIN
   DELETE FROM ObjectTablesMap M WHERE M.idObject = idObject;
 END $$;
 
--- Removes the parameters of an object, then the object.
+-- Removes the parameters of an object, then the object (objDelete takes them with it).
 CREATE FUNCTION spCleanupParameters(idObject int) RETURNS void LANGUAGE sql AS $$
-  SELECT spDeleteAllParameters(idObject);
   SELECT objDelete(idObject);
 $$;
 
