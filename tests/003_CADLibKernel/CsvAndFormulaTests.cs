@@ -85,7 +85,7 @@ namespace Tests
 			SetValue(part, p[2], 2, "=@P" + p[0] + "*2");
 			DataTable(p[0]);
 			var names = new[] { Unique("a"), Unique("b"), Unique("c") };
-			var note = Unique("N");
+			string note = Unique("N"), twice = Unique("T");
 			var file = new FileInfo(Path.GetTempFileName());
 			var options = new CsvImport.Options
 			{
@@ -111,9 +111,13 @@ namespace Tests
 					roots.Select(r => Value(r, p[0])).Concat(parts.Select(o => Value(o, p[1]))).Concat(parts.Select(o => Value(o, p[2]))));
 				Assert.Equal(new object[] { 1, "steel", 2 }, new[] { Value(template, p[0]), Value(part, p[1]), Value(part, p[2]) });
 
-				// Rows matched to the objects by name; a new parameter is made for the new column.
-				Assert.Equal("Done:", import(eCsvImportMode.Parameters, $"SYS_OBJECT_NAME;{p[0]};{note}\r\n;;\r\n{names[0]};11;x\r\n"));
-				Assert.Equal(new object[] { 11, 22, 20, "x" }, new[] { Value(roots[0], p[0]), Value(parts[0], p[2]), Value(roots[1], p[0]), Value(roots[0], note) });
+				// Rows matched to the objects by name; a new parameter is made for each new column, the last one's value by the formula of the second line.
+				Assert.Equal("Done:", import(eCsvImportMode.Parameters, $"SYS_OBJECT_NAME;{p[0]};{note};{twice}\r\n;;;{p[0]}*2\r\n{names[0]};11;x;\r\n"));
+				Assert.Equal(new object[] { 11, 22, 20, "x", "22" }, new[] { Value(roots[0], p[0]), Value(parts[0], p[2]), Value(roots[1], p[0]), Value(roots[0], note), Value(roots[0], twice) });
+				// Only one of the two header lines: a format error, nothing is written.
+				var missing = Unique("M");
+				Assert.Contains("не менее 2 строк", import(eCsvImportMode.Parameters, $"SYS_OBJECT_NAME;{missing}\r\n"));
+				Assert.Equal(0L, Scalar("select count(*) from ParamDefs where Name = ?", missing));
 
 				// A row whose path the template lacks: a structure mismatch, nothing kept.
 				Assert.StartsWith("Fail:", import(eCsvImportMode.DimType, $"1;1_2\r\nSYS_OBJECT_NAME;{p[1]}\r\nИмя;М\r\n{Unique("d")};x\r\n"));

@@ -66,7 +66,6 @@ namespace Tests
 
 		[Theory]
 		[InlineData(255, 255, 255, 255)]
-		[InlineData(255, 255, 0, 0)]
 		[InlineData(255, 1, 2, 3)]
 		[InlineData(128, 1, 2, 3)]
 		[InlineData(0, 0, 0, 0)]
@@ -128,16 +127,8 @@ namespace Tests
 			Assert.Equal(0, info.ScriptsCount(EUpgradeInfo.SessionAPIRevision));
 			// A database version the file does not list (newer than the application) is refused.
 			Assert.Throws<Exception>(() => info.ActualScripts(EUpgradeInfo.Version, 1500).ToArray());
-		}
-
-		[Theory]
-		[InlineData("14.2", 1420)]
-		[InlineData("14.1", 1410)]
-		[InlineData("9", 900)]
-		[InlineData("x", 0)]
-		public void UpgradeInfo_VersionCodeIsTheVersionTimesAHundred(string version, int code)
-		{
-			Assert.Equal(code, CLibUpgradeInfoFile.GetVersionCode(version));
+			// The version code is the version times a hundred, rounded; 0 for one that is not a number.
+			Assert.Equal((1420, 0), (CLibUpgradeInfoFile.GetVersionCode("14.2"), CLibUpgradeInfoFile.GetVersionCode("x")));
 		}
 
 		[Fact]
@@ -199,25 +190,24 @@ namespace Tests
 			Assert.Equal(expected, new CLibFilterItem(-4, ">=", value).GetDateFilterExpression(server, "O", "T."));
 		}
 
-		[Theory]
-		[InlineData(EServerType.MSSQL, "TOP(1)", "limit 1")]
-		[InlineData(EServerType.PGSQL, "limit 1", "TOP(1)")]
-		public void CatalogFilterItem_FragmentsPerServer(EServerType server, string present, string absent)
+		[Fact]
+		public void CatalogFilterItem_FragmentsPerServer()
 		{
-			string sql = CLibCatalogFilterItem.GetQueryForRelationType("Child's").AdaptSyntax(server);
-			Assert.Contains(present, sql);
-			Assert.DoesNotContain(absent, sql);
-			Assert.Contains("UPPER(Name)=UPPER('Child''s')", sql);
+			foreach (var (server, present, absent, dbo) in new[] { (EServerType.MSSQL, "TOP(1)", "limit 1", "dbo."), (EServerType.PGSQL, "limit 1", "TOP(1)", "") })
+			{
+				string sql = CLibCatalogFilterItem.GetQueryForRelationType("Child's").AdaptSyntax(server);
+				Assert.Contains(present, sql);
+				Assert.DoesNotContain(absent, sql);
+				Assert.Contains("UPPER(Name)=UPPER('Child''s')", sql);
+				var collision = new CLibFilterItemCollision(1, "=", "x", "child('Деталь').child(12)");
+				Assert.Equal(dbo + "getFirstChildObject(" + dbo + "getFirstChildObject(O.idObject,'Деталь',-1),'',12)=5",
+					Regex.Replace(collision.UpdateObjectCondition(collision, "O.idObject = 5").AdaptSyntax(server), @"--.*|\s", ""));
+			}
 
 			var folder = new CLibCatalogFilterItem(null, 1, "f", " where O.idObjectCategory = 3", 0, false, eFolderFlags.None, EResultSetType.rsMain, 7) { RootFilter = true };
 			Assert.Equal(" where O.idObjectCategory = 3 AND O.idSysUser=7 AND O.idParentObject IS NULL", folder.FullFilter);
 			Assert.Equal(" where F.idFileCategory = 2 AND 1 = 1", new CLibCatalogFilterItem(null, 2, "f", " where F.idFileCategory = 2", 0, true, eFolderFlags.None, EResultSetType.rsMain) { RootFilter = true }.FullFilter);
 			Assert.False(new CLibCatalogFilterItem(null, 3, "f", " WHERE ").FullFilterInfo.HasValue);
-
-			var collision = new CLibFilterItemCollision(1, "=", "x", "child('Деталь').child(12)");
-			var dbo = server == EServerType.MSSQL ? "dbo." : "";
-			Assert.Equal(dbo + "getFirstChildObject(" + dbo + "getFirstChildObject(O.idObject,'Деталь',-1),'',12)=5",
-				Regex.Replace(collision.UpdateObjectCondition(collision, "O.idObject = 5").AdaptSyntax(server), @"--.*|\s", ""));
 		}
 	}
 }

@@ -117,8 +117,6 @@ namespace Tests
 			Assert.Equal(5, Library.GetLibraryObjectsByCategory(Library.GetObjectCategory(root.idObjectCategory).mSysName).Length);
 
 			// The project's object: a root of the structure data category grouped as the project's information.
-			if (Library.StructureDataCategoryId == 0)
-				Library.CreateCategory(CADLibraryBase.SYS_CAT_STRUCTURE_DATA, Unique("Структура "));
 			Library.EnsureParamExists(CADLibraryBase.SYS_CATEGORY_GROUP, "group", "t21", true);
 			Library.dmParamDefs.Load();
 			var project = new CLibObjectInfo(Unique("project")) { idObjectCategory = Library.StructureDataCategoryId };

@@ -177,7 +177,6 @@ tt_Root --*/
 				norm(pg));
 			Assert.Equal(pg, pg.AdaptSyntax(EServerType.PGSQL, true));
 			Assert.Contains("[Objects]", DualSql.AdaptSyntax(EServerType.PGSQL));
-			Assert.Equal(EServerType.PGSQL, EServerType.PGSQL);
 		}
 
 		[Fact]
