@@ -35,9 +35,7 @@ namespace Tests
 			Exec(lib, @"INSERT INTO ParamDefs (idType, Name, Caption) VALUES (2, ?, 'I'), (1, ?, 'S'), (2, ?, 'H');
 INSERT INTO Parameters_INT (idObject, idParamDef, Value, Comment) SELECT ?, idParamDef, 1, 'c' FROM ParamDefs WHERE Name = ?;
 INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, 'a' FROM ParamDefs WHERE Name = ?", "@i", "I_" + g, "@s", "S_" + g, "@h", "H_" + g, "@o1", id, "@n1", "I_" + g, "@o2", id, "@n2", "S_" + g);
-			var build = new ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(lib.Command, None<string>.Value).ToList(), () => { })
-				{ library = lib.CurrentDbContext, makeCommand = lib.Command, ParamTableName = "t26_" + g, paramDefIds = new[] { Convert.ToInt32(Scalar(lib, "SELECT idParamDef FROM ParamDefs WHERE Name = ?", "@h", "H_" + g)) } };
-			build.Execute(build.Start);
+			ParameterValueTests.DataTable(lib, "t26_" + g, Convert.ToInt32(Scalar(lib, "SELECT idParamDef FROM ParamDefs WHERE Name = ?", "@h", "H_" + g)));
 			lib.SP().spSetObjectParameterValueByName(idObject: id, paramName: "H_" + g, value: "5");
 			lib.SP().spSetObjectParameterComment(idObject: id, paramName: "H_" + g, comment: "h");
 			return id;

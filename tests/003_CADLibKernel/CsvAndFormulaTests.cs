@@ -43,15 +43,8 @@ namespace Tests
 		static object Value(int idObject, string name) => Library.GetObjectParameterValue(idObject, name);
 
 		/// <summary>The parameters moved into a new parameter data table by the storage build.</summary>
-		static void DataTable(params string[] names)
-		{
-			var build = new ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(Library.Command, FLib.None<string>.Value).ToList(), () => { })
-			{
-				library = Library.CurrentDbContext, makeCommand = Library.Command, ParamTableName = Unique("t27_sp"),
-				paramDefIds = names.Select(n => (int)Scalar("select idParamDef from ParamDefs where Name = ?", n)).ToArray()
-			};
-			build.Execute(build.Start);
-		}
+		static void DataTable(params string[] names) =>
+			ParameterValueTests.DataTable(Library, Unique("t27_sp"), names.Select(n => (int)Scalar("select idParamDef from ParamDefs where Name = ?", n)).ToArray());
 
 		[Fact]
 		public void ExportCsvWritesTheObjectAndItsChildrenWithTheirParameters()

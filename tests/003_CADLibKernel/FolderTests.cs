@@ -328,11 +328,7 @@ namespace Tests
 			SetValue(objects[0], kind, "k"); SetValue(objects[1], kind, "k"); SetValue(objects[2], kind, "k");
 			SetValue(objects[0], color, "red"); SetValue(objects[1], color, "blue");
 			var table = Unique("t25_sp").Replace(' ', '_');
-			var build = new SyleVik.ParameterStorageBuild(() => null, () => SylaLia.ExtendedTable.QuerySchemas(Library.Command, FLib.None<string>.Value).ToList(), () => { })
-			{
-				library = Library.CurrentDbContext, makeCommand = Library.Command, ParamTableName = table, paramDefIds = new[] { kind, color }
-			};
-			build.Execute(build.Start);
+			ParameterValueTests.DataTable(Library, table, kind, color);
 
 			string top = Unique("T25 dtop"), name = Unique("T25 dcls");
 			var folder = Ok(Library.CreateCatalog(null, top, Conditions(new CLibFilterItem(-1, "like", tag + "%"), new CLibFilterItem(kind, PRED_EXISTS_INTERNATIONAL, "")), EResultSetType.rsMain));

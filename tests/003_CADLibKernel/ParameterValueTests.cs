@@ -33,13 +33,12 @@ namespace Tests
 			Dictionary<string, CLibParamValue> comments = null, Dictionary<string, CLibParamValue> erased = null) =>
 			Library.ModifyObjectParameters(objects.ToList(), new Dictionary<string, string>(), added ?? Values(), modified ?? Values(), comments ?? Values(), erased ?? Values());
 
-		/// <summary>The parameters given moved into a new data table by the storage build.</summary>
-		static string DataTable(params int[] paramDefIds)
+		/// <summary>The parameters given moved into a new data table of the library by the storage build.</summary>
+		internal static string DataTable(CADLibraryBase lib, string name, params int[] paramDefIds)
 		{
-			var name = Unique("t21_sp");
-			var build = new SyleVik.ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(Library.Command, FLib.None<string>.Value).ToList(), () => { })
+			var build = new SyleVik.ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(lib.Command, FLib.None<string>.Value).ToList(), () => { })
 			{
-				library = Library.CurrentDbContext, makeCommand = Library.Command, ParamTableName = name, paramDefIds = paramDefIds
+				library = lib.CurrentDbContext, makeCommand = lib.Command, ParamTableName = name, paramDefIds = paramDefIds
 			};
 			build.Execute(build.Start);
 			return name;
@@ -115,7 +114,7 @@ namespace Tests
 			var i = Param(2, out var iId);
 			Library.SetParameter(new List<CLibObjectInfo> { t[1] }, s, "", "t21", "before");
 			Library.SP().spSetObjectParameterComment(idObject: t[1].idObject, paramName: s, comment: "kept");
-			var table = DataTable(sId, iId);
+			var table = DataTable(Library, Unique("t21_sp"), sId, iId);
 			Assert.Equal(table, Scalar("select T.TableName from ParamDefs D join ParamTables T on T.idParamTable = D.idParamTable where D.idParamDef = ?", "@id", iId));
 			Assert.Equal(0L, Scalar("select count(*) from Parameters_STR where idParamDef = ?", "@id", sId));
 			Assert.Equal(new object[] { "before", "kept" }, new[] { Library.GetObjectParameterValue(t[1].idObject, s), Library.GetObjectParameterValue(t[1].idObject, "@?" + s) });

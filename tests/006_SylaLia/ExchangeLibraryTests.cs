@@ -6,7 +6,6 @@ using CADLibKernel;
 using FLib;
 using LightweightDataAccess;
 using SylaLia;
-using SyleVik;
 using Xunit;
 
 namespace Tests
@@ -61,9 +60,7 @@ namespace Tests
 		{
 			var cat = Convert.ToInt32(Scalar(lib, "INSERT INTO ObjectCategories (Name, Caption) VALUES (?, ?) RETURNING idObjectCategory", "@n", "CAT_" + g, "@c", "Cat " + g));
 			Exec(lib, "INSERT INTO ParamDefs (idType, Name, Caption) VALUES (1, ?, 'S'), (2, ?, 'I'), (3, ?, 'D'), (2, ?, 'H')", "@s", "S_" + g, "@i", "I_" + g, "@d", "D_" + g, "@h", "H_" + g);
-			var build = new ParameterStorageBuild(() => null, () => ExtendedTable.QuerySchemas(lib.Command, None<string>.Value).ToList(), () => { })
-				{ library = lib.CurrentDbContext, makeCommand = lib.Command, ParamTableName = "t26_" + g, paramDefIds = new[] { Convert.ToInt32(Scalar(lib, "SELECT idParamDef FROM ParamDefs WHERE Name = ?", "@h", "H_" + g)) } };
-			build.Execute(build.Start);
+			ParameterValueTests.DataTable(lib, "t26_" + g, Convert.ToInt32(Scalar(lib, "SELECT idParamDef FROM ParamDefs WHERE Name = ?", "@h", "H_" + g)));
 			int root = lib.CreateObjectRecord("R-" + g, cat, 0, 0, 0, lib.CurrentUser), child = lib.CreateObjectRecord("C-" + g, cat, root, 0, 0, lib.CurrentUser);
 			Exec(lib, @"INSERT INTO Parameters_STR (idObject, idParamDef, Value, Comment) SELECT ?, idParamDef, 'text', 'note' FROM ParamDefs WHERE Name = ?;
 INSERT INTO Parameters_INT (idObject, idParamDef, Value) SELECT ?, idParamDef, 42 FROM ParamDefs WHERE Name = ?;
