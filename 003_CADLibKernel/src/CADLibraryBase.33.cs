@@ -223,7 +223,15 @@ LIMIT 1
         ImportConflictResolution icr,
         DReportExchangeProgress reportProgress) { }
 
-    public virtual void PostImportAction() { }
+    /// <summary>
+    /// After an import: the folders rebuilt and the parameter definitions read again.
+    /// </summary>
+    public virtual void PostImportAction() {
+      BeginTransaction();
+      RebuildFolders();
+      CommitTransaction();
+      dmParamDefs.Load();
+    }
 
     private DbConnection CreateConnection() => new SqlConnection(GetConnectionStringSQL());
 
