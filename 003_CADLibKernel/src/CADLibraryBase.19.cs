@@ -310,6 +310,7 @@ bUserIncluded, int nTableId)
                         //условия выборки по объектам
                         catSelected.CoreFilter = UpdateFolder(catSelected.nCatID, catSelected.mStrName, nidParentFolder, 0, conditions, resultSetType, ref strFrom, ref strWhere);
                         catSelected.RootFilter = false;
+                        catSelected.ResultSetType = resultSetType;
                         catSelected.CoreFilter = AddStructureObjectsExcludeToWhere(catSelected.CoreFilter);
                     }
                 }

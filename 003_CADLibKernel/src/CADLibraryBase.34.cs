@@ -179,6 +179,7 @@ namespace CADLibKernel
                 // the same order, then the user id for the WHERE clause.
                 object[] parameters = props.SelectMany(p => new object[] { "@" + p.Key, p.Value}).Concat(new object[] { "@idSysUser", nUser}).ToArray();
 
+                if (props.Any())
                 ("UPDATE \r\n" +
                  "                        --/*ms\r\n" +
                  "                        dbo --*/\r\n" +

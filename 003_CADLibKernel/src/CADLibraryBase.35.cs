@@ -31,6 +31,7 @@ namespace CADLibKernel
                 // matches the "?" placeholders in the SET list followed by the WHERE clause.
                 object[] parameters = props.SelectMany(p => new object[] { "@" + p.Key, p.Value }).Concat(new object[] {"@idSysUser", userID }).ToArray();
 
+                if (props.Any())
                 DataExtensions.NonQuery($@"UPDATE 
                         --/*ms
                         dbo --*/

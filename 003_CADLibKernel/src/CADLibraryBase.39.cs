@@ -257,9 +257,9 @@ namespace CADLibKernel
 
         private static void ReadFileForUpload(string strFileName, out string strFileTitle, out byte[] buffer)
         {
-            // Only a backslash counts as a separator. For a path with no backslash, LastIndexOf
+            // A backslash or a slash counts as a separator. For a path with neither, LastIndexOfAny
             // gives -1, so the whole string becomes the title.
-            var nDelim = strFileName.LastIndexOf('\\');
+            var nDelim = strFileName.LastIndexOfAny(new[] { '\\', '/' });
             strFileTitle = strFileName.Substring(nDelim + 1);
 
             ReadFileForUpload(strFileName, out buffer);

@@ -51,7 +51,7 @@ namespace CADLibKernel
                         // every file through.
                         if (dataFile.Data != null)
                         {
-                            UploadInternetFile(res, dataFile, objectData.uid, filesCache, dataSource);
+                            UploadInternetFile(res, Unpacked(dataFile), objectData.uid, filesCache, dataSource);
                         };
                     }
                 }
@@ -104,7 +104,7 @@ namespace CADLibKernel
                     var filesCache = GetFileCacheDir();
 
                     foreach (DataFile dataFile in objectData.Files)
-                        UploadInternetFile(newIdObject, dataFile, objectData.uid, filesCache);
+                        UploadInternetFile(newIdObject, Unpacked(dataFile), objectData.uid, filesCache);
                 }
 
                 CommitTransaction();

@@ -40,6 +40,7 @@ namespace CADLibKernel
         public void RemoveDbProperty(string strProp)
         {
             doTrans(txn=>SP().spClearDbInfo(key:strProp));
+            m_dbProperties?.Remove(strProp);
         }
 
         public void SetDbProperty(string strProp, string strValue)
@@ -104,7 +105,7 @@ namespace CADLibKernel
         public string GetDbPropertyEncrypted(string strProp)
         {
             string sVal = GetDbProperty(strProp);
-            if (sVal.Length > 0)
+            if (!string.IsNullOrEmpty(sVal))
                 return Decrypt(sVal, CryptoNoise + strProp);
             return "";
         }

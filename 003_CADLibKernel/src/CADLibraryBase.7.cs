@@ -97,6 +97,7 @@ namespace CADLibKernel
         public void RemoveUserProperty(string strProp)
         {
             doTrans(txn => ((DbContext)txn).Table(36000).UserProperties.Delete(idSysUser: mUserId, PropertyName: strProp));
+            m_userProperties?.Remove(strProp);
         }
 
         /// <summary>
@@ -256,6 +257,7 @@ namespace CADLibKernel
                     // Parameter definitions, events and cached ids are set up only after a fully
                     // successful connect; the FENSATEC adapter then reads this library.
                     dmParamDefs.Load();
+                    UpdateCategoriesList();
                     FlexDriver.Database.DefaultDb = new FlexDriver.Database(() => CurrentDbContext);
                 }
 
@@ -349,6 +351,7 @@ namespace CADLibKernel
             if (!Dbcp.UseOdbc)
                 OleDbConnection.ReleaseObjectPool();
             SqlConnection.ClearAllPools();
+            NpgsqlConnection.ClearAllPools();
 
             CleanCache();
 
@@ -385,7 +388,7 @@ namespace CADLibKernel
                 // The database is dropped from a connection to the server's system database,
                 // because a database cannot be dropped while this session is attached to it.
                 withMaster(dbcp, conn =>
-                                 string.Format("DROP DATABASE {0}", dbcp.Database).NonQuery(conn.CommandBy()));
+                                 string.Format("DROP DATABASE \"{0}\"", dbcp.Database.ToString().Replace("\"", "\"\"")).NonQuery(conn.CommandBy()));
 
                 return true;
             }

@@ -16,7 +16,7 @@ namespace CADLibKernel
 		static readonly Dictionary<string, string> sNamedCommands = new Dictionary<string, string>
 		{
 			{ "#TableCommand_UpdateSysUsers", "update SysUsers set {p1} from #tt_SysUsers u where lower(SysUsers.Name) = lower(u.Name)" },
-			{ "#TableCommand_InsertSysUsers", "insert into SysUsers (Name) select distinct u.Name from #tt_SysUsers u where u.Name is not null and not exists (select 1 from SysUsers su where lower(su.Name) = lower(u.Name))" },
+			{ "#TableCommand_InsertSysUsers", "insert into SysUsers ({p1}) select distinct {p1} from #tt_SysUsers u where u.Name <> '' and not exists (select 1 from SysUsers su where lower(su.Name) = lower(u.Name))" },
 			{ "#TableCommand_PopulateSysGroupUsers", @"insert into SysGroupUsers (idSysGroup, idSysUser) select distinct g.idSysGroup, su.idSysUser from #tt_SysGroupUsers g
 cross join #tt_SysUsers u inner join SysUsers su on lower(su.Name) = lower(u.Name)
 where not exists (select 1 from SysGroupUsers x where x.idSysGroup = g.idSysGroup and x.idSysUser = su.idSysUser)" },

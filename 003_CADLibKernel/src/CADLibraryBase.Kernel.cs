@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using FLib;
@@ -63,6 +65,17 @@ namespace CADLibKernel
 			if (nFile <= 0)
 				throw new Exception(Common.Lang.Get("OSHIBKA_ZAGRUZKI_FAILA", "Не удалось сохранить файл {0}").With(dataFile.name));
 			DoAttachObjectFile(idObject, nFile);
+		}
+
+		// An object's files come gzip-packed, as GetObject sends them; the file as it was stored.
+		static DataFile Unpacked(DataFile dataFile)
+		{
+			using (var packed = new GZipStream(new MemoryStream(dataFile.Data), CompressionMode.Decompress))
+			using (var data = new MemoryStream())
+			{
+				packed.CopyTo(data);
+				return new DataFile { name = dataFile.name, category = dataFile.category, UID = dataFile.UID, Data = data.ToArray() };
+			}
 		}
 
 		// Columns every category of the folder's objects shows in its table view, in the order of the first.

@@ -21,8 +21,8 @@ namespace CADLibKernel
 
 			// Both names are made unique using the new id, and the system name is upper-cased when
 			// stored.
-			string strParamSysname = GetUniqueName("ObjectCategories", "Name", nID, "ATTR");
-			string strParamCaption = GetUniqueName("ObjectCategories", "Caption", nID, Lang.Get("NOVYI_PARAMETR", "Новый параметр "));
+			string strParamSysname = GetUniqueName("ParamDefs", "Name", nID, "ATTR");
+			string strParamCaption = GetUniqueName("ParamDefs", "Caption", nID, Lang.Get("NOVYI_PARAMETR", "Новый параметр "));
 
 			// The insert and the default category link (category 2) share one transaction; if it
 			// fails, 0 is returned instead of the new id.

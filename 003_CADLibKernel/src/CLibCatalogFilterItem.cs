@@ -160,8 +160,8 @@ limit 1
         }
 
         /// <summary>
-        /// Expects the columns in order: id, name, filter, directory and flags. Null filter and
-        /// directory become "" and 0.
+        /// Expects the columns in order: id, name, filter, directory, flags and, where given, the
+        /// result set type. Null filter and directory become "" and 0.
         /// </summary>
         public CLibCatalogFilterItem(CLibCatalogFilterItem parent, IDataRecord reader, bool bIsFileDir = false)
         {
@@ -177,6 +177,8 @@ limit 1
             else
                 nDirectory = reader.GetInt32(3);
             nFlags = (eFolderFlags)reader.GetInt32(4);
+            if (reader.FieldCount > 5)
+                resultSetType = (EResultSetType)reader.GetInt32(5);
             mIsFileDir = bIsFileDir;
             nUserFilter = 0;
         }
@@ -338,9 +340,9 @@ limit 1
         public static CLibCatalogFilterItem GetFilterFolder(CLibCatalogFilterItem parent, 
             CADLibraryBase lib, string strFolderName, bool bFilesFolders, int idUser)
         {
-            string strQuery = string.Format(@"select {0}, Name, Filter, {1}, FolderFlags from {2} where idParentFolder",
+            string strQuery = string.Format(@"select {0}, Name, Filter, {1}, FolderFlags, {3} from {2} where idParentFolder",
                 bFilesFolders ? "idFileFolder" : "idFolder", bFilesFolders ? "idFileDirectory" : "idDirectory",
-                bFilesFolders ? "FileFolders" : "Folders");
+                bFilesFolders ? "FileFolders" : "Folders", bFilesFolders ? "0" : "ResultSetType");
             if (parent == null)
                 strQuery += " is null";
             else

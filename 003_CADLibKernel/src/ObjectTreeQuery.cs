@@ -521,10 +521,10 @@ namespace CADLibKernel
                                                           // The first path element is the starting object: a
                                                           // reference found there is made explicit with @C so
                                                           // it does not inherit later, and a hop to another
-                                                          // object keeps the original element. Inherited hits
-                                                          // keep the written prefix.
+                                                          // object keeps the original element. An inherited hit
+                                                          // i levels up is reached from there by @P(i-1).
                                                           if(i>0)
-                                                              paths.Add(prefix+bareParamName);
+                                                              paths.Add(prefix+PCODE+"P("+(i-1)+")"+bareParamName);
                                                           else if(o.idObject==updPar.Key.idObject)
                                                               paths.Add(qualifyParamName(bareParamName));
                                                           else
@@ -728,6 +728,7 @@ namespace CADLibKernel
                 idObject=GetNextSibling(idObject, idx);
                 return true;
             default:
+                nPos--;
                 return false;
             }
         }

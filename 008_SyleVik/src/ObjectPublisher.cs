@@ -317,7 +317,7 @@ public class ObjectPublisher
             sqlQuery1.Append(", ");
             sqlQuery1.Append(tiCatAlias);
             sqlQuery1.Append(".");
-            sqlQuery1.Append(cpdInfo.mstrName);
+            sqlQuery1.Append("\"" + cpdInfo.mstrName + "\"");
             sqlQuery1.Append("");
 
             // Присоединяем таблицу параметров

@@ -324,7 +324,7 @@ $$;
 -- Applies a set of definitions from the session's tables: tt_DeletedParamDefs (deleted ids),
 -- tt_ParamDefs (made by name, or updated when updateExisting), their categories
 -- tt_ParamDefCategories (made when absent) and value lists tt_ParamDefValues (in nValue order)
--- replacing those of the definitions written, tt_ParamCategories (made when absent, their order
+-- replacing those of the definitions written that it lists, tt_ParamCategories (made when absent, their order
 -- updated when updateExisting); deleteUnusedCategories drops categories left empty, but the
 -- system and default ones (1, 2). Without logChanges the change log triggers are off meanwhile.
 CREATE FUNCTION spUpdateParamDefs(updateExisting boolean, logChanges boolean, deleteUnusedCategories boolean) RETURNS void LANGUAGE plpgsql AS $$
@@ -359,7 +359,8 @@ BEGIN
     SELECT DISTINCT ON (D.idParamDef, C.idParamCategory) D.idParamDef, C.idParamCategory, coalesce(T.ParamOrder, 0)
     FROM tt_ParamDefCategories T JOIN ParamDefs D ON upper(D.Name) = upper(T.ParamName) JOIN ParamCategory C ON upper(C.Name) = upper(T.CategoryName)
     WHERE D.idParamDef = ANY (written);
-  DELETE FROM ParamValues WHERE idParamDef = ANY (written);
+  DELETE FROM ParamValues WHERE idParamDef = ANY (written)
+    AND idParamDef IN (SELECT D.idParamDef FROM tt_ParamDefValues T JOIN ParamDefs D ON upper(D.Name) = upper(T.ParamName));
   INSERT INTO ParamValues (idParamDef, Value, Comment)
     SELECT D.idParamDef, T.Value, T.Comment FROM tt_ParamDefValues T JOIN ParamDefs D ON upper(D.Name) = upper(T.ParamName)
     WHERE D.idParamDef = ANY (written) ORDER BY T.nValue;

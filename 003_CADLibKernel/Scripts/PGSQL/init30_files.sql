@@ -171,6 +171,11 @@ CREATE FUNCTION spSetFileParameterValueByName(idObject int, paramName varchar, v
   ON CONFLICT (idFile, idParamDef) DO UPDATE SET Value = excluded.Value
 $$;
 
+-- The callers' values are objects: numbers come as numbers.
+CREATE FUNCTION spSetFileParameterValueByName(idObject int, paramName varchar, value float8) RETURNS void LANGUAGE sql AS $$
+  SELECT spSetFileParameterValueByName(idObject, paramName, CAST(value AS varchar))
+$$;
+
 -- Sets the parameter's comment of the file (idParamDef is the parameter's name).
 CREATE FUNCTION spSetFileParameterComment(idFile int, idParamDef varchar, comment varchar) RETURNS void LANGUAGE sql AS $$
   INSERT INTO FileParameters_STR (idFile, idParamDef, Comment) VALUES (idFile, fnParamDefByName(idParamDef), comment)

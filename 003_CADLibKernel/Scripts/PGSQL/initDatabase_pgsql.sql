@@ -8,6 +8,9 @@ DO $$ BEGIN
     CREATE ROLE cadlib_user_role;
   END IF;
 END $$;
+-- The library's users work on its tables and sequences, those made later included.
+ALTER DEFAULT PRIVILEGES IN SCHEMA public GRANT ALL ON TABLES TO cadlib_user_role;
+ALTER DEFAULT PRIVILEGES IN SCHEMA public GRANT ALL ON SEQUENCES TO cadlib_user_role;
 GO
 
 -- Ids: each table's id column is a serial; spGetNext<Table>Id reserves nCount ids of it and
@@ -177,6 +180,7 @@ CREATE TABLE ObjectCategories (
   IsNameCalculated smallint NOT NULL DEFAULT 0,
   NameFormula varchar
 );
+CREATE UNIQUE INDEX ix_ObjectCategories_Name ON ObjectCategories (upper(Name));
 
 CREATE FUNCTION spGetNextObjectCategoriesId(nCount int DEFAULT 1) RETURNS bigint LANGUAGE sql AS $$
   SELECT spReserveIds('objectcategories', 'idobjectcategory', nCount)

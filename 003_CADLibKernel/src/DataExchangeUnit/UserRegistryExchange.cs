@@ -82,7 +82,7 @@ namespace CADLibKernel.DataExchangeUnit
 							// обновить поля существующих польхователей
 							library.PExec("#TableCommand_UpdateSysUsers", new {p1 = columnMap.Select(c=>c.Key + " = u."+c.Key).JoinWith(", ")});
 
-						library.PExec("#TableCommand_InsertSysUsers");
+						library.PExec("#TableCommand_InsertSysUsers", new {p1 = columnMap.Select(c=>c.Key).JoinWith(", ")});
 
 						// Group membership is filled after insertion, so newly inserted users can
 						// be added to the groups listed in includeInGroups.
