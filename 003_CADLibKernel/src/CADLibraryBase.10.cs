@@ -260,7 +260,7 @@ CT(idObject, idParentObject) as (
                     idObject: nUniqID,
                     Name: mObjectNew.Name,
                     Tag: -1,
-                    idElementLocal: GetMaxElementId(mObjectNew.idParentObject/*может вызывать ошибки с внешним ключом, если раньше добавили кусочек иерархии без обновления элемент_лок*/),
+                    idElementLocal: mObjectNew.idParentObject == 0 ? 0 : GetMaxElementId(mObjectNew.idParentObject/*может вызывать ошибки с внешним ключом, если раньше добавили кусочек иерархии без обновления элемент_лок*/) + 1,
                     idObjectCategory: mObjectNew.idObjectCategory,
                     idParentObject: mObjectNew.idParentObject == 0 ? (int?)null : mObjectNew.idParentObject,
                     idSysUser: null,
