@@ -636,7 +636,7 @@ namespace CADLibKernel
                 }
                 strQuery = GetObjectsCountQuery("Objects", catId.FullFilterInfo,
                                                 filterExpr == FilterInfo.E.Auto ? catId.PreferredFilterExpression : filterExpr, 
-                                                nUser, catId.IsAllObjectsFolder, strAddFrom, strAddWhere);
+                                                nUser, catId.IsAllObjectsFolder || catId.ResultSetType != EResultSetType.rsMain, strAddFrom, strAddWhere);
             }
             return strQuery;
         }
