@@ -37,8 +37,8 @@ namespace CADLibKernel
 		}
 
 		/// <summary>
-		/// Keys are the values themselves, so a repeated value with a second comment makes
-		/// ToSortedList fail or collide.
+		/// Keys are the values themselves, so a repeated value keeps only the comment of its
+		/// first row.
 		/// </summary>
 		public System.Collections.Generic.SortedList<string, string> GetParameterValuesCommented(int nIdParamDef)
 		{
@@ -48,7 +48,7 @@ namespace CADLibKernel
 				.Where(idParamDef: nIdParamDef)
 				.OrderBy(Value: true),
 				row => Tuple.Create((string)row.Value, (string)row.Comment),
-				rows => rows.ToSortedList(r => r.Item1, r => r.Item2),
+				rows => rows.GroupBy(r => r.Item1).Select(g => g.First()).ToSortedList(r => r.Item1, r => r.Item2),
 				null);
 		}
 
