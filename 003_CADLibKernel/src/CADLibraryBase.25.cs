@@ -184,7 +184,8 @@ namespace CADLibKernel
 
         protected Image LoadImage(IDataRecord reader, int nField)
         {
-            using (MemoryStream ms = ReadIntoMemoryStream(reader, nField))
+            // The stream is left open because the returned image keeps reading from it.
+            MemoryStream ms = ReadIntoMemoryStream(reader, nField);
             {
                 try
                 {
