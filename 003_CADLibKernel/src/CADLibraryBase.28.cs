@@ -120,6 +120,10 @@ namespace CADLibKernel
                 throw new Exception("Необходимо указать заголовок объекта связи");
             try
             {
+                ObjectRelationType existType = GetObjectRelationTypeByName(relTypeTemplate.Name);
+                if (existType == null)
+                    return AddObjectRelationType(ref relTypeTemplate, strIcon, icon16, icon32);
+                relTypeTemplate.Id = existType.Id;
                 // Unlike Add, this runs outside a transaction, so an image created here stays even
                 // if the update fails.
                 if (relTypeTemplate.IconId <= 0 && strIcon != null && icon16 != null && icon32 != null)
@@ -134,8 +138,8 @@ namespace CADLibKernel
                     LinkType1: relTypeTemplate.IsHardLink1,
                     LinkType2: relTypeTemplate.IsHardLink2,
                     idIcon: relTypeTemplate.IconId > 0 ? relTypeTemplate.IconId : (int?)null).Where(idRelationType: relTypeTemplate.Id);
-                // The update is filtered by relTypeTemplate.Id rather than by name; if that id
-                // matches no row nothing changes, yet the id is still returned.
+                // The update is filtered by the id of the type found by name, which is also
+                // written back to the template and returned.
                 return relTypeTemplate.Id;
             }
             catch (Exception e)
