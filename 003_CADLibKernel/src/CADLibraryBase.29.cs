@@ -384,10 +384,10 @@ namespace CADLibKernel
             if (reader.IsDBNull(nCol))
                 return null;
 
-            using (MemoryStream memstream = ReadIntoMemoryStream(reader, nCol))
+            MemoryStream memstream = ReadIntoMemoryStream(reader, nCol);
             {
-                // The stream is disposed when the using block ends, while the Image from
-                // Image.FromStream stays in use.
+                // The stream is left open, as the Image from Image.FromStream needs it for
+                // as long as the Image stays in use.
                 return Image.FromStream(memstream);
             }
         }
