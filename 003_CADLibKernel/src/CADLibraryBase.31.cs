@@ -70,7 +70,7 @@ namespace CADLibKernel
     {
       try
       {
-        UpdateParamDefs(CurrentDbContext, drDeleted, drCreatedAndUpdated, drCategories, drValues, drCategory, updateExisting, logChanges, true);
+        UpdateParamDefs(CurrentDbContext, drDeleted, drCreatedAndUpdated, drCategories, drValues, drCategory, updateExisting, logChanges, deleteUnusedCategories);
         return true;
       }
       catch (Exception x)
