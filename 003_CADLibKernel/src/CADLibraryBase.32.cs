@@ -141,7 +141,7 @@ namespace CADLibKernel
 		{
 			var setParamDefResult = SP<int>(row => (int)row.idParamDef, 0).spParamDefUpdate(Type: p.midType, Name: p.mstrName, Caption: p.mstrCaption, Size: 
 				p.mnSize, Readonly: p.mbReadonly ? (short)1 : (short)0, DefaultValue: p.mstrDefaultValue, DefaultValueComment: 
-				p.mstrDefaultValueComment, Clean: clean, idMeasureUnitBase: null, idMeasureUnit: null, Accuracy: 
+				p.mstrDefaultValueComment, Clean: clean, idMeasureUnitBase: p.midMeasureUnitBase < 1 ? null : (object)p.midMeasureUnitBase, idMeasureUnit: p.midMeasureUnit < 1 ? null : (object)p.midMeasureUnit, Accuracy: 
 				p.mnAccuracy, ValueType: p.mnValueType);
 			int nParamDef;
 
