@@ -206,10 +206,11 @@ LIMIT 1
       var result = true;
       try {
         BeginTransaction();
-        // If the check throws, result stays true, so a failed check reports the library as empty.
+        // If the check throws, result is set to false, so a failed check never reports the library as empty.
         result = dataExchange.IsEmptyDatabase(mTransaction);
         CommitTransaction();
       } catch (Exception e) {
+        result = false;
         RollbackTransaction();
         ReportError(e);
       }
