@@ -303,7 +303,7 @@ namespace CADLibKernel
                 {
                     conn.Fill2<CLibObjectInfo>(
                         "SELECT o.idObject, idParentObject, idObjectCategory, Name, idSysStatus, idSysUser, ModifiedDate, o.idElementLocal, o.UID FROM --/*ms\r\ndbo. --*/\r\nObjects o " +
-                        "INNER JOIN ObjectUIDs ou ON ou.ObjectUID = o.UID",
+                        "INNER JOIN " + (Dbcp.ServerType == EServerType.PGSQL ? "ObjectUIDs" : "#ObjectUIDs") + " ou ON ou.ObjectUID = o.UID",
                                                  rows: row => new CLibObjectInfo(row),
                                                  Fill: records => result.AddRange(records));
                 }, new TableParam("ObjectUIDs", new[] { "ObjectUID UNIQUEIDENTIFIER NOT NULL" }, null, new GuidSeqDataReader(objectUIDs), deleteTable: true));
