@@ -412,7 +412,7 @@ SELECT F.Data, F.ModifiedDate, O.ModifiedDate
                     var actualDates = nDateTimes.Where(dt => !reader.IsDBNull(dt)).ToArray();
                     var modifiedDate = new DateTime(2000, 1, 1);
                     if (actualDates.Any())
-                        modifiedDate = reader.GetDateTime(actualDates.Max()).DropMilliseconds();
+                        modifiedDate = actualDates.Select(dt => reader.GetDateTime(dt)).Max().DropMilliseconds();
                     if (!File.Exists(output.FullName) ||
                         modifiedDate > File.GetLastWriteTime(output.FullName).DropMilliseconds())
                     {
