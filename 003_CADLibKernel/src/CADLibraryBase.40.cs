@@ -65,8 +65,9 @@ namespace CADLibKernel
 			{
 				RollbackTransaction ();
 				ReportError (ex);
+				nIdFile = -1;
 			}
-			// Returns -1 if an exception was raised before the id was read.
+			// Returns -1 if an exception was raised.
 			return nIdFile;
 		}
 
@@ -149,7 +150,7 @@ namespace CADLibKernel
 		private void AddTextSearchCondition(StringBuilder strWhere, string strField, string strUpText, 
 			bool bWholeWordOnly, bool bSystemParam)
 		{
-			string[] rgStrPatterns = new[]{ "%{0}%", "{0}", " %{0}", " %{0} %", "{0} %"};
+			string[] rgStrPatterns = new[]{ "%{0}%", "{0}", "% {0}", "% {0} %", "{0} %"};
 			// With whole-word matching the unanchored pattern is dropped and the other four cover
 			// the text as the entire value, at the end after a space, between spaces, or at the
 			// start before a space; otherwise only the substring pattern '%{0}%' is used.
