@@ -378,7 +378,7 @@ SELECT D.Name, D.Caption, PT.Value, C.Name, PT.Comment, PT.idObject
             String strCmd = $@"
 SELECT PCW.idParamCategory, PCW.Name, PCW.CategoryOrder
 FROM ParamCategory PCW
-INNER JOIN 
+LEFT JOIN 
 (SELECT PC.idParamCategory, SUM(SGP.IsHidden) AS IsHidden 
     FROM ParamCategories AS PC 
     INNER JOIN SysGroupParamCategories AS SGP ON SGP.idParamCategory = PC.idParamCategory 
