@@ -139,9 +139,9 @@ namespace CADLibKernel
                         var data = new byte[1024];
                         int num = ds.Read(data, 0, 1024);
 
-                        // A read shorter than the buffer ends the loop, and the final write copies
-                        // that partial block; a zero-length read writes nothing.
-                        while (num == 1024)
+                        // Only a zero-length read ends the loop, so the final write copies
+                        // nothing.
+                        while (num > 0)
                         {
                             ms.Write(data, 0, num);
                             num = ds.Read(data, 0, 1024);
