@@ -66,7 +66,7 @@ namespace CADLibKernel
       using var dbr = command.ExecuteReader();
       // Aggregates always return one row. With no matching graphics every column is NULL, and
       // GetDouble would throw.
-      if (dbr.Read())
+      if (dbr.Read() && !dbr.IsDBNull(0))
       {
         // Экстэнты объекта собраны в таблице по частям
         ptMinX = dbr.GetDouble(0);
