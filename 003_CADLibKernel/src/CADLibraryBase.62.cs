@@ -49,10 +49,10 @@ namespace CADLibKernel
 
                 string detailedConfigQuery = string.Format($@"
 SELECT 
-    geom.idObject,
-    {(bH ? $"cast({detailedConfig["BBcolumnH"]} as numeric(10,4)) as BBsizeH, " : "")}
-    {(bM ? $"cast({detailedConfig["BBcolumnM"]} as numeric(10,4)) as BBsizeM, " : "")}
-    {(bL ? $"cast({detailedConfig["BBcolumnL"]} as numeric(10,4)) as BBsizeL " : "")}
+    geom.idObject
+    {(bH ? $", cast({detailedConfig["BBcolumnH"]} as numeric(10,4)) as BBsizeH " : "")}
+    {(bM ? $", cast({detailedConfig["BBcolumnM"]} as numeric(10,4)) as BBsizeM " : "")}
+    {(bL ? $", cast({detailedConfig["BBcolumnL"]} as numeric(10,4)) as BBsizeL " : "")}
 FROM dbo.Geometrie2D geom 
     inner join {detailedConfig["JoinTable"]} tb 
         on geom.{detailedConfig["JoinColumn"]} = tb.idObject
@@ -92,10 +92,10 @@ FROM dbo.Geometrie2D geom
                 string detailedConfigQuery = string.Format($@"
 SELECT 
     geom.idGeometrie2D,
-    geom.idObject,
-    {(bH ? $"cast({detailedConfig["BBcolumnH"]} as numeric(10,4)) as BBsizeH, " : "")}
-    {(bM ? $"cast({detailedConfig["BBcolumnM"]} as numeric(10,4)) as BBsizeM, " : "")}
-    {(bL ? $"cast({detailedConfig["BBcolumnL"]} as numeric(10,4)) as BBsizeL " : "")}
+    geom.idObject
+    {(bH ? $", cast({detailedConfig["BBcolumnH"]} as numeric(10,4)) as BBsizeH " : "")}
+    {(bM ? $", cast({detailedConfig["BBcolumnM"]} as numeric(10,4)) as BBsizeM " : "")}
+    {(bL ? $", cast({detailedConfig["BBcolumnL"]} as numeric(10,4)) as BBsizeL " : "")}
 FROM dbo.Geometrie2D geom 
     inner join {detailedConfig["JoinTable"]} tb 
         on geom.{detailedConfig["JoinColumn"]} = tb.idGeometrie2D
