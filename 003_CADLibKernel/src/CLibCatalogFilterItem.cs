@@ -305,7 +305,7 @@ limit 1
 
         public bool ContainsObjectCategoryFilter(int idObjectCategory)
         {
-            return Regex.IsMatch(FullFilter, @"\[?idObjectCategory\]?\s*=\s*" + idObjectCategory);
+            return Regex.IsMatch(FullFilter, @"\[?idObjectCategory\]?\s*=\s*" + idObjectCategory + @"(?!\d)");
         }
 
         public virtual void GetSubfolders(CADLibraryBase lib, bool bFileMode, List<string> subfolders)
