@@ -107,7 +107,7 @@ namespace CADLibKernel
 			}
 			else if (dbmsType == EServerType.PGSQL)
 			{
-				return "({1}.ModifiedDate + (timezone('UTC', now()) - now())::interval)::date  {3}  {4}".With(
+				return "({1}.ModifiedDate + (now() - timezone('UTC', now()))::interval)::date  {3}  {4}".With(
 					string.Empty,
 					strTablesPrefix + mainTableAlias,
 					string.Empty,
