@@ -59,8 +59,8 @@ namespace CADLibKernel
             return obj is CLibParamDefInfo && IsEqual((CLibParamDefInfo)obj);
         }
         /// <summary>
-        /// Returns true and rewrites strName only when a transliteration or character replacement
-        /// happened.
+        /// Returns true and rewrites strName only when a transliteration, character replacement
+        /// or shortening happened.
         /// </summary>
         public static bool MakeCorrectName(ref string strName)
         {
@@ -84,9 +84,10 @@ namespace CADLibKernel
             }
             // Names longer than 255 keep their first three characters and their tail, with '_'
             // between. For 300 characters, 50 are removed from index 3, leaving 250, and the
-            // inserted '_' makes 251. The cut alone does not set bFix.
+            // inserted '_' makes 251. The cut also sets bFix.
             if (sb.Length > 255)
             {
+                bFix = true;
                 sb.Remove(3, sb.Length - 250);
                 sb.Insert(3, "_");
             }
