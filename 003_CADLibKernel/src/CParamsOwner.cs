@@ -480,7 +480,7 @@ namespace CADLibKernel
                     // fValue as it was.
                     try
                     {
-                        fValue = Convert.ToDouble(param.Value);
+                        fValue = Convert.ToDouble(param.Value, CultureInfo.InvariantCulture);
                         return true;
                     }
                     catch (Exception)
@@ -489,7 +489,7 @@ namespace CADLibKernel
                     }
                 }
             }
-            SetParameter(strParamName, fValue.ToString(), strCaption);
+            SetParameter(strParamName, fValue.ToString(CultureInfo.InvariantCulture), strCaption);
             return true;
         }
         #endregion
