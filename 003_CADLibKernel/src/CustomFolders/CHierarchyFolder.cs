@@ -401,7 +401,7 @@ namespace CADLibKernel.CustomFolders
 			switch (tFolder.SysName)
 			{
 				case "ProjectDocs_SYS":
-					parametrs.Add(new CLibFilterItem(mBase.GetParamDefId(StructParamDefs.SYS_CATEGORY_GROUP), " <> ", "Документы проекта"));
+					parametrs.Add(new CLibFilterItem(mBase.GetParamDefId(StructParamDefs.SYS_CATEGORY_GROUP), " = ", "Документы проекта"));
 					break;
 				case StructObjectsTypes.ProjectPanorams:
 
