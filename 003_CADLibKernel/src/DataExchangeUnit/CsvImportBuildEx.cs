@@ -636,7 +636,7 @@ left join
                 "",
                 new TupleSeqDataReader(tt_CsvParam_row.Length,
                 csv.Skip(HeaderLines.Length).SelectMany((csvLine, rootObjIndex) =>
-                    Enumerable.Range(0, Math.Min(paramHeader.Count, csvLine.Count))
+                    Enumerable.Range(0, csvLine.Count)
                       .Where(col => paramHeader.ContainsKey(col))
                       .Select(col => paramHeader[col])
                       .Where(col => ParamDefs.ContainsKey(col.Name))
@@ -695,7 +695,7 @@ left join
                     {
                         // Starts at column 1 for the same reason. Self-references are dropped so
                         // that a formula using its own column's input does not form a cycle.
-                        for (var i = 1; i < paramHeader.Count; i++)
+                        for (var i = 1; i <= paramHeader.Keys.Max(); i++)
                         {
                             ParamHeader ph;
                             if (paramHeader.TryGetValue(i, out ph) && !ph.Formula.IsEmptyOrWhiteSpace)
@@ -741,13 +741,13 @@ left join
                     makeCsvEnum().Skip(HeaderLines.Length).SelectMany((csvLine, row) =>
                     {
                         var csvLineComp = csvLine;
-                        if (hasFormulae)
+                        if (hasFormulae && sortedDeps != null)
                         {
                             // Formulas are applied before the line is turned into rows, so the
                             // table receives the computed values.
                             csvLineComp = computeFormulae(csvLine, sortedDeps, paramHeaderByName);
                         }
-                        return Enumerable.Range(0, Math.Min(paramHeader.Count, csvLineComp.Count))
+                        return Enumerable.Range(0, csvLineComp.Count)
                           .Where(col => paramHeader.ContainsKey(col))
                           .Select(col => paramHeader[col])
                           .Where(col => ParamDefs.ContainsKey(col.Name))
@@ -862,6 +862,7 @@ incoming_struct(level, elem_ord) as (
         /*#*/{0}tt_CsvParam --*/
         /*pg
         tt_CsvParam --*/
+    where is_node_param = 0
 ),
 match (level, elem_ord) as (
     select distinct t.level, t.nElementOrder
