@@ -668,7 +668,9 @@ namespace ModelStudio.Graphics3D
 				}
 				else
 				{
-					sizeError = true;
+					// fill default materials
+					for (int i = 0; i < nFaces; i++)
+						m_indexMaterial.Add(0);
 				}
 
 				if (sizeError == true)
