@@ -93,12 +93,11 @@ namespace CADLibKernel.Models.ObjectUpdate
             Option<byte[]> data = mParent.Select(c => c, f=>f.GetCatalog()).QueryObjectPreview(Id);
             return data.SelectOrNone( preview =>
             {
-                using( var stm = new MemoryStream(preview.Length) )
-                {
-                    stm.Write(preview,0,preview.Length);
-                    stm.Position = 0;
-                    return Image.FromStream(stm).ToOption();
-                }
+                // The stream must stay open for the lifetime of the image.
+                var stm = new MemoryStream(preview.Length);
+                stm.Write(preview,0,preview.Length);
+                stm.Position = 0;
+                return Image.FromStream(stm).ToOption();
             });
         }
     }
