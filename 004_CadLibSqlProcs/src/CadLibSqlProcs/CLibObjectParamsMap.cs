@@ -371,7 +371,7 @@ namespace CadLibSqlProcs
                     // the grouped tables bind for text columns.
                     dt.Rows.Add(pvi.GetParamDef().GetIdParamDef(), pvi.GetObject(), strVal.Length>512? strVal.Substring(0, 512): strVal, pvi.GetComment());
                 }
-                using(var sbc = new SqlBulkCopy(m_connection))
+                using(var sbc = new SqlBulkCopy(m_connection, SqlBulkCopyOptions.Default, m_transaction))
                 {
                     sbc.DestinationTableName = "Parameters_STR";
                     sbc.WriteToServer(dt);
@@ -390,7 +390,7 @@ namespace CadLibSqlProcs
                 {
                     dt.Rows.Add(pvi.GetParamDef().GetIdParamDef(), pvi.GetObject(), (int)pvi.GetValue(), pvi.GetComment());
                 }
-                using (var sbc = new SqlBulkCopy(m_connection))
+                using (var sbc = new SqlBulkCopy(m_connection, SqlBulkCopyOptions.Default, m_transaction))
                 {
                     sbc.DestinationTableName = "Parameters_INT";
                     sbc.WriteToServer(dt);
@@ -408,7 +408,7 @@ namespace CadLibSqlProcs
                 {
                     dt.Rows.Add(pvi.GetParamDef().GetIdParamDef(), pvi.GetObject(), (double)pvi.GetValue(), pvi.GetComment());
                 }
-                using (var sbc = new SqlBulkCopy(m_connection))
+                using (var sbc = new SqlBulkCopy(m_connection, SqlBulkCopyOptions.Default, m_transaction))
                 {
                     sbc.DestinationTableName = "Parameters_DBL";
                     sbc.WriteToServer(dt);
