@@ -534,9 +534,9 @@ namespace ModelStudio.Graphics3D
             }
             public CSVectorD3(BinaryReader reader)
             {
-                x = (double)reader.ReadSingle();
-                y = (double)reader.ReadSingle();
-                z = (double)reader.ReadSingle();
+                x = reader.ReadDouble();
+                y = reader.ReadDouble();
+                z = reader.ReadDouble();
             }
             public void Save(BinaryWriter writer)
             {
@@ -1837,15 +1837,14 @@ namespace ModelStudio.Graphics3D
             {
                 CSExtents extBox = box.GetExtents();
 
-                // Each segment runs a quick test of whether either endpoint lies in the box's
-                // axis-aligned extents before the exact segment test. A segment crossing the box
-                // with both endpoints outside it is never tested exactly.
+                // Each segment runs a quick test of whether its own axis-aligned extents overlap
+                // the box's axis-aligned extents before the exact segment test.
                 for (int i = 0; i < Points.Count - 1; i++)
                 {
                     CSVectorD3 ptBeg = Points[i];
                     CSVectorD3 ptEnd = Points[i + 1];
 
-                    if (extBox.IsIntersects(ptBeg) || extBox.IsIntersects(ptEnd))
+                    if (extBox.IsIntersects(new CSExtents(ptBeg, ptEnd)))
                     {
                         if (box.IntersectSegment(ptBeg, ptEnd))
                             return true;
@@ -1917,7 +1916,12 @@ namespace ModelStudio.Graphics3D
             public override void TransformBy(CSMatrixD mtTransform)
             {
                 ptCenter = mtTransform.TransformPoint(ptCenter).To32BitVector();
+                CSVector3 vtU;
+                CSVector3 vtV;
+                vtNormal.GenerateComplementBasisOnUnit(out vtU, out vtV);
+                fRadius = (float)mtTransform.TransformVector(vtU * fRadius).Length();
                 vtNormal = mtTransform.TransformVector(vtNormal).To32BitVector();
+                vtNormal.Normalize();
             }
 
             /// <summary> Выборка точек окружности </summary>
@@ -1973,7 +1977,7 @@ namespace ModelStudio.Graphics3D
                     // equals the first, that pair is a zero-length segment.
                     CSVectorD3 ptEnd = arrPoints[(i + 1) % arrPoints.Length];
 
-                    if (extBox.IsIntersects(ptBeg) || extBox.IsIntersects(ptEnd))
+                    if (extBox.IsIntersects(new CSExtents(ptBeg, ptEnd)))
                     {
                         if (box.IntersectSegment(ptBeg, ptEnd))
                             return true;
@@ -2130,7 +2134,7 @@ namespace ModelStudio.Graphics3D
                     CSVectorD3 ptBeg = arrPoints[i];
                     CSVectorD3 ptEnd = arrPoints[i + 1];
 
-                    if (extBox.IsIntersects(ptBeg) || extBox.IsIntersects(ptEnd))
+                    if (extBox.IsIntersects(new CSExtents(ptBeg, ptEnd)))
                     {
                         if (box.IntersectSegment(ptBeg, ptEnd))
                             return true;
@@ -3518,7 +3522,12 @@ namespace ModelStudio.Graphics3D
                         }
                     }
                     else
-                        bError = true;
+                    {
+                        for (int i = 0; i < nFaces; i++)
+                        {
+                            m_indexMaterial.Add(0);
+                        }
+                    }
 
                     // Ошибка обработки сетки - аварийная обработка
                     if (bError)
