@@ -139,7 +139,7 @@ pred as (
 
 ) update WrkCustomAttribute 
     set ColumnOrder = case idAttr when (select idAttr from swap) then (select ColumnOrder from pred) else (select ColumnOrder from swap) end
-    where idAttr in (select idAttr from swap union all select idAttr from pred)
+    where idAttr in (select idAttr from swap union all select idAttr from pred) AND exists (select idAttr from pred)
 " : 
 move > 0 ? @"
 with swap as (
@@ -161,7 +161,7 @@ next as (
 
 ) update WrkCustomAttribute 
     set ColumnOrder = case idAttr when (select idAttr from swap) then (select ColumnOrder from next) else (select ColumnOrder from swap) end
-    where idAttr in (select idAttr from swap union all select idAttr from next)
+    where idAttr in (select idAttr from swap union all select idAttr from next) AND exists (select idAttr from next)
 " : null;
             if(update != null) 
                 update.NonQuery(getConn().Command, -1, new object[]{"@idAttr",    idAttr.Value});
