@@ -59,14 +59,14 @@ namespace CADLibWorkMgmt
 				// Each surviving range is split around the removed day. For example, 1–10 with the
 				// day 5 becomes 1–4 and 6–10, and a range that begins on the day keeps only its
 				// later part.
-				if (p.StartDate < date)
+				if (p.StartDate == null || p.StartDate < date)
 					insert(
-						new object[] { "@StartDate", p.StartDate, "@EndDate", date.AddDays(-1) }
+						new object[] { "@StartDate", p.StartDate ?? (object)DBNull.Value, "@EndDate", date.AddDays(-1) }
 						.Concat(objValues));
 
-				if (date < p.EndDate)
+				if (p.EndDate == null || date < p.EndDate)
 					insert(
-						new object[] { "@StartDate", date.AddDays(1), "@EndDate", p.EndDate }
+						new object[] { "@StartDate", date.AddDays(1), "@EndDate", p.EndDate ?? (object)DBNull.Value }
 						.Concat(objValues));
 			});
 
