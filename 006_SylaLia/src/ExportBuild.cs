@@ -390,6 +390,7 @@ Tree ({0}, {1}, Level) AS (
                 // When every accepted path is forward, the groups are ANDed with a trailing "1 =
                 // 1"; otherwise they are ORed with a trailing "1 = 0", so no paths at all gives no
                 // restriction in the first case.
+                ands.RemoveAll(and => !and.Any());
                 if (totalMethods.All(f => f)) {
                     ands.Add("1 = 1".ToEnumerable().ToList());
                     where = ands.Select(and => "({0})".With(and.Select(or => "({0})".With(or)).JoinWith(CollectionExtensions.Inf("\r\n\tOR\r\n")))).JoinWith(CollectionExtensions.Inf("\r\n\tAND\r\n"));
