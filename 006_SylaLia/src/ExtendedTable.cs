@@ -202,9 +202,9 @@ namespace SylaLia
 
         public static Either<X_exchange.X_tables.X_table, X_exchange.X_tables.X_table> QuerySchema(X_exchange exchange, DMakeDbCommandInfo makeCommand, string strTableName)
         {
-            // With the X_exchange overload, Count and First each re-run the deferred Select, so a
-            // matched table is added to the exchange twice.
-            var tables = QuerySchemas(exchange, makeCommand, "WHERE UPPER(T.TableName) = UPPER('{0}')".With((strTableName ?? "").Replace("'", "''")).ToOption());
+            // With the X_exchange overload, the deferred Select is run once into a list, so a
+            // matched table is added to the exchange only once.
+            var tables = QuerySchemas(exchange, makeCommand, "WHERE UPPER(T.TableName) = UPPER('{0}')".With((strTableName ?? "").Replace("'", "''")).ToOption()).ToList();
 
             return tables.Count() == 0
                 ? GetDefaultSchema(exchange, strTableName).ToSecond<X_exchange.X_tables.X_table>()
