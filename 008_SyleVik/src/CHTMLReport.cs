@@ -55,7 +55,7 @@ td { border: solid lightgrey 1px }
                 EndTag();
 
                 //выбор кодовой страницы
-                BeginTag("meta", "http-equiv=\"Content-Type\" content=\"text/html; charset=cp1251\"");
+                BeginTag("meta", "http-equiv=\"Content-Type\" content=\"text/html; charset=" + encoding.WebName + "\"");
                 EndTag();
             }
             EndTag();
