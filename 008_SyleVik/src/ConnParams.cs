@@ -141,6 +141,7 @@ namespace SyleVik
             dbcp.Server = new DbServerHost(server);
             dbcp.Database = new DbName(db);
             dbcp.CDETemplate = strTemplate;
+            dbcp.DriverOrProviderName = (Str)(dbcp.UseOdbc ? SelectOdbcDriver(serverType, IntPtr.Size == 8) : SelectOleDbProvider());
             return dbcp;
         }
 
