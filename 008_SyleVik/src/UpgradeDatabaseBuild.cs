@@ -240,10 +240,10 @@ namespace SyleVik
         /// </summary>
         private static int parseVersion(string strVersion)
         {
-            double d;
+            decimal d;
             // Invariant culture keeps "." as the separator whatever the machine's regional
             // settings.
-            if (!Double.TryParse(strVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+            if (!Decimal.TryParse(strVersion, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                 d = 0;
             return (int) (100*d);
         }
