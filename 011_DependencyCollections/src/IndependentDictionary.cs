@@ -61,7 +61,7 @@ namespace DependencyCollections
         /// </summary>
         /// <param name="key">Key for getting a value</param>
         /// <param name="create">Create a value when there is no value for a key. It is usually a lambda.</param>
-        public V GetOrAdd(K key, Func<V> create) { mSentry.OnGet(); V val; if(!mDict.TryGetValue(key, out val)) mDict.Add(key, val = create()); return val; }
+        public V GetOrAdd(K key, Func<V> create) { mSentry.OnGet(); V val; if(!mDict.TryGetValue(key, out val)) { mSentry.OnSet(); mDict.Add(key, val = create()); } return val; }
 
         /// <summary>
         /// See Dictionary<T,U>
