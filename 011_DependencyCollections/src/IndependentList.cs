@@ -162,22 +162,23 @@ namespace DependencyCollections
         }
 
         /// <summary>
-        /// The non-generic indexer goes straight to mList and never calls OnGet or OnSet.
+        /// The non-generic indexer goes through the generic indexer, so it calls OnGet and OnSet.
         /// </summary>
-        object System.Collections.IList.this[int index] { get { return mList[index]; } set { mList[index] = (T)value; } }
+        object System.Collections.IList.this[int index] { get { return this[index]; } set { this[index] = (T)value; } }
 
         #endregion
 
         #region ICollection
         void System.Collections.ICollection.CopyTo(Array array, int index)
         {
+            mSentry.OnGet();
             ((System.Collections.ICollection)mList).CopyTo(array, index);
         }
 
         /// <summary>
-        /// The ICollection members go straight to mList and never call the sentry.
+        /// CopyTo and Count call OnGet; the other ICollection members go straight to mList.
         /// </summary>
-        int System.Collections.ICollection.Count { get { return ((System.Collections.ICollection)mList).Count; } }
+        int System.Collections.ICollection.Count { get { return Count; } }
         bool System.Collections.ICollection.IsSynchronized { get { return ((System.Collections.ICollection)mList).IsSynchronized; } }
 
         object System.Collections.ICollection.SyncRoot { get { return ((System.Collections.ICollection)mList).SyncRoot; } }
