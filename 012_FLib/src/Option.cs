@@ -44,13 +44,13 @@ namespace FLib
 		/// </summary>
 		public override string ToString()
 		{
-			return (! HasValue) ? "{None}" : value.ToString();
+			return (! HasValue) ? "{None}" : ( value == null ? "{null}" : value.ToString() );
 		}
 		
 		public override int GetHashCode()
 		{
 			// An empty option hashes to 0.
-			return this.Select( val => val.GetHashCode(), 0 );
+			return this.Select( val => val == null ? 0 : val.GetHashCode(), 0 );
 		}
 		
 		public override bool Equals( object obj )
@@ -67,9 +67,9 @@ namespace FLib
 			{
 				return ! HasValue;
 			}
-			// Both must hold values, compared with Equals from the first value; a stored null
-			// makes this throw.
-			return SelectOrFalse( ay => other.SelectOrFalse( by => ay.Equals( by ) ) );
+			// Both must hold values, compared with object.Equals, so a stored null equals only a
+			// stored null.
+			return SelectOrFalse( ay => other.SelectOrFalse( by => object.Equals( ay, by ) ) );
 		}
 		
 		public bool HasValue { get { return hasValue; } }
