@@ -168,11 +168,12 @@ namespace FLib
 
 		public override bool Equals( object other )
 		{
-			// An empty optref is never equal here, not even to another empty one, unlike ==.
+			// Two empty optrefs are equal, as with ==.
 			return other != null
 				   && other.GetType() == this.GetType()
-				   && this.HasValue
-				   && value.Equals( ( (optref<T>)other ).value );
+				   && ( this.HasValue
+					   ? value.Equals( ( (optref<T>)other ).value )
+					   : ! ( (optref<T>)other ).HasValue );
 		}
 		#endregion ext
 	}
