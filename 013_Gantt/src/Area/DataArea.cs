@@ -171,8 +171,8 @@ namespace Gantt.Area {
 				}
 				DataColumn column = mOwner.DataColumn(nColumn);
 				// Records the width the content needs so column autosizing can use it; in the
-				// first column the indentation and expand button offset are included.
-				column.LastCalculatedMaxWidth = (e.ColumnIndex == 0 ? expandButton.Left : 0) + textSize.Width + textPadding.Left + textPadding.Right;
+				// first column the indentation, expand button and icon are included.
+				column.LastCalculatedMaxWidth = (textBounds.Left - cellBounds.Left) + textSize.Width + textPadding.Right;
 				// Button cells are drawn as buttons only when not selected, so the selection
 				// background shows through.
 				if(column.Column.IsButtonColumn && !selected) {
