@@ -218,7 +218,7 @@ namespace Gantt
             else
             {
                 // Any other key goes to the area under the current cell.
-                withCurrentArea((area, r, c) => area.KeyDown(sender, e, r));
+                if (CurrentCell != null) withCurrentArea((area, r, c) => area.KeyDown(sender, e, r));
             }
         }
 
@@ -238,7 +238,7 @@ namespace Gantt
                         });
                 }
             }
-            else withCurrentArea((area, r, c) => area.KeyUp(sender, e, r));
+            else if (CurrentCell != null) withCurrentArea((area, r, c) => area.KeyUp(sender, e, r));
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e) { on_mouse_any_click(e, this.doubleClick, null, base.OnMouseDoubleClick); }
@@ -818,8 +818,8 @@ namespace Gantt
                 otherGrid.Rows.AddRange(rows2);
                 // The saved current cell is restored only if its row is still visible. A hidden
                 // row cannot hold the current cell.
-                if (cell.OwningRow != null && cell.OwningRow.Visible) CurrentCell = cell;
-                if (otherCell.OwningRow != null && otherCell.OwningRow.Visible) otherGrid.CurrentCell = otherCell;
+                if (cell != null && cell.OwningRow != null && cell.OwningRow.Visible) CurrentCell = cell;
+                if (otherCell != null && otherCell.OwningRow != null && otherCell.OwningRow.Visible) otherGrid.CurrentCell = otherCell;
                 AllowUserToAddRows = otherGrid.AllowUserToAddRows = true;
                 otherGrid.ResumeLayout();
                 this.ResumeLayout();
@@ -1141,7 +1141,7 @@ namespace Gantt
         {
             get
             {
-                return columns.Reverse().First(c => c.Visible && c.Tag is DataColumn);
+                return columns.Reverse().FirstOrDefault(c => c.Visible && c.Tag is DataColumn) ?? columns.Reverse().First(c => c.Visible);
             }
         }
 
