@@ -48,7 +48,7 @@ namespace NAlgorithms
 			#endregion public Node(), Node(byte[])
 			public TUserData UserData {get{return mUserData;}}
 			private List<ByteVectorTrie<TUserData>.Node> mSubNodes = new List<ByteVectorTrie<TUserData>.Node>();
-			private readonly TUserData mUserData = new TUserData();
+			private TUserData mUserData = new TUserData();
 
 			public void WriteAllBranches(Predicate<TUserData> isComplete, Action<TUserData,Stream> action)
 			{
@@ -100,7 +100,7 @@ namespace NAlgorithms
 						var b = mSubNodes[i].mData[0];
 						for(int j=0;j<mSubNodes.Count;++j)
 						{
-							if(i!=j && mSubNodes[j].mData[0]==b)
+							if(i!=j && mSubNodes[j].mDataLength>0 && mSubNodes[j].mData[mSubNodes[j].mDataStart]==b)
 								throw new Exception("Siblings may not have common prefixes");
 						}
 					}
@@ -199,8 +199,16 @@ namespace NAlgorithms
 			{
 				var commonPrefixedAfter = insertAfterCommonPrefix(this,nCommonPrefixLength);
 				commonPrefixedAfter.mSubNodes.AddRange(mSubNodes);
+				commonPrefixedAfter.mUserData = mUserData;
+				mUserData = new TUserData();
 				var newlyAdded = insertAfterCommonPrefix(commonPrefixed,nCommonPrefixLength);
 				mSubNodes.Clear();
+				if(newlyAdded.mDataLength==0)
+				{
+					mSubNodes.Add(commonPrefixedAfter);
+					mDataLength = nCommonPrefixLength;
+					return this;
+				}
 				// Children stay sorted: the new tail goes first when the new bytes sorted before
 				// this node.
 				if(bReturnedNodeFirst)
