@@ -174,10 +174,9 @@ public static class FormManager {
 			if (!sViewModelElementToFormTypes.TryGetValue(vme, out v)) {
 				foreach (var fi in sFormInstances)
 					if (fi.Value.GetControlNames().Any(cn => cn.Equals(vme))) {
-						// TryAdd succeeds only for the first match; later matches reuse the bag
-						// fetched then.
-						if (sViewModelElementToFormTypes.TryAdd(vme, new System.Collections.Concurrent.ConcurrentBag<System.Type>()))
-							v = sViewModelElementToFormTypes[vme];
+						// GetOrAdd creates the bag for the first match; later matches get the
+						// same bag.
+						v = sViewModelElementToFormTypes.GetOrAdd(vme, _ => new System.Collections.Concurrent.ConcurrentBag<System.Type>());
 						v.Add(fi.Key);
 					}
 
@@ -188,8 +187,7 @@ public static class FormManager {
 							var f = ci.Invoke(Empty<object>.Array) as IForm;
 							if (f != null)
 								if (f.GetControlNames().ToArray().Any(cn => cn.Equals(vme))) {
-									if (sViewModelElementToFormTypes.TryAdd(vme, new System.Collections.Concurrent.ConcurrentBag<System.Type>()))
-										v = sViewModelElementToFormTypes[vme];
+									v = sViewModelElementToFormTypes.GetOrAdd(vme, _ => new System.Collections.Concurrent.ConcurrentBag<System.Type>());
 									v.Add(ft);
 									sFormInstances.TryAdd(ft, f);
 								}
