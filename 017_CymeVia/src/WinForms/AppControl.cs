@@ -92,23 +92,28 @@ namespace CymeVia.WinForms
       set
       {
         centerParent = value;
-        // The parent's SizeChanged is subscribed only when a parent exists at the time of setting.
+        // The parent's SizeChanged is subscribed whenever a parent exists, here and when the parent changes.
         // Setting None unsubscribes.
-        if (Parent != null)
-          if (centerParent != ECenterParent.None)
-          {
-            Parent.SizeChanged += Parent_SizeChanged;
-            doCenterParent();
-          }
-          else
-            Parent.SizeChanged -= Parent_SizeChanged;
+        attachParentSizeChanged();
+        doCenterParent();
       }
     }
     ECenterParent centerParent = ECenterParent.None;
+    Control sizeParent;
+
+    private void attachParentSizeChanged()
+    {
+      if (sizeParent != null)
+        sizeParent.SizeChanged -= Parent_SizeChanged;
+      sizeParent = centerParent != ECenterParent.None ? Parent : null;
+      if (sizeParent != null)
+        sizeParent.SizeChanged += Parent_SizeChanged;
+    }
 
     protected override void OnParentChanged(EventArgs e)
     {
       base.OnParentChanged(e);
+      attachParentSizeChanged();
       doCenterParent();
     }
     private void Parent_SizeChanged(object sender, EventArgs e)
