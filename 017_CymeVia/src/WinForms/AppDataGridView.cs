@@ -226,7 +226,7 @@ namespace CymeVia.WinForms
         /// </summary>
         private void editingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
-            if ((events_enabled) && (getDropDownEditable != null))
+            if ((events_enabled) && (getDropDownEditable != null) && !isNewRow(Core.Rows[Core.CurrentCell.RowIndex]))
             {
                 RowHolder rh = (RowHolder)Core.Rows[Core.CurrentCell.RowIndex].Tag;
                 ColumnHolder ch = (ColumnHolder)Core.Columns[Core.CurrentCell.ColumnIndex].Tag;
@@ -259,7 +259,7 @@ namespace CymeVia.WinForms
         private void dropDown_Leave(object sender, EventArgs e)
         {
             if ((events_enabled) && (setCellValue != null))
-                if (Core.CurrentCell != null)
+                if ((Core.CurrentCell != null) && !isNewRow(Core.Rows[Core.CurrentCell.RowIndex]))
                 {
                     RowHolder rh = (RowHolder)Core.Rows[Core.CurrentCell.RowIndex].Tag;
                     ColumnHolder ch = (ColumnHolder)Core.Columns[Core.CurrentCell.ColumnIndex].Tag;
@@ -270,7 +270,7 @@ namespace CymeVia.WinForms
         private void dropDown_Close(object sender, EventArgs e)
         {
             if ((events_enabled) && (setCellValue != null))
-                if (Core.CurrentCell != null)
+                if ((Core.CurrentCell != null) && !isNewRow(Core.Rows[Core.CurrentCell.RowIndex]))
                 {
                     RowHolder rh = (RowHolder)Core.Rows[Core.CurrentCell.RowIndex].Tag;
                     ColumnHolder ch = (ColumnHolder)Core.Columns[Core.CurrentCell.ColumnIndex].Tag;
@@ -280,9 +280,8 @@ namespace CymeVia.WinForms
 
         private void rowEnter(object sender, DataGridViewCellEventArgs e)
         {
-            // Only the row holder is used here. Header and placeholder rows must not reach this
-            // handler.
-            if ((locate != null) && (e.RowIndex >= 0))
+            // Only the row holder is used here. Header and placeholder rows are skipped.
+            if ((locate != null) && (e.RowIndex >= 0) && !isNewRow(Core.Rows[e.RowIndex]))
                 locate(((RowHolder)Core.Rows[e.RowIndex].Tag).Row);
         }
 
@@ -310,7 +309,7 @@ namespace CymeVia.WinForms
                     // to one grid column. Matched columns are kept and moved, not recreated, so
                     // their holders and bindings survive.
                     DependentList.StableUpdate(i, uniqueColumns, column => column.ToString(), Core.Columns.OfType<DataGridViewColumn>(),
-                        column => getColumnHeaderText(((ColumnHolder)column.Tag).Column),
+                        column => ((ColumnHolder)column.Tag).Column.ToString(),
                         this.createGridColumn, pos => Core.Columns[pos], Core.Columns.Insert,
                         columns =>
                         {
@@ -804,6 +803,7 @@ namespace CymeVia.WinForms
                     foreach (DataGridViewColumn c in DataGridViewRow.DataGridView.Columns)
                     {
                         ColumnHolder ch = (ColumnHolder)c.Tag;
+                        if (ch != null)
                         AppDataGridView.getCellType(Row, ch.Column).Do(ct =>
                         {
                             setCellType(Row, ch.Column, DataGridViewRow.Index, ch.DataGridViewColumn.Index, ct);
@@ -835,6 +835,7 @@ namespace CymeVia.WinForms
                         {
                             // Without a cell-level list, the combo cell starts with no DataSource.
                             var cb = new DataGridViewComboBoxCell();
+                            if (AppDataGridView.getCellListItems != null)
                             AppDataGridView.getCellListItems(row, column).Do(its =>
                             {
                                 cb.DataSource = its.List;
@@ -847,7 +848,7 @@ namespace CymeVia.WinForms
                         {
                             cell = new DataGridViewImageCell();
                         }
-                        else if (cellType.IsAssignableFrom(typeof(bool))) // it's boolean
+                        else if (cellType.IsAssignableFrom(typeof(bool)) || cellType == typeof(IntBool)) // it's boolean
                         {
                             cell = new DataGridViewCheckBoxCell();
                         }
