@@ -509,8 +509,8 @@ namespace CymeVia.WinForms
 									 item.Tag = new Item(this, item, obj);
 									 return item;
 								 },
-								 pos => Core.Items[pos],
-								 (pos, item) => Core.Items.Insert(pos, item),
+								 pos => Core.Items[itemIndexInGroup(group, pos)],
+								 (pos, item) => Core.Items.Insert(itemIndexInGroup(group, pos), item),
 								 items => items.Cast<ListViewItem>().Iter(it =>
 																		  {
 																			  ((Item)it.Tag).Dispose();
@@ -519,9 +519,20 @@ namespace CymeVia.WinForms
 								 (item, pos) =>
 								 {
 									 Core.Items.Remove(item);
-									 Core.Items.Insert(pos, item);
+									 Core.Items.Insert(itemIndexInGroup(group, pos), item);
 								 }));
 			}
+		}
+
+		private int itemIndexInGroup(ListViewGroup group, int pos)
+		{
+			// Turns a position counted within the group into an index into the whole list.
+			if (group == null)
+				return pos;
+			List<ListViewItem> members = Core.Items.Cast<ListViewItem>().Where(i => i.Group == group).ToList();
+			if (pos < members.Count)
+				return members[pos].Index;
+			return members.Count > 0 ? members[members.Count - 1].Index + 1 : Core.Items.Count;
 		}
 
 		private void updateColumns(Func<IEnumerable<object>> getColumns)
@@ -711,12 +722,11 @@ namespace CymeVia.WinForms
 			#region IControl
 
 			/// <summary>
-			/// Reads the header Tag as a string, which holds only before a ColumnHolder replaces
-			/// it.
+			/// Reads the header Name, which is the column's string form.
 			/// </summary>
 			string IControl.Name
 			{
-				get { return (string)Header.Tag; }
+				get { return Header.Name; }
 			}
 
 			string IControl.PrimaryText
