@@ -133,6 +133,7 @@ namespace CymeVia.WinForms
             {
                 components.Dispose();
             }
+            Application.Idle -= Application_Idle;
             base.Dispose(disposing);
         }
 
