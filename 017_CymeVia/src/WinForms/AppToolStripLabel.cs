@@ -2,6 +2,7 @@ using NExtensions;
 using System;
 using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace CymeVia.WinForms
@@ -23,20 +24,22 @@ namespace CymeVia.WinForms
         private ControlStateTracker tracker = new ControlStateTracker();
         private readonly Dependency.Independent mVisible = new Dependency.Independent();
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public AppToolStripLabel(): base()
         {
             InitializeComponent();
-            initialize();
+            initialize(Assembly.GetCallingAssembly());
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public AppToolStripLabel(IContainer container): base()
         {
             container.Add(this);
             InitializeComponent();
-            initialize();
+            initialize(Assembly.GetCallingAssembly());
         }
 
-        private void initialize()
+        private void initialize(Assembly caller)
         {
             conf = new Configurator()
             {
@@ -45,9 +48,9 @@ namespace CymeVia.WinForms
                 Control = this,
                 update = tracker.update
             };
-            // GetCallingAssembly here names the assembly that called initialize, which is this
-            // one, since both constructors make that call.
-            localizer = Assembly.GetCallingAssembly();
+            // The constructors pass the assembly that created this label, whose resources are
+            // used for localization.
+            localizer = caller;
         }
 
         protected override void OnLayout(LayoutEventArgs e)
