@@ -81,7 +81,7 @@ namespace CymeVia.WinForms
                 Control.itemList = new Dependency.Visible(() => Control.updateItemList(getList), "AppToolStripMenuItemList.itemListUpdater");
                 // The placeholder is shown only while the list is non-empty, which also spaces it
                 // as a marker. getList is evaluated separately here and in itemList.
-                Control.hidden = new Dependency.Visible(() => Control.Visible = !getList().Any());
+                Control.hidden = new Dependency.Visible(() => Control.Visible = getList().Any());
             }
         }
 
@@ -94,7 +94,7 @@ namespace CymeVia.WinForms
                             Parent.Items.IndexOf(this),
                             (from it in getList().OfType<MenuItemInfo>() select it.Param),
                             obj => obj,
-                            (from item in Parent.Items.OfType<AppToolStripMenuItem>() where ((MenuItemInfoHolder)item.Tag).Owner == this select item),
+                            (from item in Parent.Items.OfType<AppToolStripMenuItem>() where (item.Tag as MenuItemInfoHolder)?.Owner == this select item),
                             item => ((MenuItemInfoHolder)item.Tag).Param,
                             createMenuItemForObject,
                             pos => Parent.Items[pos + 1],
