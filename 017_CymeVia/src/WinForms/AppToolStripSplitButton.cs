@@ -91,9 +91,9 @@ namespace CymeVia.WinForms
 
         protected override void OnButtonClick(EventArgs e)
         {
-            // OnClick is raised before the model action. The action is suppressed while the
+            // ButtonClick is raised before the model action. The action is suppressed while the
             // tracker is applying model updates.
-            base.OnClick(e);
+            base.OnButtonClick(e);
             if (conf.mAction != null && tracker.events_enabled)
             {
                 conf.mAction();
