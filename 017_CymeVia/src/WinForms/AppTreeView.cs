@@ -101,8 +101,8 @@ namespace CymeVia.WinForms
         }
 
         /// <summary>
-        /// The check change is cancelled and the data is asked to check the object, always passing
-        /// true; mChecked then sets the box from mIsChecked.
+        /// The check change is cancelled and the data is asked to give the object the opposite of
+        /// its current check state; mChecked then sets the box from mIsChecked.
         /// </summary>
         void beforeCheck(object sender, TreeViewCancelEventArgs e)
         {
@@ -110,7 +110,7 @@ namespace CymeVia.WinForms
             {
                 e.Cancel = true;
                 if (mRequestCheckObject != null)
-                    mRequestCheckObject(((Node)e.Node.Tag).Object, true);
+                    mRequestCheckObject(((Node)e.Node.Tag).Object, !e.Node.Checked);
             }
         }
 
@@ -141,6 +141,14 @@ namespace CymeVia.WinForms
             return tvNode;
         }
 
+        static void disposeTree(TreeNode tvNode)
+        {
+            foreach (TreeNode child in tvNode.Nodes)
+                disposeTree(child);
+            if (tvNode.Tag is Node)
+                ((Node)tvNode.Tag).Dispose();
+        }
+
         /// <summary>
         /// While the control is hidden nothing is rebuilt; root nodes are matched by object
         /// reference, so a node whose object stays in the list keeps its children and expansion.
@@ -157,7 +165,7 @@ namespace CymeVia.WinForms
                         insertItem: createNode,
                         getItem: pos => Core.Nodes[pos],
                         insert: Core.Nodes.Insert,
-                        deleteItems: nn => nn.Iter(Core.Nodes.Remove),
+                        deleteItems: nn => nn.Iter(n => { Core.Nodes.Remove(n); disposeTree(n); }),
                         updateItem: null);
         }
 
@@ -379,6 +387,7 @@ namespace CymeVia.WinForms
 
             public void Dispose()
             {
+                if (mText != null) mText.Dispose();
                 if (mChecked != null) mChecked.Dispose();
                 if (mSubnodes != null) mSubnodes.Dispose();
                 if (mSubnodesV != null) mSubnodesV.Dispose();
@@ -432,7 +441,7 @@ namespace CymeVia.WinForms
                                 insertItem: mOwner.createNode,
                                 getItem: pos => TreeNode.Nodes[pos],
                                 insert: TreeNode.Nodes.Insert,
-                                deleteItems: nn => nn.Iter(TreeNode.Nodes.Remove),
+                                deleteItems: nn => nn.Iter(n => { TreeNode.Nodes.Remove(n); disposeTree(n); }),
                                 updateItem: null);
             }
         }
