@@ -24,13 +24,13 @@ namespace CymeVia.WinForms
         }
 
         /// <summary>
-        /// The click goes through only when a handler exists and returns false; with no handler the
-        /// click is always dropped.
+        /// The click goes through when no handler exists or the handler returns false; a handler
+        /// returning true drops the click.
         /// </summary>
         protected override void OnClick(System.EventArgs e)
         {
             var e_click = GetSuppressClick;
-            if (e_click != null && !e_click())
+            if (e_click == null || !e_click())
                 base.OnClick(e);
         }
 
