@@ -152,7 +152,7 @@ namespace CymeVia.WinForms
                                     },
                                 getItem: pos => Control.Items[pos],
                                 insert: (pos, item) => Control.Items.Insert(pos, item),
-                                deleteItems: items => items.Cast<Item>().Iter(Control.Items.Remove),
+                                deleteItems: items => items.Cast<Item>().Iter(item => { Control.Items.Remove(item); item.Guard.Dispose(); }),
                                 updateItem: null)
                     );
         }
@@ -220,7 +220,7 @@ namespace CymeVia.WinForms
                 mItem = item;
                 // mItem is swapped for the new Item, so getPos finds the entry that is now in the
                 // list on the next change.
-                mVItem = new Visible(() => mItem.Owner.updateItem(getPos(), mItem = new Item(mItem.Owner, mItem.Object, mItem.Owner.mGetObjectText(mItem.Object))));
+                mVItem = new Visible(() => mItem.Owner.updateItem(getPos(), mItem = new Item(mItem.Owner, mItem.Object, mItem.Owner.mGetObjectText(mItem.Object)) { Guard = this }));
             }
 
             public void Dispose()
