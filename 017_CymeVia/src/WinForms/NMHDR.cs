@@ -11,8 +11,8 @@ namespace CymeVia.WinForms
         /// <summary>
         /// Holds the point carried in list view notifications.
         /// </summary>
-        long x;
-        long y;
+        int x;
+        int y;
     }
 
     /// <summary>
