@@ -90,7 +90,7 @@ namespace CymeVia.WinForms
         
         var f = (Form)Cell.DropDownControl;
         
-        var dgvBounds =  dataGridView.RectangleToScreen(dataGridView.Bounds);
+        var dgvBounds =  dataGridView.RectangleToScreen(dataGridView.ClientRectangle);
     
         // Puts the chooser just below the cell: the grid's screen rectangle origin, plus the
         // cell's offset, plus the cell's height.
@@ -131,11 +131,19 @@ namespace CymeVia.WinForms
           
           dropDownVisible.OnGet();
         }
+        else if (!dropDownForm.Controls.Contains(Cell.DropDownControl))
+        {
+          // The editing control may be reused for a cell with a different drop-down control.
+          dropDownForm.Controls.Clear();
+          dropDownForm.Controls.Add(Cell.DropDownControl);
+          // OnShown sizes the form only on its first show.
+          dropDownForm.Size = Cell.DropDownControl.Size;
+        }
         
         // Shown first, then positioned, so each press moves it under the current cell bounds.
         dropDownForm.Show();
     
-        var dgvBounds =  dataGridView.RectangleToScreen(dataGridView.Bounds);
+        var dgvBounds =  dataGridView.RectangleToScreen(dataGridView.ClientRectangle);
     
         dropDownForm.Location = new Point(dgvBounds.Location.X + CellBounds.Location.X, dgvBounds.Location.Y + CellBounds.Location.Y + CellBounds.Size.Height);
       }
@@ -192,7 +200,7 @@ namespace CymeVia.WinForms
       }
       set
       {
-        valueChanged = true;
+        valueChanged = value;
       }
     }
 
