@@ -495,7 +495,8 @@ namespace NBuild
             }
             else
                 foreach (var child in group.NodeGroups)
-                    applyToLevel(child, lev, last, cur+1, action);
+                    if (!last || child == group.NodeGroups[group.NodeGroups.Count-1])
+                        applyToLevel(child, lev, last, cur+1, action);
         }
     }
 
