@@ -501,7 +501,7 @@ namespace LightweightDataAccess
 		public bool? DbBool(object boolValue)
 		{
 			// Null and DBNull both map to null. The MSSQL branch compares the text "true"
-			// case-insensitively. The PGSQL branch treats only the text "1" as true.
+			// case-insensitively. The PGSQL branch treats the text "1" or "true" (any case) as true.
 			if (boolValue == null || boolValue == DBNull.Value)
 				return null;
 			switch (ServerType)
@@ -509,7 +509,7 @@ namespace LightweightDataAccess
 				case EServerType.MSSQL :
 					return boolValue.ToString().ToLower() == "true";
 				case EServerType.PGSQL :
-					return boolValue.ToString() == "1";
+					return boolValue.ToString() == "1" || boolValue.ToString().ToLower() == "true";
 				default:
 					throw new InvalidOperationException();
 			}
@@ -766,6 +766,8 @@ namespace LightweightDataAccess
                             cmd.Command.Parameters[i].DbType = DbType.DateTime;
                         else if (val is byte[])
                             cmd.Command.Parameters[i].DbType = DbType.Binary;
+                        else if (val is decimal)
+                            cmd.Command.Parameters[i].DbType = DbType.Decimal;
                         else if (val != null && val != DBNull.Value)
                             throw new Exception("Unsupported data type: " + val.GetType());
                     }
