@@ -52,9 +52,9 @@ namespace LightweightDataAccess
             mInfo = info;
             mPredecessor = predecessor;
             mSyntax = syntax;
-            // Zip pairs named arguments with their values by position; positional arguments have
-            // no name and are dropped from the end of the list.
-            mValues = new ReadOnlyCollection<NV>(names.Zip(values, NV.Create).ToList());
+            // Named arguments come last, so names pair with the trailing values; positional
+            // arguments have no name and are skipped from the start of the list.
+            mValues = new ReadOnlyCollection<NV>(names.Zip(values.Skip(values.Count() - names.Count()), NV.Create).ToList());
             this.join = join;
         }
 
