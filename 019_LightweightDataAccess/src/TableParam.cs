@@ -207,8 +207,9 @@ namespace LightweightDataAccess
                   DataExtensions.NonQuery( "DROP TABLE IF EXISTS {0};".With( tp.TableName ), makeCommand ); } );
           }
           else if( cmd.ServerType == EServerType.MSSQL ) {
-            tparams.Iter( tp => { if( tp.deleteTable ) DataExtensions.NonQuery(
-              "if object_id('tempdb..#{0}') is not null DROP TABLE #{0};".With( tp.TableName ), makeCommand ); } );
+            tparams.Iter( tp => { if( tp.deleteTable ) DataExtensions.NonQuery( tp.PermanentTable
+              ? "if object_id('{0}') is not null DROP TABLE {0};".With( tp.TableName )
+              : "if object_id('tempdb..#{0}') is not null DROP TABLE #{0};".With( tp.TableName ), makeCommand ); } );
           }
         }
         catch {
