@@ -140,9 +140,9 @@ namespace XmlWrapGen
             var path = new List<XElement>();
             var output = new StringBuilder();
 
-            // When type names are wrapped in single underscores, a single-underscore field could
-            // equal a type name, so the field takes a double prefix.
-            var fieldNamePrefix = options.TypeNamePrefix == "_" && options.TypeNameSuffix == "_" 
+            // When type names take a single-underscore prefix and no suffix, a single-underscore
+            // field could equal a type name, so the field takes a double prefix.
+            var fieldNamePrefix = options.TypeNamePrefix == "_" && String.IsNullOrEmpty(options.TypeNameSuffix) 
                 ? "__" : "_";
             var fieldNameSuffix = string.Empty;
 
@@ -295,6 +295,7 @@ public class {0} : XWElement<{0}> {{
 
     public IEnumerable<{0}> {1}_N {{
         get {{
+            if (xelem == null) yield break;
             foreach (XElement xchild_n in xelem.Elements()) {{
 
                 if (xchild_n.Name.ToString().StartsWith(""{1}"")) {{
@@ -335,7 +336,7 @@ public class attributes {{
                     output.AppendFormat(@"
     public string @{0} {{
         get {{ 
-            XAttribute xattr = xelem.Attribute(""{0}"");
+            XAttribute xattr = xelem != null ? xelem.Attribute(""{0}"") : null;
             return xattr != null ? xattr.Value : String.Empty;
         }}
 
