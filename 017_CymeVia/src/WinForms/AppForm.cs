@@ -48,13 +48,14 @@ namespace CymeVia.WinForms {
 
       this.GenerateViewModelElements.Visible = false;
       this.StartPosition = FormStartPosition.CenterParent;
-      // Keeps the assembly of the constructor's caller for text localization in OnLoad. When
-      // reached through the ViewModel overload, that caller is this assembly.
+      // Keeps the assembly of the constructor's caller for text localization in OnLoad; the
+      // ViewModel overload sets it again for its own caller.
       localizer = Assembly.GetCallingAssembly();
     }
 
     public AppForm(ViewModel vm) : this() {
       mViewModel = vm;
+      localizer = Assembly.GetCallingAssembly();
     }
 
     private IEnumerable<IControl> GetControls() {
