@@ -17,6 +17,7 @@ namespace CymeVia.WinForms {
 
     public AppLabel() {
       InitializeComponent();
+      localizer = System.Reflection.Assembly.GetCallingAssembly();
     }
 
     private void load(object sender, EventArgs e) {
