@@ -52,6 +52,7 @@ namespace CymeVia.WinForms
         public AppRadioButton()
         {
             InitializeComponent();
+            localizer = System.Reflection.Assembly.GetCallingAssembly();
         }
 
         public override ControlConfigurator GetConfigurator()
