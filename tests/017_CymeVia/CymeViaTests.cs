@@ -85,6 +85,13 @@ namespace Tests
 		}
 	}
 
+	public class GridVm : ViewModel
+	{
+		public readonly I<string[]> Cols = new I<string[]>(new[] { "a", "b" });
+
+		void gridCols() { TEXT((string c) => "H" + c); COLUMNS(() => Cols.Value); }
+	}
+
 	[Collection("WinForms")]
 	public class CymeViaTests
 	{
@@ -189,6 +196,97 @@ namespace Tests
 			{
 				Assert.True(okCancel(d => d.Ok));
 				Assert.False(okCancel(d => d.Cancel));
+			});
+		}
+
+		[Fact]
+		public void GridKeepsItsColumnsWhenTheColumnListGrows()
+		{
+			Ui.Run(() =>
+			{
+				var vm = new GridVm();
+				var grid = new AppDataGridView { Name = "gridCols" };
+				var form = new AppForm(vm);
+				form.Controls.Add(grid);
+				form.Show();
+				Ui.Pump();
+				var core = Core<DataGridView>(grid);
+				var first = core.Columns[0];
+				vm.Cols.Value = new[] { "a", "b", "c" };
+				Ui.Pump();
+				form.Close();
+				Assert.Equal(new[] { "Ha", "Hb", "Hc" }, core.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText));
+				Assert.Same(first, core.Columns[0]);
+			});
+		}
+
+		[Fact]
+		public void TreeCheckBoxAsksDataForTheOppositeState()
+		{
+			Ui.Run(() =>
+			{
+				var tree = new AppTreeView();
+				var requests = new System.Collections.Generic.List<bool>();
+				var conf = tree.GetConfigurator();
+				conf.IsChecked(o => true);
+				conf.RequestCheckObject((object o, bool check) => requests.Add(check));
+				conf.List(() => new object[] { "n" });
+				using (var form = new Form())
+				{
+					form.Controls.Add(tree);
+					form.Show();
+					Ui.Pump();
+					var node = Core<TreeView>(tree).Nodes[0];
+					Assert.True(node.Checked);
+					node.Checked = false;
+					Assert.Equal(new[] { false }, requests);
+				}
+			});
+		}
+
+		[Fact]
+		public void ComboRemovedItemStopsFollowingItsText()
+		{
+			Ui.Run(() =>
+			{
+				var combo = new AppComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+				var text = new I<string>("x");
+				var list = new I<object[]>(new object[] { "a", "b" });
+				int asks = 0;
+				var conf = combo.GetConfigurator();
+				conf.text((object o) => { if ((string)o != "a") return (string)o; asks++; return text.Value; });
+				conf.List(() => list.Value);
+				using (var form = new Form())
+				{
+					form.Controls.Add(combo);
+					form.Show();
+					Ui.Pump();
+					var items = Core<ComboBox>(combo).Items;
+					Assert.Equal(new[] { "x", "b" }, items.Cast<object>().Select(i => i.ToString()));
+					list.Value = new object[] { "b" };
+					Ui.Pump();
+					Assert.Equal(new[] { "b" }, items.Cast<object>().Select(i => i.ToString()));
+					int before = asks;
+					text.Value = "y";
+					Ui.Pump();
+					// The removed item's guard is gone, so its text is not asked again (it would be put at index -1).
+					Assert.Equal(before, asks);
+				}
+			});
+		}
+
+		[Fact]
+		public void ButtonBaseWithoutSuppressHandlerClicks()
+		{
+			Ui.Run(() =>
+			{
+				int clicks = 0;
+				using (var button = new CymeVia.WinForms.ButtonBase())
+				{
+					button.Click += (s, e) => clicks++;
+					button.PerformClick();
+				}
+				Assert.Equal(1, clicks);
 			});
 		}
 	}
