@@ -78,5 +78,28 @@ namespace Tests
 				model.DeleteProject(project);
 			}
 		}
+
+		[Fact]
+		public void CancellingOneDayOfAnOpenEndedWeekendKeepsTheRestOfIt()
+		{
+			var model = NewModel();
+			var project = model.CreateProject("Project " + Guid.NewGuid());
+			var start = new DateTime(2090, 1, 1).AddDays(new Random().Next(3000));
+			var day = start.AddDays(13 - (int)start.DayOfWeek); // the second Saturday from start
+			try
+			{
+				model.SetWeekend(start.ToOption(), None<DateTime>.Value, DayOfWeek.Saturday);
+				model.CancelOneTimeHoliday(day);
+
+				var other = NewModel();
+				other.Load(other.Projects.Single(x => x.idProject.Value == project.idProject.Value));
+				Assert.Equal(new[] { true, false, true }, new[] { day.AddDays(-7), day, day.AddDays(7) }.Select(d => other.WorkCalendar.IsHoliday(d)));
+			}
+			finally
+			{
+				"DELETE FROM WrkWeekend WHERE StartDate = ? OR StartDate = ?".NonQuery(Library.CurrentDbContext.Command, -1, new object[] { "@d", start, "@d2", day.AddDays(1) });
+				model.DeleteProject(project);
+			}
+		}
 	}
 }

@@ -63,5 +63,26 @@ namespace Tests
 			b.Message( "{0}-{1}", 1, 2 );
 			Assert.Equal( new[] { "raw {text} from an exception", "1-2" }, log.Lines );
 		}
+
+		class Nested : ParBuild
+		{
+			public readonly System.Collections.Concurrent.ConcurrentBag<string> Ran = new System.Collections.Concurrent.ConcurrentBag<string>();
+			public Nested() : base( maxParallel: 2 ) { }
+			void pair( int x, int y ) { Ran.Add( x + "," + y ); }
+			public void Run()
+			{
+				BeginPar( 1 ); BeginPar( 2 ); EndPar(); EndPar();
+				BeginPar( 3 ); BeginPar( 4 ); Par<int, int>( pair ); EndPar(); EndPar();
+				ExecuteBuild();
+			}
+		}
+
+		[Fact]
+		public void ParActionJoinsOnlyTheBranchOpenWhenDeclared()
+		{
+			var b = new Nested();
+			b.Run();
+			Assert.Equal( new[] { "3,4" }, b.Ran );
+		}
 	}
 }
