@@ -133,9 +133,8 @@ namespace ModelStudio.Graphics3D
         }
 
         /// <summary>
-        /// Tests the arc as a polyline through its sample points. A segment counts only if one of
-        /// its ends lies inside the box extents, so a chord that crosses the box with both ends
-        /// outside is not reported.
+        /// Tests the arc as a polyline through its sample points. A segment is tested exactly when
+        /// its own extents overlap the box extents.
         /// </summary>
         public override bool IntersectBox(CSBox box)
         {
@@ -145,7 +144,7 @@ namespace ModelStudio.Graphics3D
             {
                 CSVectorD3 ptA = arrSamplePoints[i];
                 CSVectorD3 ptB = arrSamplePoints[i + 1];
-                if ((extDest.IsIntersects(ptA) || extDest.IsIntersects(ptB)) && box.IntersectSegment(ptA, ptB))
+                if (extDest.IsIntersects(new CSExtents(ptA, ptB)) && box.IntersectSegment(ptA, ptB))
                     return true;
             }
             return false;

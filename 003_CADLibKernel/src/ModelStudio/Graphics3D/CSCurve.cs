@@ -182,8 +182,7 @@ namespace ModelStudio.Graphics3D
         
         
         /// <summary>
-        /// Only segments with an endpoint inside the box extents are tested further. A segment that
-        /// passes through the box with both ends outside is reported as not intersecting. Fewer
+        /// Only segments whose own extents overlap the box extents are tested further. Fewer
         /// than two points always gives false.
         /// </summary>
         public override bool IntersectBox(CSBox box)
@@ -193,7 +192,7 @@ namespace ModelStudio.Graphics3D
             {
                 CSVectorD3 ptBeg = Points[i];
                 CSVectorD3 ptEnd = Points[i+1];
-                if (boxExtent.IsIntersects(ptBeg) || boxExtent.IsIntersects(ptEnd))
+                if (boxExtent.IsIntersects(new CSExtents(ptBeg, ptEnd)))
                 {
                     if (box.IntersectSegment(ptBeg, ptEnd))
                         return true;
@@ -261,9 +260,12 @@ namespace ModelStudio.Graphics3D
         public override void TransformBy(CSMatrixD mtTransform)
         {
             ptCenter = mtTransform.TransformPoint(ptCenter).To32BitVector();
-            // The normal is not renormalized. Any scaling makes it non-unit, and GetSamplePoints
-            // then returns no points.
+            // The radius is scaled along an in-plane direction and the normal is renormalized.
+            CSVector3 vtU, vtV;
+            vtNormal.GenerateComplementBasisOnUnit(out vtU, out vtV);
+            fRadius = (float)mtTransform.TransformVector(vtU * fRadius).Length();
             vtNormal = mtTransform.TransformVector(vtNormal).To32BitVector();
+            vtNormal.Normalize();
         }
         
         /// <summary>
@@ -313,7 +315,7 @@ namespace ModelStudio.Graphics3D
             {
                 CSVectorD3 ptBeg = pts[n];
                 CSVectorD3 ptEnd = pts[(n + 1) % pts.Length];
-                if (boxExtent.IsIntersects(ptBeg) || boxExtent.IsIntersects(ptEnd))
+                if (boxExtent.IsIntersects(new CSExtents(ptBeg, ptEnd)))
                 {
                     if (box.IntersectSegment(ptBeg, ptEnd))
                         return true;
