@@ -120,6 +120,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AParametersImportWritesTheColumnsAfterAColumnWithoutAName()
+		{
+			var (root, _, p) = Tree(2);
+			var rootName = (string)Scalar("select Name from Objects where idObject = ?", root);
+			var file = new FileInfo(Path.GetTempFileName());
+			try
+			{
+				File.WriteAllText(file.FullName, $"SYS_OBJECT_NAME;;{p[0]}\r\n;;\r\n{rootName};x;7\r\n");
+				var progress = new Reports();
+				Assert.True(CsvImport.ImportCsv(eCsvImportMode.Parameters, Library, new CLibObjectInfo("", root, 0, 0, 0, 0, DateTime.Now),
+					new CsvImport.Options { CsvFile = file, CsvEncoding = Encoding.UTF8 }, progress));
+				Assert.Equal(7, Value(root, p[0]));
+			}
+			finally { file.Delete(); }
+		}
+
+		[Fact]
 		public void AFormulaParameterIsComputedFromItsParentsAndWrittenBack()
 		{
 			var (root, child, p) = Tree(2, 2);

@@ -418,5 +418,23 @@ namespace Tests
 				Assert.True(folders.All(Library.DeleteFolder));
 			}
 		}
+
+		[Fact]
+		public void TheProjectDocumentsFolderListsTheProjectDocuments()
+		{
+			int group = Library.EnsureParamExists("SYS_CATEGORY_GROUP", "group", "t25", true), sd = Library.StructureDataCategoryId;
+			var tag = Unique("docs");
+			SetValue(NewObject(tag + " doc", sd), group, "Документы проекта");
+			SetValue(NewObject(tag + " surface", sd), group, "Поверхность");
+			var folder = Ok(Library.CreateCatalog(null, "ProjectDocs_SYS", Conditions(new CLibFilterItem(-2, "=", SYS_CAT_STRUCTURE_DATA_CAPTION)), EResultSetType.rsMain));
+			try
+			{
+				Assert.Equal(new[] { tag + " doc" }, Names("HF:ProjectDocs_SYS").Where(n => n.StartsWith(tag)));
+			}
+			finally
+			{
+				Assert.True(Library.DeleteFolder(folder));
+			}
+		}
 	}
 }

@@ -150,6 +150,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void IntersectBox_FindsASegmentCrossingTheBoxAndAScaledCircle()
+		{
+			var ext = new CSExtents(new CSVectorD3(0, 0, 0), new CSVectorD3(0.5, 0.5, 0.5));
+			var seg = new[] { new CSVector3(-5, 0.25f, 0.25f), new CSVector3(5, 0.25f, 0.25f) };
+			Assert.True(new CSPolyline(seg).IntersectBox(new CSBox(ext)));
+			Assert.True(new Twin.CSPolyline(seg).IntersectBox(new Twin.CSBox(new Twin.CSExtents(ext.MinPoint, ext.MaxPoint))));
+
+			var circle = new CSCircle { vtNormal = CSVector3.AxisZ, fRadius = 1 };
+			circle.TransformBy(CSMatrixD.CreateScaling(2));
+			var extCircle = new CSExtents();
+			circle.CalculateExtents(extCircle, null);
+			Assert.Equal(2, extCircle.MaxPoint.x, 3);
+			var twin = new Twin.CSCircle { vtNormal = CSVector3.AxisZ, fRadius = 1 };
+			twin.TransformBy(Twin.CSMatrixD.CreateScaling(2));
+			var extTwin = new Twin.CSExtents();
+			twin.CalculateExtents(extTwin, null);
+			Assert.Equal(2, extTwin.MaxPoint.x, 3);
+		}
+
+		[Fact]
 		public void SqlProcsTwin_ReadsAndWritesTheSameFormat()
 		{
 			var mesh = Grid();
