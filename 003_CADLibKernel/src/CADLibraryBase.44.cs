@@ -16,11 +16,11 @@ namespace CADLibKernel
         public List<CLibParamCategoryInfo> GetParamCategoryInfo(DMakeDbCommandInfo makeCommand, Str paramSysName)
         {
             string select = @"
-SELECT PCW.idParamCategory, PCW.Name, PCW.CategoryOrder, PCS.ParamOrder, SP.IsReadOnly, PCS.*, PD.*
+SELECT PCW.idParamCategory, PCW.Name, PCW.CategoryOrder, PCS.ParamOrder, COALESCE(SP.IsReadOnly, 0), PCS.*, PD.*
 FROM ParamCategory PCW
 INNER JOIN ParamCategories PCS ON PCS.idParamCategory = PCW.idParamCategory
 INNER JOIN ParamDefs PD ON PD.idParamDef = PCS.idParamDef
-INNER JOIN 
+LEFT JOIN 
     (SELECT PC.idParamCategory, SUM(SGP.IsHidden) AS IsHidden, SUM(SGP.IsReadOnly) AS IsReadOnly
         FROM ParamCategories AS PC 
         INNER JOIN SysGroupParamCategories AS SGP ON SGP.idParamCategory = PC.idParamCategory 
