@@ -168,6 +168,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WholeWordSearchFindsTheLastWordOfAName()
+		{
+			var tag = Unique("word");
+			int cat = NewCategory();
+			NewObject(tag + " alpha", cat); NewObject(tag + " alphabet", cat);
+			var mine = Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%")), true);
+			Assert.Equal(new[] { tag + " alpha" }, Library.FindObjectsSimple("alpha", true, false, true, mine, PageData.Default).Select(Name));
+		}
+
+		[Fact]
 		public void FiltersAndTextSearchFindObjectsByNameParametersDateAndStatus()
 		{
 			int cat = NewCategory(), p = NewParamDef(), n = NewParamDef(2);

@@ -184,7 +184,7 @@ namespace Tests
 		[Theory]
 		[InlineData(EServerType.MSSQL, "2024-01-02", "(CAST(CONVERT(char(8), DATEADD(hour, DATEDIFF(hour, GETUTCDATE(), GETDATE()), T.O.ModifiedDate), 112) AS DATETIME))  >=  CONVERT(datetime, '2024-01-02', 120)")]
 		[InlineData(EServerType.MSSQL, "2024-01-02 10:30", "(CAST(CONVERT(char(16), DATEADD(hour, DATEDIFF(hour, GETUTCDATE(), GETDATE()), T.O.ModifiedDate), 120) AS DATETIME))  >=  CONVERT(datetime, '2024-01-02 10:30', 120)")]
-		[InlineData(EServerType.PGSQL, "2024-01-02", "(T.O.ModifiedDate + (timezone('UTC', now()) - now())::interval)::date  >=  '2024-01-02'")]
+		[InlineData(EServerType.PGSQL, "2024-01-02", "(T.O.ModifiedDate + (now() - timezone('UTC', now()))::interval)::date  >=  '2024-01-02'")]
 		public void FilterItem_DateConditionIsWrittenForTheServer(EServerType server, string value, string expected)
 		{
 			Assert.Equal(expected, new CLibFilterItem(-4, ">=", value).GetDateFilterExpression(server, "O", "T."));
@@ -208,6 +208,40 @@ namespace Tests
 			Assert.Equal(" where O.idObjectCategory = 3 AND O.idSysUser=7 AND O.idParentObject IS NULL", folder.FullFilter);
 			Assert.Equal(" where F.idFileCategory = 2 AND 1 = 1", new CLibCatalogFilterItem(null, 2, "f", " where F.idFileCategory = 2", 0, true, eFolderFlags.None, EResultSetType.rsMain) { RootFilter = true }.FullFilter);
 			Assert.False(new CLibCatalogFilterItem(null, 3, "f", " WHERE ").FullFilterInfo.HasValue);
+		}
+
+		[Fact]
+		public void CatalogFilterItem_ObjectCategoryFilterMatchesTheWholeId()
+		{
+			var folder = new CLibCatalogFilterItem(null, 1, "f", " where O.idObjectCategory = 31");
+			Assert.True(folder.ContainsObjectCategoryFilter(31));
+			Assert.False(folder.ContainsObjectCategoryFilter(3));
+		}
+
+		[Fact]
+		public void ParamDefInfo_AnOverLongNameIsShortened()
+		{
+			string name = new string('a', 300);
+			Assert.True(CLibParamDefInfo.MakeCorrectName(ref name));
+			Assert.Equal(251, name.Length);
+		}
+
+		[Fact]
+		public void ParamsOwner_SynchronizedDoubleIsInvariantUnderACommaDecimalCulture()
+		{
+			var saved = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				var owner = new CParamsOwner();
+				double f = 1.5;
+				Assert.True(owner.Synchronize("W", ref f));
+				Assert.Equal("1.5", owner.GetParameter("W").Value);
+				owner.SetParameter("D", "2.5");
+				Assert.True(owner.Synchronize("D", ref f));
+				Assert.Equal(2.5, f);
+			}
+			finally { Thread.CurrentThread.CurrentCulture = saved; }
 		}
 	}
 }

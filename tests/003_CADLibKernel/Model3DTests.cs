@@ -102,6 +102,15 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ModelExtentsOfAFolderWithoutShapesAreZero()
+		{
+			var folder = "t27 empty " + Guid.NewGuid().ToString("N");
+			Assert.NotNull(Library.CreateCatalog(null, folder, new[] { new CLibFilterItem(-1, "like", folder + "%") }.ToList(), EResultSetType.rsMain));
+			Library.GetModelExtents("F:" + folder, out double minX, out _, out _, out _, out _, out double maxZ);
+			Assert.Equal(new[] { 0.0, 0.0 }, new[] { minX, maxZ });
+		}
+
+		[Fact]
 		public void LandsAreReadByIdUidAndOwnerMeasuredAndApplied()
 		{
 			int parent = NewObject("site"), owner = NewObject("land", parent);

@@ -189,6 +189,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CategoriesWithoutGroupFlagsAreShown()
+		{
+			string u = U(), name = "NF_" + u;
+			int plain = Library.DoCreateParamCategory("NfPlain " + u, 4);
+			Library.EnsureParamExists(name, "nf", "NfPlain " + u, true);
+			Assert.Contains(plain, Library.GetParamCategories().Select(c => c.idParamCategory));
+			Assert.Equal(new[] { (plain, false) }, Library.GetParamCategoryInfo(Library.CurrentDbContext.Command, name.ToLower()).Select(c => (c.idParamCategory, c.Readonly)));
+		}
+
+		[Fact]
 		public void GroupFlagsHideAndProtectCategoriesOfTheirUsers()
 		{
 			string u = U(), name = "GF_" + u;
