@@ -206,6 +206,9 @@ namespace Tests
 			Assert.Equal(rel.Id, Library.UpdateObjectRelationType(ref read));
 			var byId = Library.GetObjectRelationTypeById(rel.Id);
 			Assert.Equal(("Часть2 " + u, true), (byId.Caption, byId.IsHardLink2));
+			var byName = new RelType { Name = rel.Name, Caption = "Часть3 " + u, IsHardLink1 = true, IsHardLink2 = true, IconId = rel.IconId };
+			Assert.Equal(rel.Id, Library.UpdateObjectRelationType(ref byName));
+			Assert.Equal("Часть3 " + u, Library.GetObjectRelationTypeById(rel.Id).Caption);
 			Assert.Contains(Library.GetObjectRelationTypes(), t => t.Id == rel.Id);
 
 			int root = NewObject("root", 2), child = NewObject("child", 2, root), a = NewObject("a", 2), b = NewObject("b", 2), c = NewObject("c", 2);

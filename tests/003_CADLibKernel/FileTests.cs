@@ -108,6 +108,12 @@ namespace Tests
 			var exported = new FileInfo(path + ".exp");
 			Assert.True(Library.ExportFile(Either.ToFirst<int, Guid>(obj.idObject), cat, exported));
 			Assert.Equal(data, File.ReadAllBytes(exported.FullName));
+			File.WriteAllBytes(exported.FullName, new byte[1]);
+			Scalar("update Files set ModifiedDate = ? where idFile = ?", "@d", new DateTime(2003, 1, 1), "@id", id);
+			Scalar("update Objects set ModifiedDate = ? where idObject = ?", "@d", new DateTime(2001, 1, 1), "@id", obj.idObject);
+			File.SetLastWriteTime(exported.FullName, new DateTime(2002, 1, 1));
+			Assert.True(Library.ExportFile(Either.ToFirst<int, Guid>(obj.idObject), cat, exported));
+			Assert.Equal(data, File.ReadAllBytes(exported.FullName));
 			var zipped = new FileInfo(path + ".zip");
 			Assert.True(Library.ExportFile(id, zipped));
 			using (var unzipped = new MemoryStream())

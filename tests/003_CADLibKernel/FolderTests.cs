@@ -225,6 +225,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ACatalogOfAllObjectsCountsItsSubobjectsAsItListsThem()
+		{
+			int cat = NewCategory(), p = NewParamDef();
+			var tag = Unique("all");
+			int root = NewObject(tag + " root", cat);
+			SetValue(root, p, "hit"); SetValue(NewObject(tag + " child", cat, root), p, "hit");
+			var folder = Ok(Library.CreateCatalog(null, Unique("T25 all"), Conditions(new CLibFilterItem(p, "=", "hit")), EResultSetType.rsAll));
+			Assert.Equal(new[] { tag + " child", tag + " root" }, List(folder).OrderBy(n => n));
+			Assert.Equal(2, Library.GetObjectsListCount(folder));
+			Assert.True(Library.DeleteFolder(folder));
+		}
+
+		[Fact]
 		public void AHierarchicalListClassifierMatchesTheValuesStartingWithItsItemsMasks()
 		{
 			int cat = NewCategory(), mask = NewParamDef(), code = NewParamDef();

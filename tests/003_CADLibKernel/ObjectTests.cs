@@ -75,6 +75,7 @@ namespace Tests
 			var uid = Guid.NewGuid();
 			var byUid = new CLibObjectInfo("ByUid") { idObjectCategory = cat, idParentObject = grandchild.idObject };
 			Library.CreateObjectByTemplateWithGUID(byUid, uid.ToString());
+			Assert.Equal(42, (int)Scalar("select idElementLocal from Objects where idObject = ?", "@id", byUid.idObject));
 			Assert.Equal(byUid.idObject, Library.GetLibraryObject(uid).idObject);
 			Assert.Equal(byUid.idObject, Library.GetObjectIdByUID("{" + uid + "}", Library.CurrentUser));
 			Assert.Equal(uid.ToString(), Library.GetObjectUIDById(byUid.idObject));

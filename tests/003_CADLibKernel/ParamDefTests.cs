@@ -99,9 +99,14 @@ namespace Tests
 			p.mCategories = new List<CLibParamCategoryInfo> { new CLibParamCategoryInfo("EdCat2 " + u) };
 			Library.UpdateParamDef(p);
 			Assert.Equal(("Ред2 " + u, "EdCat2 " + u), (Library.GetParamDef(id).mstrCaption, Library.GetParameterCategories(id).Values.Single()));
+			p.midMeasureUnitBase = p.midMeasureUnit = Convert.ToInt32(Scalar("select min(idMeasureUnit) from MeasureUnits"));
+			Library.UpdateParamDef(p);
+			Assert.Equal((p.midMeasureUnitBase, p.midMeasureUnit), (Library.GetParamDef(id).midMeasureUnitBase, Library.GetParamDef(id).midMeasureUnit));
 			Library.setParamCategory(id, "EdCat3 " + u, 4, 11);
 			Assert.Equal(2, Library.GetParameterCategories(id).Count);
 
+			Library.UpdateParamDefVariants(name, new List<CLibParamValue> { new CLibParamValue("b", "cb"), new CLibParamValue("b", "cb2") });
+			Assert.Equal(new[] { "b" }, Library.GetParameterValuesCommented(id).Keys);
 			Library.UpdateParamDefVariants(name, new List<CLibParamValue> { new CLibParamValue("b", "cb"), new CLibParamValue("a", "ca") });
 			Assert.Equal(new[] { "b", "a" }, Library.GetParamDefValues(id).Select(v => v.mValue));
 			Assert.True(Library.UpdateParamDefValues(id, new SortedList<string, string> { { "z", "cz" }, { "y", "cy" } }), Errors());
