@@ -192,11 +192,12 @@ namespace FLib
 
 		public override bool Equals( object other )
 		{
-			// An empty option is never equal to anything here, itself included, unlike ==.
+			// Two empty options are equal, as with ==.
 			return other != null
 				   && other.GetType() == this.GetType()
-				   && this.HasValue
-				   && value.Equals( ((opt<T>)other).value );
+				   && ( this.HasValue
+					   ? value.Equals( ((opt<T>)other).value )
+					   : ! ((opt<T>)other).HasValue );
 		}
 		#endregion ext
 	}
