@@ -113,6 +113,29 @@ namespace Tests
         }
 
         [Fact]
+        public void GetOrAddOfANewKeyReachesDependent()
+        {
+            var dict = new IndependentDictionary<string, int>();
+            var count = new Dependent<int>(() => dict.Count);
+            Assert.Equal(0, count.Value);
+            Assert.Equal(1, dict.GetOrAdd("k", () => 1));
+            Assert.Equal(1, count.Value);
+        }
+
+        [Fact]
+        public void NonGenericListAccessIsRecorded()
+        {
+            var list = new IndependentList<int> { 1 };
+            System.Collections.IList ilist = list;
+            var read = new Dependent<string>(() => ilist[0] + "/" + ilist.Count);
+            Assert.Equal("1/1", read.Value);
+            ilist[0] = 2;
+            Assert.Equal("2/1", read.Value);
+            list.Add(3);
+            Assert.Equal("2/2", read.Value);
+        }
+
+        [Fact]
         public void DependentListFollowsSourceAndReusesItems()
         {
             var src = new IndependentList<int>(new[] { 1, 2 });

@@ -30,6 +30,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void OptionHoldingNullFormatsHashesAndCompares()
+		{
+			var n = ( (string)null ).ToOption();
+			Assert.Equal( "{null}", n.ToString() );
+			Assert.Equal( 0, n.GetHashCode() );
+			Assert.True( n.Equals( ( (string)null ).ToOption() ) );
+			Assert.False( n.Equals( "a".ToOption() ) );
+		}
+
+		[Fact]
+		public void EmptyOptAndOptrefEqualEachOther()
+		{
+			Assert.True( opt<int>.none.Equals( opt<int>.none ) );
+			Assert.True( optref<string>.none.Equals( optref<string>.none ) );
+			Assert.False( optref<string>.none.Equals( "a".to_optref() ) );
+		}
+
+		[Fact]
 		public void EitherRunsTheBranchItHolds()
 		{
 			var first = 1.ToFirst<int, string>();

@@ -211,6 +211,37 @@ tt_Root --*/
 		}
 
 		[Theory, InlineData("odbc"), InlineData("npgsql")]
+		public void DbBool_and_SPOut_read_true_and_null_outputs(string client)
+		{
+			var db = Db(client);
+			"CREATE FUNCTION flags(p int, OUT t bool, OUT n int) AS $$ SELECT p > 0, NULL::int $$ LANGUAGE sql;".NonQuery(db.Command);
+			Assert.True(db.DbBool("SELECT true".Scalar(db.Command)));
+			Assert.False(db.DbBool("SELECT false".Scalar(db.Command)));
+			bool t = false;
+			int? n = 5;
+			db.SPOut().flags(p: 1).t.n.Out(ref t, ref n);
+			Assert.True(t);
+			Assert.Null(n);
+			@"CREATE FUNCTION six_flags(p int, OUT a int, OUT b int, OUT c int, OUT d int, OUT e int, OUT f bool)
+			  AS $$ SELECT p, NULL::int, p, p, p, p > 0 $$ LANGUAGE sql;".NonQuery(db.Command);
+			int a = 0, b = -1, c = 0, d = 0, e = 0;
+			bool f = false;
+			db.SPOut().six_flags(p: 1).a.b.c.d.e.f.Out(ref a, ref b, ref c, ref d, ref e, ref f);
+			Assert.Equal(new[] { 1, -1, 1, 1, 1 }, new[] { a, b, c, d, e });
+			Assert.True(f);
+		}
+
+		[Theory, InlineData("odbc"), InlineData("npgsql")]
+		public void TableParam_inserts_decimal_rows(string client)
+		{
+			var db = Db(client);
+			var sum = db.FromTableParams(() => "SELECT sum(v) FROM tp".Scalar(db.Command),
+				new TableParam("tp", new[] { "v numeric(10,2) not null" },
+					new TupleSeqDataReader(1, new[] { new object[] { 1.25m }, new object[] { 2.5m } }), false));
+			Assert.Equal(3.75m, Convert.ToDecimal(sum));
+		}
+
+		[Theory, InlineData("odbc"), InlineData("npgsql")]
 		public void SPOut_reads_six_outputs_and_Count_gives_an_int(string client)
 		{
 			var db = Db(client);
