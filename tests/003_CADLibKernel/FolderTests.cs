@@ -168,6 +168,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WholeWordSearchFindsTheLastWordOfAName()
+		{
+			var tag = Unique("word");
+			int cat = NewCategory();
+			NewObject(tag + " alpha", cat); NewObject(tag + " alphabet", cat);
+			var mine = Library.CreateFilter(Conditions(new CLibFilterItem(-1, "like", tag + "%")), true);
+			Assert.Equal(new[] { tag + " alpha" }, Library.FindObjectsSimple("alpha", true, false, true, mine, PageData.Default).Select(Name));
+		}
+
+		[Fact]
 		public void FiltersAndTextSearchFindObjectsByNameParametersDateAndStatus()
 		{
 			int cat = NewCategory(), p = NewParamDef(), n = NewParamDef(2);
@@ -211,6 +221,19 @@ namespace Tests
 			var folder = Ok(Library.CreateCatalog(null, Unique("T25 rec"), Conditions(new CLibFilterItem(p, "=", "hit")), EResultSetType.rsMainWithSubs));
 			Assert.True(folder.IsRecursive);
 			Assert.Equal(new[] { tag + " leaf", tag + " mid", tag + " root" }, Ok(Library.GetObjectsListForAllUsers(folder)).Select(o => o.Name));
+			Assert.True(Library.DeleteFolder(folder));
+		}
+
+		[Fact]
+		public void ACatalogOfAllObjectsCountsItsSubobjectsAsItListsThem()
+		{
+			int cat = NewCategory(), p = NewParamDef();
+			var tag = Unique("all");
+			int root = NewObject(tag + " root", cat);
+			SetValue(root, p, "hit"); SetValue(NewObject(tag + " child", cat, root), p, "hit");
+			var folder = Ok(Library.CreateCatalog(null, Unique("T25 all"), Conditions(new CLibFilterItem(p, "=", "hit")), EResultSetType.rsAll));
+			Assert.Equal(new[] { tag + " child", tag + " root" }, List(folder).OrderBy(n => n));
+			Assert.Equal(2, Library.GetObjectsListCount(folder));
 			Assert.True(Library.DeleteFolder(folder));
 		}
 
@@ -416,6 +439,24 @@ namespace Tests
 			finally
 			{
 				Assert.True(folders.All(Library.DeleteFolder));
+			}
+		}
+
+		[Fact]
+		public void TheProjectDocumentsFolderListsTheProjectDocuments()
+		{
+			int group = Library.EnsureParamExists("SYS_CATEGORY_GROUP", "group", "t25", true), sd = Library.StructureDataCategoryId;
+			var tag = Unique("docs");
+			SetValue(NewObject(tag + " doc", sd), group, "Документы проекта");
+			SetValue(NewObject(tag + " surface", sd), group, "Поверхность");
+			var folder = Ok(Library.CreateCatalog(null, "ProjectDocs_SYS", Conditions(new CLibFilterItem(-2, "=", SYS_CAT_STRUCTURE_DATA_CAPTION)), EResultSetType.rsMain));
+			try
+			{
+				Assert.Equal(new[] { tag + " doc" }, Names("HF:ProjectDocs_SYS").Where(n => n.StartsWith(tag)));
+			}
+			finally
+			{
+				Assert.True(Library.DeleteFolder(folder));
 			}
 		}
 	}
