@@ -16,7 +16,7 @@ namespace NExtensions
 		public static bool EqualsNoCase( this string a, string b ) { return string.Equals( a, b, StringComparison.OrdinalIgnoreCase ); }
 		public static bool IsNullOrWhiteSpace( this string s ) { return string.IsNullOrWhiteSpace( s ); }
 
-		// Embedded quotes are not doubled: callers double them first (CADLibraryBase.29.cs).
+		// Embedded quotes are not doubled: callers double them first (CADLibraryBase.UniqueNames.cs).
 		public static string Quote( this string s, char q = '"' ) { return q + s + q; }
 		public static string Or( this string s, string alternative ) { return string.IsNullOrWhiteSpace( s ) ? alternative : s; }
 		public static string Remove( this string s, Func<char,bool> predicate ) { return new string( s.Where( c => !predicate( c ) ).ToArray() ); }

@@ -147,7 +147,7 @@ namespace Tests
 			Assert.Equal(new[] { 2, 2, 2 }, rows.Select(r => r.Count));
 		}
 
-		// Shaped on CsvImportBuildEx.cs, ParameterStorageBuild.cs and CADLibraryBase.13.cs/62.cs.
+		// Shaped on CsvImportBuildEx.cs, ParameterStorageBuild.cs and CADLibraryBase.ObjectQueries.cs/ShapesInfo.cs.
 		const string DualSql = @"insert into t (a, b, c)
     select
         --/*ms
