@@ -9,6 +9,7 @@ using System.Security.Principal;
 using System.Text;
 using System.Transactions;
 using System.Windows.Forms;
+using LightweightDataAccess;
 
 
 namespace CADLibKernel
@@ -85,7 +86,7 @@ delete from SysGroupUsers
                     {
                         // gr.Value is the idSysGroup read from SysGroups, so only groups already
                         // flagged as directory groups are inserted.
-                        CurrentDbContext.Table(36000).SysGroupUsers.Insert(idSysUser: mUserId, idSysGroup: gr.Value);
+                        CurrentDbContext.Table(DataExtensions.DefaultTimeout).SysGroupUsers.Insert(idSysUser: mUserId, idSysGroup: gr.Value);
                     }
 
                     CommitTransaction();

@@ -33,7 +33,7 @@ namespace CADLibKernel
 				return false;
 			}
             return doTrans((txn) => {
-                txn.Table(36000).ObjectApplications.Delete(idApplication: objIdApp, idObjectCategory: category.idCategory);
+                txn.Table(DataExtensions.DefaultTimeout).ObjectApplications.Delete(idApplication: objIdApp, idObjectCategory: category.idCategory);
             });
 		}
 
@@ -48,11 +48,11 @@ namespace CADLibKernel
 			if(bIsInsertCmd)
 			{
                 return doTrans((txn) => {
-                    txn.Table(36000).ObjectApplications.Update(InsertCmd: strCommand).Where(idApplication: objIdApp, idObjectCategory: lci.idCategory);
+                    txn.Table(DataExtensions.DefaultTimeout).ObjectApplications.Update(InsertCmd: strCommand).Where(idApplication: objIdApp, idObjectCategory: lci.idCategory);
                 });
 			}
             return doTrans((txn) => {
-                txn.Table(36000).ObjectApplications.Update(ApplyCmd: strCommand).Where(idApplication: objIdApp, idObjectCategory: lci.idCategory);
+                txn.Table(DataExtensions.DefaultTimeout).ObjectApplications.Update(ApplyCmd: strCommand).Where(idApplication: objIdApp, idObjectCategory: lci.idCategory);
             });
 		}
 

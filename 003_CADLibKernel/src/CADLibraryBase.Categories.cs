@@ -55,9 +55,9 @@ namespace CADLibKernel
 			// transaction; the caches change only if it commits.
 			bool flag = doTrans(txn =>
 			{
-				txn.Table(36000).CatTableDefs.Delete(idObjectCategory: lci.idCategory);
-				txn.Table(36000).ParametersDefault.Delete(idObjectCategory: lci.idCategory);
-				txn.Table(36000).ObjectCategories.Delete(idObjectCategory: lci.idCategory);
+				txn.Table(DataExtensions.DefaultTimeout).CatTableDefs.Delete(idObjectCategory: lci.idCategory);
+				txn.Table(DataExtensions.DefaultTimeout).ParametersDefault.Delete(idObjectCategory: lci.idCategory);
+				txn.Table(DataExtensions.DefaultTimeout).ObjectCategories.Delete(idObjectCategory: lci.idCategory);
 			});
 			if (flag)
 			{
@@ -69,7 +69,7 @@ namespace CADLibKernel
 		}
 		protected bool CanEraseCategory(int idCat)
 		{
-			int num = CurrentDbContext.Table(36000).Objects.Count().Where(idObjectCategory: idCat).Go();
+			int num = CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects.Count().Where(idObjectCategory: idCat).Go();
 			return num == 0;
 		}
 		#endregion

@@ -22,7 +22,7 @@ namespace CADLibKernel
                 BeginTransaction();
 
                 int nImageId = GetNewID("Icons", 1);
-                CurrentDbContext.Table(36000).Icons.Insert(idIcon: nImageId, Name: strName);
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Icons.Insert(idIcon: nImageId, Name: strName);
 
                 // A path ending in ".ico" (any case) is stored as both the small and the big
                 // image, ignoring bSmallImages; paths of four characters or fewer never match, so
@@ -62,7 +62,7 @@ namespace CADLibKernel
                 BeginTransaction();
 
                 int nImageId = GetNewID("Icons", 1);
-                CurrentDbContext.Table(36000).Icons.Insert(idIcon: nImageId, Name: strName);
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Icons.Insert(idIcon: nImageId, Name: strName);
                 if (null != imgSmall)
                     UploadImage(nImageId, imgSmall, true);
                 if (null != imgBig)
@@ -201,7 +201,7 @@ namespace CADLibKernel
             // writes the row; idIcon of zero or less is stored as NULL rather than as an id.
             bool bTxnResult = doTrans(txn =>
             {
-                ((DbContext)txn).Table(36000).ObjectCategories.Update(Name: lci.mSysName, Caption: lci.mCaption, idIcon: lci.idIcon > 0 ? (object)lci.idIcon : null, IsNameCalculated: lci.mnIsCalculated, NameFormula: lci.mstrFormula).Where(idObjectCategory: lci.idCategory);
+                ((DbContext)txn).Table(DataExtensions.DefaultTimeout).ObjectCategories.Update(Name: lci.mSysName, Caption: lci.mCaption, idIcon: lci.idIcon > 0 ? (object)lci.idIcon : null, IsNameCalculated: lci.mnIsCalculated, NameFormula: lci.mstrFormula).Where(idObjectCategory: lci.idCategory);
             });
             return bTxnResult;
         }

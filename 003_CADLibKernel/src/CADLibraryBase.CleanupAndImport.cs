@@ -41,7 +41,7 @@ namespace CADLibKernel {
         return (int)id;
 
       var nidParamDef = GetNewID("ParamDefs");
-      CurrentDbContext.Table(36000).ParamDefs.Insert(
+      CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamDefs.Insert(
           idParamDef: nidParamDef,
           idType: 1,
           Name: strAttrName.ToUpper(),
@@ -58,7 +58,7 @@ namespace CADLibKernel {
       int idParamCategory;
       if (id == null) {
         idParamCategory = GetNewID("ParamCategory");
-        CurrentDbContext.Table(36000).ParamCategory.Insert(
+        CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamCategory.Insert(
             idParamCategory: idParamCategory,
             Name: categoryDefault);
       } else {
@@ -67,7 +67,7 @@ namespace CADLibKernel {
 
       // Links the new definition to its category; this runs only on the insert path, so an
       // existing definition found by name keeps its current categories.
-      CurrentDbContext.Table(36000).ParamCategories.Insert(
+      CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamCategories.Insert(
           idParamCategory: idParamCategory,
           idParamDef: nidParamDef);
       return nidParamDef;
@@ -177,7 +177,7 @@ LIMIT 1
       doTrans(txn => {
         WithTableParams(
             () => {
-              txn.SP(36000).spDeleteFiles();
+              txn.SP(DataExtensions.DefaultTimeout).spDeleteFiles();
             },
             new TableParam(
                 "tt_DeletedFiles",

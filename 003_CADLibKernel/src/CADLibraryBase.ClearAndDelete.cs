@@ -22,7 +22,7 @@ namespace CADLibKernel
         public int CopyDirectoryContents(int nDirSrc, int nDirDest)
         {
             // The count comes back through the procedure's output parameter nSelected.
-            return doTrans(delegate(DbTransactionInfo txn) { int nSelected = 0; ((DbContext)txn).SPOut(36000).spDirectoryCopyContent(nSource: nDirSrc, nDest: nDirDest).nSelected.Out(ref nSelected); return nSelected; }, 0);
+            return doTrans(delegate(DbTransactionInfo txn) { int nSelected = 0; ((DbContext)txn).SPOut(DataExtensions.DefaultTimeout).spDirectoryCopyContent(nSource: nDirSrc, nDest: nDirDest).nSelected.Out(ref nSelected); return nSelected; }, 0);
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace CADLibKernel
         /// <returns>The number of successfull copy operations</returns>
         public int CopyFileDirectoryContents(int nDirSrc, int nDirDest)
         {
-            return doTrans(delegate(DbTransactionInfo txn) { int nSelected = 0; ((DbContext)txn).SPOut(36000).spFileDirectoryCopyContent(nSource: nDirSrc, nDest: nDirDest).nSelected.Out(ref nSelected); return nSelected; }, 0);
+            return doTrans(delegate(DbTransactionInfo txn) { int nSelected = 0; ((DbContext)txn).SPOut(DataExtensions.DefaultTimeout).spFileDirectoryCopyContent(nSource: nDirSrc, nDest: nDirDest).nSelected.Out(ref nSelected); return nSelected; }, 0);
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace CADLibKernel
         /// <param name="nDir">The folder ID.</param>
         public void ClearDirectory(int nDir)
         {
-            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).Table(36000).DirectoryObjects.Delete(idDirectory: nDir);});
+            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).Table(DataExtensions.DefaultTimeout).DirectoryObjects.Delete(idDirectory: nDir);});
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace CADLibKernel
         /// <param name="nDir">The folder ID.</param>
         public void ClearFileDirectory(int nDir)
         {
-            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).Table(36000).DirectoryFiles.Delete(idFileDirectory: nDir); });
+            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).Table(DataExtensions.DefaultTimeout).DirectoryFiles.Delete(idFileDirectory: nDir); });
         }
         
         /// <summary>
@@ -60,7 +60,7 @@ namespace CADLibKernel
         /// <param name="nObjectID">The object ID.</param>
         public void CleanupParams(int nObjectID)
         {
-            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).SP(36000).spCleanupParameters(idObject: nObjectID); });
+            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).SP(DataExtensions.DefaultTimeout).spCleanupParameters(idObject: nObjectID); });
         }
         
         /// <summary>
@@ -69,7 +69,7 @@ namespace CADLibKernel
         /// <param name="nFileID">The file ID.</param>
         public void CleanupFileParams(int nFileID)
         {
-            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).SP(36000).spCleanupFileParameters(idFile: nFileID); });
+            doTrans(delegate(DbTransactionInfo txn) { ((DbContext)txn).SP(DataExtensions.DefaultTimeout).spCleanupFileParameters(idFile: nFileID); });
         }
         
         /// <summary>
@@ -112,7 +112,7 @@ namespace CADLibKernel
             // The links are removed first, so the sweep that follows treats this object's files as
             // unattached. The sweep deletes every file with no object link in the whole table, not
             // only the files of this object.
-            CurrentDbContext.Table(36000).ObjectFiles.Delete(idObject: nObj);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).ObjectFiles.Delete(idObject: nObj);
             @"DELETE FROM Files
 --/*ms
 FROM Files LEFT JOIN ObjectFiles ON Files.idFile = ObjectFiles.idFile WHERE ObjectFiles.idObject IS NULL --*/

@@ -62,7 +62,7 @@ namespace CADLibKernel
         {
             if (!doTrans(txn =>
                     {
-                        var du = ((DbContext)txn).Table(36000).UserProperties;
+                        var du = ((DbContext)txn).Table(DataExtensions.DefaultTimeout).UserProperties;
                         // Deleting before inserting, inside one transaction, makes this act as an
                         // upsert, so there is at most one row per user and property name.
                         du.Delete(idSysUser: mUserId, PropertyName: strProp);
@@ -96,7 +96,7 @@ namespace CADLibKernel
         /// <param name="strProp">имя свойства</param>
         public void RemoveUserProperty(string strProp)
         {
-            doTrans(txn => ((DbContext)txn).Table(36000).UserProperties.Delete(idSysUser: mUserId, PropertyName: strProp));
+            doTrans(txn => ((DbContext)txn).Table(DataExtensions.DefaultTimeout).UserProperties.Delete(idSysUser: mUserId, PropertyName: strProp));
             m_userProperties?.Remove(strProp);
         }
 

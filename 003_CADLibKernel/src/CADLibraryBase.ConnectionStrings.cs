@@ -31,7 +31,7 @@ namespace CADLibKernel
 
             // Each call inserts a new link row, so calling twice with the same parameter and
             // category adds a duplicate link.
-            CurrentDbContext.Table(36000).ParamCategories
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamCategories
                 .Insert(
                     idParamCategory: idCategory,
                     idParamDef: nParamDefFirst,
@@ -42,7 +42,7 @@ namespace CADLibKernel
         {
             int idCategory = GetNewID("ParamCategory");
 
-            CurrentDbContext.Table(36000).ParamCategory
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamCategory
                 .Insert(
                     idParamCategory: idCategory,
                     Name: category,
@@ -104,7 +104,7 @@ namespace CADLibKernel
                 LOG.Debug("Подключение установлено");
                 // Change logging is switched on for every native connection before the caller's
                 // work runs.
-                conn.SP(36000).spEnableChangeLog(enable: true);
+                conn.SP(DataExtensions.DefaultTimeout).spEnableChangeLog(enable: true);
                 // On PostgreSQL the undo log is enabled per session through a custom setting.
                 if(conn.ServerType == EServerType.PGSQL)
                     "set cadlib.disable_undo_log = 0;".NonQuery(conn.Command);

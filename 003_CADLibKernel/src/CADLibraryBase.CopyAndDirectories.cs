@@ -15,7 +15,7 @@ namespace CADLibKernel
             // A parent of 0 is stored as null (a root object). A positive user sets the owner and
             // status 3, otherwise there is no owner and status 1. The element order starts equal
             // to the new id.
-            CurrentDbContext.Table(36000).Objects.Insert(idObject: idNewObject, idParentObject: (idParent == 0 ? (int?)null : idParent), idElementLocal: nIdLocal, idObjectCategory: nCategory, Name: strName, Tag: nTag, idSysUser: (nUser > 0 ? (int?)nUser : null), idSysStatus: (nUser > 0 ? 3 : 1), nElementOrder: idNewObject);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects.Insert(idObject: idNewObject, idParentObject: (idParent == 0 ? (int?)null : idParent), idElementLocal: nIdLocal, idObjectCategory: nCategory, Name: strName, Tag: nTag, idSysUser: (nUser > 0 ? (int?)nUser : null), idSysStatus: (nUser > 0 ? 3 : 1), nElementOrder: idNewObject);
             return idNewObject;
         }
         

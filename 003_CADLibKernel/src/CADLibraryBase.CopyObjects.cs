@@ -112,12 +112,12 @@ namespace CADLibKernel
         }
 
         public int GetObjectsCount() {
-            return Convert.ToInt32(CurrentDbContext.Table(36000).Objects.Count().Go());
+            return Convert.ToInt32(CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects.Count().Go());
         }
 
         public int GetFilesCount()
         {
-            return Convert.ToInt32(CurrentDbContext.Table(36000).Files.Count().Go());
+            return Convert.ToInt32(CurrentDbContext.Table(DataExtensions.DefaultTimeout).Files.Count().Go());
         }
     }
 }

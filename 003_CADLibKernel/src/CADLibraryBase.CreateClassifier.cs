@@ -41,9 +41,9 @@ namespace CADLibKernel
         // pointing at catalog 0.
         var id = nParentCatalog == 0 ? (object)null : nParentCatalog;
         if (bFileMode)
-          CurrentDbContext.Table(36000).FileClassifiers.Insert(idFileClassifier: nID, idParentFolder: id, Name: strClassifierName, FilterFrom: strTables, FilterWhere: strWhere);
+          CurrentDbContext.Table(DataExtensions.DefaultTimeout).FileClassifiers.Insert(idFileClassifier: nID, idParentFolder: id, Name: strClassifierName, FilterFrom: strTables, FilterWhere: strWhere);
         else
-          CurrentDbContext.Table(36000).Classifiers.Insert(idClassifier: nID, idParentFolder: id, Name: strClassifierName, FilterFrom: strTables, FilterWhere: strWhere);
+          CurrentDbContext.Table(DataExtensions.DefaultTimeout).Classifiers.Insert(idClassifier: nID, idParentFolder: id, Name: strClassifierName, FilterFrom: strTables, FilterWhere: strWhere);
         // Numbering starts at 1 over the whole sequence before splitting, so ParamOrder keeps each
         // field's position in the caller's order across both tables.
         var fieldsNumbered = fields.Number(1);
@@ -100,14 +100,14 @@ namespace CADLibKernel
         int idMaskParamDef = GetParamDef(maskParamName).midParamDef, idParamDef = GetParamDef(paramName).midParamDef;
         ret = new HierListClassifier(CLIB_FILTER_SYSTYPES.SYSTP_OBJ_HIERLIST, nID, parentFolder, hierListObject.idObject,
           maskParamName, idParamDef) { mStrName = hierListObject.Name };
-        CurrentDbContext.Table(36000).HierListClassifiers.Insert(idParentFolder: parentFolder == null ? null : (int?)parentFolder.nCatID,
+        CurrentDbContext.Table(DataExtensions.DefaultTimeout).HierListClassifiers.Insert(idParentFolder: parentFolder == null ? null : (int?)parentFolder.nCatID,
           idClassifier: nID, idObjectHList: hierListObject.idObject, idParamDefMask: idMaskParamDef, idParamDef: idParamDef);
       })) return ret; else return null;
     }
 
     public void UpdateHierListClassifier(int idClassifier, int idObject, int idMask, int idParamDef)
     {
-      CurrentDbContext.Table(36000).HierListClassifiers.
+      CurrentDbContext.Table(DataExtensions.DefaultTimeout).HierListClassifiers.
         Update(idObjectHList: idObject,
         idParamDefMask: idMask, idParamDef: idParamDef).Where(idClassifier: idClassifier);
     }

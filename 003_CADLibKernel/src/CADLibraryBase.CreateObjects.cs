@@ -21,7 +21,7 @@ namespace CADLibKernel
         public void AddParameterToFile(CLibFileInfo file, int nIdSelected)
         {
             // The parameter starts with an empty value and empty comment.
-            doTrans(txn => txn.SP(36000).spAddFileParameter(
+            doTrans(txn => txn.SP(DataExtensions.DefaultTimeout).spAddFileParameter(
                 idObject: file.midFile,
                 idParamDef: nIdSelected,
                 value: "",
@@ -32,7 +32,7 @@ namespace CADLibKernel
         public void AddParameterToObject(CLibObjectInfo mActiveObject, int nIdSelected)
         {
             //Объект подчинен объекту "Параметр" (nIdSelected)
-            doTrans(txn => txn.SP(36000).spAddObjectParameter(idObject: mActiveObject.idObject, idParamDef: nIdSelected));
+            doTrans(txn => txn.SP(DataExtensions.DefaultTimeout).spAddObjectParameter(idObject: mActiveObject.idObject, idParamDef: nIdSelected));
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ CT(idObject, idParentObject) as (
                 if (mObjectNew.Name.Length > 255)
                     mObjectNew.Name = mObjectNew.Name.Remove(254);
 
-                CurrentDbContext.Table(36000).Objects.Insert(
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects.Insert(
                     idObject: nUniqID,
                     Name: mObjectNew.Name,
                     Tag: -1,

@@ -21,7 +21,7 @@ namespace CADLibKernel
     {
       // Both id lists go to the procedure as table parameters, with a 36000 value passed to SP.
       CurrentDbContext.WithTableParams(() =>
-        CurrentDbContext.SP(36000).spDeleteObjectParametersMOMP(),
+        CurrentDbContext.SP(DataExtensions.DefaultTimeout).spDeleteObjectParametersMOMP(),
         new TableParam(
           "tt_InputObjects"
           ,new[] {"idObject int not null"}

@@ -162,7 +162,7 @@ namespace CADLibKernel
                 // commit the reserved id state along with a partial row.
                 BeginTransaction();
                 int idNote = GetNewID("Expertise", 1);
-                CurrentDbContext.Table(36000).Expertise.Insert(
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Expertise.Insert(
                     idNote: idNote,
                     idParentNote: (idParentNote > 0 ? (object)idParentNote : null),
                     Status: (string.IsNullOrEmpty(status) ? null : status),

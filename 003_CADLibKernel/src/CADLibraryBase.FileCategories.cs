@@ -82,7 +82,7 @@ namespace CADLibKernel
             return doTrans(
                 txn =>
                 {
-                    ((DbContext) txn).SP(36000).spDeleteFileCategory(idFileCategory: nIdFileCategory);
+                    ((DbContext) txn).SP(DataExtensions.DefaultTimeout).spDeleteFileCategory(idFileCategory: nIdFileCategory);
                 });
         }
 
@@ -92,7 +92,7 @@ namespace CADLibKernel
             return doTrans(
                 (txn) =>
                 {
-                    ((DbContext) txn).SP(36000).spUpdateFileCategory(
+                    ((DbContext) txn).SP(DataExtensions.DefaultTimeout).spUpdateFileCategory(
                         idFileCategory: nIdFileCategory,
                         SysName: strSysName, 
                         Caption: strCaption, 

@@ -38,7 +38,7 @@ namespace CADLibKernel
         {
             return doTrans(txn =>
             {
-                txn.SP(36000).spFileDetach(idObject: mActiveObject.idObject, idFile: nIdFile);
+                txn.SP(DataExtensions.DefaultTimeout).spFileDetach(idObject: mActiveObject.idObject, idFile: nIdFile);
             });
         }
 
@@ -50,7 +50,7 @@ namespace CADLibKernel
                 // procedure reads.
                 txn.WithTableParams(() =>
                 {
-                    txn.SP(36000).spFileDetachMO(idFile: idFile);
+                    txn.SP(DataExtensions.DefaultTimeout).spFileDetachMO(idFile: idFile);
                 }, new TableParam("tt_Objects", new[] { "idObject int not null" }, new IntSeqDataReader(idObjects), true));
             });
         }
@@ -59,7 +59,7 @@ namespace CADLibKernel
         {
             return doTrans(txn =>
             {
-                txn.SP(36000).spFileDetachAll(idObject: mActiveObject.idObject);
+                txn.SP(DataExtensions.DefaultTimeout).spFileDetachAll(idObject: mActiveObject.idObject);
             });
         }
 
@@ -67,7 +67,7 @@ namespace CADLibKernel
         {
             return doTrans(txn =>
             {
-                txn.SP(36000).spFileDelete(idFile: nIdFile);
+                txn.SP(DataExtensions.DefaultTimeout).spFileDelete(idFile: nIdFile);
             });
         }
 

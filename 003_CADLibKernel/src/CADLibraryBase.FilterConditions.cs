@@ -245,7 +245,7 @@ bUserIncluded, int nTableId)
         #region Условия выборки из классификации
         protected void DoUpdateClassifierFilters(Func<dynamic, dynamic> clsTable, DIndexFolders indexFolders, int nCatalogID, string strFrom, string strWhere)
         {
-            clsTable(CurrentDbContext.Table(36000)).Update(FilterFrom: strFrom, FilterWhere: strWhere).Where(idParentFolder: nCatalogID);
+            clsTable(CurrentDbContext.Table(DataExtensions.DefaultTimeout)).Update(FilterFrom: strFrom, FilterWhere: strWhere).Where(idParentFolder: nCatalogID);
 
             indexFolders(SP(0), nCatalogID);
         }
@@ -261,7 +261,7 @@ bUserIncluded, int nTableId)
 
         public void UpdateDirectory(CLibCatalogFilterItem catSelected, string strSysName, string strCaption, string strNotes)
         {
-            if (doTrans(txn => txn.SP(36000).spDirectoryUpdate(dir: catSelected.nDirectory, sysname: strSysName, caption: strCaption, notes: strNotes)))
+            if (doTrans(txn => txn.SP(DataExtensions.DefaultTimeout).spDirectoryUpdate(dir: catSelected.nDirectory, sysname: strSysName, caption: strCaption, notes: strNotes)))
             {
                 catSelected.mStrName = strCaption;
             }
@@ -269,7 +269,7 @@ bUserIncluded, int nTableId)
 
         public void UpdateFileDirectory(CLibCatalogFilterItem catSelected, string strSysName, string strCaption, string strNotes)
         {
-            if (doTrans(txn => txn.SP(36000).spFileDirectoryUpdate(dir: catSelected.nDirectory, sysname: strSysName, caption: strCaption, notes: strNotes)))
+            if (doTrans(txn => txn.SP(DataExtensions.DefaultTimeout).spFileDirectoryUpdate(dir: catSelected.nDirectory, sysname: strSysName, caption: strCaption, notes: strNotes)))
             {
                 catSelected.mStrName = strCaption;
             }

@@ -27,13 +27,13 @@ namespace CADLibKernel
 				// ResultSetType.
 				nCatalog = GetNewID("FileFolders", 1);
 
-                CurrentDbContext.Table(36000).FileFolders.Insert(idFileFolder: nCatalog, idParentFolder: nParentCatalog, Name: strCatName, idFileDirectory: nDirectory, FolderFlags: (int)nFlags);
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).FileFolders.Insert(idFileFolder: nCatalog, idParentFolder: nParentCatalog, Name: strCatName, idFileDirectory: nDirectory, FolderFlags: (int)nFlags);
 			}
 			else
 			{
 				nCatalog = GetNewID("Folders", 1);
 
-                CurrentDbContext.Table(36000).Folders.Insert(idFolder: nCatalog, idParentFolder: nParentCatalog, Name: strCatName, idDirectory: nDirectory, FolderFlags: nFlags, ResultSetType: resultSetType);
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Folders.Insert(idFolder: nCatalog, idParentFolder: nParentCatalog, Name: strCatName, idDirectory: nDirectory, FolderFlags: nFlags, ResultSetType: resultSetType);
 			}
 
 			return nCatalog;
@@ -63,7 +63,7 @@ namespace CADLibKernel
 				string caption;
 				int nDirectory = GetNewID("FileDirectories", 1);
 
-                ((DbContext)txn).Table(36000).FileDirectories.Insert(idFileDirectory: nDirectory, SysName: strSysName, Notes: strNotes);
+                ((DbContext)txn).Table(DataExtensions.DefaultTimeout).FileDirectories.Insert(idFileDirectory: nDirectory, SysName: strSysName, Notes: strNotes);
 				// A file directory always gets a root folder with no parent.
 				int nFolder = CreateFileFolderRecord(0, strCaption, nDirectory, nFlags);
 
@@ -86,7 +86,7 @@ namespace CADLibKernel
 				string caption;
 				int nDirectory = GetNewID("Directories", 1);
 
-                ((DbContext)txn).Table(36000).Directories.Insert(idDirectory: nDirectory, SysName: strSysName, Notes: strNotes);
+                ((DbContext)txn).Table(DataExtensions.DefaultTimeout).Directories.Insert(idDirectory: nDirectory, SysName: strSysName, Notes: strNotes);
 				// If parentDir is null, the new folder is created at the top level.
 				int nFolder = CreateFolderRecord(parentDir == null ? 0 : parentDir.nCatID, strCaption, nDirectory, flags, EResultSetType.rsMain);
 
@@ -290,7 +290,7 @@ select idParentFolder from Classifiers where idParentFolder = ?",
 
 		protected void DeleteHierListClassifier(int idClassifier)
 		{
-            CurrentDbContext.Table(36000).HierListClassifiers.Delete(idClassifier: idClassifier);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).HierListClassifiers.Delete(idClassifier: idClassifier);
 		}
 
 		protected void DeleteFileClassifier(int nClassifier)

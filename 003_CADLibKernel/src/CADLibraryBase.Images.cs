@@ -426,7 +426,7 @@ namespace CADLibKernel
         public bool CanEraseImage(int nImage)
         {
             // An icon can be erased only when no object category refers to it.
-            return (long)CurrentDbContext.Table(36000).ObjectCategories.Count().Where(idIcon: nImage).Go() == 0;
+            return (long)CurrentDbContext.Table(DataExtensions.DefaultTimeout).ObjectCategories.Count().Where(idIcon: nImage).Go() == 0;
         }
 
         public bool RenameImage(int nImage, string strNewName)
@@ -444,12 +444,12 @@ namespace CADLibKernel
                 return false;
             }
 
-            return doTrans(txn => txn.Table(36000).Icons.Update(Name: strNewName).Where(idIcon: nImage));
+            return doTrans(txn => txn.Table(DataExtensions.DefaultTimeout).Icons.Update(Name: strNewName).Where(idIcon: nImage));
         }
 
         public void DeleteImage(int nImage)
         {
-            doTrans(txn => txn.Table(36000).Icons.Delete(idIcon: nImage));
+            doTrans(txn => txn.Table(DataExtensions.DefaultTimeout).Icons.Delete(idIcon: nImage));
         }
 
         public int GetImageIdByName(string strName)

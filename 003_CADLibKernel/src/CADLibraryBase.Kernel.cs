@@ -46,7 +46,7 @@ namespace CADLibKernel
 				int.TryParse(xmlElement.GetAttribute("id"), out int nIdLocal) ? nIdLocal : 0, int.TryParse(xmlElement.GetAttribute("tag"), out nTag) ? nTag : 0, CurrentUser);
 			string uid = xmlElement.GetAttribute("uid");
 			if (uid != "")
-				CurrentDbContext.Table(36000).Objects.Update(UID: uid).Where(idObject: idObject);
+				CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects.Update(UID: uid).Where(idObject: idObject);
 			foreach (XmlElement param in xmlElement.SelectNodes("Parameters/Parameter"))
 			{
 				SP(0).spSetObjectParameterValueByName(idObject: idObject, paramName: param.GetAttribute("name"), value: param.GetAttribute("value"));

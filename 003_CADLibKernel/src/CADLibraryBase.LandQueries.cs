@@ -108,7 +108,7 @@ CT(idObject,idParentObject) as
 
             // Succeeds only if at least one row with this idLand was updated; an unknown id yields
             // false.
-            return CurrentDbContext.Table(36000).Land
+            return CurrentDbContext.Table(DataExtensions.DefaultTimeout).Land
                 .Update(idObject: land.OwnerObjectId, Name: land.Name, Color: land.Color.HasValue ? land.Color.Value.ToString() : null, ModifiedDate: DateTimeExtensions.DropMilliseconds(DateTime.Now))
                 .Where(idLand: land.Id) > 0;
         }

@@ -295,14 +295,14 @@ SELECT D0.idParamDef, D0.idType, D0.Name, D0.Caption, D0.idParamTable, D0.Size, 
             long nDefId = GetParamDefId(strParamName);
             if (nDefId <= 0) return;
 
-            CurrentDbContext.Table(36000).ParametersDefault.Insert(idObjectCategory: nCat, idParamDef: nDefId, Value: strValue, Comment: strComment);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParametersDefault.Insert(idObjectCategory: nCat, idParamDef: nDefId, Value: strValue, Comment: strComment);
         }
         protected void AddDefaultParameterFileCat(int nFileCat, string strParamName, string strValue)
         {
             long nDefId = GetParamDefId(strParamName);
             if (nDefId <= 0) return;
 
-            CurrentDbContext.Table(36000).FileParametersDefault.Insert(idFileCategory: nFileCat, idParamDef: nDefId, Value: strValue);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).FileParametersDefault.Insert(idFileCategory: nFileCat, idParamDef: nDefId, Value: strValue);
         }
         protected void AddCatDefaultParameters(int nCatId, List<ParameterDefault> list)
         {

@@ -81,7 +81,7 @@ namespace CADLibKernel
                         relTypeTemplate.IconId = CreateImage(strIcon, icon16, icon32);
                 }
                 int nid = GetNewID("ObjectsRelationTypes");
-                ((dynamic)CurrentDbContext.Table(36000)).ObjectsRelationTypes.Insert(idRelationType: nid,
+                ((dynamic)CurrentDbContext.Table(DataExtensions.DefaultTimeout)).ObjectsRelationTypes.Insert(idRelationType: nid,
                     Name: relTypeTemplate.Name, Caption: relTypeTemplate.Caption, LinkType1: relTypeTemplate.IsHardLink1,
                     LinkType2: relTypeTemplate.IsHardLink2, idIcon: relTypeTemplate.IconId > 0 ? relTypeTemplate.IconId : (int?)null);
                 CommitTransaction();
@@ -132,7 +132,7 @@ namespace CADLibKernel
                     if (relTypeTemplate.IconId <= 0)
                         relTypeTemplate.IconId = CreateImage(strIcon, icon16, icon32);
                 }
-                ((dynamic)CurrentDbContext.Table(36000)).ObjectsRelationTypes.Update(
+                ((dynamic)CurrentDbContext.Table(DataExtensions.DefaultTimeout)).ObjectsRelationTypes.Update(
                   Name: relTypeTemplate.Name,
                     Caption: relTypeTemplate.Caption, 
                     LinkType1: relTypeTemplate.IsHardLink1,
@@ -160,8 +160,8 @@ namespace CADLibKernel
                 return;
             try
             {
-                ((dynamic)CurrentDbContext.Table(36000)).ObjectsRelationsShadow.Delete(idRelType: relType.Id);
-                ((dynamic)CurrentDbContext.Table(36000)).ObjectsRelationTypes.Delete(idRelationType: relType.Id);
+                ((dynamic)CurrentDbContext.Table(DataExtensions.DefaultTimeout)).ObjectsRelationsShadow.Delete(idRelType: relType.Id);
+                ((dynamic)CurrentDbContext.Table(DataExtensions.DefaultTimeout)).ObjectsRelationTypes.Delete(idRelationType: relType.Id);
             }
             catch (Exception e)
             {

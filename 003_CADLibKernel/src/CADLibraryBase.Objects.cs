@@ -75,7 +75,7 @@ namespace CADLibKernel
             // A newly added row is also recorded in the object-to-table map, so the table is
             // linked to the object only once, on first insert.
             if (bNeedToAdd) 
-                CurrentDbContext.Table(36000).ObjectTablesMap.Insert(idObject: nIdObject, idParamTable: nIdTable);
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).ObjectTablesMap.Insert(idObject: nIdObject, idParamTable: nIdTable);
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace CADLibKernel
             CLibObjectInfo obj = GetLibraryObject(nIdObject);
             // An unknown object or an unchanged name causes no database write and no event.
             if (obj == null || obj.Name == strName) return;
-            CurrentDbContext.Table(36000).Objects.Update(Name: strName).Where(idObject: nIdObject);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects.Update(Name: strName).Where(idObject: nIdObject);
             obj.Name = strName;
             // The event fires only after both the database and the cached object carry the new
             // name.

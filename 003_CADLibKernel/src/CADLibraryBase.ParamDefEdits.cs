@@ -105,7 +105,7 @@ namespace CADLibKernel
 		/// </summary>
 		public void UpdateParamDefVariants(int nParamDef, List<CLibParamValue> variants)
 		{
-			dynamic paramValues = CurrentDbContext.Table(36000).ParamValues;
+			dynamic paramValues = CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamValues;
 
 			paramValues.Delete(idParamDef: nParamDef);
 

@@ -55,7 +55,7 @@ namespace CADLibKernel
       {
         // Old values are deleted first so the definition ends up with exactly the given set. The
         // delete and the insert run inside the same doTrans call.
-        CurrentDbContext.Table(36000).ParamValues.Delete(idParamDef: nParamDefId);
+        CurrentDbContext.Table(DataExtensions.DefaultTimeout).ParamValues.Delete(idParamDef: nParamDefId);
         // Row ids are nMaxID + n, taken in the key order of the SortedList. For example, nMaxID
         // 500 with three values gives 500, 501 and 502.
         int nMaxID = GetNewID("ParamValues", vals.Count);

@@ -149,7 +149,7 @@ namespace CADLibKernel
 
         public void LogoutPerson()
         {
-            CurrentDbContext.Table(36000).PersonsInfo.Delete(idSysUser: CurrentUser);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).PersonsInfo.Delete(idSysUser: CurrentUser);
         }
 
         public void UpdatePersonInfo(string strDisplayName, double fPosX, double fPosY, double fPosZ, double fLookAtX, double fLookAtY, double fLookAtZ,

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Data.SqlClient;
 using NBuild;
+using LightweightDataAccess;
 namespace CADLibKernel
 {
     public partial class CADLibraryBase : IObjectTreeQuery
@@ -27,7 +28,7 @@ namespace CADLibKernel
         public void DeletePublication(int nPubId)
         {
             
-            CurrentDbContext.Table(36000).Publications.Delete(idPublication: nPubId);
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).Publications.Delete(idPublication: nPubId);
 
 
         }
@@ -35,7 +36,7 @@ namespace CADLibKernel
         public void SetPublicationState(int nPubId, int nIdState)
         {
             
-            CurrentDbContext.Table(36000).Publications.
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).Publications.
                 Update(idPublicationState: nIdState).
                 Where(idPublication: nPubId);
 

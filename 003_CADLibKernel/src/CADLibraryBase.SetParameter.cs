@@ -74,7 +74,7 @@ namespace CADLibKernel
             var mDate = DateTime.UtcNow.DropMilliseconds();
             if (param == SYS_FILE_NAME)
             {
-                CurrentDbContext.Table(36000).Files
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Files
                     .Update(FileName: value, ModifiedDate: mDate.DropMilliseconds())
                     .Where(idFile: Obj.midFile);
                 Obj.mFileName = value;
@@ -89,7 +89,7 @@ namespace CADLibKernel
                     row => (int?)row.idFileType);
                 if (type == null)
                     return false;
-                CurrentDbContext.Table(36000).Files
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Files
                     .Update(idFileType: type.Value, ModifiedDate: mDate)
                     .Where(idFile: Obj.midFile);
                 Obj.midFileType = type.Value;
@@ -111,7 +111,7 @@ namespace CADLibKernel
                             "Данная категория позволяет хранить только один файл на объект.").With(value));
                     return false;
                 }
-                CurrentDbContext.Table(36000).Files
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Files
                     .Update(idFileCategory: type.Value, ModifiedDate: mDate)
                     .Where(idFile: Obj.midFile);
                 Obj.midFileCategory = type.Value;

@@ -35,7 +35,7 @@ namespace CADLibKernel
                 // Milliseconds are dropped before the value is both stored and copied to the
                 // object, so the in-memory date equals the stored one.
                 var modifiedDate = DateTime.UtcNow.DropMilliseconds();
-                CurrentDbContext.Table(36000).Objects
+                CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects
                 .Update(idObjectCategory: mCatListByName[value].idCategory, ModifiedDate: modifiedDate)
                 .Where(idObject: Obj.idObject);
                 // The in-memory object is updated only after the database update has returned;
@@ -55,7 +55,7 @@ namespace CADLibKernel
             if (checkChanges && Obj.Name == value)
                 return true;
             var modifiedDate = DateTime.UtcNow.DropMilliseconds(); 
-            CurrentDbContext.Table(36000).Objects
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects
                 .Update(Name: value, ModifiedDate: modifiedDate)
                 .Where(idObject: Obj.idObject);
             Obj.Name = value;
@@ -83,7 +83,7 @@ namespace CADLibKernel
                 var modifiedDate = DateTime.UtcNow.DropMilliseconds();
                 foreach (CLibObjectInfo Obj in Objects)
                 {
-                    CurrentDbContext.Table(36000).Objects
+                    CurrentDbContext.Table(DataExtensions.DefaultTimeout).Objects
                     .Update(idObjectCategory: mCatListByName[value].idCategory, ModifiedDate: modifiedDate)
                     .Where(idObject: Obj.idObject);
                     Obj.idObjectCategory = mCatListByName[value].idCategory;

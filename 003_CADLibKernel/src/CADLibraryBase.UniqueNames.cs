@@ -114,7 +114,7 @@ namespace CADLibKernel
             int nID = GetNewID("ObjectCategories", 1);
             // An icon id of 0 or below is stored as NULL. This method works outside doTrans and
             // lets exceptions reach the caller, unlike the overload taking nID.
-            CurrentDbContext.Table(36000).ObjectCategories
+            CurrentDbContext.Table(DataExtensions.DefaultTimeout).ObjectCategories
                 .Insert(idObjectCategory: nID, Name: strName, Caption: strCaption,
                 idIcon: idIcon > 0 ? (object)idIcon : null, IsNameCalculated: calcState, NameFormula: strFormula)
                 ;
@@ -132,7 +132,7 @@ namespace CADLibKernel
         /// <returns>id созданной категории или 0 в случае ошибки</returns>
         protected int CreateCategory(int nID, string strName, string strCaption)
         {
-            if (!doTrans(txn => txn.Table(36000).ObjectCategories.Insert(idObjectCategory: nID,
+            if (!doTrans(txn => txn.Table(DataExtensions.DefaultTimeout).ObjectCategories.Insert(idObjectCategory: nID,
                                             Name: strName, Caption: strCaption)))
                 return 0;
 

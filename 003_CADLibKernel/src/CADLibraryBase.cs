@@ -484,7 +484,7 @@ namespace CADLibKernel
             get
             {
                 // The user is InfoSec only when a user-role row links this user id to role 10.
-                long count = ((dynamic)CurrentDbContext.Table(36000)).SysUserRoles.Count().Where(idSysUser: mUserId, idSysRole: 10).Go();
+                long count = ((dynamic)CurrentDbContext.Table(DataExtensions.DefaultTimeout)).SysUserRoles.Count().Where(idSysUser: mUserId, idSysRole: 10).Go();
                 return count > 0;
             }
         }

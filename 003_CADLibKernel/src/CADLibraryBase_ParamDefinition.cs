@@ -28,7 +28,7 @@ namespace CADLibKernel
 			// fails, 0 is returned instead of the new id.
 			if (!doTrans( txn =>
 			{
-			   txn.Table(36000).ParamDefs.Insert(idParamDef:nID, idType: 1, Name:strParamSysname.ToUpper(), Caption:strParamCaption, Size:-1, Readonly:0, DefaultValue:"");
+			   txn.Table(DataExtensions.DefaultTimeout).ParamDefs.Insert(idParamDef:nID, idType: 1, Name:strParamSysname.ToUpper(), Caption:strParamCaption, Size:-1, Readonly:0, DefaultValue:"");
 
 			   DoSetParamDefCategories(nID, 2.ToEnumerable().ToList());
 
@@ -81,7 +81,7 @@ namespace CADLibKernel
 
 				int nId = GetNewID("Applications", 1);
 
-				txn.Table(36000).Applications.Insert(idApplication: nId, Name: strSysname,
+				txn.Table(DataExtensions.DefaultTimeout).Applications.Insert(idApplication: nId, Name: strSysname,
 					Caption: strCaption, ExportCmd:strExportCmd);
 
 				return nId;
@@ -96,8 +96,8 @@ namespace CADLibKernel
 			{
 				// Category links are deleted before the application row, so no ObjectApplications
 				// row is left pointing at a removed application.
-				txn.Table(36000).ObjectApplications.Delete(idApplication: p);
-				txn.Table(36000).Applications.Delete(idApplication: p);
+				txn.Table(DataExtensions.DefaultTimeout).ObjectApplications.Delete(idApplication: p);
+				txn.Table(DataExtensions.DefaultTimeout).Applications.Delete(idApplication: p);
 			});
 		}
 
@@ -120,7 +120,7 @@ namespace CADLibKernel
 
 			return doTrans(txn =>
 			{
-				txn.Table(36000).Applications.Update(Name: strSysname, Caption: strCaption, ExportCmd: strCmd).Where(idApplication: nApplication);
+				txn.Table(DataExtensions.DefaultTimeout).Applications.Update(Name: strSysname, Caption: strCaption, ExportCmd: strCmd).Where(idApplication: nApplication);
 			});
 		}
 
@@ -128,12 +128,12 @@ namespace CADLibKernel
 		{
 			// An existing link for this application and category returns false without writing, so
 			// the same pair is never inserted twice.
-			if ((int)CurrentDbContext.Table(36000).ObjectApplications.Count().Where(idApplication:nApplication, idObjectCategory:cLibCategoryInfo.idCategory).Go() > 0)
+			if ((int)CurrentDbContext.Table(DataExtensions.DefaultTimeout).ObjectApplications.Count().Where(idApplication:nApplication, idObjectCategory:cLibCategoryInfo.idCategory).Go() > 0)
 				return false;
 
 			return doTrans(txn =>
 			{
-				txn.Table(36000).ObjectApplications.Insert(idApplication:nApplication, idObjectCategory:cLibCategoryInfo.idCategory);
+				txn.Table(DataExtensions.DefaultTimeout).ObjectApplications.Insert(idApplication:nApplication, idObjectCategory:cLibCategoryInfo.idCategory);
 			});
 		}
 	}

@@ -1005,10 +1005,10 @@ namespace CADLibKernel
                 // The server type is taken from _dbContext even when another dbContext is passed.
                 switch(_dbContext.ServerType) {
                 case EServerType.MSSQL:
-                    dbContext.SP(36000).spSetObjectParameterMOMP(input_table_name: "#tt_ParamOutput", input_delete_name: "#tt_ParamDelete");
+                    dbContext.SP(DataExtensions.DefaultTimeout).spSetObjectParameterMOMP(input_table_name: "#tt_ParamOutput", input_delete_name: "#tt_ParamDelete");
                     break;
                 case EServerType.PGSQL:
-                    dbContext.SP(36000).spSetObjectParameterMOMP(input_table_name: "tt_ParamOutput", input_delete_name: "tt_ParamDelete");
+                    dbContext.SP(DataExtensions.DefaultTimeout).spSetObjectParameterMOMP(input_table_name: "tt_ParamOutput", input_delete_name: "tt_ParamDelete");
                     break;
                 }
             }, tableParam_tt_ParamOutput(), tableParam_tt_ParamDelete()

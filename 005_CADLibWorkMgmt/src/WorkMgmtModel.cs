@@ -6,6 +6,7 @@ using FLib;
 using System.Runtime.CompilerServices;
 using Dependency;
 using DependencyCollections;
+using LightweightDataAccess;
 
 using NAlgorithms;
 using NExtensions;
@@ -575,7 +576,7 @@ namespace CADLibWorkMgmt
 					{
 						using (var rows = conn.SP<Tuple<int, string>>(
 								row => new Tuple<int, string>(row.idObject, row.Value_STR),
-								36000).spGetObjectsParameters(
+								DataExtensions.DefaultTimeout).spGetObjectsParameters(
 								objectsTableName: "#Objects",
 								idObjectColumnName: "idObject"))
 						{

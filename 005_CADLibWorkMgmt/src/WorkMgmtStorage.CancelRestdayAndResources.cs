@@ -164,13 +164,13 @@ namespace CADLibWorkMgmt
                 // the same work ends up assigned.
                 removed.Iter(res =>
                     {
-                        txn.Table(36000).WrkWorkResource.Delete(
+                        txn.Table(DataExtensions.DefaultTimeout).WrkWorkResource.Delete(
                             idWork: storageId(res.Work),
                             idResource: res.Resource.Id);
                     });
                 added.Iter(res =>
                 {
-                    txn.Table(36000).WrkWorkResource.Insert(
+                    txn.Table(DataExtensions.DefaultTimeout).WrkWorkResource.Insert(
                          idWork: storageId(res.Work),
                          idResource: res.Resource.Id);
                 });

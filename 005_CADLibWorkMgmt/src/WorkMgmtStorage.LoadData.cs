@@ -142,7 +142,7 @@ namespace CADLibWorkMgmt
 						v.idObject,
 						v.Value_STR
 					),
-					36000
+					DataExtensions.DefaultTimeout
 				).spGetObjectsParameters(objectsTableName: "WrkObjectWork", idObjectColumnName: "idObject"))
 				{
 					// ToDictionary throws if the procedure returns two rows for one object.

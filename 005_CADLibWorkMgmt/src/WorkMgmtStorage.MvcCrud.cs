@@ -24,7 +24,7 @@ namespace CADLibWorkMgmt
                 {
                     // Both ends are cleared together, so a work item never keeps a start without
                     // an end from this call.
-                    txn.Table(36000).WrkWork
+                    txn.Table(DataExtensions.DefaultTimeout).WrkWork
                         .Update(
                             PlannedStart: null,
                             PlannedEnd: null)
@@ -32,7 +32,7 @@ namespace CADLibWorkMgmt
                 }
                 else
                 {
-                    txn.Table(36000).WrkWork
+                    txn.Table(DataExtensions.DefaultTimeout).WrkWork
                         .Update(
                             ActualStart: null,
                             ActualEnd: null)
@@ -53,7 +53,7 @@ namespace CADLibWorkMgmt
                 // nothing.
                 foreach (int idObject in objectsAttached.ObjectIds)
                 {
-                    int inserted = txn.Table(36000).WrkObjectWork.Insert(
+                    int inserted = txn.Table(DataExtensions.DefaultTimeout).WrkObjectWork.Insert(
                         idObject: idObject,
                         idWork: storageId(objectsAttached.Work));
                 }
@@ -66,7 +66,7 @@ namespace CADLibWorkMgmt
             {
                 // The row is matched on both object and work, so links of the same object to other
                 // work items stay.
-                int deleted = txn.Table(36000).WrkObjectWork.Delete(
+                int deleted = txn.Table(DataExtensions.DefaultTimeout).WrkObjectWork.Delete(
                     idObject: objectDetached.ObjectId,
                     idWork: storageId(objectDetached.Work));
             });
@@ -88,7 +88,7 @@ namespace CADLibWorkMgmt
             {
                 foreach (TaskUnlink unlink in taskUnlinks)
                 {
-                    txn.Table(36000).WrkDepend.Delete(
+                    txn.Table(DataExtensions.DefaultTimeout).WrkDepend.Delete(
                         idPredecessor: storageId(unlink.TaskLink.Predecessor),
                         idSuccessor: storageId(unlink.TaskLink.Successor));
                 }
@@ -96,7 +96,7 @@ namespace CADLibWorkMgmt
                 {
                     // Each endpoint is stored as a database boolean that is true for Finish, so a
                     // finish-to-start link has predDate true and succDate false.
-                    txn.Table(36000).WrkDepend.Insert(
+                    txn.Table(DataExtensions.DefaultTimeout).WrkDepend.Insert(
                         idPredecessor: storageId(link.Predecessor),
                         predDate: txn.MakeDbBool(link.PredecessorEndpoint == Endpoint.Finish),
                         idSuccessor: storageId(link.Successor),

@@ -57,14 +57,14 @@ namespace CADLibWorkMgmt
         {
             // Only the row still under the old parent is re-parented, since the old parent is part
             // of the filter. A missing parent maps to null, which means top level.
-            int updatedCount = txn.Table(36000).WrkWork
+            int updatedCount = txn.Table(DataExtensions.DefaultTimeout).WrkWork
                 .Update(idParentWork: itemMoved.NewParent.Select(newParent => (int?)storageId(newParent), null))
                 .Where(idParentWork: itemMoved.OldParent.Select(oldParent => (int?)storageId(oldParent), null), idWork: storageId(itemMoved.Item));
 
             // The new parent now holds child work, so its own planned and actual dates and percent
             // complete are cleared.
             if (itemMoved.NewParent.HasValue)
-                txn.Table(36000).WrkWork.Update(
+                txn.Table(DataExtensions.DefaultTimeout).WrkWork.Update(
                     PlannedStart: null, PlannedEnd: null,
                     ActualStart: null, ActualEnd: null,
                     PercentComplete: null)

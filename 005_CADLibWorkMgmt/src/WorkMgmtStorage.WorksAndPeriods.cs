@@ -19,7 +19,7 @@ namespace CADLibWorkMgmt
 			
 			// The id is taken before the insert because it is written into the row and then mapped
 			// to the item.
-			txn.SPOut(36000).spGetNextWrkWorkId().id.Out(ref nId);
+			txn.SPOut(DataExtensions.DefaultTimeout).spGetNextWrkWorkId().id.Out(ref nId);
 
 			var params2 = new object[]{
 				workCreated.InitialParent.Select<int?>(p => p.idProject.Value, (IWorkItem w) => ((Work)w).Project.idProject.Value),
@@ -158,14 +158,14 @@ namespace CADLibWorkMgmt
 		{
 			if( periodType == EPeriods.Planned ) {
 				
-				txn.Table(36000).WrkWork
+				txn.Table(DataExtensions.DefaultTimeout).WrkWork
 				.Update(PlannedStart : period.Start, PlannedEnd : period.End ).Where(idWork : idWorkItem);
 
 				return;
 			}
 
 			// Any period type other than Planned is written to the actual columns.
-			txn.Table(36000).WrkWork
+			txn.Table(DataExtensions.DefaultTimeout).WrkWork
 				.Update(ActualStart : period.Start, ActualEnd : period.End ).Where(idWork : idWorkItem);
 		}
 		
@@ -176,14 +176,14 @@ namespace CADLibWorkMgmt
 			              	
 			              	if( periodsTable2 == EPeriods.Planned ) {
 							
-								txn.Table(36000).WrkWork
+								txn.Table(DataExtensions.DefaultTimeout).WrkWork
 								.Update(PlannedStart : periodChanged.NewStart, PlannedEnd : periodChanged.NewEnd).Where(idWork : storageId(periodChanged.Parent));
 
 								return;
 							}
 							              
 
-							txn.Table(36000).WrkWork
+							txn.Table(DataExtensions.DefaultTimeout).WrkWork
 								.Update(ActualStart : periodChanged.NewStart, ActualEnd : periodChanged.NewEnd).Where(idWork : storageId(periodChanged.Parent));
 			              	
 			});

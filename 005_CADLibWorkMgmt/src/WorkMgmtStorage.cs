@@ -181,8 +181,8 @@ SELECT idPredecessor, predDate, idSuccessor, succDate
           {
             // The new id comes from the stored procedure within the same transaction, so a failed
             // insert also rolls back the id request.
-            txn.SPOut(36000).spGetNextWrkProjectId().id.Out(ref id);
-            txn.Table(36000).WrkProject.Insert(idProject: id, UID: Guid.NewGuid(), Caption: caption.ToString());
+            txn.SPOut(DataExtensions.DefaultTimeout).spGetNextWrkProjectId().id.Out(ref id);
+            txn.Table(DataExtensions.DefaultTimeout).WrkProject.Insert(idProject: id, UID: Guid.NewGuid(), Caption: caption.ToString());
           }
       ))
       {
@@ -197,7 +197,7 @@ SELECT idPredecessor, predDate, idSuccessor, succDate
     {
       return doTransacted(txn =>
         {
-          txn.Table(36000).WrkProject.Update(Caption: newCaption.ToString()).Where(idProject: idProject.Value);
+          txn.Table(DataExtensions.DefaultTimeout).WrkProject.Update(Caption: newCaption.ToString()).Where(idProject: idProject.Value);
         }
       );
     }
@@ -207,7 +207,7 @@ SELECT idPredecessor, predDate, idSuccessor, succDate
 
       return doTransacted(txn =>
         {
-          txn.Table(36000).WrkProject.Delete(idProject: idProject.Value);
+          txn.Table(DataExtensions.DefaultTimeout).WrkProject.Delete(idProject: idProject.Value);
         }
       );
     }
@@ -249,7 +249,7 @@ SELECT idPredecessor, predDate, idSuccessor, succDate
     private void createWork1(DbTransactionInfo txn, Project prj, out int workId, int workPrntId, string sWorkName, int seqId, DateTime start, DateTime finish, string code = "code")
     {
       long id = 0;
-      txn.SPOut(36000).spGetNextWrkWorkId().id.Out(ref id);
+      txn.SPOut(DataExtensions.DefaultTimeout).spGetNextWrkWorkId().id.Out(ref id);
       workId = (int)id;
 
       // Names longer than 145 characters are cut to 145 before insert; shorter ones stay as they

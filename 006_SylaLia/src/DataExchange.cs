@@ -207,7 +207,7 @@ namespace SylaLia
                 new ExportBuild(
                     conn,
                     conn.BeginTransaction,
-                    () => conn.SP(36000),
+                    () => conn.SP(DataExtensions.DefaultTimeout),
                     false,
                     xparams,
                     null)
@@ -325,7 +325,7 @@ namespace SylaLia
                 new ExportBuild(
                     conn,
                     conn.BeginTransaction,
-                    () => conn.SP(36000),
+                    () => conn.SP(DataExtensions.DefaultTimeout),
                     false,
                     xparams,
                     uIdExport)

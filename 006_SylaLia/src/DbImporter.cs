@@ -56,7 +56,7 @@ namespace SylaLia {
 				var pk=new TableColumnPair { TableName="Objects", ColumnName="idExport" };
 				// Only the Objects table gets an explicit key list, the chosen source object ids;
 				// other tables are left to be filtered through their relation to it.
-				exportBuild=new ExportBuild(mConn, mConn.BeginTransaction, ()=>mConn.SP(36000), true, new ExportParameters(), pk) {
+				exportBuild=new ExportBuild(mConn, mConn.BeginTransaction, ()=>mConn.SP(DataExtensions.DefaultTimeout), true, new ExportParameters(), pk) {
 					makeExchange=()=>mxExchange,
 					makeCommand=mConn.Command,
 					conn=mConn,

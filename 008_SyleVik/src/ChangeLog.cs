@@ -34,7 +34,7 @@ namespace SyleVik
             bool enabled = true;
             // Asks the stored procedure whether logging is on; the default of true applies if the
             // out value is never written.
-            dbContext.SPOut(36000).IsChangeLogEnabled().enabled.Out(ref enabled);
+            dbContext.SPOut(DataExtensions.DefaultTimeout).IsChangeLogEnabled().enabled.Out(ref enabled);
             if (enabled)
             {
                 EnableChangeLog(false, dbContext.ServerType, new DMakeDbCommandInfo(dbContext.Command));

@@ -63,11 +63,11 @@ namespace SyleVik
 					// full set of columns, not only new ones. An empty array leaves the table with
 					// no parameter columns.
 					foreach (int n in paramDefIds)
-						library.SP(36000).spAddParameterColumn(idTable: idParamTable, idParamDef: n);
+						library.SP(DataExtensions.DefaultTimeout).spAddParameterColumn(idTable: idParamTable, idParamDef: n);
 
 					// The changes are applied once, after all columns have been added, rather than
 					// once per column.
-					library.SP(36000).spApplyParamTableChanges(idTable: idParamTable);
+					library.SP(DataExtensions.DefaultTimeout).spApplyParamTableChanges(idTable: idParamTable);
 
 					rebuildFolders();
 				}
@@ -83,7 +83,7 @@ namespace SyleVik
 			// A zero id means the table does not exist yet. The created id is written back into
 			// idParamTable, and later steps key on that value.
 			if (CONDITION(() => idParamTable == 0))
-				library.SPOut(36000).spCreateParamTableDef(tableName: ParamTableName, tableCaption: ParamTableCaption).idTable.Out(ref idParamTable);
+				library.SPOut(DataExtensions.DefaultTimeout).spCreateParamTableDef(tableName: ParamTableName, tableCaption: ParamTableCaption).idTable.Out(ref idParamTable);
 		}
 
 		private void UpdateParamTable()
@@ -92,8 +92,8 @@ namespace SyleVik
 			// cleared so ReconfigureStorage can add them again.
 			if (CONDITION(() => idParamTable != 0))
 			{
-				library.SP(36000).spUpdateParamTableDef(idTable: idParamTable, tableCaption: ParamTableCaption);
-				library.SP(36000).spRemoveAllParamColumns(idTable: idParamTable);
+				library.SP(DataExtensions.DefaultTimeout).spUpdateParamTableDef(idTable: idParamTable, tableCaption: ParamTableCaption);
+				library.SP(DataExtensions.DefaultTimeout).spRemoveAllParamColumns(idTable: idParamTable);
 			}
 		}
 

@@ -91,7 +91,7 @@ namespace LightweightDataAccess
 			return name => "@" + name ;
 		}
 
-		public override dynamic TempTable (int nTimeout = 36000)
+		public override dynamic TempTable (int nTimeout = DataExtensions.DefaultTimeout)
 		{
 			return new TableNameDispatcher(strTable =>
 				new SqlStatementDispatcher(strTable, makeParamMaker(), commandText =>

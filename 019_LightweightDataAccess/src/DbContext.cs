@@ -172,7 +172,7 @@ namespace LightweightDataAccess
         /// The default timeout is 36000, and the same default is used by the SP and SPOut
         /// overloads.
         /// </summary>
-        public dynamic Table(string strTableName, int nTimeout = 36000)
+        public dynamic Table(string strTableName, int nTimeout = DataExtensions.DefaultTimeout)
 		{
 			return new SqlStatementDispatcher(strTableName, makeParamMaker(), Command, addParameter, new QueryOptions() { Timeout = nTimeout });
 		}
@@ -182,7 +182,7 @@ namespace LightweightDataAccess
             return new SqlStatementDispatcher(strTableName, makeParamMaker(), Command, addParameter, options);
         }
 
-        public dynamic Table(int nTimeout = 36000)
+        public dynamic Table(int nTimeout = DataExtensions.DefaultTimeout)
         {
             return new TableNameDispatcher(strTable => Table(strTable, nTimeout));
         }
@@ -196,7 +196,7 @@ namespace LightweightDataAccess
         /// The prefix is prepended as given, with no '#' logic. The caller supplies whatever prefix
         /// the server needs.
         /// </summary>
-        public dynamic TempTable(string tempPrefix, int nTimeout = 36000)
+        public dynamic TempTable(string tempPrefix, int nTimeout = DataExtensions.DefaultTimeout)
 		{
             return new TableNameDispatcher(strTable => Table(tempPrefix + strTable, nTimeout));
 		}
@@ -411,7 +411,7 @@ namespace LightweightDataAccess
 		#endregion
 
 		public dynamic SP(
-            int nTimeout = 36000)
+            int nTimeout = DataExtensions.DefaultTimeout)
 		{
             return new StoredProcedureDispatcher(
                 Command, 
@@ -422,7 +422,7 @@ namespace LightweightDataAccess
 		}
 
         public dynamic SPOut(
-            int nTimeout = 36000)
+            int nTimeout = DataExtensions.DefaultTimeout)
         {
             return new StoredProcedureOutputParametersDispatcher(
                 Command, 
@@ -435,7 +435,7 @@ namespace LightweightDataAccess
         
         public dynamic SPOut(
             bool reverseParameterOrder,
-            int nTimeout = 36000)
+            int nTimeout = DataExtensions.DefaultTimeout)
         {
             return new StoredProcedureOutputParametersDispatcher(
                 Command, 
@@ -448,7 +448,7 @@ namespace LightweightDataAccess
         
         public dynamic SPOut(
             Str spName,
-            int nTimeout = 36000)
+            int nTimeout = DataExtensions.DefaultTimeout)
         {
             return new StoredProcedureOutputParametersDispatcher(
                 Command,
@@ -463,7 +463,7 @@ namespace LightweightDataAccess
         public dynamic SPOut(
             Str spName, 
             bool reverseParameterOrder,
-            int nTimeout = 36000)
+            int nTimeout = DataExtensions.DefaultTimeout)
         {
             return new StoredProcedureOutputParametersDispatcher(
                 Command,
@@ -481,7 +481,7 @@ namespace LightweightDataAccess
         /// </summary>
         public dynamic SP<TResultRow>(
             Func<dynamic, TResultRow> convertRow,
-            int nTimeout = 36000)
+            int nTimeout = DataExtensions.DefaultTimeout)
         {
             return new StoredQueryDispatcher<TResultRow>(
                 Command,

@@ -51,7 +51,7 @@ namespace LightweightDataAccess
 		/// The timeout defaults to 36000 and goes into the query options of each statement built on
 		/// the temporary table.
 		/// </summary>
-		public override dynamic TempTable (int nTimeout=36000)
+		public override dynamic TempTable (int nTimeout= DataExtensions.DefaultTimeout)
 		{
 			return new TableNameDispatcher(strTable =>
 				new SqlStatementDispatcher(strTable, connectionInfo.makeParamMaker(), commandText =>

@@ -54,7 +54,7 @@ select coalesce(S.id_copy, C.id_obj_copy_root), C.idParamDef, coalesce(PD.idType
     left join ParamDefs PD on PD.idParamDef = C.idParamDef
     where C.is_node_param = 0 and (C.path = '1' or S.id_copy is not null)
 ", tempTablePrefix, VALUE_COLUMNS).AdaptSyntax(dbContext.ServerType), new DMakeDbCommandInfo(dbContext.Command));
-            dbContext.SP(36000).spSetObjectParameterMOMP(input_table_name: dbContext.TempTableName("tt_ParamUpdate2", false), input_delete_name: dbContext.TempTableName("tt_ParamDelete2", false));
+            dbContext.SP(DataExtensions.DefaultTimeout).spSetObjectParameterMOMP(input_table_name: dbContext.TempTableName("tt_ParamUpdate2", false), input_delete_name: dbContext.TempTableName("tt_ParamDelete2", false));
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ select R.id_copy, C.level, C.elem_ord, C.idParamDef, C.Value, {1}, O.Name
                     }).ToArray();
 
                 long idFileLast = 0;
-                dbContext.SPOut(true, 36000).spGetNextFilesId(nCount: newRootCount).id.Out(ref idFileLast);
+                dbContext.SPOut(true, DataExtensions.DefaultTimeout).spGetNextFilesId(nCount: newRootCount).id.Out(ref idFileLast);
                 dbContext.WithTableParams(() => DataExtensions.NonQuery(string.Format(@"
 insert into Files (idFile, FileName, idFileType, idFileCategory, Data)
     select T.idFile, T.FileName, F.idFileType, F.idFileCategory, T.Data
@@ -133,7 +133,7 @@ select T.idObject, C.idParamDef, coalesce(PD.idType, 1), {1}, '1', null, '0'
 insert into {0}tt_Object (idObject, idParentObject)
     select O.idObject, O.idParentObject from Objects O where O.idObject in (select idObject from {0}tt_Input);
 ", tempTablePrefix, VALUE_COLUMNS, keyMatch).AdaptSyntax(dbContext.ServerType), new DMakeDbCommandInfo(dbContext.Command));
-            dbContext.SP(36000).spSetObjectParameterMOMP(input_table_name: dbContext.TempTableName("tt_Input", false), input_delete_name: dbContext.TempTableName("tt_Delete", false));
+            dbContext.SP(DataExtensions.DefaultTimeout).spSetObjectParameterMOMP(input_table_name: dbContext.TempTableName("tt_Input", false), input_delete_name: dbContext.TempTableName("tt_Delete", false));
 
             if (CONDITION(() => options.UpdateCalculatedParameters))
             {

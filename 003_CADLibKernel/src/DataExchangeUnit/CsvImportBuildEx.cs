@@ -452,7 +452,7 @@ Tree(idObject, idParentObject) as
                 // reserve.
                 var memFileInit = newRootCount * levelTopTemplateObject;
 
-                dbContext.SPOut(true, 36000).spGetNextObjectsId(nCount: memFileInit).id.Out(ref idNewObjFirst);
+                dbContext.SPOut(true, DataExtensions.DefaultTimeout).spGetNextObjectsId(nCount: memFileInit).id.Out(ref idNewObjFirst);
 
                 // The stored procedure returns the last id of the reserved block, so stepping back
                 // by count - 1 gives the first. Example: 9 rows and a 5-object template reserve 45
@@ -604,10 +604,10 @@ left join
                           overall("Копирование параметров корневых объектов");
                           // The parameters are copied only after the Objects rows exist, since
                           // both maps point at the new ids.
-                          dbContext.SP(36000).spCopyParametersMO2(objectMapTableName: dbContext.TempTableName("tt_RootObject", false), idObjectColumnNameSrc: "id_template", idObjectColumnNameDest: "id_copy");
+                          dbContext.SP(DataExtensions.DefaultTimeout).spCopyParametersMO2(objectMapTableName: dbContext.TempTableName("tt_RootObject", false), idObjectColumnNameSrc: "id_template", idObjectColumnNameDest: "id_copy");
 
                           overall("Копирование параметров субобъектов");
-                          dbContext.SP(36000).spCopyParametersMO2(objectMapTableName: dbContext.TempTableName("tt_Subobject", false), idObjectColumnNameSrc: "id_template", idObjectColumnNameDest: "id_copy");
+                          dbContext.SP(DataExtensions.DefaultTimeout).spCopyParametersMO2(objectMapTableName: dbContext.TempTableName("tt_Subobject", false), idObjectColumnNameSrc: "id_template", idObjectColumnNameDest: "id_copy");
 
                           // Main runs inside WithTableParams so that the temporary tables filled
                           // here are still present for the later steps.

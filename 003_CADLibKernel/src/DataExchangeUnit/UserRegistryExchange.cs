@@ -114,7 +114,7 @@ namespace CADLibKernel.DataExchangeUnit
 						// A login without a domain part is created only when importNonWindowsUsers
 						// allows it.
 						if(isWindows || importNonWindowsUsers)
-							txn.SP(36000)
+							txn.SP(DataExtensions.DefaultTimeout)
 								.sysUserAdd(dbuser: userName, password: string.Empty, is_windows_user: isWindows);
 					}
 				}
@@ -207,7 +207,7 @@ select tt.Name
 				{
 					bool isWindows = CADLibraryBase.IsWindowsLogin(userName);
 					if(isWindows || importNonWindowsUsers)
-						txn.SP(36000)
+						txn.SP(DataExtensions.DefaultTimeout)
 							.sysUserAdd(dbuser: userName, password: string.Empty, is_windows_user: isWindows);
 				}
 		}
