@@ -51,7 +51,7 @@ namespace CADLibKernel
         /// first select only. The join uses UNION, not UNION ALL, so identical rows across the
         /// selects collapse into one.
         /// </summary>
-        string ack(IEnumerable<string> rows)
+        string makeParametersView(IEnumerable<string> rows)
         {
             // Integer and real values are also cast to the dialect's varchar type with
             // MAX_STR_PARAM_LENGTH, so the text Value column has one type across every branch. The
@@ -64,7 +64,7 @@ namespace CADLibKernel
             }.Concat(rows).JoinWith(System.Environment.NewLine + "UNION" + System.Environment.NewLine);
         }
         
-        List<CSShapeInfo> aco(DbConnectionInfo conn)
+        List<CSShapeInfo> getTopLevelShapes(DbConnectionInfo conn)
         {
             // Only top-level objects (no parent) are read, and objects of the
             // StructureDataCategoryId category are skipped.

@@ -32,10 +32,10 @@ namespace CADLibKernel
                 // column type throws into the catch below. Id comes from the argument, not the
                 // row.
                 LandSurface land = CurrentDbContext.QueryFirstOrDefault<LandSurface>(
-                    db => (db.Land.Where(idLand: (int)nLandId)),
+                    db => (db.Land.Where(idLand: nLandId)),
                     row => new LandSurface()
                     {
-                        Id = (int)nLandId,
+                        Id = nLandId,
                         OwnerObjectId = row.idObject,
                         Uid = (Guid)row.UID,
                         Name = (string)row.Name,

@@ -577,7 +577,7 @@ namespace CADLibKernel
                 {
                     StringBuilder strQuery = new StringBuilder();
                     DeclareRecursiveCTD(catId.FullFilter, "CTD_OBJECTS", strQuery, false);
-                    string qwe = GetObjectsQuery("CTD_OBJECTS",
+                    string objectsQuery = GetObjectsQuery("CTD_OBJECTS",
                         None<FilterInfo>.Value, 
                         FilterInfo.E.Auto,  
                         nUser,
@@ -590,7 +590,7 @@ namespace CADLibKernel
                         "",
                         lo,
                         false);
-                    strQuery.Append(qwe);
+                    strQuery.Append(objectsQuery);
                     return strQuery.ToString();
                 }
                 else
@@ -687,7 +687,7 @@ namespace CADLibKernel
             // The inner query keeps the page boundary but has page size 0, so it has no TOP or
             // LIMIT. It is not distinct, and its order is Manual, so the boundary applies but no
             // ORDER BY is added. The outer query then adds the limit and the order.
-            var qwe = GetObjectsQuery(strDataTable,
+            var objectsQuery = GetObjectsQuery(strDataTable,
                         filterInfo,
                         filterType, nCurrentUser,
                         "O.*",
@@ -696,7 +696,7 @@ namespace CADLibKernel
                         EObjectsQuerySort.Disallow,
                         bNotOnlyRoot, "", "",
                         isLinkedObjectParam, false, false);
-            strXFrom.Append(qwe);
+            strXFrom.Append(objectsQuery);
             strXFrom.Append(") O ");
 
             // Data columns are appended to the SELECT list and their joins to the FROM part, so
@@ -790,14 +790,14 @@ namespace CADLibKernel
 
             StringBuilder strXFrom = new StringBuilder(" FROM (");
             
-            var qqw = GetFilesQuery(strDataTable,
+            var filesQuery = GetFilesQuery(strDataTable,
                 strModFilter,
                 nCurrentUser,
                 "F.idFile, F.idFileType, F.idFileCategory, F.FileName, F.ModifiedDate, F.UID, FC.idIcon, F.isExternal, F.URL, FC.Caption"
                 ,
                 pageData,
                 (pageData.PageSize > 0) ? EGetObjectsQueryOrder.True : EGetObjectsQueryOrder.False, "", "");
-            strXFrom.Append(qqw );
+            strXFrom.Append(filesQuery);
             
             strXFrom.Append(") F INNER JOIN FileTypes FT ON F.idFileType = FT.idFileType ");
             

@@ -117,7 +117,7 @@ namespace SyleVik
 					DropLoggingTriggers);
 
 				// The scripts run in the order they were composed: insert, delete, update.
-				TriggerCreationScripts.Iter(cn);
+				TriggerCreationScripts.Iter(runScript);
 			}
 		}
 		
@@ -154,7 +154,7 @@ select Name,
 
 		/// <summary>
 		/// Scripts are appended by the compose steps and executed by UpdateLoggingTriggers through
-		/// cn.
+		/// runScript.
 		/// </summary>
 		private readonly List<string> TriggerCreationScripts = new List<string>();
 
@@ -779,7 +779,7 @@ create trigger tr_{0} after update on {0} for each row execute procedure tf_{0}(
 		/// servers share names the T-SQL variables @now, @idUser and @v_nGroup, which the
 		/// PostgreSQL function bodies declare without "@".
 		/// </summary>
-		private void cn(string t)
+		private void runScript(string t)
 		{
 			(library.ServerType == EServerType.PGSQL ? System.Text.RegularExpressions.Regex.Replace(t, @"@(now|idUser|v_nGroup)\b", "$1") : t).NonQuery(makeCommand);
 		}

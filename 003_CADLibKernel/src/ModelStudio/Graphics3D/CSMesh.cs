@@ -175,7 +175,7 @@ namespace ModelStudio.Graphics3D
 			ushort[] materials = m_indexMaterial.ToArray();
 			m_indexMaterial.Clear();
 			int nIndexOfThree = newindex.Length / 3;
-			for (int i = 0; i < (int)nIndexOfThree; i++)
+			for (int i = 0; i < nIndexOfThree; i++)
 			{
 				int a = MeshProcessor.Map(revmap, newindex[i * 3 + 0], nVerticesDest);
 				int b = MeshProcessor.Map(revmap, newindex[i * 3 + 1], nVerticesDest);
