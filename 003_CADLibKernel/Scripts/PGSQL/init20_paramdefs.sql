@@ -67,7 +67,7 @@ CREATE FUNCTION spGetNextParamValuesId(nCount int DEFAULT 1) RETURNS bigint LANG
 $$;
 GO
 
--- ==== (issue 21: parameter data tables, ParameterStorageBuild's routines) ====
+-- ==== (parameter data tables, ParameterStorageBuild's routines) ====
 -- The helpers of the logging triggers ParameterStorageBuild makes are in init50_changelog and
 -- init55_undo.
 
@@ -158,7 +158,7 @@ BEGIN
 END $$;
 GO
 
--- ==== (issue 23: parameter definitions, categories, value lists, dependencies, measure units) ====
+-- ==== (parameter definitions, categories, value lists, dependencies, measure units) ====
 -- The kernel's other types (CADLibraryBase ID_TYPE_*), the default category (2, new definitions
 -- go there) and the defaults the definitions' readers need.
 INSERT INTO ParamTypes (idType, TypeName, TypeCaption) VALUES

@@ -1,6 +1,6 @@
 -- The library database on PostgreSQL: files, their types, categories and parameters.
 
--- ==== (issue 24: files) ====
+-- ==== (files) ====
 
 -- File types by extension (upper case, unique ignoring case).
 CREATE TABLE FileTypes (

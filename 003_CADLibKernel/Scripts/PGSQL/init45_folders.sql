@@ -1,6 +1,6 @@
 -- The library database on PostgreSQL: folders, directories, classifiers and filters.
 
--- ==== (issue 25: folders, directories, classifiers, filters) ====
+-- ==== (folders, directories, classifiers, filters) ====
 
 -- A directory is a hand-made set of objects (of files) with a root folder (Folders.idDirectory).
 CREATE TABLE Directories (

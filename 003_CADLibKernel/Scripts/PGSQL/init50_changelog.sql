@@ -6,7 +6,7 @@ CREATE FUNCTION spEnableChangeLog(enable boolean) RETURNS void LANGUAGE sql AS $
 $$;
 GO
 
--- ==== (issue 26: change log) ====
+-- ==== (change log) ====
 
 -- The log: one row per change of an object or of a parameter value (ChangeType 1 the value, 2 the
 -- comment), written by the logging triggers and by spCreateChangeLogRecord.

@@ -1,6 +1,6 @@
 -- The library database on PostgreSQL: the undo log.
 
--- ==== (issue 26: undo) ====
+-- ==== (undo) ====
 
 -- The undo log: parameter values the logging triggers saw deleted, by object and parameter name,
 -- in groups (one a transaction) of the user who made them.

@@ -1,6 +1,6 @@
 -- The library database on PostgreSQL: copying objects.
 
--- ==== (issue 21: copying objects) ====
+-- ==== (copying objects) ====
 -- The values of an object's parameters, in both storages, copied onto another object.
 CREATE FUNCTION spCopyParameters(idObjectSrc int, idObjectDst int) RETURNS void LANGUAGE plpgsql AS $$
 DECLARE tb record; cols text; sets text;

@@ -234,7 +234,7 @@ CREATE TABLE Parameters_DBL (
 );
 GO
 
--- ==== (issue 21: objects and parameter values) ====
+-- ==== (objects and parameter values) ====
 -- Every object ever made keeps its row here (UID, isDeleted 1 once deleted), kept by the
 -- triggers of Objects; the logging triggers and the exchange read deleted objects' UIDs here.
 CREATE TABLE ObjectsShadow (
@@ -474,7 +474,7 @@ BEGIN
 END $$;
 GO
 
--- ==== (issue 23: categories, icons, applications, publications, relation types and links) ====
+-- ==== (categories, icons, applications, publications, relation types and links) ====
 -- The system categories: structure data (the building and project hierarchies) and miscellany.
 INSERT INTO ObjectCategories (idObjectCategory, Name, Caption) VALUES (1, 'structure_data', 'Структурные данные'), (2, 'misc', 'Разное');
 SELECT setval(pg_get_serial_sequence('objectcategories', 'idobjectcategory'), 2);
@@ -568,7 +568,7 @@ CREATE FUNCTION spGetObjectHierarchyEx(nIdObject int, strRelTypeName varchar DEF
 $$;
 GO
 
--- ==== (issue 27: 3D data, lands, presence, chat, expertise, object-tree export) ====
+-- ==== (3D data, lands, presence, chat, expertise, object-tree export) ====
 -- 3D data. A shape (Graphics) places a mesh in the model: its axes and position, and the extents
 -- of the placed mesh. A mesh keeps its base point and its own extents (Min, Max: in its own axes);
 -- its coarser levels are in LoDetailMesh.
@@ -860,7 +860,7 @@ BEGIN
 END $$;
 GO
 
--- ==== (issue 22: work management) ====
+-- ==== (work management) ====
 -- Projects of works, each a tree of works (one planned and one actual period each) with links,
 -- attached objects, assigned users and custom columns; the working calendar is global. A work's
 -- rows go with it, and a project's works with the project.
