@@ -428,7 +428,7 @@ namespace CADLibKernel
                 var rows = invokeSp(this.SP(convertRow));
                 // All rows are copied into the list before the result is disposed, so the returned
                 // list stays usable after the scope ends.
-                using ((IDisposable)rows)
+                using (rows)
                     ((IEnumerable<T>)rows).Iter(result.Add);
             }, tparams);
             return result;
