@@ -127,21 +127,28 @@ WHERE idFile NOT IN (SELECT idFile FROM ObjectFiles) --*/".NonQuery(Command);
         public void DeleteTemplateObject(int nObjectID)
         {
             this.BeginTransaction();
-
-            // Only the first file is deleted. Any other files of the object are left to whatever
-            // the object delete does.
-            var fileInfo1 = this.GetObjectFileFirst(nObjectID, false);
-            if (fileInfo1 != null)
+            try
             {
-                // The record is looked up again by UID to get its file ID for the delete call.
-                CLibFileInfo clibFileInfo = GetFileInfoByUID(fileInfo1.UID);
-                SP(0).spFileDelete(idFile: clibFileInfo.midFile);
+                // Only the first file is deleted. Any other files of the object are left to whatever
+                // the object delete does.
+                var fileInfo1 = this.GetObjectFileFirst(nObjectID, false);
+                if (fileInfo1 != null)
+                {
+                    // The record is looked up again by UID to get its file ID for the delete call.
+                    CLibFileInfo clibFileInfo = GetFileInfoByUID(fileInfo1.UID);
+                    SP(0).spFileDelete(idFile: clibFileInfo.midFile);
+                }
+
+                SP(0).objDelete(idObject: nObjectID);
+
+                // If a step above throws, the transaction is rolled back and the error passed on.
+                this.CommitTransaction();
             }
-
-            SP(0).objDelete(idObject: nObjectID);
-
-            // There is no rollback path. If a step above throws, the commit is never reached.
-            this.CommitTransaction();
+            catch (Exception)
+            {
+                this.RollbackTransaction();
+                throw;
+            }
         }
 
         /// <summary>

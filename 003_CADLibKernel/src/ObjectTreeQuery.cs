@@ -287,12 +287,12 @@ namespace CADLibKernel
             var paramDef = paramDefs[paramName];
             setObjectParameterValue(idObject, paramDef, new ParamKey(idObject, idParamDef), value, isComment);
         }
-        /// <summary> Returns the argument if it is one of the supported value types,
-        /// otherwise returns TYPE_STRING. </summary>
+        /// <summary> Returns the value type a parameter type is stored as:
+        /// TYPE_INT, TYPE_REAL or TYPE_STRING. </summary>
         private idParamType normalizeParamType(idParamType t) {
-            // Types 2, 3, 18 and 19 are kept; every other type is stored as string.
+            // Types 2 and 18 are stored as int, 3 and 19 as double; every other type as string.
             if((int)t==2 || (int)t==18 || (int)t==3 || (int)t==19)
-                return t;
+                return (int)t==18? TYPE_INT: (int)t==19? TYPE_REAL: t;
             return TYPE_STRING;
         }
         /// <summary>

@@ -61,14 +61,14 @@ objcopy(idObject, idParentObject) as (
         from {0}Objects o 
             where idParentObject is null
             AND 
-        (
+        ((
             idObject in (
                 select Id from {0}ObjectsConflictResolution where Resolution = {1})
         ) OR (
             idObject not in (
                 select Id from {0}ObjectsConflictResolution)
             AND {2} in ({1})
-        )
+        ))
     union all
     select o.idObject, o.idParentObject 
         from {0}Objects o
@@ -499,7 +499,7 @@ DELETE FROM {1}
 
             .With(Parent.iparams.Stage(Parent.Parent.connDestination.ServerType),
             DestinationTableName,
-            (int)Parent.ImportConflictResolution.DefaultObjectConflictResolution.ParameterConflictResolution,
+            (int)Parent.ImportConflictResolution.DefaultFileConflictResolution.ParameterConflictResolution,
             (int)EParameterConflictResolution.ReplaceRequired,
             null
             );

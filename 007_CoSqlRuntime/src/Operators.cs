@@ -254,7 +254,7 @@ namespace CoSql.Runtime
             else if (value is string) 
                 var = (string) value; 
             else 
-                var = (string) value; 
+                var = value.ToString(); 
         }
         public static void Assign(ref DateTime var, InputVar<DateTime> value) 
         { 

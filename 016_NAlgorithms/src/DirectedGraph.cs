@@ -25,15 +25,18 @@ namespace NAlgorithms
 			}
 		}
 		/// <summary>
-		/// No visited set is kept: a vertex reachable along several routes is yielded once per
-		/// route, and a cycle loops forever.
+		/// Each vertex reachable from vertexFrom is yielded once, along the first route found, so
+		/// cycles end.
 		/// </summary>
-		public static IEnumerable<T> Ancestors<T>(this T vertexFrom, Func<T,IEnumerable<T>> outgoingEdges)
+		public static IEnumerable<T> Ancestors<T>(this T vertexFrom, Func<T,IEnumerable<T>> outgoingEdges, HashSet<T> visited = null)
 		{
+			visited = visited ?? new HashSet<T>();
 			foreach(var v in outgoingEdges(vertexFrom))
 			{
+				if(!visited.Add(v))
+					continue;
 				yield return v;
-				foreach(var w in v.Ancestors(outgoingEdges))
+				foreach(var w in v.Ancestors(outgoingEdges, visited))
 					yield return w;
 			}
 		}

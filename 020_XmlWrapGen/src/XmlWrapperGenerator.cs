@@ -101,10 +101,10 @@ namespace XmlWrapGen
             public XElementInfo(XElement xchild, string fieldNamePrefix, string fieldNameSuffix)
             {
                 this.XChild = xchild;
-                this.PropName = XChild.Name.ToString();
+                this.PropName = XChild.Name.LocalName;
                 // Field names are the element name with a prefix so they do not clash with the
                 // property of the same name.
-                this.FieldName = fieldNamePrefix + XChild.Name.ToString() + fieldNameSuffix;
+                this.FieldName = fieldNamePrefix + XChild.Name.LocalName + fieldNameSuffix;
             }
 
             public override string ToString()
@@ -173,14 +173,14 @@ namespace {0} {{
         /// </summary>
         static TypeInfo make_type_info(XElement xelem, int level, GenerateOptions options)
         {
-            string name = xelem.Name.ToString();
+            string name = xelem.Name.LocalName;
             string numbered = null;
 
             foreach (var num_name in options.NumberedElements)
             {
                 // The pattern is not anchored, so a name matches if the configured text followed
                 // by digits appears anywhere in it.
-                Match m = Regex.Match(xelem.Name.ToString(), "(" + num_name + ")\\d+");
+                Match m = Regex.Match(xelem.Name.LocalName, "(" + num_name + ")\\d+");
                 if (m.Success)
                 {
                     name = m.Groups[1].Value;
@@ -214,7 +214,7 @@ namespace {0} {{
             path.Add(xelem);
 
             // get all element nodes at same xpath 
-            string xpath = "/" + String.Join("/", path.Select(x => x.Name.ToString()));
+            string xpath = "/" + String.Join("/", path.Select(x => "*[local-name()='" + x.Name.LocalName + "' and namespace-uri()='" + x.Name.NamespaceName + "']"));
             // Collects every element on this same path so children and attributes are merged from
             // all of them, not just the first sample.
             var x_elements_of_same_name_and_level = path.First().XPathSelectElements(xpath).ToArray();
@@ -298,8 +298,8 @@ public class {0} : XWElement<{0}> {{
             if (xelem == null) yield break;
             foreach (XElement xchild_n in xelem.Elements()) {{
 
-                if (xchild_n.Name.ToString().StartsWith(""{1}"")) {{
-                    string num = xchild_n.Name.ToString().Substring(""{1}"".Length);
+                if (xchild_n.Name.LocalName.StartsWith(""{1}"")) {{
+                    string num = xchild_n.Name.LocalName.Substring(""{1}"".Length);
                     int n;
                     if (int.TryParse(num, out n)) {{
                         yield return new {0}(xchild_n, xelem);

@@ -118,6 +118,9 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 				UserRegistryExchange.ImportCsv(Library, new FileInfo(csv), Encoding.UTF8, true, false, false,
 					new[] { new KeyValuePair<string, int>("Name", 0), new KeyValuePair<string, int>("Mail", 1) }, new int[0]);
 				Assert.Equal("U1_" + g + " new@x", Scalar(Library, "SELECT Name || ' ' || Mail FROM SysUsers WHERE lower(Name) = ?", "@n", "u1_" + g));
+				File.WriteAllText(csv, $"U1_{g}\r\nu3_{g}\r\n");
+				UserRegistryExchange.ImportCsv(Library, new FileInfo(csv), Encoding.UTF8, false, true, true, new[] { new KeyValuePair<string, int>("Name", 0) }, new int[0]);
+				Assert.Equal(new[] { "u3_" + g }, Rows(Library, "SELECT rolname::text FROM pg_roles WHERE rolname LIKE ?", "@n", "u_\\_" + g));
 
 				UserRegistryExchange.Export(Library, true, cde);
 				using (var stream = new ImportTableStream(cde.FullName))
@@ -133,6 +136,7 @@ INSERT INTO Parameters_STR (idObject, idParamDef, Value) SELECT ?, idParamDef, '
 			{
 				File.Delete(csv);
 				cde.Delete();
+				Exec(Library, "DROP ROLE IF EXISTS u3_" + g);
 			}
 		}
 	}

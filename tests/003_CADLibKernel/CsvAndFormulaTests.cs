@@ -139,7 +139,7 @@ namespace Tests
 		[Fact]
 		public void AFormulaParameterIsComputedFromItsParentsAndWrittenBack()
 		{
-			var (root, child, p) = Tree(2, 2);
+			var (root, child, p) = Tree(2, 2, 18);
 			SetValue(root, p[0], 5);
 			SetValue(child, p[1], 0, "=@P" + p[0] + "*2");
 			DataTable(p[0]);
@@ -148,12 +148,13 @@ namespace Tests
 				var a = new ObjectTreeQuery.ParamKey(new idObject(root), otq.GetParamDefId(p[0]));
 				Assert.Equal(5, otq.GetObjectParameterValue(new idObject(child), p[0]));
 				otq.SetObjectParameterValue(new idObject(root), p[0], 6, false);
+				otq.SetObjectParameterValue(new idObject(root), p[2], 4, false);
 				var updated = otq.UpdateCalculatedParameterValues(new[] { a }, f => new[] { f.Split('*')[0] },
 					(f, id, value) => (int)otq.GetObjectParameterValue(id, f.Split('*')[0]) * int.Parse(f.Split('*')[1]));
 				Assert.Equal(new[] { new ObjectTreeQuery.ParamKey(new idObject(child), otq.GetParamDefId(p[1])) }, updated);
 				otq.WriteObjectParameters();
 			});
-			Assert.Equal(new object[] { 6, 12, "=@P" + p[0] + "*2" }, new[] { Value(root, p[0]), Value(child, p[1]), Value(child, "@?" + p[1]) });
+			Assert.Equal(new object[] { 6, 12, "=@P" + p[0] + "*2", 4 }, new[] { Value(root, p[0]), Value(child, p[1]), Value(child, "@?" + p[1]), Value(root, p[2]) });
 
 			// The values read back by the kernel, their temp tables on the connection that reads them.
 			var read = Library.GetObjectsParameters(new[] { child });

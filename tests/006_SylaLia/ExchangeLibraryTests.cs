@@ -149,6 +149,31 @@ UNION ALL SELECT O.Name || ' ' || F.FileName || ' ' || F.UID || ' ' || md5(F.Dat
 		}
 
 		[Fact]
+		public void AConflictingImportTakesTheFileDefaultForFilesAndCopiesByDefaultOnlyRoots()
+		{
+			var ids = MakeObjects(A, g);
+			var b = B;
+			b.Import(new[] { ExportAll(A) }, true, new ImportParameters(), null, Progress);
+			var before = Content(b);
+			Exec(A, "DELETE FROM FileParameters_STR WHERE idFile IN (SELECT idFile FROM ObjectFiles WHERE idObject = ?)", "@o", ids[1]);
+			Func<EObjectConflictResolution, EParameterConflictResolution, ImportedObjectConflictResolution> r = (o, p) => new ImportedObjectConflictResolution { ObjectConflictResolution = o, ParameterConflictResolution = p };
+
+			// Objects keep their parameters; the file takes the file default and its parameters are replaced.
+			b.Import(new[] { ExportAll(A) }, true, new ImportParameters(), x => new ImportConflictResolution { DefaultObjectConflictResolution = r(EObjectConflictResolution.Overwrite, EParameterConflictResolution.AddKeep),
+				DefaultFileConflictResolution = r(EObjectConflictResolution.Update, EParameterConflictResolution.ReplaceAll) }, Progress);
+			var after = before.Select(row => row.Replace(" S_" + g + "=page", "")).ToArray();
+			Assert.Equal(after, Content(b));
+
+			// The root is not imported, so its child, without a choice of its own, is not copied by the default either.
+			var path = Path.Combine(dir, "root.cde");
+			new DataExchange(A.GetScriptsDir(), A.GetExchangeInfo()).ExportDatabaseSettingsToCDE(A.Connection, new DMakeDbCommandInfo(A.Command),
+				new Dictionary<string, IEnumerable<int>> { { "Objects", new[] { ids[0] } } }, path, new ExportParameters(), Progress);
+			Assert.True(b.ImportDatabaseFromStream(new[] { path }, true, new ImportParameters(), x => new ImportConflictResolution { DefaultObjectConflictResolution = r(EObjectConflictResolution.Copy, EParameterConflictResolution.AddKeep),
+				Objects = new Dictionary<int, ImportedObjectConflictResolution> { { ids[0], r(EObjectConflictResolution.Discard, EParameterConflictResolution.AddKeep) } } }, Progress), string.Join("; ", b.Errors));
+			Assert.Equal(after, Content(b));
+		}
+
+		[Fact]
 		public void ObjectsImportFromAnotherLibraryAndCopyToIt()
 		{
 			var ids = MakeObjects(A, g);

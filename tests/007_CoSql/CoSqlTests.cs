@@ -105,6 +105,9 @@ namespace Tests
             oper.Assign(ref x, (object)1);
             Assert.True(x);
             Assert.Throws<ArgumentException>(() => oper.Assign(ref x, (object)1L));
+            string text = null;
+            oper.Assign(ref text, (object)42);
+            Assert.Equal("42", text);
         }
     }
 }

@@ -24,6 +24,8 @@ namespace Tests
 			Assert.Equal( 2, new[] { "x" }.TopologicalSort( edges( graph( "x>y", "y>x" ) ) ).Count() );
 			Assert.Equal( new[] { "b", "c", "d" }, "a".Descendants( edges( dag ) ).Select( t => t.Item1 ).OrderBy( v => v ) );
 			Assert.Equal( 2, "x".Descendants( edges( graph( "x>y", "y>x" ) ) ).Count() );
+			Assert.Equal( new[] { "b", "d", "c" }, "a".Ancestors( edges( dag ) ) );
+			Assert.Equal( new[] { "y", "x" }, "x".Ancestors( edges( graph( "x>y", "y>x" ) ) ) );
 		}
 
 		[Fact]

@@ -9,10 +9,12 @@ namespace Tests
 {
 	public class XmlWrapGenTests
 	{
-		[Fact]
-		public void GeneratedWrapperCompilesAndReadsTheSample()
+		[Theory]
+		[InlineData( "" )]
+		[InlineData( " xmlns='urn:t'" )]
+		public void GeneratedWrapperCompilesAndReadsTheSample( string ns )
 		{
-			var sample = XDocument.Parse( "<lib name='L'><item id='1'>a</item><item id='2'>b</item><info>hello</info></lib>" );
+			var sample = XDocument.Parse( "<lib name='L'" + ns + "><item id='1'>a</item><item id='2'>b</item><info>hello</info></lib>" );
 			var src = XmlWrapperGenerator.Generate( sample, new GenerateOptions { NameSpace = "Gen", TypeNamePrefix = "X_", TypeNameSuffix = "" } );
 			
 			var pars = new CompilerParameters( new[] { "System.dll", "System.Core.dll", "System.Xml.dll", "System.Xml.Linq.dll", typeof( XWElement ).Assembly.Location } ) { GenerateInMemory = true };

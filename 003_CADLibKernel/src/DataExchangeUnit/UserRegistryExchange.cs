@@ -65,8 +65,7 @@ namespace CADLibKernel.DataExchangeUnit
 			IEnumerable<KeyValuePair<string, int>> columnMap,
 			IEnumerable<int> includeInGroups)
 		{
-			// newUsers starts empty and is never reassigned here, so the permission loop below
-			// runs over no names.
+			// newUsers is filled with the CSV names not yet in SysUsers, before they are inserted.
 			var newUsers = Empty<string>.Array;
 
 			// All three table commands and the login creation run inside one transaction, so a
@@ -82,6 +81,8 @@ namespace CADLibKernel.DataExchangeUnit
 							// обновить поля существующих польхователей
 							library.PExec("#TableCommand_UpdateSysUsers", new {p1 = columnMap.Select(c=>c.Key + " = u."+c.Key).JoinWith(", ")});
 
+						newUsers = "select distinct u.Name from #tt_SysUsers u where u.Name <> '' and not exists (select 1 from SysUsers su where lower(su.Name) = lower(u.Name))"
+							.AdaptSyntax(library.CurrentDbContext.ServerType).ToEnumerable(new DMakeDbCommandInfo(library.Command), row => row.GetString(0)).ToArray();
 						library.PExec("#TableCommand_InsertSysUsers", new {p1 = columnMap.Select(c=>c.Key).JoinWith(", ")});
 
 						// Group membership is filled after insertion, so newly inserted users can
