@@ -129,20 +129,21 @@ WHERE idFile NOT IN (SELECT idFile FROM ObjectFiles) --*/".NonQuery(Command);
             this.BeginTransaction();
             try
             {
-                // Only the first file is deleted. Any other files of the object are left to whatever
-                // the object delete does.
-                var fileInfo1 = this.GetObjectFileFirst(nObjectID, false);
-                if (fileInfo1 != null)
-                {
-                    // The record is looked up again by UID to get its file ID for the delete call.
-                    CLibFileInfo clibFileInfo = GetFileInfoByUID(fileInfo1.UID);
-                    SP(0).spFileDelete(idFile: clibFileInfo.midFile);
-                }
 
-                SP(0).objDelete(idObject: nObjectID);
+            // Only the first file is deleted. Any other files of the object are left to whatever
+            // the object delete does.
+            var fileInfo1 = this.GetObjectFileFirst(nObjectID, false);
+            if (fileInfo1 != null)
+            {
+                // The record is looked up again by UID to get its file ID for the delete call.
+                CLibFileInfo clibFileInfo = GetFileInfoByUID(fileInfo1.UID);
+                SP(0).spFileDelete(idFile: clibFileInfo.midFile);
+            }
 
-                // If a step above throws, the transaction is rolled back and the error passed on.
-                this.CommitTransaction();
+            SP(0).objDelete(idObject: nObjectID);
+
+            // If a step above throws, the transaction is rolled back and the error passed on.
+            this.CommitTransaction();
             }
             catch (Exception)
             {

@@ -28,17 +28,9 @@ namespace NAlgorithms
 		/// Each vertex reachable from vertexFrom is yielded once, along the first route found, so
 		/// cycles end.
 		/// </summary>
-		public static IEnumerable<T> Ancestors<T>(this T vertexFrom, Func<T,IEnumerable<T>> outgoingEdges, HashSet<T> visited = null)
+		public static IEnumerable<T> Ancestors<T>(this T vertexFrom, Func<T,IEnumerable<T>> outgoingEdges)
 		{
-			visited = visited ?? new HashSet<T>();
-			foreach(var v in outgoingEdges(vertexFrom))
-			{
-				if(!visited.Add(v))
-					continue;
-				yield return v;
-				foreach(var w in v.Ancestors(outgoingEdges, visited))
-					yield return w;
-			}
+			return reachableFrom(vertexFrom,outgoingEdges,new HashSet<T>());
 		}
 		public static IEnumerable<T> TopologicalSort<T>(this IEnumerable<T> vertices, Func<T,IEnumerable<T>> outgoingEdges)
 		{
