@@ -877,11 +877,8 @@ SELECT idObject
                 }
                 else if (index is string)
                 {
-                    // The name filter is applied only inside the subquery. The outer row is
-                    // matched by nElementOrder alone, so a same-order child with another name can
-                    // be returned.
-                    strSQL = "select idObject from Objects where idParentObject = ? AND nElementOrder = (select max(nElementOrder) from Objects where idParentObject = ? AND UPPER(Objects.Name) = UPPER(?))";
-                    args = new object[] { "@idParentObject1", nIdObject, "@idParentObject2", nIdObject, "@Name", index.ToString() };
+                    strSQL = "select idObject from Objects where idParentObject = ? AND nElementOrder = (select max(nElementOrder) from Objects where idParentObject = ? AND UPPER(Objects.Name) = UPPER(?)) AND UPPER(Name) = UPPER(?)";
+                    args = new object[] { "@idParentObject1", nIdObject, "@idParentObject2", nIdObject, "@Name", index.ToString(), "@Name2", index.ToString() };
                 }
                 else
                 {
@@ -927,8 +924,8 @@ SELECT idObject
                 }
                 else if (index is string)
                 {
-                    strSQL = "select idObject from Objects where idParentObject = ? AND nElementOrder = (select min(nElementOrder) from Objects where idParentObject = ? AND UPPER(Objects.Name) = UPPER(?))";
-                    args = new object[] { "@idParentObject1", nIdObject, "@idParentObject2", nIdObject, "@Name", index.ToString() };
+                    strSQL = "select idObject from Objects where idParentObject = ? AND nElementOrder = (select min(nElementOrder) from Objects where idParentObject = ? AND UPPER(Objects.Name) = UPPER(?)) AND UPPER(Name) = UPPER(?)";
+                    args = new object[] { "@idParentObject1", nIdObject, "@idParentObject2", nIdObject, "@Name", index.ToString(), "@Name2", index.ToString() };
                 }
                 else
                 {

@@ -104,6 +104,9 @@ namespace Tests
 					at(0, "@F(1)" + p), at(0, "@L(1)" + p), at(1, "@A\"C\"" + p), at(4, "@P(1)" + p), at(4, $"@P\"{t[0].Name}\"" + p), at(4, "@NAME"), at(4, "@R@NAME") });
 			Assert.Equal("a", at(0, "@F" + p));
 			Assert.Null(at(3, "@A" + p));
+			// A child named in @F or @L is found by its name when a sibling shares its order.
+			Scalar("update Objects set nElementOrder = (select nElementOrder from Objects where idObject = ?) where idObject = ?", "@c", t[3].idObject, "@a", t[1].idObject);
+			Assert.Equal(new[] { "c", "a" }, new[] { at(0, "@F\"c\"" + p), at(0, "@L\"a\"" + p) });
 		}
 
 		[Fact]
